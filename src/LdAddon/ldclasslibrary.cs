@@ -597,5 +597,64 @@ namespace LdAddon
                 return null;
             }
         }
+
+        /// <summary>
+        /// The settlement master row(s) of one exchange, book type and settlement number.
+        /// gcErrormessage is "OK" when a row is found.
+        /// </summary>
+        public System.Data.DataTable getSettlementmaster(int tnDatasessionid, int tnMode, string tcExchangecode, string tcBooktypecode, int tnSettlementno, DateTime tdDate, Velmera.ldclasslibrary Velmera)
+        {
+            System.Data.DataTable lodtSql_1 = new System.Data.DataTable();
+            string vcQuery = "SELECT * FROM settlementmaster WHERE exchangecode = :exchangecode AND booktypecode = :booktypecode AND settlementno = :settlementno";
+            try
+            {
+                if (Velmera.gcConn.State != System.Data.ConnectionState.Open)
+                {
+                    Velmera.gcErrormessage = "111;New connection object not created";
+                    return null;
+                }
+                Velmera.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(vcQuery, Velmera.gcConn);
+                Velmera.moDataadapter.SelectCommand.Parameters.Add("exchangecode", tcExchangecode);
+                Velmera.moDataadapter.SelectCommand.Parameters.Add("booktypecode", tcBooktypecode);
+                Velmera.moDataadapter.SelectCommand.Parameters.Add("settlementno", tnSettlementno);
+                Velmera.moDataadapter.Fill(lodtSql_1);
+                Velmera.gcErrormessage = lodtSql_1.Rows.Count == 0 ? "111;Settlement " + tnSettlementno + " not found for " + tcExchangecode + " " + tcBooktypecode : "OK";
+                return lodtSql_1;
+            }
+            catch (Exception lcException)
+            {
+                Velmera.gcErrormessage = "111;" + lcException.Message + System.Environment.NewLine + "Method Name: " + System.Reflection.MethodBase.GetCurrentMethod().Name;
+                Velmera.WriteToErrorLog("getSettlementmaster", lcException.StackTrace, Velmera.gcErrormessage, Velmera.gcFirmnumber, Velmera.gcUserid + Velmera.gcLoginipaddress, vcQuery);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The exchange parameter rows that the caller's where clause selects. gcErrormessage starts
+        /// with "T:" when a row is found and with "F:" otherwise.
+        /// </summary>
+        public System.Data.DataTable getExchangeparameter(int tnDatasessionid, int tnMode, string tcWhere, string tcOrdercriteria, string tcBackend, string tcProgramcode, string tcExchangecode, string tcExchangeoperation, Velmera.ldclasslibrary Velmera)
+        {
+            System.Data.DataTable lodtSql_1 = new System.Data.DataTable();
+            string vcQuery = "SELECT * FROM exchangeparameter WHERE 1 = 1 " + tcWhere + " " + tcOrdercriteria;
+            try
+            {
+                if (Velmera.gcConn.State != System.Data.ConnectionState.Open)
+                {
+                    Velmera.gcErrormessage = "F:New connection object not created";
+                    return null;
+                }
+                Velmera.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(vcQuery, Velmera.gcConn);
+                Velmera.moDataadapter.Fill(lodtSql_1);
+                Velmera.gcErrormessage = lodtSql_1.Rows.Count == 0 ? "F:Exchange parameter not set for " + tcExchangecode : "T:" + lodtSql_1.Rows.Count;
+                return lodtSql_1;
+            }
+            catch (Exception lcException)
+            {
+                Velmera.gcErrormessage = "F:" + lcException.Message + System.Environment.NewLine + "Method Name: " + System.Reflection.MethodBase.GetCurrentMethod().Name;
+                Velmera.WriteToErrorLog("getExchangeparameter", lcException.StackTrace, Velmera.gcErrormessage, Velmera.gcFirmnumber, Velmera.gcUserid + Velmera.gcLoginipaddress, vcQuery);
+                return null;
+            }
+        }
     }
 }

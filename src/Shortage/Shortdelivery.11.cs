@@ -9,7 +9,7 @@ using Chilkat;
 
 namespace Shortage
 {
-   public class Shortdelivery
+   public partial class Shortdelivery
    {
 
         public DataTable demattransaction(string tcDematsettlementfilter, int tnAngleselection, string tcClientfilter, string tcScripfilter, ldclasslibrary loVelmera, string tcStartclientname, string tcEndclientname, string tcStartclientcode, string tcEndclientcode, string tcStartscripcode, string tcEndscripcode, string tcStartscripname, string tcEndscripname)

@@ -7,7 +7,7 @@ using System.Data.SqlClient;
 
 namespace Shortage
 {
-    public class Shortdelivery
+    public partial class Shortdelivery
     {
         public DataTable ProbableShortagedeliveries(int tnAngleselection,int tnDatasessionid,string tcBackend,string tcMainstring, string tcSubstring,string tcExchangecode,string tcBooktypecode,int tnStartsettlement,string tcNodelfilter,
                                                     string tcPhysicalfilter,string tcDematfilter,Velmera.ldclasslibrary loVelmera,string tcSettlementfilter,LdAddon.ldclasslibrary loLdAddon, DateTime tdTransferdate, DateTime tdPayoutdate,

@@ -6,6 +6,13 @@ namespace Shortage
 {    
     public partial class Shortdelivery
     {
+        private const string NoConnectionErrorMessageOnly = "Connection to the database is not open.";
+        private const string Bit64ErrorCode = "A 32-bit process is not supported on a 64-bit operating system.";
+        private const string LineNumberWithSpace = " line ";
+        private const string PipeDelimiter = "|";
+        private const string WriteErrorFilePath = "ProbableShortageExport";
+        private const string ForwardSlash = "/";
+
         public string ProbableShortageExport(string tcXmlFileName, Velmera.ldclasslibrary loVelmera, string tcFilePath)
         {
             if (loVelmera.gcConn.State != ConnectionState.Open)

@@ -14,7 +14,7 @@ namespace Shortage
     /// <summary>
     /// Get the Details of Shortage Delivery Details...
     /// </summary>
-    public class Shortdelivery
+    public partial class Shortdelivery
     {
         /// <summary>
         /// To Get the Details of Provisional Auction Delivery and Balance Details

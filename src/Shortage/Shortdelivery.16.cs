@@ -10,7 +10,7 @@ using System.Text.RegularExpressions;   //For reading the line number of an erro
 
 namespace Shortage
 {
-    public class Shortdelivery
+    public partial class Shortdelivery
     {
 
         public string SaveProvauctiondr(Velmera.ldclasslibrary loVelmera, string tcXmlFilename, string tcReversalbooktype, int tnRevStockexchange, DateTime tdReversalDate, DateTime tdTransactiondate)

@@ -12,7 +12,7 @@ namespace Shortage
     /// <summary>
     /// Defines the <see cref="Shortdelivery" />
     /// </summary>
-    public class Shortdelivery
+    public partial class Shortdelivery
     {
         public DataTable Buyreversal(
             int tnAngleselection,

@@ -13,7 +13,7 @@ using System.Diagnostics;
 
 namespace Shortage
 {
-        public class Shortdelivery
+        public partial class Shortdelivery
         {
             public string SaveBuyreversal(Velmera.ldclasslibrary loVelmera, string tcXmlFilename, DateTime tdReversalDate, string tcBuyBooktypecode, LdAddon.ldclasslibrary loLdAddon, string tcBuyincode)
             {

@@ -7,7 +7,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace Shortage
 {
-    public class Shortdelivery
+    public partial class Shortdelivery
     {
         /// <summary>
         /// Shortage Tradefiles for selected count
@@ -381,11 +381,6 @@ namespace Shortage
 
                 return null;
             }
-        }
-
-        private static string EscapeSqlValue(string tcValue)
-        {
-            return tcValue == null ? null : tcValue.Replace("'", "''");
         }
     }
 }

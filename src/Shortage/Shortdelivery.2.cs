@@ -7,7 +7,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace Shortage
 {
-    public class Shortdelivery
+    public partial class Shortdelivery
     {
         private static string EscapeSqlValue(string tcValue)
         {

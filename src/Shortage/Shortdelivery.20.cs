@@ -5,7 +5,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace Shortage
 {
-    public class Shortdelivery
+    public partial class Shortdelivery
     {
         public DataTable Notionaldematfile(int tnAngleselection, int tnDatasessionid, string tcBackend, string tcMainstring, 
             string tcSubstring, string tcShortagecriteria, string tcExchangecode, string tcBooktypecode, int tnStartsettlement, string tcNodelfilter, string tcPhysicalfilter, 

@@ -12,7 +12,7 @@ using System.Data;
 
 namespace Shortage
 {
-    public class Shortdelivery
+    public partial class Shortdelivery
     {
 
         public DataTable InternalmarketShortage(int tnAngleselection, int tnDatasessionid, string tcBackend, string tcMainstring, string tcSubstring, int tnOnlymismatch, String tcExchangecode, string tcBooktypecode, int tnStartsettlement, string tcNodelfilter, string tcPhysicalfilter, String tcDematfilter, Velmera.ldclasslibrary loVelmera, string tcSettlementfilter, LdAddon.ldclasslibrary loLdAddon)

@@ -11,7 +11,6 @@ using System.Text.RegularExpressions;
 using Velmera;
 using System.Security.Cryptography;
 using System.Reflection;
-using Oracle.ManagedDataAccess.Types;
 using System.Xml;
 using Microsoft.VisualBasic.FileIO;
 using Microsoft.VisualBasic.Logging;

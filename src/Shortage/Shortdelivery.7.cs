@@ -6,7 +6,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace Shortage
 {
-    public class Shortdelivery
+    public partial class Shortdelivery
     {
         public DataTable Positioncloseout(int tnAngleselection, int tnDatasessionid, string tcBackend, string tcMainstring, string tcSubstring, int tnDratleastavg, string tcInternalfilter, string tcCashsettlementfilter, Velmera.ldclasslibrary loVelmera, LdAddon.ldclasslibrary loLdAddon, double tnMarkuppercentage, DateTime tdTransactiondate, string tcCloseoutbooktypecode, DateTime tdCloseoutdate, int tnOnmarketrate)
         {

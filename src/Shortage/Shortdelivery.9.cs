@@ -9,7 +9,7 @@ namespace Shortage
     /// <summary>
     /// This Class is used for Alloting Short deliveries.
     /// </summary>
-    public class Shortdelivery
+    public partial class Shortdelivery
     {
         /// <summary>
         /// Dematreversal is used for dematreversal and dematother selection

@@ -7,7 +7,7 @@ using System.Reflection;
 
 namespace Shortage
 {
-public class Shortdelivery
+public partial class Shortdelivery
     #region "shortage"
 
     {
@@ -97,7 +97,7 @@ public class Shortdelivery
                     loSettlementrows = loLdAddon.getSettlementmaster(tnDatasessionid, 5, tcExchangecode, tcBooktypecode, tnStartsettlement, DateTime.Now, loVelmera);
 
 
-                    if (loVelmera.gcErrormessage.Substring(0, 2) != "00")
+                    if (loVelmera.gcErrormessage.Substring(0, 2) != "OK")
                     {
 
                         if (loVelmera.gcConn.State == ConnectionState.Open)

@@ -15,12 +15,8 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace Velmera
 {
-	public class ldclasslibrary
+	public partial class ldclasslibrary
 	{
-		public string gcErrormessage;
-		public string gcFirmnumber;
-		public OracleConnection gcConn;
-		public OracleDataAdapter moDataadapter;
 
 		public void WriteToErrorLog(string tcMessage, string tcStkTrace, string tcTitle, string tcFirmnumber, string tcUserlogin, string tcSqlquery)
 		{

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Oracle.ManagedDataAccess.Client;
 
@@ -68,6 +69,8 @@ namespace Velmera
         public string gcFinancialsorting = string.Empty;
         public string gcEncrkey = string.Empty;
         public string gcEncrdata = string.Empty;
+        public string gcSqldatestampset;
+        public string gcSqldatestampnext;
 
         public string CCMInitconnection(string tcSqlsource, string tcSqluser, string tcSQlpassword, string tcFirmnumber, string tcFinancialyear,
          string tcExtension, string tcDatadirectory, int tndatasessionid, DateTime tdlogindate, string tcBranchid, bool tlOleclass, string tcIpaddress, int tnCloudcomputing)
@@ -202,6 +205,47 @@ namespace Velmera
                 return null;
             }
 
+        }
+
+        /// <summary>
+        /// Turns the caller's comma-separated list into the filter " AND column in ('a','b')" on the
+        /// client column that the mode names: 1 the report's C.client_code, 2 and 20 the
+        /// mtmclientsumm and llretail.stfutstf client codes, 3, 35 and 36 the o.client_code of the
+        /// demat and physical parts.
+        /// </summary>
+        public string Inputstringsplitter(string tcInputstring, int tnMode)
+        {
+            string lcColumn;
+            switch (tnMode)
+            {
+                case 1:
+                    lcColumn = "C.client_code";
+                    break;
+                case 2:
+                    lcColumn = "mtmclientsumm.clientcode";
+                    break;
+                case 20:
+                    lcColumn = "llretail.stfutstf.code";
+                    break;
+                default:
+                    lcColumn = "o.client_code";
+                    break;
+            }
+            var laItems = tcInputstring.Split(',').Select(lcItem => lcItem.Trim().Trim('\'').Trim()).Where(lcItem => lcItem.Length > 0);
+            return " AND " + lcColumn + " in (" + string.Join(",", laItems.Select(lcItem => "'" + lcItem.Replace("'", "''") + "'")) + ")";
+        }
+
+        /// <summary>
+        /// The firm's stock exchange code for the exchange code that comes in an import file.
+        /// </summary>
+        public string getStockexchangecode(string tcIncomingcode)
+        {
+            var loTable = new DataTable();
+            var loAdapter = new OracleDataAdapter("select stockexchange from stockexchangemaster where firmnumber = :firmnumber and incomingcode = :incomingcode", gcConn);
+            loAdapter.SelectCommand.Parameters.Add("firmnumber", gcFirmnumber);
+            loAdapter.SelectCommand.Parameters.Add("incomingcode", tcIncomingcode);
+            loAdapter.Fill(loTable);
+            return loTable.Rows.Count == 0 ? tcIncomingcode : Convert.ToString(loTable.Rows[0]["STOCKEXCHANGE"]).Trim();
         }
     }
 }

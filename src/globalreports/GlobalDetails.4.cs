@@ -8,7 +8,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace globalreports
 {
-    public class globaldetails
+    public partial class globaldetails
     {
         public DataTable Globaldigitalclientfilter(DateTime tdTransactiondate, Velmera.ldclasslibrary loVelmera, int tnAngleselection, int tnDatasessionid, string tcClientfilter, string tcClientnamefilter,
                                                    string tcDigitalprovider, string tcFilepath, int tnPrintonlybounced, int tnPrintonlyFailures, LdAddon.ldclasslibrary loLdAddon,

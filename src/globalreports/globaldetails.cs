@@ -8,7 +8,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace globalreports
 {
-    public class globaldetails
+    public partial class globaldetails
     {
         public DataTable getClientlisttable(int tnAngleselection, int tnDatasessionid, string tcDbfalias, string tcOrdercriteria, string tcMainstring, string tcSubstring, string tcBackend, ldclasslibrary loVelmera, string tcFirmFilter)
         {

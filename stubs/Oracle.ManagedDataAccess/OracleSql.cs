@@ -1,0 +1,149 @@
+// Part of the Oracle client stand-in (see OracleClient.cs): the general rules that bridge Oracle
+// SQL and ODP.NET's binding to PostgreSQL + orafce. Each rule is one small general rewrite; none
+// is written for one query.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Npgsql;
+using NpgsqlTypes;
+
+namespace Oracle.ManagedDataAccess.Client
+{
+    internal static class OracleSql
+    {
+        internal sealed class Statement
+        {
+            public string Sql;
+            public List<string> Placeholders = new List<string>();
+        }
+
+        internal static bool SameName(string tcLeft, string tcRight)
+            => string.Equals((tcLeft ?? "").TrimStart(':'), (tcRight ?? "").TrimStart(':'), StringComparison.OrdinalIgnoreCase);
+
+        // Splits the SQL into code and quoted parts, rewrites the code parts by the rules below and
+        // numbers each :name placeholder as \u0001<occurrence>\u0001 until Bind gives it its $n.
+        internal static Statement Translate(string tcSql)
+        {
+            var loStatement = new Statement();
+            var loOut = new StringBuilder();
+            var loCode = new StringBuilder();
+            int i = 0;
+            string lcSql = tcSql ?? string.Empty;
+            while (i < lcSql.Length)
+            {
+                char c = lcSql[i];
+                int lnEnd = -1;
+                if (c == '\'' || c == '"')
+                {
+                    lnEnd = i + 1;
+                    while (lnEnd < lcSql.Length)
+                    {
+                        if (lcSql[lnEnd] == c)
+                        {
+                            if (lnEnd + 1 < lcSql.Length && lcSql[lnEnd + 1] == c) { lnEnd += 2; continue; }
+                            break;
+                        }
+                        lnEnd++;
+                    }
+                    lnEnd = Math.Min(lnEnd + 1, lcSql.Length);
+                }
+                else if (c == '-' && i + 1 < lcSql.Length && lcSql[i + 1] == '-')
+                {
+                    lnEnd = lcSql.IndexOf('\n', i);
+                    if (lnEnd < 0) lnEnd = lcSql.Length;
+                }
+                else if (c == '/' && i + 1 < lcSql.Length && lcSql[i + 1] == '*')
+                {
+                    lnEnd = lcSql.IndexOf("*/", i + 2, StringComparison.Ordinal);
+                    lnEnd = lnEnd < 0 ? lcSql.Length : lnEnd + 2;
+                }
+                if (lnEnd < 0)
+                {
+                    loCode.Append(c);
+                    i++;
+                    continue;
+                }
+                loOut.Append(RewriteCode(loCode.ToString(), loStatement));
+                loCode.Clear();
+                string lcQuoted = lcSql.Substring(i, lnEnd - i);
+                // Oracle reads '' as NULL.
+                loOut.Append(lcQuoted == "''" ? "NULL" : lcQuoted);
+                i = lnEnd;
+            }
+            loOut.Append(RewriteCode(loCode.ToString(), loStatement));
+            loStatement.Sql = loOut.ToString();
+            return loStatement;
+        }
+
+        private static readonly Regex moPlaceholder = new Regex(@"(?<![:\w])[:](?![=:])([A-Za-z_][A-Za-z0-9_$#]*|\d+)", RegexOptions.Compiled);
+        private static readonly Regex moSysdate = new Regex(@"\b(sysdate|systimestamp)\b(?!\s*\()", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+
+        private static string RewriteCode(string tcCode, Statement toStatement)
+        {
+            if (tcCode.Length == 0) return tcCode;
+            // Bare SYSDATE / SYSTIMESTAMP are orafce's functions.
+            string lcCode = moSysdate.Replace(tcCode, m => m.Value + "()");
+            return moPlaceholder.Replace(lcCode, m =>
+            {
+                toStatement.Placeholders.Add(m.Groups[1].Value);
+                return "\u0001" + (toStatement.Placeholders.Count - 1) + "\u0001";
+            });
+        }
+
+        // ODP.NET binds by position unless BindByName is set; where the count of parameters and
+        // of placeholders differ, the names decide, as one name may stand several times.
+        internal static List<OracleParameter> Bind(Statement toStatement, List<OracleParameter> toParameters, bool tlBindByName)
+        {
+            var loBound = new List<OracleParameter>();
+            var loNumbers = new string[toStatement.Placeholders.Count];
+            bool llByName = tlBindByName || toParameters.Count != toStatement.Placeholders.Count;
+            for (int i = 0; i < loNumbers.Length; i++)
+            {
+                OracleParameter loParameter;
+                if (llByName)
+                {
+                    loParameter = toParameters.FirstOrDefault(p => SameName(p.ParameterName, toStatement.Placeholders[i]));
+                    if (loParameter == null)
+                    {
+                        throw new OracleException(1008, "ORA-01008: not all variables bound: " + toStatement.Placeholders[i], null);
+                    }
+                }
+                else
+                {
+                    loParameter = toParameters[i];
+                }
+                int lnIndex = llByName ? loBound.IndexOf(loParameter) : -1;
+                if (lnIndex < 0)
+                {
+                    loBound.Add(loParameter);
+                    lnIndex = loBound.Count - 1;
+                }
+                loNumbers[i] = "$" + (lnIndex + 1);
+            }
+            toStatement.Sql = Regex.Replace(toStatement.Sql, "\u0001(\\d+)\u0001", m => loNumbers[int.Parse(m.Groups[1].Value)]);
+            return loBound;
+        }
+
+        // Values go untyped, as text, so PostgreSQL casts them by context as Oracle converts them;
+        // Oracle's empty string is NULL.
+        internal static NpgsqlParameter ToNpgsql(object toValue)
+        {
+            var loParameter = new NpgsqlParameter { NpgsqlDbType = NpgsqlDbType.Unknown };
+            string lcText;
+            switch (toValue)
+            {
+                case null: lcText = null; break;
+                case DBNull _: lcText = null; break;
+                case DateTime ldDate: lcText = ldDate.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture); break;
+                case bool llFlag: lcText = llFlag ? "1" : "0"; break;
+                case IFormattable loNumber: lcText = loNumber.ToString(null, CultureInfo.InvariantCulture); break;
+                default: lcText = Convert.ToString(toValue, CultureInfo.InvariantCulture); break;
+            }
+            loParameter.Value = string.IsNullOrEmpty(lcText) ? (object)DBNull.Value : lcText;
+            return loParameter;
+        }
+    }
+}
