@@ -310,14 +310,14 @@ namespace Velmera
                                     return null;
                                 }
                                 // Every list built in this block has the same shape: one slot per
-                                // row plus a trailing "*". For example, three rows give a
-                                // four-element array with "*" at index 3.
+                                // row plus a trailing "" that ends the readers' filters. For example, three rows give a
+                                // four-element array with "" at index 3.
                                 gaSubbranchcode = new string[lotbl4.Rows.Count + 1];
                                 for (var lnCnt = 0; lnCnt <= lotbl4.Rows.Count - 1; lnCnt++)
                                 {
                                     gaSubbranchcode[lnCnt] = lotbl4.Rows[lnCnt]["Subho"].ToString();
                                 }
-                                gaSubbranchcode[lotbl4.Rows.Count] = "*";
+                                gaSubbranchcode[lotbl4.Rows.Count] = "";
                                 // lotbl4 is reused for every query in this block. Clear removes
                                 // the rows but keeps the columns, so each Fill adds its own column
                                 // to the same table. Without the Clear, one query's rows would end
@@ -347,7 +347,7 @@ namespace Velmera
                                 moDataadapter.Fill(lotbl4);
                                 // The branch list and the client list both refuse the login on
                                 // zero rows. The region and zonal lists accept zero rows and then
-                                // hold only "*".
+                                // hold only "".
                                 if (lotbl4.Rows.Count == 0)
                                 {
                                     gcErrormessage = "You do not have access to Family branch, Kindly contact Administrator";
@@ -362,7 +362,7 @@ namespace Velmera
                                 {
                                     gaSubbranchho[lnCnt] = lotbl4.Rows[lnCnt]["Subho"].ToString();
                                 }
-                                gaSubbranchho[lotbl4.Rows.Count] = "*";
+                                gaSubbranchho[lotbl4.Rows.Count] = "";
                                 lotbl4.Clear();
 
                                 lcString = "Select Partycode From Partymaster ";
@@ -388,7 +388,7 @@ namespace Velmera
                                 {
                                     gaSubbranchclient[lnCnt] = lotbl4.Rows[lnCnt]["Partycode"].ToString();
                                 }
-                                gaSubbranchclient[lotbl4.Rows.Count] = "*";
+                                gaSubbranchclient[lotbl4.Rows.Count] = "";
                                 // gnClientfilter is set only after the client list has been built
                                 // from at least one row.
                                 gnClientfilter = 1;
@@ -417,7 +417,7 @@ namespace Velmera
                                 {
                                     gaRegionfilter[lnCnt] = lotbl4.Rows[lnCnt]["SUBHO"].ToString();
                                 }
-                                gaRegionfilter[lotbl4.Rows.Count] = "*";
+                                gaRegionfilter[lotbl4.Rows.Count] = "";
                                 lotbl4.Clear();
 
                                 // Holds the same branches as the region list, but distinct and
@@ -445,7 +445,7 @@ namespace Velmera
                                 {
                                     gaZonalfilter[lnCnt] = lotbl4.Rows[lnCnt]["SUBHO"].ToString();
                                 }
-                                gaZonalfilter[lotbl4.Rows.Count] = "*";
+                                gaZonalfilter[lotbl4.Rows.Count] = "";
 
                             }
                             else if (Convert.ToInt16(lotbl3.Rows[0]["SALES"]) == 1)
@@ -477,7 +477,7 @@ namespace Velmera
                                 {
                                     gaSubbranchho[lnCnt] = lotbl4.Rows[lnCnt]["Subho"].ToString();
                                 }
-                                gaSubbranchho[lotbl4.Rows.Count] = "*";
+                                gaSubbranchho[lotbl4.Rows.Count] = "";
                                 lotbl4.Clear();
 
                                 lcString = "Select Partycode From Partymaster ";
@@ -503,7 +503,7 @@ namespace Velmera
                                 {
                                     gaSubbranchclient[lnCnt] = lotbl4.Rows[lnCnt]["Partycode"].ToString();
                                 }
-                                gaSubbranchclient[lotbl4.Rows.Count] = "*";
+                                gaSubbranchclient[lotbl4.Rows.Count] = "";
                                 gnClientfilter = 1;
                                 lotbl4.Clear();
 
@@ -527,7 +527,7 @@ namespace Velmera
                                 {
                                     gaRegionfilter[lnCnt] = lotbl4.Rows[lnCnt]["SUBHO"].ToString();
                                 }
-                                gaRegionfilter[lotbl4.Rows.Count] = "*";
+                                gaRegionfilter[lotbl4.Rows.Count] = "";
                                 lotbl4.Clear();
 
                                 lcString = string.Empty;
@@ -553,7 +553,7 @@ namespace Velmera
                                 {
                                     gaZonalfilter[lnCnt] = lotbl4.Rows[lnCnt]["SUBHO"].ToString();
                                 }
-                                gaZonalfilter[lotbl4.Rows.Count] = "*";
+                                gaZonalfilter[lotbl4.Rows.Count] = "";
                             }
                             else if (Convert.ToInt16(lotbl3.Rows[0]["CONTRACTADMIN"]) == 1)
                             {
@@ -585,7 +585,7 @@ namespace Velmera
                                 {
                                     gaSubbranchho[lnCnt] = lotbl4.Rows[lnCnt]["Subho"].ToString();
                                 }
-                                gaSubbranchho[lotbl4.Rows.Count] = "*";
+                                gaSubbranchho[lotbl4.Rows.Count] = "";
                                 lotbl4.Clear();
 
                                 lcString = "Select Partycode From Partymaster ";
@@ -611,7 +611,7 @@ namespace Velmera
                                 {
                                     gaSubbranchclient[lnCnt] = lotbl4.Rows[lnCnt]["Partycode"].ToString();
                                 }
-                                gaSubbranchclient[lotbl4.Rows.Count] = "*";
+                                gaSubbranchclient[lotbl4.Rows.Count] = "";
                                 gnClientfilter = 1;
                                 lotbl4.Clear();
 
@@ -635,7 +635,7 @@ namespace Velmera
                                 {
                                     gaRegionfilter[lnCnt] = lotbl4.Rows[lnCnt]["SUBHO"].ToString();
                                 }
-                                gaRegionfilter[lotbl4.Rows.Count] = "*";
+                                gaRegionfilter[lotbl4.Rows.Count] = "";
                                 lotbl4.Clear();
 
                                 lcString = string.Empty;
@@ -661,7 +661,7 @@ namespace Velmera
                                 {
                                     gaZonalfilter[lnCnt] = lotbl4.Rows[lnCnt]["SUBHO"].ToString();
                                 }
-                                gaZonalfilter[lotbl4.Rows.Count] = "*";
+                                gaZonalfilter[lotbl4.Rows.Count] = "";
                             }
                             else if (Convert.ToInt16(lotbl3.Rows[0]["INDIRECTTAX"]) == 1)
                             {
@@ -693,7 +693,7 @@ namespace Velmera
                                 {
                                     gaSubbranchho[lnCnt] = lotbl4.Rows[lnCnt]["Subho"].ToString();
                                 }
-                                gaSubbranchho[lotbl4.Rows.Count] = "*";
+                                gaSubbranchho[lotbl4.Rows.Count] = "";
                                 lotbl4.Clear();
 
                                 lcString = "Select Partycode From Partymaster ";
@@ -719,7 +719,7 @@ namespace Velmera
                                 {
                                     gaSubbranchclient[lnCnt] = lotbl4.Rows[lnCnt]["Partycode"].ToString();
                                 }
-                                gaSubbranchclient[lotbl4.Rows.Count] = "*";
+                                gaSubbranchclient[lotbl4.Rows.Count] = "";
                                 gnClientfilter = 1;
                                 lotbl4.Clear();
 
@@ -743,7 +743,7 @@ namespace Velmera
                                 {
                                     gaRegionfilter[lnCnt] = lotbl4.Rows[lnCnt]["SUBHO"].ToString();
                                 }
-                                gaRegionfilter[lotbl4.Rows.Count] = "*";
+                                gaRegionfilter[lotbl4.Rows.Count] = "";
                                 lotbl4.Clear();
 
                                 lcString = string.Empty;
@@ -769,7 +769,7 @@ namespace Velmera
                                 {
                                     gaZonalfilter[lnCnt] = lotbl4.Rows[lnCnt]["SUBHO"].ToString();
                                 }
-                                gaZonalfilter[lotbl4.Rows.Count] = "*";
+                                gaZonalfilter[lotbl4.Rows.Count] = "";
                             }
                             else if (Convert.ToInt16(lotbl3.Rows[0]["DISPATCH"]) == 1)
                             {
@@ -802,7 +802,7 @@ namespace Velmera
                                 if (lotbl4.Rows.Count == 0 && (gcFirmnumber == "VSLVSM" || gcFirmnumber == "VSLNUT"))
                                 {
                                     // For those two firms the list is the two fixed codes with no
-                                    // trailing "*". It is the only list here without the sentinel.
+                                    // trailing "". It is the only list here without the sentinel.
                                     gaSubbranchho = new string[lotbl4.Rows.Count + 2];
                                     gaSubbranchho[0] = "VS";
                                     gaSubbranchho[1] = "VSLH";
@@ -814,7 +814,7 @@ namespace Velmera
                                     {
                                         gaSubbranchho[lnCnt] = lotbl4.Rows[lnCnt]["Subho"].ToString();
                                     }
-                                    gaSubbranchho[lotbl4.Rows.Count] = "*";
+                                    gaSubbranchho[lotbl4.Rows.Count] = "";
 
                                 }
 
@@ -831,7 +831,7 @@ namespace Velmera
                                 moDataadapter = new OracleDataAdapter(CreateLogonCommand(lcString, tcSqluser));
                                 moDataadapter.Fill(lotbl4);
                                 // The same two firms may also have no dealer clients, in which
-                                // case the client list is just { "*" }.
+                                // case the client list is just { "" }.
                                 if (lotbl4.Rows.Count == 0 && gcFirmnumber != "VSLVSM" && gcFirmnumber != "VSLNUT")
                                 {
                                     gcErrormessage = "You do not have access to Dealer clients, Kindly contact Administrator";
@@ -846,7 +846,7 @@ namespace Velmera
                                 {
                                     gaSubbranchclient[lnCnt] = lotbl4.Rows[lnCnt]["Partycode"].ToString();
                                 }
-                                gaSubbranchclient[lotbl4.Rows.Count] = "*";
+                                gaSubbranchclient[lotbl4.Rows.Count] = "";
                                 gnClientfilter = 1;
                                 lotbl4.Clear();
 
@@ -877,7 +877,7 @@ namespace Velmera
                                 {
                                     gaRegionfilter[lnCnt] = lotbl4.Rows[lnCnt]["SUBHO"].ToString();
                                 }
-                                gaRegionfilter[lotbl4.Rows.Count] = "*";
+                                gaRegionfilter[lotbl4.Rows.Count] = "";
                                 lotbl4.Clear();
 
                                 lcString = string.Empty;
@@ -915,7 +915,7 @@ namespace Velmera
                                 {
                                     gaZonalfilter[lnCnt] = lotbl4.Rows[lnCnt]["SUBHO"].ToString();
                                 }
-                                gaZonalfilter[lotbl4.Rows.Count] = "*";
+                                gaZonalfilter[lotbl4.Rows.Count] = "";
 
                             }
                             else if (Convert.ToInt16(lotbl3.Rows[0]["FINANCE"]) == 1)
@@ -956,7 +956,7 @@ namespace Velmera
                                     {
                                         gaSubbranchho[lnCnt] = lotbl4.Rows[lnCnt]["Subho"].ToString();
                                     }
-                                    gaSubbranchho[lotbl4.Rows.Count] = "*";
+                                    gaSubbranchho[lotbl4.Rows.Count] = "";
 
                                 }
 
@@ -986,7 +986,7 @@ namespace Velmera
                                 {
                                     gaSubbranchclient[lnCnt] = lotbl4.Rows[lnCnt]["Partycode"].ToString();
                                 }
-                                gaSubbranchclient[lotbl4.Rows.Count] = "*";
+                                gaSubbranchclient[lotbl4.Rows.Count] = "";
                                 gnClientfilter = 1;
                                 lotbl4.Clear();
 
@@ -1014,7 +1014,7 @@ namespace Velmera
                                 {
                                     gaRegionfilter[lnCnt] = lotbl4.Rows[lnCnt]["SUBHO"].ToString();
                                 }
-                                gaRegionfilter[lotbl4.Rows.Count] = "*";
+                                gaRegionfilter[lotbl4.Rows.Count] = "";
                                 lotbl4.Clear();
 
                                 lcString = string.Empty;
@@ -1049,7 +1049,7 @@ namespace Velmera
                                 {
                                     gaZonalfilter[lnCnt] = lotbl4.Rows[lnCnt]["SUBHO"].ToString();
                                 }
-                                gaZonalfilter[lotbl4.Rows.Count] = "*";
+                                gaZonalfilter[lotbl4.Rows.Count] = "";
 
                             }
                             else if (Convert.ToInt16(lotbl3.Rows[0]["TIS"]) == 1)
@@ -1093,7 +1093,7 @@ namespace Velmera
                                 {
                                     gaSubbranchho[lnCnt] = lotbl4.Rows[lnCnt]["Subho"].ToString();
                                 }
-                                gaSubbranchho[lotbl4.Rows.Count] = "*";
+                                gaSubbranchho[lotbl4.Rows.Count] = "";
 
                                 lotbl4.Clear();
                                 lcString = "Select ";
@@ -1131,7 +1131,7 @@ namespace Velmera
                                 {
                                     gaSubbranchclient[lnCnt] = lotbl4.Rows[lnCnt]["Partycode"].ToString();
                                 }
-                                gaSubbranchclient[lotbl4.Rows.Count] = "*";
+                                gaSubbranchclient[lotbl4.Rows.Count] = "";
                                 gnClientfilter = 1;
                                 lotbl4.Clear();
 
@@ -1180,7 +1180,7 @@ namespace Velmera
                                 {
                                     gaRegionfilter[lnCnt] = lotbl4.Rows[lnCnt]["SUBHO"].ToString();
                                 }
-                                gaRegionfilter[lotbl4.Rows.Count] = "*";
+                                gaRegionfilter[lotbl4.Rows.Count] = "";
                                 lotbl4.Clear();
 
                                 lcString = string.Empty;
@@ -1242,7 +1242,7 @@ namespace Velmera
                                 {
                                     gaZonalfilter[lnCnt] = lotbl4.Rows[lnCnt]["SUBHO"].ToString();
                                 }
-                                gaZonalfilter[lotbl4.Rows.Count] = "*";
+                                gaZonalfilter[lotbl4.Rows.Count] = "";
                             }
                             else if (Convert.ToInt16(lotbl3.Rows[0]["SUBFAMILY"]) == 1)
                             {
@@ -1274,7 +1274,7 @@ namespace Velmera
                                 {
                                     gaSubbranchho[lnCnt] = lotbl4.Rows[lnCnt]["Subho"].ToString();
                                 }
-                                gaSubbranchho[lotbl4.Rows.Count] = "*";
+                                gaSubbranchho[lotbl4.Rows.Count] = "";
                                 lotbl4.Clear();
 
                                 lcString = "Select Partycode From Partymaster ";
@@ -1300,7 +1300,7 @@ namespace Velmera
                                 {
                                     gaSubbranchclient[lnCnt] = lotbl4.Rows[lnCnt]["Partycode"].ToString();
                                 }
-                                gaSubbranchclient[lotbl4.Rows.Count] = "*";
+                                gaSubbranchclient[lotbl4.Rows.Count] = "";
                                 gnClientfilter = 1;
                                 lotbl4.Clear();
 
@@ -1324,7 +1324,7 @@ namespace Velmera
                                 {
                                     gaRegionfilter[lnCnt] = lotbl4.Rows[lnCnt]["SUBHO"].ToString();
                                 }
-                                gaRegionfilter[lotbl4.Rows.Count] = "*";
+                                gaRegionfilter[lotbl4.Rows.Count] = "";
                                 lotbl4.Clear();
 
                                 lcString = string.Empty;
@@ -1350,7 +1350,7 @@ namespace Velmera
                                 {
                                     gaZonalfilter[lnCnt] = lotbl4.Rows[lnCnt]["SUBHO"].ToString();
                                 }
-                                gaZonalfilter[lotbl4.Rows.Count] = "*";
+                                gaZonalfilter[lotbl4.Rows.Count] = "";
                             }
                             else
                             {
@@ -1380,7 +1380,7 @@ namespace Velmera
                                 }
                                 // Makes sure the login branch code is always in the branch list.
                                 // For example, rows "10" and "11" with branch code "12" give {
-                                // "10", "11", "12", "*" }.
+                                // "10", "11", "12", "" }.
                                 if (lotbl4.Select("Subho='" + gcBranchcode + "'").Length == 0)
                                 {
                                     // Only Subho is filled on the added row, and only Subho is
@@ -1395,7 +1395,7 @@ namespace Velmera
                                 {
                                     gaSubbranchho[lnCnt] = lotbl4.Rows[lnCnt]["Subho"].ToString();
                                 }
-                                gaSubbranchho[lotbl4.Rows.Count] = "*";
+                                gaSubbranchho[lotbl4.Rows.Count] = "";
                                 lotbl4.Clear();
 
                                 // The region list here has one entry per party in the user's
@@ -1421,7 +1421,7 @@ namespace Velmera
                                 {
                                     gaRegionfilter[lnCnt] = lotbl4.Rows[lnCnt]["SUBHO"].ToString();
                                 }
-                                gaRegionfilter[lotbl4.Rows.Count] = "*";
+                                gaRegionfilter[lotbl4.Rows.Count] = "";
                                 lotbl4.Clear();
 
                                 // The VMS-linked party branches are distinct, but the Branchmaster
@@ -1453,7 +1453,7 @@ namespace Velmera
                                 {
                                     gaZonalfilter[lnCnt] = lotbl4.Rows[lnCnt]["SUBHO"].ToString();
                                 }
-                                gaZonalfilter[lotbl4.Rows.Count] = "*";
+                                gaZonalfilter[lotbl4.Rows.Count] = "";
                             }
 
                         }
