@@ -14,3 +14,27 @@ CREATE TABLE partymaster (firmname varchar(10), partycode varchar(10), subho var
 CREATE TABLE vms (firmname varchar(10), vmscode varchar(10), username varchar(30));
 CREATE TABLE branchmaster (firmname varchar(10), username varchar(30), branchid varchar(10));
 CREATE TABLE user_applications (processid numeric, firmid varchar(10), user_id varchar(30), logtime timestamp);
+
+-- Velmera session calls (logs, closing rates, setup parameters, import stats, security)
+
+
+-- LdAddon (account lists, settlement master, exchange parameters)
+
+
+-- Shortage reports I (Shortagedeliveries, getClientlisttable, Deliveryposition, InternalmarketShortage)
+
+
+-- Shortage II (internal market shortage, Positioncloseout, Dematreversal, demattransaction)
+
+
+-- Shortage III (ProbableShortagedeliveries, ProbableShortageExport, NotionalEarlyPayinexport)
+
+
+-- Shortage IV (SaveProvauctiondr, ShortageTradefile, Notionaldematfile)
+
+
+-- globalreports (getClientlisttable, Futuresnotionalplincl, Globaldigitalclientfilter)
+
+
+-- ftpservertransfer (transfer servers)
+

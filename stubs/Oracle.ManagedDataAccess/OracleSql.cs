@@ -86,6 +86,8 @@ namespace Oracle.ManagedDataAccess.Client
             if (tcCode.Length == 0) return tcCode;
             // Bare SYSDATE / SYSTIMESTAMP are orafce's functions.
             string lcCode = moSysdate.Replace(tcCode, m => m.Value + "()");
+            // Further rules, one a line:
+
             return moPlaceholder.Replace(lcCode, m =>
             {
                 toStatement.Placeholders.Add(m.Groups[1].Value);
