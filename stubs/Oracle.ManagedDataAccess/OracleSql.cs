@@ -74,7 +74,7 @@ namespace Oracle.ManagedDataAccess.Client
                 i = lnEnd;
             }
             loOut.Append(RewriteCode(loCode.ToString(), loStatement));
-            loStatement.Sql = loOut.ToString();
+            loStatement.Sql = AliasDerivedTables(PlaceLimits(loOut.ToString()));
             return loStatement;
         }
 
@@ -86,6 +86,8 @@ namespace Oracle.ManagedDataAccess.Client
             if (tcCode.Length == 0) return tcCode;
             // Bare SYSDATE / SYSTIMESTAMP are orafce's functions.
             string lcCode = moSysdate.Replace(tcCode, m => m.Value + "()");
+            lcCode = moRownum.Replace(lcCode, m => m.Groups[1].Value == ">" || m.Groups[1].Value == ">=" ? "1=1"
+                : "1=1\u0002" + (int.Parse(m.Groups[2].Value) - (m.Groups[1].Value == "<" ? 1 : 0)) + "\u0002");
             // Further rules, one a line:
 
             return moPlaceholder.Replace(lcCode, m =>
@@ -93,6 +95,62 @@ namespace Oracle.ManagedDataAccess.Client
                 toStatement.Placeholders.Add(m.Groups[1].Value);
                 return "\u0001" + (toStatement.Placeholders.Count - 1) + "\u0001";
             });
+        }
+
+        // ROWNUM = n, <= n or < n stops its query level after so many rows: the mark left in its
+        // place becomes a LIMIT at the end of that level (the closing parenthesis or the end).
+        private static readonly Regex moRownum = new Regex(@"\brownum\s*(<=|>=|=|<|>)\s*(\d+)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+
+        private static string PlaceLimits(string tcSql)
+        {
+            int lnMark;
+            while ((lnMark = tcSql.IndexOf('\u0002')) >= 0)
+            {
+                int lnMarkEnd = tcSql.IndexOf('\u0002', lnMark + 1);
+                string lcLimit = " LIMIT " + tcSql.Substring(lnMark + 1, lnMarkEnd - lnMark - 1) + " ";
+                tcSql = tcSql.Remove(lnMark, lnMarkEnd - lnMark + 1);
+                int lnDepth = 0, i = lnMark;
+                char lcQuote = '\0';
+                for (; i < tcSql.Length; i++)
+                {
+                    char c = tcSql[i];
+                    if (lcQuote != '\0') { if (c == lcQuote) lcQuote = '\0'; }
+                    else if (c == '\'' || c == '"') lcQuote = c;
+                    else if (c == '(') lnDepth++;
+                    else if (c == ')' && lnDepth-- == 0) break;
+                }
+                tcSql = tcSql.Insert(i, lcLimit);
+            }
+            return tcSql;
+        }
+
+        // Oracle lets a derived table in FROM go without an alias; PostgreSQL 15 wants one.
+        private static readonly Regex moAfterDerived = new Regex(@"\G\s*($|[),;]|(where|group|order|union|minus|intersect|except|having|connect|start|join|inner|left|right|full|cross|on|natural|limit|fetch)\b)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+        private static readonly Regex moBeforeDerived = new Regex(@"(\bfrom|\bjoin|,)\s*$", RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.RightToLeft);
+
+        private static string AliasDerivedTables(string tcSql)
+        {
+            var loOpen = new Stack<bool>();
+            var loOut = new StringBuilder();
+            int lnAlias = 0;
+            char lcQuote = '\0';
+            for (int i = 0; i < tcSql.Length; i++)
+            {
+                char c = tcSql[i];
+                loOut.Append(c);
+                if (lcQuote != '\0') { if (c == lcQuote) lcQuote = '\0'; continue; }
+                if (c == '\'' || c == '"') lcQuote = c;
+                else if (c == '(')
+                {
+                    loOpen.Push(moBeforeDerived.IsMatch(loOut.ToString(0, loOut.Length - 1))
+                        && Regex.IsMatch(tcSql.Substring(i + 1), @"^\s*select\b", RegexOptions.IgnoreCase));
+                }
+                else if (c == ')' && loOpen.Count > 0 && loOpen.Pop() && moAfterDerived.IsMatch(tcSql, i + 1))
+                {
+                    loOut.Append(" ora_dt" + ++lnAlias);
+                }
+            }
+            return loOut.ToString();
         }
 
         // ODP.NET binds by position unless BindByName is set; where the count of parameters and
