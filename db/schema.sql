@@ -9,10 +9,12 @@ CREATE TABLE fmparameter2 (firmname varchar(10), username varchar(30), reportord
   runningbalance varchar(3), globalonmarket varchar(3), globalosonly varchar(3), financialsorting varchar(3));
 CREATE TABLE fmparameter (firmname varchar(10), username varchar(30), subho numeric, subfamily numeric, dispatch numeric,
   finance numeric, tis numeric, sales numeric, indirecttax numeric, vms numeric, contractadmin numeric, filecategory numeric);
-CREATE TABLE subhomaster (firmname varchar(10), subho varchar(10), vmscode varchar(10));
-CREATE TABLE partymaster (firmname varchar(10), partycode varchar(10), subho varchar(10), vmscode varchar(10));
-CREATE TABLE vms (firmname varchar(10), vmscode varchar(10), username varchar(30));
-CREATE TABLE branchmaster (firmname varchar(10), username varchar(30), branchid varchar(10));
+CREATE TABLE subhomaster (firmname varchar(10), subho numeric, vmscode varchar(10), salescode varchar(10), relationcode varchar(10),
+  teamleader varchar(10), username varchar(30), freezing varchar(1), subflag varchar(1));
+CREATE TABLE partymaster (firmname varchar(10), partycode varchar(10), subho numeric, vmscode varchar(10), salescode varchar(10),
+  relationcode varchar(10), teamleader varchar(10), dealervmscode varchar(10), crossdealercode varchar(10));
+CREATE TABLE vms (firmname varchar(10), vmscode varchar(10), username varchar(30), subflag varchar(1));
+CREATE TABLE branchmaster (firmname varchar(10), username varchar(30), branchid numeric);
 CREATE TABLE user_applications (processid numeric, firmid varchar(10), user_id varchar(30), logtime timestamp);
 
 -- Velmera session calls (logs, closing rates, setup parameters, import stats, security)
