@@ -37,4 +37,7 @@ CREATE TABLE user_applications (processid numeric, firmid varchar(10), user_id v
 
 
 -- ftpservertransfer (transfer servers)
+CREATE TABLE transfer_server (firm varchar(10), customer_server_ip_addr varchar(40), server_ip_addr varchar(40),
+  transfer_uname varchar(30), transfer_pswd varchar(30), transfer_port numeric);
+CREATE TABLE gocustomer (customer_name varchar(30), server_ip_addr varchar(40));
 

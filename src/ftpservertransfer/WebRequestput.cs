@@ -35,8 +35,8 @@ namespace ftpservertransfer
 
                 string lcsqlstringsql = string.Empty;
 
-                lcsqlstringsql = "select server_ip_addr,transfer_uname,transfer_port";
-                lcsqlstringsql = lcsqlstringsql + " from transfer_server(nolock) where firm = ";
+                lcsqlstringsql = "select customer_server_ip_addr,server_ip_addr,transfer_uname,transfer_pswd,transfer_port";
+                lcsqlstringsql = lcsqlstringsql + " from transfer_server where firm = ";
                 lcsqlstringsql = lcsqlstringsql + ":firm";
 
 
@@ -45,7 +45,7 @@ namespace ftpservertransfer
                 int lnresult = loldclasslibrary.moDataadapter.Fill(loerrdt);
                 if (loldclasslibrary.gcFirmnumber.Substring(0, 3) == "018" | loldclasslibrary.gcFirmnumber.Substring(0, 3) == "005" | loldclasslibrary.gcFirmnumber.Substring(0, 3) == "012")
                 {
-                    if (!string.IsNullOrEmpty(Convert.ToString(loerrdt.Rows[0]["server_ip_addr"])) && !string.IsNullOrEmpty(Convert.ToString(loerrdt.Rows[0]["transfer_uname"])) && Convert.ToDouble(loerrdt.Rows[0]["transfer_port"]) != 0)
+                    if (loerrdt.Rows.Count > 0 && !string.IsNullOrEmpty(Convert.ToString(loerrdt.Rows[0]["server_ip_addr"])) && !string.IsNullOrEmpty(Convert.ToString(loerrdt.Rows[0]["transfer_uname"])) && Convert.ToDouble(loerrdt.Rows[0]["transfer_port"]) != 0)
                     {
 
 
@@ -59,7 +59,7 @@ namespace ftpservertransfer
                 }
                 else
                 {
-                    if (string.IsNullOrEmpty(Convert.ToString(loerrdt.Rows[0]["customer_server_ip_addr"])) || string.IsNullOrEmpty(Convert.ToString(loerrdt.Rows[0]["transfer_uname"])) || string.IsNullOrEmpty(Convert.ToString(loerrdt.Rows[0]["transfer_port"])) || Convert.ToDouble(loerrdt.Rows[0]["transfer_port"]) == 0)
+                    if (loerrdt.Rows.Count == 0 || string.IsNullOrEmpty(Convert.ToString(loerrdt.Rows[0]["customer_server_ip_addr"])) || string.IsNullOrEmpty(Convert.ToString(loerrdt.Rows[0]["transfer_uname"])) || string.IsNullOrEmpty(Convert.ToString(loerrdt.Rows[0]["transfer_port"])) || Convert.ToDouble(loerrdt.Rows[0]["transfer_port"]) == 0)
                     {
                          loldclasslibrary.gcErrormessage = "FIRM NOT SETUP IN TRANSFER SERVER TABLE:";
                                     return;
@@ -76,18 +76,18 @@ namespace ftpservertransfer
 
                 if (loldclasslibrary.gcFirmnumber.Substring(0, 3) == "018" | loldclasslibrary.gcFirmnumber.Substring(0, 3) == "005" | loldclasslibrary.gcFirmnumber.Substring(0, 3) == "012")
                 {
-                    loerrdt.Clear();
+                    DataTable locommondt = new DataTable();
 
                     lcsqlstringsql = "select server_ip_addr from gocustomer where customer_name ='COMMON'";
 
                     loldclasslibrary.moDataadapter = new OracleDataAdapter(lcsqlstringsql, loldclasslibrary.gcConn);
-                    lnresult = loldclasslibrary.moDataadapter.Fill(loerrdt);
-                    if (loerrdt.Rows.Count > 0)
+                    lnresult = loldclasslibrary.moDataadapter.Fill(locommondt);
+                    if (locommondt.Rows.Count > 0)
                     {
 
-                        if (Convert.ToString(loerrdt.Rows[0]["server_ip_addr"]).Trim() != "")
+                        if (Convert.ToString(locommondt.Rows[0]["server_ip_addr"]).Trim() != "")
                         {
-                            lcServeripaddress = Convert.ToString(loerrdt.Rows[0]["server_ip_addr"]);
+                            lcServeripaddress = Convert.ToString(locommondt.Rows[0]["server_ip_addr"]);
 
                         }
                     }
@@ -98,7 +98,7 @@ namespace ftpservertransfer
                 if (lnxferportnumber == 22 | lnxferportnumber == 999)
                 {
 
-                    CopyFileusingSFTPClient(tcSourcefile, tcSourcefile, tcFilename, lnxferportnumber, lcServeripaddress, lcxferusername, lcjusername, loldclasslibrary);
+                    CopyFileusingSFTPClient(tcOutputlocation, tcSourcefile, tcFilename, lnxferportnumber, lcServeripaddress, lcxferusername, lcjusername, loldclasslibrary);
                     if (loldclasslibrary.gcErrormessage.Substring(0, 2) != "OK")
                     {
 
@@ -108,7 +108,7 @@ namespace ftpservertransfer
                 }
                 else if (lnxferportnumber == 23 | lnxferportnumber == 998)
                 {
-                      CopyFileusingSFTPClient(tcSourcefile, tcSourcefile, tcFilename, lnxferportnumber, lcServeripaddress, lcxferusername, lcjusername, loldclasslibrary);
+                      CopyFileusingSFTPClient(tcOutputlocation, tcSourcefile, tcFilename, lnxferportnumber, lcServeripaddress, lcxferusername, lcjusername, loldclasslibrary);
                     if (loldclasslibrary.gcErrormessage.Substring(0, 2) != "OK")
                     {
 
@@ -185,7 +185,7 @@ namespace ftpservertransfer
                         }
                         if (lnxferportnumber == 22 | lnxferportnumber == 999)
                         {
-                            CopyFileusingSFTPClient(tcSourcefile, tcSourcefile, tcFilename, lnxferportnumber, lcServeripaddress, lcxferusername, lcjusername, loldclasslibrary);
+                            CopyFileusingSFTPClient(tcOutputlocation, tcSourcefile, tcFilename, lnxferportnumber, lcServeripaddress, lcxferusername, lcjusername, loldclasslibrary);
                             if (loldclasslibrary.gcErrormessage.Substring(0, 2) != "OK")
                             {
 
@@ -195,7 +195,7 @@ namespace ftpservertransfer
                         }
                         else if (lnxferportnumber == 23 | lnxferportnumber == 998)
                         {
-                                CopyFileusingSFTPClient(tcSourcefile, tcSourcefile, tcFilename, lnxferportnumber, lcServeripaddress, lcxferusername, lcjusername, loldclasslibrary);
+                                CopyFileusingSFTPClient(tcOutputlocation, tcSourcefile, tcFilename, lnxferportnumber, lcServeripaddress, lcxferusername, lcjusername, loldclasslibrary);
                                 if (loldclasslibrary.gcErrormessage.Substring(0, 2) != "OK")
                                 {
 
@@ -329,7 +329,7 @@ namespace ftpservertransfer
                     loldclasslibrary.gcErrormessage = "ERROR:" + sftp.LastErrorText;
 
                 }
-
+                else
                 loldclasslibrary.gcErrormessage = "OK";
 
             }
@@ -379,8 +379,8 @@ namespace ftpservertransfer
 
                 string lcsqlstringsql = string.Empty;
 
-                lcsqlstringsql = "select server_ip_addr,transfer_uname,transfer_port";
-                lcsqlstringsql = lcsqlstringsql + " from transfer_server(nolock) where firm = ";
+                lcsqlstringsql = "select customer_server_ip_addr,server_ip_addr,transfer_uname,transfer_pswd,transfer_port";
+                lcsqlstringsql = lcsqlstringsql + " from transfer_server where firm = ";
                 lcsqlstringsql = lcsqlstringsql + ":firm";
 
             
@@ -388,7 +388,7 @@ namespace ftpservertransfer
                 loldclasslibrary.moDataadapter = new OracleDataAdapter(lcsqlstringsql, loldclasslibrary.gcConn);
                 loldclasslibrary.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("firm", loldclasslibrary.gcFirmnumber));
                 int lnresult = loldclasslibrary.moDataadapter.Fill(loerrdt);
-                if (!string.IsNullOrEmpty(Convert.ToString(loerrdt.Rows[0]["customer_server_ip_addr"])))
+                if (loerrdt.Rows.Count > 0 && !string.IsNullOrEmpty(Convert.ToString(loerrdt.Rows[0]["customer_server_ip_addr"])))
                 {
 
                     if (!string.IsNullOrEmpty(Convert.ToString(loerrdt.Rows[0]["server_ip_addr"])) && !string.IsNullOrEmpty(Convert.ToString(loerrdt.Rows[0]["transfer_uname"])) && Convert.ToDouble(loerrdt.Rows[0]["transfer_port"]) != 0)
@@ -660,7 +660,7 @@ namespace ftpservertransfer
                         {
                             xfer.BufferSize = 1024;
 
-                            xfer.UploadFile(fileStream, System.IO.Path.GetFileName(lcTargetFile));
+                            xfer.UploadFile(fileStream, tcOutputlocation.Trim() + "/" + System.IO.Path.GetFileName(lcTargetFile));
 
                         }
 
