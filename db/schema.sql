@@ -25,6 +25,62 @@ CREATE TABLE user_applications (processid numeric, firmid varchar(10), user_id v
 
 
 -- Shortage II (internal market shortage, Positioncloseout, Dematreversal, demattransaction)
+CREATE TABLE mktshortage_fir (coid varchar(10), cstcode varchar(10), cstname varchar(10), vrname varchar(20), vrno numeric,
+  vrdate date, item varchar(20), commrate numeric, extprice numeric, lineno numeric, qty numeric, unitprice numeric, cfilename varchar(250));
+CREATE SCHEMA IF NOT EXISTS ld;
+CREATE TABLE ld.dodomainlist (firmnumber varchar(10), branchcode varchar(10), dealercode varchar(10), donumber varchar(20),
+  doitemnumber varchar(10), dodate date, dotypecode varchar(4), itemnumber varchar(20), sizecode varchar(10), booktypekey varchar(10),
+  doqtyinpc numeric, canceledqty numeric, fulfilledqty numeric, orderqtyinpc numeric, quantityinpc numeric, donetqtyinpc numeric,
+  domarkuppercentage numeric, dorate numeric, doratewithmarkup numeric, orderinputtax numeric, orderinputsurcharge numeric,
+  orderinputadditionaltax numeric, orderinputextendedprice numeric);
+CREATE TABLE ld.dotransactions (firmnumber varchar(10), financialyear varchar(10), branchcode varchar(10), dealercode varchar(10),
+  donumber varchar(20), doitemnumber varchar(10), dosubtnnumber varchar(4), transactiontypecode varchar(4), booktypecode varchar(10),
+  transactiondate date, itemnumber varchar(20), sizecode varchar(10), quantityinpc numeric, closeoutonmarketdiff numeric,
+  closeoutonmarketrate numeric, active varchar(1));
+CREATE TABLE ld.powertransactionsnormal (firmnumber varchar(10), donumber varchar(20), doitemnumber varchar(10), dealercode varchar(10),
+  powtranstype numeric, powactive varchar(1), normalqty numeric, normalextendedprice numeric, normaltax numeric, normalsurcharge numeric,
+  normaladditionaltax numeric, normalwithholdingtax numeric, powlinecharge numeric, powcrateresponsibilityfactor numeric);
+CREATE TABLE ld.cliostockdetailhistory (firmnumber varchar(10), clientcode varchar(10), itemnumber varchar(20), sizecode varchar(10),
+  stocktransdate date, dronhandpc numeric);
+CREATE TABLE ld.itemmaster (firmnumber varchar(10), itemnumber varchar(20), active varchar(1));
+CREATE TABLE ld.dealermaster (firmnumber varchar(10), dealercode varchar(10), blocked varchar(1));
+CREATE TABLE ld.booktypemaster (firmnumber varchar(10), booktypekey varchar(10));
+CREATE TABLE ah_primarydtl (pr_co_code varchar(10), pr_br_code varchar(10), pr_br_accsrno numeric, pr_br_srno numeric,
+  pr_br_branch varchar(10), pr_br_fullinst varchar(40), pr_deliveryorder varchar(20), br_type varchar(10), pr_br_nobtimes numeric,
+  pr_br_fromdate date, pr_br_executiondate date, pr_br_ex_code varchar(10), pr_br_business varchar(10), pr_br_sb_code varchar(10),
+  pr_br_partialyn varchar(1), pr_br_stlgbasis varchar(1), pr_tr_nature varchar(30), pr_internalyn varchar(1), pr_int_npsno varchar(20));
+CREATE TABLE ah_recorddtl (pr_co_code varchar(10), pr_br_branch varchar(10), pr_br_accsrno numeric, pr_roho_code varchar(10),
+  pr_rosho_code varchar(10), pr_ro_cmpl varchar(10), pr_ro_rmcode varchar(10), br_ro_hoc varchar(10));
+CREATE TABLE ah_transfer_hdr (tr_code varchar(20), tr_transferorderno varchar(20), tr_name varchar(20), tr_date date,
+  tr_quantity numeric, tr_status_flag varchar(1), tr_cancel_flag varchar(1));
+CREATE TABLE ah_transfer_dtl (trd_code varchar(20), trd_quantity numeric);
+CREATE TABLE ah_sales_dp_lgr_hdr (sp_sh_code varchar(20), sp_sh_rlvnce varchar(20), sp_sh_date date, sp_sh_status varchar(1), sp_sh_cancel varchar(1));
+CREATE TABLE ah_sales_dp_lgr_dtl (sp_shd_code varchar(20));
+CREATE TABLE en_esc_hdr (es_code varchar(20), es_date date, es_status_flag varchar(1), es_cancel_flag varchar(1));
+CREATE TABLE en_esc_dtl (esd_code varchar(20));
+CREATE TABLE ah_prtbackenddemat_dtl (pr_co_code varchar(10), pr_br_code varchar(10), pr_br_branch varchar(10), pr_br_srno numeric,
+  pr_br_accsrno numeric, pr_br_quantity numeric, pr_obalance numeric);
+CREATE TABLE ah_de_dplgrbal_hdr (de_drfnumber varchar(20), de_trfdrfno varchar(20), mp_deliveryorderno varchar(20), fd_trfcode varchar(20),
+  de_date date, de_irqty numeric, de_credit numeric, de_debit numeric, de_iqty numeric, de_status_flag varchar(1), de_cancel_flag varchar(1));
+CREATE TABLE ah_backend_hdr (bh_srno numeric);
+CREATE TABLE ah_dmat_backendreversal (br_srno numeric);
+CREATE TABLE ah_primaryseries_excluded (pr_br_srno numeric);
+CREATE TABLE ah_primaryseries_backenddemat (pr_br_srno numeric, pr_hide_backendyn varchar(1));
+CREATE TABLE ah_dematreversal_backend (dr_br_srno numeric);
+CREATE TABLE ldm_mstdp_cdslholding (settno varchar(10), clientcode varchar(10), scripcode varchar(12), segment varchar(4),
+  seriescode varchar(4), isin varchar(12), buysell varchar(1), quantity numeric, upddatetime date, reasoncode varchar(4));
+CREATE TABLE ldm_client_broker (firmnumber varchar(10), settlementno varchar(10), clientcode varchar(10), clientname varchar(60),
+  tradingaccno varchar(20), branchcode varchar(10), regulatoryid varchar(10), contactperson1 varchar(60), offadd1 varchar(60),
+  offadd2 varchar(60), offadd3 varchar(60), offadd4 varchar(60), offadd5 varchar(60), offcity varchar(30), offpin varchar(10),
+  resiadd1 varchar(60), resiadd2 varchar(60), resiadd3 varchar(60), resiadd4 varchar(60), resiadd5 varchar(60), resicity varchar(30),
+  resipin varchar(10), panno1 varchar(10), emailaddress varchar(60), clientmobileno varchar(15), offtelno1 varchar(15), resitelno1 varchar(15));
+CREATE TABLE ldm_scrip_broker (settlementno varchar(10), scripcode varchar(12), segment varchar(4), exchangecode varchar(12), scripname varchar(60));
+CREATE TABLE ldm_regulatory (regulatoryid varchar(10), regulatoryname varchar(60));
+CREATE TABLE ldm_series (seriescode varchar(4));
+CREATE TABLE ldm_branch_dealer (mapincode varchar(10), accountname varchar(60), branchcode varchar(10), maptype numeric, familyid varchar(10),
+  subfamilyid varchar(10), dealerid varchar(10), cur_dealerid varchar(10), cd_map_id varchar(10), teamleaderid varchar(10),
+  introducerid varchar(10), re_ind_id varchar(10));
+CREATE TABLE ldm_alias_code (ld_code varchar(10), aliascode varchar(20));
 
 
 -- Shortage III (ProbableShortagedeliveries, ProbableShortageExport, NotionalEarlyPayinexport)

@@ -323,7 +323,7 @@ namespace Shortage
                         }
                         else if (Convert.ToString(tbls.Rows[i]["VRTYPE"]).Equals("D"))
                         {
-                            sw.WriteLine(Convert.ToString(tbls.Rows[i]["VRTYPE"]) + ",'" + (intReckon).ToString().PadRight(7, ' ') + "',000,'" +
+                            sw.WriteLine(Convert.ToString(tbls.Rows[i]["VRTYPE"]) + ",'" + (intReckon++).ToString().PadRight(7, ' ') + "',000,'" +
                                          Convert.ToString(tbls.Rows[i]["ITEMNO"]) + "'," + Convert.ToString(tbls.Rows[i]["DOCNO"]) + ",'" +
                                          Convert.ToString(tbls.Rows[i]["EXTPRICE"]) + "'," +
                                          (string.IsNullOrWhiteSpace(tcInternalcode) ? Convert.ToString(tbls.Rows[i]["INTERNALCODE"]) : tcInternalcode) + ",'OUTWARD'");

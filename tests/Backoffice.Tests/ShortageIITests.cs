@@ -1,0 +1,189 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Backoffice.Tests
+{
+    [Collection("db")]
+    public class ShortageIITests
+    {
+        private static readonly Shortage.Shortdelivery moShort = new Shortage.Shortdelivery();
+        private static readonly string mcDir = Path.Combine(Path.GetTempPath(), "bo_shortage2_" + Db.Name) + "/";
+
+        // The caller's file, written as the front end writes it: with its inline schema.
+        private static string Xml(string tcName, string tcColumns, params object[][] taRows)
+        {
+            Directory.CreateDirectory(mcDir);
+            var loTable = new DataTable("SHORTAGE");
+            foreach (string lcColumn in tcColumns.Split(','))
+                loTable.Columns.Add(lcColumn, taRows.Length > 0 && taRows[0][loTable.Columns.Count] is long ? typeof(long) : typeof(string));
+            foreach (object[] laRow in taRows) loTable.Rows.Add(laRow);
+            string lcPath = mcDir + tcName;
+            loTable.WriteXml(lcPath, XmlWriteMode.WriteSchema);
+            return lcPath;
+        }
+
+        private const string UpdateColumns = "BILLMONTH,ITEM,QTY,EXTPRICE,UNITPRICE,LINE,CSTCODE,CSTNAME,VRNO,VRTYPE,COMMRATE";
+
+        private static object[] Line(string tcMonth, string tcItem, long tnLine, long tnVrno)
+            => new object[] { tcMonth, tcItem, 10L, 1500L, 150L, tnLine, "C001", "AB", tnVrno, "D", 2L };
+
+        private static long Count(string tcWhere, params object[] taValues)
+            => Convert.ToInt64(Db.Scalar("SELECT count(*) FROM mktshortage_fir WHERE " + tcWhere, taValues));
+
+        [Fact]
+        public void updateInternalMktShortage_replaces_the_voucher_rows()
+        {
+            Db.Exec("INSERT INTO mktshortage_fir (coid, cstcode, cstname, vrno, item) VALUES ('F001','C001','AB',77,'OLD'), ('F001','C001','AB',78,'KEEP')");
+            string lcFile = Xml("upd.xml", UpdateColumns, Line("2026-04-30", "INFY", 1, 77), Line("2026-04-30", "TCS", 2, 77));
+
+            Assert.True(moShort.updateInternalMktShortage(Db.Login(), lcFile, "", new LdAddon.ldclasslibrary(), "", DateTime.Today));
+
+            Assert.Equal(0, Count("item = 'OLD'"));
+            Assert.Equal(1, Count("vrno = 78 AND item = 'KEEP'"));
+            Assert.Equal(2, Count("coid = 'F001' AND vrno = 77 AND vrname = 'Debit Note' AND vrdate = to_date('2026-04-30','YYYY-MM-DD') " +
+                                  "AND qty = 10 AND extprice = 1500 AND unitprice = 150 AND commrate = 2 AND item IN ('INFY','TCS')"));
+            Assert.Equal(2m, Db.Scalar("SELECT lineno FROM mktshortage_fir WHERE vrno = 77 AND item = 'TCS'"));
+        }
+
+        [Fact]
+        public void updateInternalMktShortage_rolls_back_when_a_row_fails()
+        {
+            Db.Exec("INSERT INTO mktshortage_fir (coid, cstcode, cstname, vrno, item) VALUES ('F001','C001','AB',90,'OLD')");
+            string lcFile = Xml("bad.xml", UpdateColumns, Line("2026-04-30", "INFY", 1, 90), Line("not a date", "TCS", 2, 90));
+            var loSession = Db.Login();
+
+            Assert.False(moShort.updateInternalMktShortage(loSession, lcFile, "", new LdAddon.ldclasslibrary(), "", DateTime.Today));
+
+            Assert.StartsWith("Class File : shortdelivery", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            Assert.Equal(1, Count("vrno = 90"));
+            Assert.Equal(1, Count("vrno = 90 AND item = 'OLD'"));
+        }
+
+        [Fact]
+        public void ExportInternalMktShortage_writes_one_file_per_customer()
+        {
+            string lcColumns = "CSTCODE,CSTNAME,VRNO,VRTYPE,EXTPRICE,DEBITCODE,INTERNALCODE,ITEMNO,DOCNO";
+            string lcFile = Xml("exp.xml", lcColumns,
+                new object[] { "C001", "AB", 77L, "H", 3000L, "DB1", "INT1", "", "" },
+                new object[] { "C001", "AB", 77L, "D", 1500L, "", "INT1", "INFY", "5" },
+                new object[] { "C001", "AB", 77L, "D", 0L, "", "INT1", "WIPRO", "7" },
+                new object[] { "C001", "AB", 77L, "D", 1500L, "", "INT1", "TCS", "6" },
+                new object[] { "C002", "CD", 78L, "H", 200L, "DB2", "INT2", "", "" });
+            var loSession = Db.Login();
+
+            DataTable loResult = moShort.ExportInternalMktShortage(loSession, lcFile, mcDir, "", new LdAddon.ldclasslibrary(), "", DateTime.Today);
+
+            string lcFirst = mcDir + "Shortage_C001AB77" + Db.User + ".txt", lcSecond = mcDir + "Shortage_C002CD78" + Db.User + ".txt";
+            Assert.Equal(new[] { lcFirst, lcSecond }, loResult.Rows.Cast<DataRow>().Select(r => (string)r["cfilename"]));
+            Assert.Equal("Document saved2", loSession.gcErrormessage);
+            Assert.Equal(new[] {
+                "H,3000,3000,DB1,INT1,OUTWARD",
+                "D,'1      ',000,'INFY',5,'1500',INT1,'OUTWARD'",
+                "D,'2      ',000,'TCS',6,'1500',INT1,'OUTWARD'" }, File.ReadAllLines(lcFirst));
+            Assert.Equal(new[] { "H,200,200,DB2,INT2,OUTWARD" }, File.ReadAllLines(lcSecond));
+
+            Assert.NotNull(moShort.ExportInternalMktShortage(loSession, lcFile, mcDir, "X9", new LdAddon.ldclasslibrary(), "", DateTime.Today));
+            Assert.Equal("H,200,200,DB2,X9,OUTWARD", File.ReadAllText(lcSecond).Trim());
+        }
+
+        [Fact]
+        public void InternalMktShortage_jobs_refuse_a_closed_connection_and_a_missing_or_malformed_file()
+        {
+            var loAddon = new LdAddon.ldclasslibrary();
+            var loSession = Db.Login();
+            loSession.gcConn.Close();
+            Assert.False(moShort.updateInternalMktShortage(loSession, "x.xml", "", loAddon, "", DateTime.Today));
+            Assert.Equal("Connect the database first", loSession.gcErrormessage);
+            Assert.Null(moShort.ExportInternalMktShortage(loSession, "x.xml", mcDir, "", loAddon, "", DateTime.Today));
+            Assert.Equal("Connect the database first", loSession.gcErrormessage);
+
+            loSession = Db.Login();
+            Assert.False(moShort.updateInternalMktShortage(loSession, "", "", loAddon, "", DateTime.Today));
+            Assert.Equal("Xml file name is not provide", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+
+            loSession = Db.Login();
+            Assert.Null(moShort.ExportInternalMktShortage(loSession, mcDir + "none.xml", mcDir, "", loAddon, "", DateTime.Today));
+            Assert.Equal("Xml file  " + mcDir + "none.xml does not exists!", loSession.gcErrormessage);
+
+            Directory.CreateDirectory(mcDir);
+            File.WriteAllText(mcDir + "broken.xml", "<SHORTAGE><CSTCODE>");
+            loSession = Db.Login();
+            Assert.Null(moShort.ExportInternalMktShortage(loSession, mcDir + "broken.xml", mcDir, "", loAddon, "", DateTime.Today));
+            Assert.StartsWith("Class File : shortdelivery", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+        }
+
+        private static void PositionData()
+        {
+            string lcDo = "INSERT INTO ld.dodomainlist (firmnumber, branchcode, dealercode, donumber, doitemnumber, dodate, dotypecode, itemnumber, sizecode, " +
+                "booktypekey, doqtyinpc, orderqtyinpc, quantityinpc, donetqtyinpc, dorate, doratewithmarkup, orderinputtax, orderinputextendedprice) " +
+                "VALUES ('F001','B1','DL1',$1,'1',to_date('2026-05-01','YYYY-MM-DD'),'NO','IT1','S','BK',10,10,10,$2,100,110,20,1000)";
+            string lcTrans = "INSERT INTO ld.dotransactions (firmnumber, financialyear, branchcode, dealercode, donumber, doitemnumber, dosubtnnumber, " +
+                "transactiontypecode, booktypecode, transactiondate, itemnumber, sizecode, quantityinpc, active) " +
+                "VALUES ('F001','2026-2027','B1','DL1',$1,'1','0',$2,'CB',to_date('2026-05-10','YYYY-MM-DD'),'IT1','S',5,'1')";
+            string lcNormal = "INSERT INTO ld.powertransactionsnormal (firmnumber, donumber, doitemnumber, dealercode, powtranstype, powactive, normalqty, " +
+                "normalextendedprice, normaltax, normalsurcharge, normaladditionaltax) VALUES ('F001',$1,'1','DL1',101,'1',2,1000,300,300,0)";
+            foreach (string lcNumber in new[] { "DO1", "DO3" })
+            {
+                Db.Exec(lcDo, lcNumber, 10);
+                Db.Exec(lcTrans, lcNumber, "DR");
+                Db.Exec(lcNormal, lcNumber);
+            }
+            Db.Exec(lcTrans, "DO3", "CO");
+            Db.Exec(lcDo, "DO2", 4);
+            Db.Exec("INSERT INTO ld.itemmaster VALUES ('F001','IT1','1')");
+            Db.Exec("INSERT INTO ld.dealermaster VALUES ('F001','DL1','0')");
+            Db.Exec("INSERT INTO ld.booktypemaster VALUES ('F001','BK')");
+        }
+
+        private static DataTable Positioncloseout(Velmera.ldclasslibrary toSession, string tcInternalfilter, string tcCashfilter)
+            => moShort.Positioncloseout(0, 1, "", "", "", 10, tcInternalfilter, tcCashfilter, toSession, new LdAddon.ldclasslibrary(), 50,
+                                        new DateTime(2026, 5, 31), "CB", new DateTime(2026, 4, 1), 0);
+
+        [Fact]
+        public void Positioncloseout_lists_open_positions_that_are_not_closed_out()
+        {
+            PositionData();
+            var loSession = Db.Login();
+
+            DataTable loResult = Positioncloseout(loSession, " AND BRANCHCODE LIKE 'B%'", " AND DOT.ACTIVE = '1'");
+
+            Assert.True(loResult != null, loSession.gcErrormessage);
+            Assert.Equal(new[] { "DO1", "DO2" }, loResult.Rows.Cast<DataRow>().Select(r => (string)r["DONUMBER"]));
+            DataRow loTraded = loResult.Rows[0];
+            Assert.Equal(new object[] { "B1", "1", "IT1", "DL1", 5m, 5m, 2m, 2m, 10m },
+                new[] { "BRANCHCODE", "DONITEMNUMBER", "ITEMNUMBER", "DEALERCODE", "QUANTITYINPC", "TRANSQUANTITYINPC", "TRANSNORMALQTY", "ORDERINPUTTAX", "DONETQTYINPC" }
+                .Select(c => loTraded[c]).ToArray());
+            Assert.Equal(0m, Convert.ToDecimal(loResult.Rows[1]["QUANTITYINPC"]));
+            Assert.Equal(4m, loResult.Rows[1]["DONETQTYINPC"]);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+        }
+
+        [Fact]
+        public void Positioncloseout_refuses_missing_filters_a_closed_connection_and_no_rows()
+        {
+            var loSession = Db.Login();
+            loSession.gcConn.Close();
+            Assert.Null(Positioncloseout(loSession, " AND 1=1", " AND 1=1"));
+            Assert.Equal("ORACLE DATABASE ERROR: DATABASE CONNECTION IS NOT OPEN.", loSession.gcErrormessage);
+
+            loSession = Db.Login();
+            Assert.Null(Positioncloseout(loSession, "", " AND 1=1"));
+            Assert.Equal("ORACLE DATABASE ERROR: NO INTERNAL FILTER IS CONFIGURED.", loSession.gcErrormessage);
+            loSession = Db.Login();
+            Assert.Null(Positioncloseout(loSession, " AND 1=1", ""));
+            Assert.Equal("ORACLE DATABASE ERROR: NO CASHSETTLEMENT FILTER IS CONFIGURED.", loSession.gcErrormessage);
+
+            loSession = Db.Login();
+            loSession.gcFirmnumber = "F999";
+            Assert.Null(Positioncloseout(loSession, " AND 1=1", " AND 1=1"));
+            Assert.Equal("ERROR: NO DATA FOUND FOR THE SPECIFIED FILTER.", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+        }
+    }
+}
