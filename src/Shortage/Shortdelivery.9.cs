@@ -60,7 +60,7 @@ namespace Shortage
                         {
                             int n = 1;
                             lcSubAdvisorfilter = "(";
-                            lcAdvisorfilter = "(";
+                            lcAdvisorfilter = " and (";
                             for (n = 0; (n <= (loVelmera.gaSubbranchho.Length - 1)); n++)
                             {
                                 lcSubAdvisorfilter = lcSubAdvisorfilter + " pr_ro_hoc=:hoc" + loHocodes.Count;
@@ -137,7 +137,7 @@ namespace Shortage
                         else
                         {
                             lcSubAdvisorfilter = " pr_ro_hoc=:hoc" + loHocodes.Count;
-                            lcAdvisorfilter = " br_ro_hoc=:hoc" + loHocodes.Count;
+                            lcAdvisorfilter = " and br_ro_hoc=:hoc" + loHocodes.Count;
                             loHocodes.Add(loVelmera.gcBranchcode);
                         }
                         #endregion
@@ -176,6 +176,7 @@ namespace Shortage
                 lcSqlstring += " join ah_recorddtl c on c.pr_co_code = a.pr_co_code and c.pr_br_branch = a.pr_br_branch and a.pr_br_accsrno = c.pr_br_accsrno ";
                 lcSqlstring += " LEFT join ah_sales_dp_lgr_hdr temp on sp_sh_rlvnce=pr_deliveryorder";
                 lcSqlstring += " LEFT join ah_sales_dp_lgr_dtl on sp_sh_code=sp_shd_code";
+                lcSqlstring += " LEFT join ah_transfer_hdr on tr_transferorderno=pr_deliveryorder LEFT join ah_transfer_dtl on tr_code=trd_code";
                 lcSqlstring += " WHERE tr_name not in ('IRTCADIL','DEPOTRANSFER') and tr_name='DPWITHINSALE' ";
                 lcSqlstring += " and (pr_deliveryorder <> '0' and pr_deliveryorder is not null) and upper(trim(nvl(sp_sh_rlvnce,'0'))) <> '0'";
                 lcSqlstring += " and sp_sh_rlvnce = pr_deliveryorder";
@@ -204,6 +205,7 @@ namespace Shortage
                 lcSqlstring += " join ah_recorddtl c on c.pr_co_code = a.pr_co_code and c.pr_br_branch = a.pr_br_branch and a.pr_br_accsrno = c.pr_br_accsrno ";
                 lcSqlstring += " LEFT join en_esc_hdr temp on es_code=pr_deliveryorder";
                 lcSqlstring += " LEFT join en_esc_dtl on es_code=esd_code";
+                lcSqlstring += " LEFT join ah_transfer_hdr on tr_transferorderno=pr_deliveryorder LEFT join ah_transfer_dtl on tr_code=trd_code";
                 lcSqlstring += " WHERE tr_name not in ('IRTCADIL','DEPOTRANSFER','DPWITHINSALE') and tr_name = 'ESOPTRANSFER'";
                 lcSqlstring += " and (pr_deliveryorder <> '0' and pr_deliveryorder is not null) and upper(trim(nvl(es_code,'0'))) <> '0'";
                 lcSqlstring += " and es_code = pr_deliveryorder";
@@ -226,7 +228,7 @@ namespace Shortage
                 lcSqlstring += " and a.pr_br_srno not in (select nvl(pr_br_srno,0) from ah_primaryseries_backenddemat where pr_hide_backendyn='Y')";
                 lcSqlstring += " and a.pr_br_srno not in (select nvl(dr_br_srno,0) from ah_dematreversal_backend)";
                 lcSqlstring += " ) ";
-                lcSqlstring += " group by pr_co_code, pr_br_code, pr_br_accsrno, pr_br_srno, pr_br_branch, pr_br_fullinst, pr_deliveryorder, tr_name, br_type, pr_roho_code, pr_rosho_code, pr_ro_cmpl, tr_date, pr_br_nobtimes,pr_ro_rmcode,pr_br_fromdate,tr_quantity,trd_quantity, pr_br_executiondate, pr_br_ex_code, pr_br_business, pr_br_sb_code ";
+                lcSqlstring += " group by pr_co_code, pr_br_code, pr_br_accsrno, pr_br_srno, pr_br_branch, pr_br_fullinst, pr_deliveryorder, tr_name, br_type, pr_roho_code, pr_rosho_code, pr_ro_cmpl, tr_date, pr_br_nobtimes,pr_ro_rmcode,pr_br_fromdate,tr_quantity,trd_quantity, pr_br_ex_code, pr_br_business, pr_br_sb_code ";
                 lcSqlstring += " union ";
                 lcSqlstring += " select a.pr_co_code, a.pr_br_code, a.pr_br_accsrno, a.pr_br_srno, a.pr_br_branch, a.pr_br_fullinst, a.pr_deliveryorder, '' tr_name, br_type, c.pr_roho_code, c.pr_rosho_code, c.pr_ro_cmpl";
                 lcSqlstring += " , de_date tr_date, a.pr_br_nobtimes, pr_br_quantity tr_quantity, pr_br_quantity trd_quantity, pr_ro_rmcode,a.pr_br_fromdate pr_br_fromdate, a.pr_br_ex_code, a.pr_br_business, a.pr_br_sb_code";
