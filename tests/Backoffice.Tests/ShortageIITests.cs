@@ -185,5 +185,146 @@ namespace Backoffice.Tests
             Assert.Equal("ERROR: NO DATA FOUND FOR THE SPECIFIED FILTER.", loSession.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
         }
+
+        private static bool mlDemat;
+
+        private static void DematData()
+        {
+            if (mlDemat) return;
+            mlDemat = true;
+            string lcPrimary = "INSERT INTO ah_primarydtl (pr_co_code, pr_br_code, pr_br_accsrno, pr_br_srno, pr_br_branch, pr_br_fullinst, pr_deliveryorder, " +
+                "br_type, pr_br_nobtimes, pr_br_fromdate, pr_br_executiondate, pr_br_ex_code, pr_br_business, pr_br_sb_code, pr_br_partialyn, " +
+                "pr_br_stlgbasis, pr_tr_nature, pr_internalyn, pr_int_npsno) VALUES ('F001','BR',$1,$2,'BB','FULL',$3,'X',1," +
+                "to_date('2026-05-10','YYYY-MM-DD'),to_date('2026-05-01','YYYY-MM-DD'),'E','B','DEMAT','N','W','ETI1','Y','NPS1')";
+            string lcTransfer = "INSERT INTO ah_transfer_hdr VALUES ($1,$1,$2,to_date('2026-05-05','YYYY-MM-DD'),10,'0','0')";
+            Db.Exec("INSERT INTO ah_recorddtl VALUES ('F001','BB',1,'RH','RS','CM','RM','005'), ('F001','BB',2,'RH','RS','CM','RM','009')");
+            foreach (var loRow in new[] { (101, "T1", "IRTCADIL", 1), (102, "T2", "DPWITHINSALE", 1), (103, "T3", "ESOPTRANSFER", 1), (105, "T5", "DEPOTRANSFER", 1), (106, "T6", "DEPOTRANSFER", 2) })
+            {
+                Db.Exec(lcPrimary, loRow.Item4, loRow.Item1, loRow.Item2);
+                Db.Exec(lcTransfer, loRow.Item2, loRow.Item3);
+                Db.Exec("INSERT INTO ah_transfer_dtl VALUES ($1, 8)", loRow.Item2);
+            }
+            Db.Exec("INSERT INTO ah_dematreversal_backend VALUES (105)");
+            Db.Exec("INSERT INTO ah_sales_dp_lgr_hdr VALUES ('T2','T2',to_date('2026-05-05','YYYY-MM-DD'),'0','0')");
+            Db.Exec("INSERT INTO ah_sales_dp_lgr_dtl VALUES ('T2')");
+            Db.Exec("INSERT INTO en_esc_hdr VALUES ('T3',to_date('2026-05-05','YYYY-MM-DD'),'0','0')");
+            Db.Exec("INSERT INTO en_esc_dtl VALUES ('T3')");
+            Db.Exec(lcPrimary, 1, 104, "DRF4");
+            Db.Exec("INSERT INTO ah_prtbackenddemat_dtl VALUES ('F001','BR','BB',104,1,7,0)");
+            Db.Exec("INSERT INTO ah_de_dplgrbal_hdr VALUES ('DRF4',NULL,' ',' ',to_date('2026-05-12','YYYY-MM-DD'),0,5,3,2,'0','0')");
+        }
+
+        private static DataTable Dematreversal(Velmera.ldclasslibrary toSession, string tcInternalfilter, string tcDematfilter, string tcInternalcode = "")
+            => moShort.Dematreversal(0, 1, "", "", "", tcInternalfilter, tcDematfilter, toSession, new LdAddon.ldclasslibrary(), tcInternalcode);
+
+        private static decimal[] Serials(DataTable toTable) => toTable.Rows.Cast<DataRow>().Select(r => (decimal)r["PR_BR_SRNO"]).OrderBy(n => n).ToArray();
+
+        [Fact]
+        public void Dematreversal_lists_the_transfers_sales_escrow_and_backend_demat_not_yet_reversed()
+        {
+            DematData();
+            var loSession = Db.Login();
+
+            DataTable loResult = Dematreversal(loSession, " and a.pr_br_business = 'B'", " and a.pr_br_ex_code = 'E'", "NPS1");
+
+            Assert.True(loResult != null, loSession.gcErrormessage);
+            Assert.Equal(new[] { 101m, 102m, 103m, 104m, 106m }, Serials(loResult));
+            DataRow loTransfer = loResult.Select("PR_BR_SRNO = 101")[0], loBackend = loResult.Select("PR_BR_SRNO = 104")[0];
+            Assert.Equal(new object[] { "IRTCADIL", 10m, 8m, "RH" }, new[] { "TR_NAME", "TR_QUANTITY", "TRD_QUANTITY", "PR_ROHO_CODE" }.Select(c => loTransfer[c]));
+            Assert.Equal(new object[] { DBNull.Value, 7m, 7m, new DateTime(2026, 5, 12) }, new[] { "TR_NAME", "TR_QUANTITY", "TRD_QUANTITY", "TR_DATE" }.Select(c => loBackend[c]));
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+        }
+
+        [Fact]
+        public void Dematreversal_keeps_a_branch_login_to_its_own_head_offices()
+        {
+            DematData();
+            var loSession = Db.Login(false, "1005");
+            Assert.Equal(new[] { 101m, 102m, 103m, 104m }, Serials(Dematreversal(loSession, " and 1=1", " and 1=1")));
+
+            loSession = Db.Login(false, "1005");
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "005", "009", "" };
+            Assert.Equal(new[] { 101m, 102m, 103m, 104m, 106m }, Serials(Dematreversal(loSession, " and 1=1", " and 1=1")));
+        }
+
+        [Fact]
+        public void Dematreversal_refuses_missing_filters_a_closed_connection_and_no_rows()
+        {
+            var loSession = Db.Login();
+            loSession.gcConn.Close();
+            Assert.Null(Dematreversal(loSession, " and 1=1", " and 1=1"));
+            Assert.Equal("C9900 : Database connection is not open.", loSession.gcErrormessage);
+
+            loSession = Db.Login();
+            Assert.Null(Dematreversal(loSession, "", " and 1=1"));
+            Assert.Equal("R2000 : Internal filter is empty.", loSession.gcErrormessage);
+            loSession = Db.Login();
+            Assert.Null(Dematreversal(loSession, " and 1=1", ""));
+            Assert.Equal("R2000 : Demat settlement filter is empty.", loSession.gcErrormessage);
+
+            loSession = Db.Login();
+            Assert.Null(Dematreversal(loSession, " and 1=2", " and 1=1", "NONE"));
+            Assert.Equal("R1991 : No records found.", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+        }
+
+        private static bool mlHolding;
+
+        private static DataTable Demattransaction(int tnAngle, string tcStartclient = "", string tcEndclient = "")
+        {
+            if (!mlHolding)
+            {
+                mlHolding = true;
+                string lcHolding = "INSERT INTO ldm_mstdp_cdslholding VALUES ('S1',$1,'SC1','EQ','eq','INE1','Q',$2,sysdate() - $3,$4)";
+                Db.Exec(lcHolding, "CL1", 1500, 7, "55");
+                Db.Exec(lcHolding, "CL2", 1200, 7, "56");
+                Db.Exec(lcHolding, "CL3", 1500, 3, "55");
+                Db.Exec(lcHolding, "CL4", 900, 7, "56");
+                foreach (string lcClient in new[] { "CL1", "CL2", "CL3", "CL4" })
+                    Db.Exec("INSERT INTO ldm_client_broker (firmnumber, settlementno, clientcode, clientname, tradingaccno, branchcode, regulatoryid) " +
+                            "VALUES ('F001','S1',$1,'NAME ' || $1,$1,'MB1','R1')", lcClient);
+                Db.Exec("INSERT INTO ldm_scrip_broker VALUES ('S1','SC1','EQ','500001','SCRIP ONE')");
+                Db.Exec("INSERT INTO ldm_regulatory VALUES ('R1','REG')");
+                Db.Exec("INSERT INTO ldm_branch_dealer (mapincode, accountname, branchcode, maptype) VALUES ('MB1','DEALER ONE','BR1',1)");
+                Db.Exec("INSERT INTO ldm_alias_code VALUES ('CL1','UC1'), ('CL2','NONUCIC')");
+            }
+            var loSession = Db.Login();
+            DataTable loResult = moShort.demattransaction(" AND STD.SEGMENT = 'EQ'", tnAngle, "", "", loSession, "", "", tcStartclient, tcEndclient, "", "", "", "");
+            Assert.True(loResult != null, loSession.gcErrormessage);
+            Assert.Equal("Records Found : " + loResult.Rows.Count, loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            return loResult;
+        }
+
+        private static string[] Clients(DataTable toTable) => toTable.Rows.Cast<DataRow>().Select(r => (string)r["ACCOUNTCODE"]).ToArray();
+
+        [Fact]
+        public void demattransaction_lists_holdings_updated_a_week_ago()
+        {
+            DataTable loResult = Demattransaction(5);
+            Assert.Equal(new[] { "CL1" }, Clients(loResult));
+            Assert.Equal(new object[] { "DEALER ONE", "BR1", "NAME CL1", "500001", "SCRIP ONE", "EQ", "REG", "BUY", 1500m, "UC1" },
+                new[] { "DEALERNAME", "BRANCHCODE", "ACCOUNTNAME", "SCRIPCODE", "SCRIPNAME", "SERIESCODE", "REGULATORYNAME", "BUYSELL", "QUANTITY", "UCIC" }
+                .Select(c => loResult.Rows[0][c]));
+        }
+
+        [Fact]
+        public void demattransaction_angles_pick_reason_and_quantity_and_filter_clients()
+        {
+            Assert.Equal(new[] { "CL2" }, Clients(Demattransaction(7)));
+            Assert.Equal(new[] { "CL1", "CL2", "CL4" }, Clients(Demattransaction(6)));
+            Assert.Equal(new[] { "CL2", "CL4" }, Clients(Demattransaction(-6, "CL2", "CL4")));
+            Assert.Empty(Demattransaction(6, "CL5", "CL9").Rows);
+        }
+
+        [Fact]
+        public void demattransaction_reports_a_failing_query()
+        {
+            var loSession = Db.Login();
+            Assert.Null(moShort.demattransaction(" AND STD.NOSUCHCOLUMN = 1", 5, "", "", loSession, "", "", "", "", "", "", "", ""));
+            Assert.StartsWith("Error Description:", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+        }
     }
 }
