@@ -26,7 +26,7 @@ CREATE TABLE user_applications (processid numeric, firmid varchar(10), user_id v
 
 -- Shortage II (internal market shortage, Positioncloseout, Dematreversal, demattransaction)
 CREATE TABLE mktshortage_fir (coid varchar(10), cstcode varchar(10), cstname varchar(10), vrname varchar(20), vrno numeric,
-  vrdate date, item varchar(20), commrate numeric, extprice numeric, lineno numeric, qty numeric, unitprice numeric, cfilename varchar(250));
+  vrdate date, item varchar(20), commrate numeric, extprice numeric, lineno numeric, qty numeric, unitprice numeric);
 CREATE SCHEMA IF NOT EXISTS ld;
 CREATE TABLE ld.dodomainlist (firmnumber varchar(10), branchcode varchar(10), dealercode varchar(10), donumber varchar(20),
   doitemnumber varchar(10), dodate date, dotypecode varchar(4), itemnumber varchar(20), sizecode varchar(10), booktypekey varchar(10),

@@ -289,7 +289,7 @@ namespace Shortage
 
                 DataTable mTabl = new DataTable();
 
-                lcSql = @"Select t.*,0 as recno from mktshortage_fir t where 1=2";
+                lcSql = @"Select t.*,0 as recno,'' as cfilename from mktshortage_fir t where 1=2";
                 loVelmera.moDataadapter = new OracleDataAdapter(lcSql, loVelmera.gcConn);
                 loVelmera.moDataadapter.Fill(mTabl);
 
