@@ -46,6 +46,9 @@ namespace Backoffice.Tests
             Assert.Equal(2, Count("coid = 'F001' AND vrno = 77 AND vrname = 'Debit Note' AND vrdate = to_date('2026-04-30','YYYY-MM-DD') " +
                                   "AND qty = 10 AND extprice = 1500 AND unitprice = 150 AND commrate = 2 AND item IN ('INFY','TCS')"));
             Assert.Equal(2m, Db.Scalar("SELECT lineno FROM mktshortage_fir WHERE vrno = 77 AND item = 'TCS'"));
+
+            Assert.True(moShort.updateInternalMktShortage(Db.Login(), Xml("empty.xml", UpdateColumns), "", new LdAddon.ldclasslibrary(), "", DateTime.Today));
+            Assert.Equal(3, Count("vrno IN (77, 78)"));
         }
 
         [Fact]
