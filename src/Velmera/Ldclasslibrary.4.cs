@@ -67,7 +67,7 @@ namespace Velmera
                 m_streamWriter1.WriteLine("ORA_CRYPTO_HASH from subtree: {0}", oravalue);
                 var oawow64value = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Wow6432Node\\Oracle").GetValue("ORA_CRYPTO_HASH");
                 m_streamWriter1.WriteLine("ORA_CRYPTO_HASH from wow6432node registry: {0}", oawow64value);
-                var oaiawow6432subkeyvalue = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Wow6432Node\\Oracle").GetValue("ORA_CRYPTO_HASH");
+                var oaiawow6432subkeyvalue = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Wow6432Node\\Oracle").GetValue("ORA_CRYPTO_ITERATIONS");
                 m_streamWriter1.WriteLine("ORA_CRYPTO_ITERATIONS from wow6432node registry: {0}", oaiawow6432subkeyvalue);
                 m_streamWriter1.WriteLine("Log Message DateTime: " + System.DateTime.Now.ToString());
                 m_streamWriter1.WriteLine("---------------------------------------------------------------------");
@@ -202,9 +202,9 @@ namespace Velmera
                 
 
 
-                lcSqlquery = "SELECT * FROM (" + lcSubQuery + " ";
+                lcSqlquery = "SELECT * FROM (" + lcSubQuery + " " + lcDbfalias;
                 lcSqlquery = lcSqlquery + " WHERE INSURER_CODE = " + "'" + Sqlquotevalue(gcFirmnumber) + "'";
-                lcSqlquery = lcSqlquery + " AND USERID = " + "'" + Sqlquotevalue(gcUserid) + "'" + lcDbfalias + tcAdditionalfilter + " ";
+                lcSqlquery = lcSqlquery + " AND USERID = " + "'" + Sqlquotevalue(gcUserid) + "'" + tcAdditionalfilter + " ";
                 lcSqlquery = lcSqlquery + " ) LD_NEWSECTABLE";
 
 
@@ -219,7 +219,7 @@ namespace Velmera
                 for (int i = 0; i <= tcCurdbfalias.Rows.Count - 1; i++)
                 {           //loop
                     
-                    if (lcDatatable.Select("'' <> " + lcFieldfilter).Length != 0){
+                    if (lcDatatable.Select(lcFieldfilter + " = '" + Sqlquotevalue(Convert.ToString(tcCurdbfalias.Rows[i][lcFieldfilter])) + "'").Length != 0){
                         if (tnOperationtype == 1) 
                         {
                             tcCurdbfalias.Rows[i].Delete();
@@ -228,11 +228,11 @@ namespace Velmera
                         {
                             for (int j = 0; j <= tcCurdbfalias.Columns.Count - 1; j++) 
                             {           //loop
-                                if (Convert.ToString(tcCurdbfalias.Rows[i][0]) == string.Empty)  
+                                if (Convert.ToString(tcCurdbfalias.Rows[i][j]) == string.Empty)  
                                 { 
                                     //assign blank variable of the same length to the field
                                     strings = null;
-                                    strings = new string('~', tcCurdbfalias.Columns[0].MaxLength);
+                                    strings = new string('~', tcCurdbfalias.Columns[j].MaxLength);
                                     tcCurdbfalias.Rows[i][j] = strings;
                                 } 
                             }        //loop
@@ -349,7 +349,7 @@ namespace Velmera
                             //this is default
                             lcRetcondition = lcRetcondition + tcTablename + "." + tcFieldname + " = (";
                             lcRetcondition = lcRetcondition + "select distinct trim(ratecode) from insurer_corp where rateline in ( 'a','ho' ) and firm_number='" + Sqlquotevalue(gcFirmnumber) + "' start with insccode='" + Sqlquotevalue(gcUserid) + "'";
-                            lcRetcondition = lcRetcondition + " CONNECT BY PRIOR rateline = 'ho' AND PRIOR insccode=supinscco)";
+                            lcRetcondition = lcRetcondition + " CONNECT BY PRIOR rateline = 'ho' AND PRIOR insccode=supinscco))";
                         }              
 
                         if (gnFamilyfilter == 1 || gnSubFamilyfilter == 1 || gnDealerfilter == 1 || gnTeamleaderfilter == 1 || gnIntroducerfilter == 1 || gnRelationshipfilter == 1 || gnCurDealerfilter == 1 || gnCrossdealerfilter == 1)
@@ -388,7 +388,7 @@ namespace Velmera
                                         }
                                         else if (gnCrossdealerfilter == 1) //il-biz = notfilter
                                         {                 
-                                            lcRetcondition2 = lcRetcondition2 + "FAMINSCODE" + " = " + "'" + Sqlquotevalue(gaSubbranchcode[i]) + "'" + " OR (" + "FISCTRNS = " + "'" + Sqlquotevalue(gaSubbranchcode[i]) + "'";
+                                            lcRetcondition2 = lcRetcondition2 + "FAMINSCODE" + " = " + "'" + Sqlquotevalue(gaSubbranchcode[i]) + "'" + " OR (" + "FISCTRNS = " + "'" + Sqlquotevalue(gaSubbranchcode[i]) + "')";
                                         }
                                         else {
                                             lcRetcondition2 = lcRetcondition2 + "FISCTRNS" + " = " + "'" + Sqlquotevalue(gaSubbranchcode[i]) + "'";
@@ -434,7 +434,7 @@ namespace Velmera
                                         }
                                         else if (gnCrossdealerfilter == 1) 
                                         {                 
-                                            lcRetcondition2 = lcRetcondition2 + "FAMINSCODE" + " = " + "'" + Sqlquotevalue(gaSubbranchcode[i]) + "'" + " OR (" + "TMINSCOD = " + "'" + Sqlquotevalue(gaSubbranchcode[i]) + "'";
+                                            lcRetcondition2 = lcRetcondition2 + "FAMINSCODE" + " = " + "'" + Sqlquotevalue(gaSubbranchcode[i]) + "'" + " OR (" + "TMINSCOD = " + "'" + Sqlquotevalue(gaSubbranchcode[i]) + "')";
                                         }
                                         else {
                                             lcRetcondition2 = lcRetcondition2 + "TMINSCOD" + " = " + "'" + Sqlquotevalue(gaSubbranchcode[i]) + "'";

@@ -55,9 +55,9 @@ namespace Velmera
 				objstreamwriter.WriteLine("SQL Query :               " + tcSqlquery);
 				objstreamwriter.WriteLine("Resource Usage :          " + memsize.ToString());
 				object count = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows NT\\CurrentVersion").GetValue("ProductName");
-				objstreamwriter.WriteLine("Windows Version :         ", count);
+				objstreamwriter.WriteLine("Windows Version :         {0}", count);
 				object IEVersion = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows NT\\CurrentVersion").GetValue("CurrentVersion");
-				objstreamwriter.WriteLine("Current IE Version :      ", IEVersion);
+				objstreamwriter.WriteLine("Current IE Version :      {0}", IEVersion);
 				Microsoft.Win32.RegistryKey rk32 = Microsoft.Win32.Registry.LocalMachine;
 				rk32 = rk32.OpenSubKey("SOFTWARE\\CYVERIX");
 				if (rk32 != null)
@@ -65,7 +65,7 @@ namespace Velmera
 					var VBVersion = rk32.GetValue("ProductName");
 					if (VBVersion != null)
 					{
-						objstreamwriter.WriteLine("Pro/9 CE Version :        ", VBVersion);
+						objstreamwriter.WriteLine("Pro/9 CE Version :        {0}", VBVersion);
 					}
 				}
 				Microsoft.Win32.RegistryKey rk2 = Microsoft.Win32.Registry.LocalMachine;
@@ -75,7 +75,7 @@ namespace Velmera
 					object pt9Version = rk2.GetValue("ProductName");
 					if (pt9Version != null)
 					{
-						objstreamwriter.WriteLine("Pro/9 CE Host Installer : ", pt9Version);
+						objstreamwriter.WriteLine("Pro/9 CE Host Installer : {0}", pt9Version);
 					}
 				}
 				Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine;
@@ -85,7 +85,7 @@ namespace Velmera
 					object pt9Version = rk.GetValue("ProductName");
 					if (pt9Version != null)
 					{
-						objstreamwriter.WriteLine("Pro/9 CE Version :        ", pt9Version);
+						objstreamwriter.WriteLine("Pro/9 CE Version :        {0}", pt9Version);
 						objstreamwriter.WriteLine("Current System Date :     " + DateTime.Now.ToString());
 						objstreamwriter.WriteLine("Today's Date & Time: ");
 					}

@@ -32,20 +32,20 @@ namespace Velmera {
                 lcSql += "  TRIM(A.LD_USE_AUTO_REMARK) LD_USE_AUTO_REMARK,";
                 lcSql += "  TRIM(A.LD_SURVEILLANCE_MANDATORY) LD_SURVEILLANCE_MANDATORY,";
                 lcSql += "  TRIM(A.LD_GIVEUP_CODE) LD_GIVEUP_CODE,";
-                lcSql += "  TRIM(A.LD_UCC_EXCH_CODE),";
-                lcSql += "  TRIM(A.LD_NSE_FIM_FIELD),";
-                lcSql += "  TRIM(A.LD_BSE_FIM_FIELD),";
-                lcSql += "  TRIM(A.LD_MCX_FIM_FIELD),";
-                lcSql += "  TRIM(A.LD_NCDEX_FIM_FIELD),";
-                lcSql += "  TRIM(A.LD_BSEMF_FIM_FIELD),";
-                lcSql += "  TRIM(A.LD_NSECUR_FIM_FIELD),";
-                lcSql += "  TRIM(A.LD_BSECUR_FIM_FIELD),";
-                lcSql += "  TRIM(A.LD_NSEMF_FIM_FIELD),";
-                lcSql += "  TRIM(A.LD_NSEFO_FIM_FIELD),";
-                lcSql += "  TRIM(A.LD_BSEFO_FIM_FIELD),";
-                lcSql += "  TRIM(A.LD_BSX_FIM_FIELD),";
-                lcSql += "  TRIM(A.LD_CDS_FIM_FIELD),";
-                lcSql += "  TRIM(A.LD_NSLB_FIM_FIELD),";
+                lcSql += "  TRIM(A.LD_UCC_EXCH_CODE) LD_UCC_EXCH_CODE,";
+                lcSql += "  TRIM(A.LD_NSE_FIM_FIELD) LD_NSE_FIM_FIELD,";
+                lcSql += "  TRIM(A.LD_BSE_FIM_FIELD) LD_BSE_FIM_FIELD,";
+                lcSql += "  TRIM(A.LD_MCX_FIM_FIELD) LD_MCX_FIM_FIELD,";
+                lcSql += "  TRIM(A.LD_NCDEX_FIM_FIELD) LD_NCDEX_FIM_FIELD,";
+                lcSql += "  TRIM(A.LD_BSEMF_FIM_FIELD) LD_BSEMF_FIM_FIELD,";
+                lcSql += "  TRIM(A.LD_NSECUR_FIM_FIELD) LD_NSECUR_FIM_FIELD,";
+                lcSql += "  TRIM(A.LD_BSECUR_FIM_FIELD) LD_BSECUR_FIM_FIELD,";
+                lcSql += "  TRIM(A.LD_NSEMF_FIM_FIELD) LD_NSEMF_FIM_FIELD,";
+                lcSql += "  TRIM(A.LD_NSEFO_FIM_FIELD) LD_NSEFO_FIM_FIELD,";
+                lcSql += "  TRIM(A.LD_BSEFO_FIM_FIELD) LD_BSEFO_FIM_FIELD,";
+                lcSql += "  TRIM(A.LD_BSX_FIM_FIELD) LD_BSX_FIM_FIELD,";
+                lcSql += "  TRIM(A.LD_CDS_FIM_FIELD) LD_CDS_FIM_FIELD,";
+                lcSql += "  TRIM(A.LD_NSLB_FIM_FIELD) LD_NSLB_FIM_FIELD,";
                 lcSql += "  A.LD_SHOW_BASIS,";
                 lcSql += "  A.LD_DEFAULT_MARGIN,";
                 lcSql += "  A.LD_SHOW_FEED,";
@@ -145,8 +145,8 @@ namespace Velmera {
                 var intI = this.moDataadapter.Fill(moesochk);
                 if (moesochk.Rows.Count > 0) {
                     lcUserid = System.Convert.ToString(moesochk.Rows[0]["USER_NAME"]);
-                    lcIpaddress = System.Convert.ToString(moesochk.Rows[0]["LOCATION_NAME"]);
-                    lcLocationname = System.Convert.ToString(moesochk.Rows[0]["IP_ADDRESS"]);
+                    lcIpaddress = System.Convert.ToString(moesochk.Rows[0]["IP_ADDRESS"]);
+                    lcLocationname = System.Convert.ToString(moesochk.Rows[0]["LOCATION_NAME"]);
                 }
 
                 lcSql = "SELECT TRIM(EXO_CUSTODIAN_CODE) EXO_CUSTODIAN_CODE";
@@ -166,7 +166,7 @@ namespace Velmera {
                 lcSql += " INTO LDTEMPAPPROVEDTRADES";
                 lcSql += " VALUES";
                 lcSql += "  (";
-                lcSql += "  TO_DATE('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "', 'DD/MON/YYYY'),";
+                lcSql += "  TO_DATE('" + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "', 'DD/MON/YYYY'),";
                 lcSql += "  :filetype,";
                 lcSql += "  :mainfilename,";
                 lcSql += "  :exchange,";
@@ -175,7 +175,7 @@ namespace Velmera {
                 lcSql += "  " + tnTotapprovedrecords.ToString() + ",";
                 lcSql += "  " + tnTotapprovedsucess.ToString() + ",";
                 lcSql += "  " + tnFailedrec.ToString() + ",";
-                lcSql += "  TO_DATE('" + tdFiledate.ToString("dd/MMM/yyyy hh:mm:ss tt") + "', 'DD/MON/YYYY HH:MI:SS AM'),";
+                lcSql += "  TO_DATE('" + tdFiledate.ToString("dd/MMM/yyyy hh:mm:ss tt", System.Globalization.CultureInfo.InvariantCulture) + "', 'DD/MON/YYYY HH:MI:SS AM'),";
                 lcSql += "  :locationname,";
                 lcSql += "  :userid,";
                 lcSql += "  " + tnlengthoffile.ToString() + ",";
@@ -201,7 +201,7 @@ namespace Velmera {
                 lcSql = "SELECT NEXT_DOCUMENT_NO";
                 lcSql += " FROM TRANSETTINGS";
                 lcSql += " WHERE TRAN_CODE  = 'PA'";
-                lcSql += " and transaction_date = TO_DATE('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "', 'DD/MON/YYYY')";
+                lcSql += " and transaction_date = TO_DATE('" + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "', 'DD/MON/YYYY')";
                 lcSql += " and file_type     = :filetype";
                 lcSql += " and file_name     = :mainfilename";
                 lcSql += " and exchange_code = :exchange";

@@ -89,6 +89,8 @@ namespace Oracle.ManagedDataAccess.Client
             lcCode = moRownum.Replace(lcCode, m => m.Groups[1].Value == ">" || m.Groups[1].Value == ">=" ? "1=1"
                 : "1=1\u0002" + (int.Parse(m.Groups[2].Value) - (m.Groups[1].Value == "<" ? 1 : 0)) + "\u0002");
             // Further rules, one a line:
+            lcCode = moTableCollection.Replace(lcCode, "$1$2ROWS FROM (");
+            lcCode = moPackageCall.Replace(lcCode, "$1");
 
             return moPlaceholder.Replace(lcCode, m =>
             {
@@ -96,6 +98,11 @@ namespace Oracle.ManagedDataAccess.Client
                 return "\u0001" + (toStatement.Placeholders.Count - 1) + "\u0001";
             });
         }
+
+        // A call owner.package.function( reaches the package's function: a package is a schema of
+        // its own here. TABLE(function()) in FROM reads the rows a set-returning function gives.
+        private static readonly Regex moPackageCall = new Regex(@"(?<![\w.$#])[A-Za-z_][\w$#]*\.([A-Za-z_][\w$#]*\.[A-Za-z_][\w$#]*\s*\()", RegexOptions.Compiled);
+        private static readonly Regex moTableCollection = new Regex(@"(\bfrom|\bjoin|,)(\s*)table\s*\(", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         // ROWNUM = n, <= n or < n stops its query level after so many rows: the mark left in its
         // place becomes a LIMIT at the end of that level (the closing parenthesis or the end).
