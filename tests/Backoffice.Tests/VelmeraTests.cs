@@ -11,16 +11,21 @@ namespace Backoffice.Tests
     [Collection("db")]
     public class VelmeraTests
     {
-        // The logs' paths as the code joins them (MONO_IOMAP maps its backslashes).
-        private static string Log(string path) => File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + path);
+        // This call's entry, from its query on (the files grow from run to run); the path as the
+        // code joins it, MONO_IOMAP mapping its backslashes.
+        private static string Log(string path, string query)
+        {
+            string text = File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + path);
+            return text.Substring(text.LastIndexOf(query, StringComparison.Ordinal));
+        }
 
         [Fact]
         public void WriteToErrorLog_writes_every_line_with_the_registry_values()
         {
             var session = Db.Login();
-            session.WriteToErrorLog("msg-e1", "trace", "title", Db.Firm, "user", "select 'e1'");
-            string text = Log("logs/Errorlogs.log");
-            Assert.Contains("SQL Query :               select 'e1'", text);
+            string query = "select '" + Guid.NewGuid() + "'";
+            session.WriteToErrorLog("msg", "trace", "title", Db.Firm, "user", query);
+            string text = Log("logs/Errorlogs.log", query);
             Assert.Contains("Windows Version :         Mono on Linux", text);
             Assert.Contains("Current IE Version :      6.3", text);
             Assert.Equal("", session.gcErrormessage);
@@ -39,9 +44,9 @@ namespace Backoffice.Tests
                 }
             }
             var session = Db.Login();
-            session.WriteToSqlLog("msg-s1 ", "", "title", Db.Firm, "user", "select 's1'");
-            string text = Log("/ldLogErrors/Sqlerrorlog.txt");
-            Assert.Contains("Message: msg-s1 select 's1'", text);
+            string query = "select '" + Guid.NewGuid() + "'";
+            session.WriteToSqlLog("msg ", "", "title", Db.Firm, "user", query);
+            string text = Log("/ldLogErrors/Sqlerrorlog.txt", query);
             Assert.Contains("ORA_CRYPTO_ITERATIONS from registry: iterationsA", text);
             Assert.Contains("ORA_CRYPTO_HASH from wow6432node registry: hashB", text);
             Assert.Contains("ORA_CRYPTO_ITERATIONS from wow6432node registry: iterationsB", text);
