@@ -197,9 +197,9 @@ namespace Backoffice.Tests
         [Fact]
         public void Loginoperatorfilter_builds_a_well_formed_fragment_for_each_login()
         {
-            Db.Exec("DELETE FROM fmparameter");
             Db.Exec("INSERT INTO fmparameter VALUES ($1, $2, 2, 0, 0, 0, 0, 0, 0, 0, 0, 0)", Db.Firm, Db.User);
             var session = Db.Login(true, "H7");
+            Db.Exec("DELETE FROM fmparameter");
             Assert.Equal(" AND t.branch = '7'", session.Loginoperatorfilter("t", "branch", 0, true));
 
             session.gnSubho = 1;
