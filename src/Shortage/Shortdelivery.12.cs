@@ -121,7 +121,7 @@ namespace Shortage
 
                 //F_AUTHORISEDBY 
                 lcAuthorizedby = string.Empty;
-                switch (Convert.ToUInt32(loChilkatresult.Rows[0]["authorisedby"]))
+                switch (loChilkatresult.Rows[0].IsNull("authorisedby") ? 0 : Convert.ToUInt32(loChilkatresult.Rows[0]["authorisedby"]))
                 {
                     case 5:
                         lcAuthorizedby = "BROKER";
@@ -155,19 +155,19 @@ namespace Shortage
                         if (loVelmera.gnSubho == 1)
                         {
                             int i;
-                            lcBranchho = "(";
-                            lcBeneficiaryaccno = "(";
+                            lcBranchho = " and (";
+                            lcBeneficiaryaccno = " and (";
                             for (i = 0; i <= loVelmera.gaSubbranchho.Length - 1; i++)
                             {
 
-                                lcBranchho = lcBranchho + " (firmnumber='" + loVelmera.gaSubbranchho[i] + @"') or";
-                                lcBeneficiaryaccno = lcBeneficiaryaccno + " (F_benbranchaccno='" + loVelmera.gaSubbranchho[i] + @"') or";
+                                lcBranchho = lcBranchho + " (stktrnd.firmnumber='" + loVelmera.gaSubbranchho[i] + @"')";
+                                lcBeneficiaryaccno = lcBeneficiaryaccno + " (F_benbranchaccno='" + loVelmera.gaSubbranchho[i] + @"')";
                                 if (i + 1 <= loVelmera.gaSubbranchho.Length - 1)
                                 {
                                     if (loVelmera.gaSubbranchho[i + 1].Trim() != string.Empty)
                                     {
-                                        lcBranchho = lcBranchho + @" ";
-                                        lcBeneficiaryaccno = lcBeneficiaryaccno + @" ";
+                                        lcBranchho = lcBranchho + @" or ";
+                                        lcBeneficiaryaccno = lcBeneficiaryaccno + @" or ";
                                     }
                                     else
                                     {
@@ -250,8 +250,8 @@ namespace Shortage
                         else
                         {
 
-                            lcBranchho = "(firmnumber='" + loVelmera.gcBranchcode + @"') ";
-                            lcBeneficiaryaccno = "(F_benbranchaccno='" + loVelmera.gcBranchcode + @"') ";
+                            lcBranchho = " and (stktrnd.firmnumber='" + loVelmera.gcBranchcode + @"') ";
+                            lcBeneficiaryaccno = " and (F_benbranchaccno='" + loVelmera.gcBranchcode + @"') ";
 
 
                         }
@@ -295,7 +295,7 @@ inner join (select settlementno,tradedate,settlementtype,case settlementtype whe
                                 and (DP.dptype=2  or (dp.dptype=1 and beneficiarymaster.f_stateregistrationnumber<>'" + loVelmera.gcFirmnumber + @"'))
 
                                 " + tcNodelfilter + @"
-                                and systemmaster.scripcode not like 'ZATRADE-%' 
+                                and obl.scripcode not like 'ZATRADE-%' 
                                 and dp.recordtype<>15
 
 and obl.bpcashorderqty!=1
@@ -340,7 +340,7 @@ left join familymaster
 
                 lcSqlstring = lcSqlstring + @"
 
-inner join (select settlementno,tradedate,settlementtype,case settlementtype when 'N' then '17' else '18' end as F_DOCUMENTYYPE from settlementmaster
+left join personsegmentmaster on (personsegmentmaster.accountno=beneficiarymaster.accountno) inner join (select settlementno,tradedate,settlementtype,case settlementtype when 'N' then '17' else '18' end as F_DOCUMENTYYPE from settlementmaster
                                 where  exchangecode='" + tcExchangecode + "' and booktypecode='" + tcBooktypecode + @"'   and settlementno=" + tnStartsettlement + @") s
  on (s.settlementno=obl.settlementno and s.settlementno=" + tnStartsettlement + @")
                                 
@@ -348,7 +348,7 @@ inner join (select settlementno,tradedate,settlementtype,case settlementtype whe
                                 and (DP.dptype=2  or (dp.dptype=1 and beneficiarymaster.f_stateregistrationnumber<>'" + loVelmera.gcFirmnumber + @"'))
 
                                 " + tcNodelfilter + @"
-                                and systemmaster.scripcode not like 'ZATRADE-%' 
+                                and obl.scripcode not like 'ZATRADE-%' 
                                 and dp.recordtype<>15
 
 and obl.bpcashorderqty!=1
@@ -396,10 +396,10 @@ inner join f_stockmovementorderlog on (f_stockmovementorderlog.f_orderid=f_stock
                                                 on (familymaster.f_familycode=beneficiarymaster.f_family
                                                 and familymaster.firmnumber=beneficiarymaster.firmnumber) ";
 
-                lcSqlstring = lcSqlstring + ") F_STOCKMOVEMENTDAYBOOKLOG on (F_STOCKMOVEMENTDAYBOOKLOG.F_scripCODE=systemmaster.scripcode and F_STOCKMOVEMENTDAYBOOKLOG.settlementno=systemmaster.settlementno and F_STOCKMOVEMENTDAYBOOKLOG.trn_desc like '%Demat Delivery%' and F_STOCKMOVEMENTDAYBOOKLOG.F_BPID=systemmaster.bpid  and F_STOCKMOVEMENTDAYBOOKLOG.F_DPTYPE=2 and F_STOCKMOVEMENTDAYBOOKLOG.firmnumber='" + loVelmera.gcFirmnumber + @"') 
+                lcSqlstring = lcSqlstring + ") F_STOCKMOVEMENTDAYBOOKLOG on (F_STOCKMOVEMENTDAYBOOKLOG.F_scripCODE=obl.scripcode and F_STOCKMOVEMENTDAYBOOKLOG.settlementno=obl.settlementno and F_STOCKMOVEMENTDAYBOOKLOG.trn_desc like '%Demat Delivery%' and F_STOCKMOVEMENTDAYBOOKLOG.F_BPID=obl.bpid  and F_STOCKMOVEMENTDAYBOOKLOG.F_DPTYPE=2 and F_STOCKMOVEMENTDAYBOOKLOG.firmnumber='" + loVelmera.gcFirmnumber + @"') 
 
 where obl.exchangecode='" + tcExchangecode + "' and obl.booktypecode='" + tcBooktypecode + "' and obl.settlementno=" + tnStartsettlement + @" and obl.settlementno=" + tnStartsettlement + @"
-                                and systemmaster.scripcode not like 'ZATRADE-%' 
+                                and obl.scripcode not like 'ZATRADE-%' 
                                 and (DP.dptype=2  or (dp.dptype=1 and beneficiarymaster.f_stateregistrationnumber<>'" + loVelmera.gcFirmnumber + @"'))
 
                                 " + tcNodelfilter + @"
@@ -440,7 +440,7 @@ left join familymaster
 
                 lcSqlstring = lcSqlstring + @"
 
-inner join (select settlementno,tradedate,settlementtype,case settlementtype when 'N' then '17' else '18' end as F_DOCUMENTYYPE from settlementmaster
+left join personsegmentmaster on (personsegmentmaster.accountno=beneficiarymaster.accountno) inner join (select settlementno,tradedate,settlementtype,case settlementtype when 'N' then '17' else '18' end as F_DOCUMENTYYPE from settlementmaster
                                 where  exchangecode='" + tcExchangecode + "' and booktypecode='" + tcBooktypecode + @"'  and settlementno=" + tnStartsettlement + @") s
  on (s.settlementno=obl.settlementno and s.settlementno=" + tnStartsettlement + @")
 
@@ -457,7 +457,7 @@ left join beneficiarymaster on (trim(beneficiarymaster.accountno)=trim(F_STOCKMO
                                                 and familymaster.firmnumber=beneficiarymaster.firmnumber) 
  
  
- ) F_STOCKMOVEMENTDAYBOOKLOG on (F_STOCKMOVEMENTDAYBOOKLOG.F_scripCODE=systemmaster.scripcode and F_STOCKMOVEMENTDAYBOOKLOG.settlementno=systemmaster.settlementno and F_STOCKMOVEMENTDAYBOOKLOG.trn_desc like '%Demat Delivery%' and F_STOCKMOVEMENTDAYBOOKLOG.F_BPID=systemmaster.bpid  and F_STOCKMOVEMENTDAYBOOKLOG.F_DPTYPE=2 and F_STOCKMOVEMENTDAYBOOKLOG.firmnumber='" + loVelmera.gcFirmnumber + @"') 
+ ) F_STOCKMOVEMENTDAYBOOKLOG on (F_STOCKMOVEMENTDAYBOOKLOG.F_scripCODE=obl.scripcode and F_STOCKMOVEMENTDAYBOOKLOG.settlementno=obl.settlementno and F_STOCKMOVEMENTDAYBOOKLOG.trn_desc like '%Demat Delivery%' and F_STOCKMOVEMENTDAYBOOKLOG.F_BPID=obl.bpid  and F_STOCKMOVEMENTDAYBOOKLOG.F_DPTYPE=2 and F_STOCKMOVEMENTDAYBOOKLOG.firmnumber='" + loVelmera.gcFirmnumber + @"') 
 
 where obl.exchangecode='" + tcExchangecode + "' and obl.booktypecode='" + tcBooktypecode + "' and obl.settlementno=" + tnStartsettlement + @" and obl.settlementno=" + tnStartsettlement + @"
 and (DP.dptype=2  or (dp.dptype=1 and beneficiarymaster.f_stateregistrationnumber<>'" + loVelmera.gcFirmnumber + @"'))
@@ -513,7 +513,7 @@ AND stktrnd.firmnumber = '" + loVelmera.gcFirmnumber + @"' AND stktrnd.f_filterq
 AND stktrnd.trn_desc not like '%Demat Delivery%' " + lcBranchho + @" 
  " + tcDematfilter + @"
 
- and stktrnd.scripcode not like 'ZATRADE-%' 
+ and stktrnd.F_scripcode not like 'ZATRADE-%' 
  and trn_lowleveldesc not like 'Bonus(Demat)%'
 AND  DPM.dptype = 2
 GROUP BY stktrnd.settlementno,scrip.scripcode,dpm.bpid,dpm.bpname,scrip.scripname,scrip.cusipnumber
@@ -536,7 +536,7 @@ LEFT JOIN beneficiarymaster benmst ON (benmst.accountno=stkinst.F_benaccno)   " 
                 lcSqlstring = lcSqlstring + @"
 
 inner join settlementmaster sm on (sm.settlementno=stktrnd.settlementno and sm.exchangecode=stktrnd.exchangecode and sm.booktypecode=stktrnd.booktypecode)
-inner join settlementmaster sm1 on (sm1.settlementno=" + tnStartsettlement + @"  and sm1.exchangecode='" + tcExchangecode + @"' and sm1.booktypecode='" + tcBooktypecode + @"')
+left join personsegmentmaster on (personsegmentmaster.accountno=benmst.accountno) inner join settlementmaster sm1 on (sm1.settlementno=" + tnStartsettlement + @"  and sm1.exchangecode='" + tcExchangecode + @"' and sm1.booktypecode='" + tcBooktypecode + @"')
 WHERE     /* stktrnd.firmnumber = '" + loVelmera.gcFirmnumber + @"'   */
           NVL(stktrnd.F_QTY,0)>0 
           /*AND stktrnd.trn_type  IN ('DP','DI','CN')*/ 
@@ -557,7 +557,7 @@ AND stktrnd.firmnumber = '" + loVelmera.gcFirmnumber + @"' AND stktrnd.f_filterq
    "+ tcDematfilter + @"
 and personsegmentmaster.f_segment='0003' 
 
-  and stktrnd.scripcode not like 'ZATRADE-%' 
+  and stktrnd.F_scripcode not like 'ZATRADE-%' 
    and trn_lowleveldesc not like 'Bonus(Demat)%'
 AND  DPm.dptype = 2
 GROUP BY stktrnd.settlementno,scrip.scripcode,dpm.bpid,dpm.bpname,scrip.scripname,scrip.cusipnumber
@@ -582,7 +582,7 @@ LEFT JOIN beneficiarymaster benmst ON (benmst.accountno=stkinst.F_benaccno)   " 
 
                 lcSqlstring = lcSqlstring + @"
 inner join settlementmaster sm on (sm.settlementno=stktrnd.settlementno and sm.exchangecode=stktrnd.exchangecode and sm.booktypecode=stktrnd.booktypecode)
-inner join settlementmaster sm1 on (sm1.settlementno=" + tnStartsettlement + @"  and sm1.exchangecode='" + tcExchangecode + @"' and sm1.booktypecode='" + tcBooktypecode + @"')
+left join personsegmentmaster on (personsegmentmaster.accountno=benmst.accountno) inner join settlementmaster sm1 on (sm1.settlementno=" + tnStartsettlement + @"  and sm1.exchangecode='" + tcExchangecode + @"' and sm1.booktypecode='" + tcBooktypecode + @"')
 WHERE  /* stktrnd.firmnumber = '" + loVelmera.gcFirmnumber + @"'   */
           NVL(stktrnd.F_QTY,0)>0 
           /*AND stktrnd.trn_type  IN ('DP','DI','CN')*/ 
@@ -599,7 +599,7 @@ AND stktrnd.firmnumber = '" + loVelmera.gcFirmnumber + @"'
 AND stktrnd.f_filterqty<>0  AND stktrnd.trn_desc not like '%Demat Delivery%' 
 and personsegmentmaster.f_segment='0002' " + lcBranchho + @" 
 
-   " + tcDematfilter + @" and stktrnd.scripcode not like 'ZATRADE-%' 
+   " + tcDematfilter + @" and stktrnd.F_scripcode not like 'ZATRADE-%' 
    and trn_lowleveldesc not like 'Bonus(Demat)%'
 AND  DPm.dptype = 2
 GROUP BY stktrnd.settlementno,scrip.scripcode,dpm.bpid,dpm.bpname,scrip.scripname,scrip.cusipnumber
@@ -617,8 +617,8 @@ GROUP BY stktrnd.settlementno,scrip.scripcode,dpm.bpid,dpm.bpname,scrip.scripnam
                 lcSqlstring = lcSqlstring + @"
                     union all
 
-                    select * from (
-                    select obl.settlementno,obl.scripcode,beneficiarymaster.bpid,beneficiarymaster.F_BPNAME,scrip.scripname,scrip.cusipnumber,SUM(NVL(obl.clobqty,0)+NVL(obl.obqty,0)+NVL(obl.marginqty,0)+NVL(obl.captialbenifitqty,0)-NVL(obl.deliveredqty,0)-NVL(obl.poatomarketpendingqty,0)) as delqty,
+                    select systemmaster.settlementno,systemmaster.scripcode,systemmaster.bpid,systemmaster.bpname,systemmaster.scripname,systemmaster.cusipnumber,ABS(SUM(systemmaster.delqty)),ABS(SUM(systemmaster.demat_qty)),ABS(SUM(systemmaster.phy_qty)) from (
+                    select obl.settlementno,obl.scripcode,beneficiarymaster.bpid,beneficiarymaster.F_BPNAME bpname,scrip.scripname,scrip.cusipnumber,SUM(NVL(obl.clobqty,0)+NVL(obl.obqty,0)+NVL(obl.marginqty,0)+NVL(obl.captialbenifitqty,0)-NVL(obl.deliveredqty,0)-NVL(obl.poatomarketpendingqty,0)) as delqty,
                     0 as demat_qty,
                     0 as phy_qty
                   from obligationmktmaster obl
@@ -646,7 +646,7 @@ and beneficiarymaster.F_STATEREGISTRATIONNUMBER='" + loVelmera.gcFirmnumber + @"
 and beneficiarymaster.F_CATEGORYCODE<>'0040'
 
 " + tcNodelfilter + @"
-and systemmaster.scripcode not like 'ZATRADE-%'  " +
+and obl.scripcode not like 'ZATRADE-%'  " +
 
 tcPoatomarketpayinsettlementfilter + @"
 
@@ -687,7 +687,7 @@ and beneficiarymaster.F_STATEREGISTRATIONNUMBER='" + loVelmera.gcFirmnumber + @"
 and beneficiarymaster.F_CATEGORYCODE='0040'
 " + tcNodelfilter + @"
 
-and systemmaster.scripcode not like 'ZATRADE-%' 
+and obl.scripcode not like 'ZATRADE-%' 
 
   group by obl.settlementno,obl.scripcode,beneficiarymaster.bpid,beneficiarymaster.F_BPNAME,scrip.scripname,scrip.cusipnumber";
 
@@ -728,7 +728,7 @@ inner join f_stockmovementorderlog on (f_stockmovementorderlog.f_orderid=f_stock
                                                 on (familymaster.f_familycode=beneficiarymaster.f_family
                                                 and familymaster.firmnumber=beneficiarymaster.firmnumber) ";
   
-                lcSqlstring = lcSqlstring + ") F_STOCKMOVEMENTDAYBOOKLOG on (F_STOCKMOVEMENTDAYBOOKLOG.F_scripCODE=systemmaster.scripcode and F_STOCKMOVEMENTDAYBOOKLOG.settlementno=systemmaster.settlementno and F_STOCKMOVEMENTDAYBOOKLOG.trn_desc like '%Demat Delivery%' and F_STOCKMOVEMENTDAYBOOKLOG.F_BPID=systemmaster.bpid  and F_STOCKMOVEMENTDAYBOOKLOG.F_DPTYPE=2 and F_STOCKMOVEMENTDAYBOOKLOG.firmnumber='" + loVelmera.gcFirmnumber + @"') 
+                lcSqlstring = lcSqlstring + ") F_STOCKMOVEMENTDAYBOOKLOG on (F_STOCKMOVEMENTDAYBOOKLOG.F_scripCODE=obl.scripcode and F_STOCKMOVEMENTDAYBOOKLOG.settlementno=obl.settlementno and F_STOCKMOVEMENTDAYBOOKLOG.trn_desc like '%Demat Delivery%' and F_STOCKMOVEMENTDAYBOOKLOG.F_BPID=obl.bpid  and F_STOCKMOVEMENTDAYBOOKLOG.F_DPTYPE=2 and F_STOCKMOVEMENTDAYBOOKLOG.firmnumber='" + loVelmera.gcFirmnumber + @"') 
 
 where obl.exchangecode='" + tcExchangecode + "' and obl.booktypecode='" + tcBooktypecode + "' and obl.settlementno=" + tnStartsettlement + @" and obl.settlementno=" + tnStartsettlement + @"
 and beneficiarymaster.F_STATEREGISTRATIONNUMBER='" + loVelmera.gcFirmnumber + @"'
@@ -741,7 +741,7 @@ and beneficiarymaster.F_CATEGORYCODE<>'0040'
 
 
 " + tcNodelfilter + @"
-and systemmaster.scripcode not like 'ZATRADE-%' 
+and obl.scripcode not like 'ZATRADE-%' 
 and obl.bpcashorderqty=1
 
   group by obl.settlementno,obl.scripcode,beneficiarymaster.bpid,beneficiarymaster.F_BPNAME,scrip.scripname,scrip.cusipnumber 
@@ -781,7 +781,7 @@ inner join f_stockmovementorderlog on (f_stockmovementorderlog.f_orderid=f_stock
                 lcSqlstring = lcSqlstring + @") left join familymaster
                                                 on (familymaster.f_familycode=beneficiarymaster.f_family
                                                 and familymaster.firmnumber=beneficiarymaster.firmnumber) ";
-                lcSqlstring = lcSqlstring + @" ) F_STOCKMOVEMENTDAYBOOKLOG on (F_STOCKMOVEMENTDAYBOOKLOG.F_scripCODE=systemmaster.scripcode and F_STOCKMOVEMENTDAYBOOKLOG.settlementno=systemmaster.settlementno and F_STOCKMOVEMENTDAYBOOKLOG.trn_desc like '%Demat Delivery%' and F_STOCKMOVEMENTDAYBOOKLOG.F_BPID=systemmaster.bpid  and F_STOCKMOVEMENTDAYBOOKLOG.F_DPTYPE=2 and F_STOCKMOVEMENTDAYBOOKLOG.firmnumber='" + loVelmera.gcFirmnumber + @"') 
+                lcSqlstring = lcSqlstring + @" ) F_STOCKMOVEMENTDAYBOOKLOG on (F_STOCKMOVEMENTDAYBOOKLOG.F_scripCODE=obl.scripcode and F_STOCKMOVEMENTDAYBOOKLOG.settlementno=obl.settlementno and F_STOCKMOVEMENTDAYBOOKLOG.trn_desc like '%Demat Delivery%' and F_STOCKMOVEMENTDAYBOOKLOG.F_BPID=obl.bpid  and F_STOCKMOVEMENTDAYBOOKLOG.F_DPTYPE=2 and F_STOCKMOVEMENTDAYBOOKLOG.firmnumber='" + loVelmera.gcFirmnumber + @"') 
 
 where obl.exchangecode='" + tcExchangecode + "' and obl.booktypecode='" + tcBooktypecode + "' and obl.settlementno=" + tnStartsettlement + @" and obl.settlementno=" + tnStartsettlement + @"
 and beneficiarymaster.F_STATEREGISTRATIONNUMBER='" + loVelmera.gcFirmnumber + @"'
@@ -795,7 +795,7 @@ and beneficiarymaster.F_CATEGORYCODE<>'0040'
 --and (obl.isoldffd='03' or obl.isoldffd='07')
 
 " + tcNodelfilter + @"
-and systemmaster.scripcode not like 'ZATRADE-%' 
+and obl.scripcode not like 'ZATRADE-%' 
 and obl.bpcashorderqty=1
 
   group by obl.settlementno,obl.scripcode,beneficiarymaster.bpid,beneficiarymaster.F_BPNAME,scrip.scripname,scrip.cusipnumber 
@@ -835,7 +835,7 @@ AND STKTRND.TRN_DESC  <>'Cr.Void' /*added by jdoe 27-08-2016 to remove authorisa
 AND stktrnd.firmnumber = '" + loVelmera.gcFirmnumber + @"' AND stktrnd.f_filterqty<>0 
                 AND stktrnd.trn_desc not like '%Demat Delivery%' 
                 " + tcNodelfilter + @"
-                     and stktrnd.scripcode not like 'ZATRADE-%' 
+                     and stktrnd.F_scripcode not like 'ZATRADE-%' 
    and trn_lowleveldesc not like 'Bonus(Demat)%'
 and benmst.F_STATEREGISTRATIONNUMBER='" + loVelmera.gcFirmnumber + @"'
 and benmst.F_CATEGORYCODE<>'0040'
@@ -855,7 +855,7 @@ LEFT JOIN beneficiarymaster benmst ON (benmst.accountno=stkinst.F_benaccno)   " 
 
                 lcSqlstring = lcSqlstring + @"
 inner join settlementmaster sm on (sm.settlementno=stktrnd.settlementno and sm.exchangecode=stktrnd.exchangecode and sm.booktypecode=stktrnd.booktypecode)
-inner join settlementmaster sm1 on (sm1.settlementno=" + tnStartsettlement + @"  and sm1.exchangecode='" + tcExchangecode + @"' and sm1.booktypecode='" + tcBooktypecode + @"')
+left join personsegmentmaster on (personsegmentmaster.accountno=benmst.accountno) inner join settlementmaster sm1 on (sm1.settlementno=" + tnStartsettlement + @"  and sm1.exchangecode='" + tcExchangecode + @"' and sm1.booktypecode='" + tcBooktypecode + @"')
 WHERE stktrnd.firmnumber = '" + loVelmera.gcFirmnumber + @"'   
           AND NVL(stktrnd.F_QTY,0)>0 
           /*AND stktrnd.trn_type  IN ('DP','DI','CN')*/ 
@@ -875,7 +875,7 @@ AND stktrnd.firmnumber = '" + loVelmera.gcFirmnumber + @"'
 AND stktrnd.f_filterqty<>0  
            AND stktrnd.trn_desc not like '%Demat Delivery%' 
             " + tcNodelfilter + @"
-                     and stktrnd.scripcode not like 'ZATRADE-%' 
+                     and stktrnd.F_scripcode not like 'ZATRADE-%' 
    and trn_lowleveldesc not like 'Bonus(Demat)%'
 and benmst.F_STATEREGISTRATIONNUMBER='" + loVelmera.gcFirmnumber + @"'
 and benmst.F_CATEGORYCODE<>'0040'
@@ -898,7 +898,7 @@ LEFT JOIN beneficiarymaster benmst ON (benmst.accountno=stkinst.F_benaccno)   " 
 
                 lcSqlstring = lcSqlstring + @"
 inner join settlementmaster sm on (sm.settlementno=stktrnd.settlementno and sm.exchangecode=stktrnd.exchangecode and sm.booktypecode=stktrnd.booktypecode)
-inner join settlementmaster sm1 on (sm1.settlementno=" + tnStartsettlement + @"  and sm1.exchangecode='" + tcExchangecode + @"' and sm1.booktypecode='" + tcBooktypecode + @"')
+left join personsegmentmaster on (personsegmentmaster.accountno=benmst.accountno) inner join settlementmaster sm1 on (sm1.settlementno=" + tnStartsettlement + @"  and sm1.exchangecode='" + tcExchangecode + @"' and sm1.booktypecode='" + tcBooktypecode + @"')
 WHERE stktrnd.firmnumber = '" + loVelmera.gcFirmnumber + @"'   
           AND NVL(stktrnd.F_QTY,0)>0 
           /*AND stktrnd.trn_type  IN ('DP','DI','CN')*/ 
@@ -915,7 +915,7 @@ AND STKTRND.TRN_DESC  <>'Cr.Void' /*added by jdoe 27-08-2016 to remove authorisa
 AND stktrnd.firmnumber = '" + loVelmera.gcFirmnumber + @"' 
 AND stktrnd.f_filterqty<>0 
                AND stktrnd.trn_desc not like '%Demat Delivery%' " + tcNodelfilter + @"
-                     and stktrnd.scripcode not like 'ZATRADE-%' 
+                     and stktrnd.F_scripcode not like 'ZATRADE-%' 
    and trn_lowleveldesc not like 'Bonus(Demat)%'
 
 and benmst.F_STATEREGISTRATIONNUMBER='" + loVelmera.gcFirmnumber + @"'
@@ -954,8 +954,8 @@ AND  benmst.F_CATEGORYCODE <> '0040' GROUP BY stktrnd.settlementno,scrip.scripco
 
                     lcSqlstring = lcSqlstring + @"
                     union all
-                    select * from (
-                  select obl.settlementno,obl.scripcode,beneficiarymaster.bpid,beneficiarymaster.F_BPNAME,scrip.scripname,scrip.cusipnumber,SUM(NVL(obl.clobqty,0)+NVL(obl.obqty,0)+NVL(obl.marginqty,0)-NVL(obl.deliveredqty,0)) as delqty,
+                    select systemmaster.settlementno,systemmaster.scripcode,systemmaster.bpid,systemmaster.bpname,systemmaster.scripname,systemmaster.cusipnumber,ABS(SUM(systemmaster.delqty)),ABS(SUM(systemmaster.demat_qty)),ABS(SUM(systemmaster.phy_qty)) from (
+                  select obl.settlementno,obl.scripcode,beneficiarymaster.bpid,beneficiarymaster.F_BPNAME bpname,scrip.scripname,scrip.cusipnumber,SUM(NVL(obl.clobqty,0)+NVL(obl.obqty,0)+NVL(obl.marginqty,0)-NVL(obl.deliveredqty,0)) as delqty,
                     0 as demat_qty,
                     0 as phy_qty
                   from obligationmktmaster obl
@@ -981,7 +981,7 @@ and beneficiarymaster.F_STATEREGISTRATIONNUMBER='" + loVelmera.gcFirmnumber + @"
 and beneficiarymaster.F_CATEGORYCODE<>'0040'
 
 " + tcNodelfilter + @"
-and systemmaster.scripcode not like 'ZATRADE-%' 
+and obl.scripcode not like 'ZATRADE-%' 
 
 and (ABS(NVL(obl.clobqty,0)-NVL(obl.deliveredqty,0))<>0 
 or 
@@ -1014,7 +1014,7 @@ and ABS(NVL(obl.deliveredqty,0))>=0
 
                     lcSqlstring = lcSqlstring + @"
 
-inner join (select settlementno,tradedate,settlementtype,case settlementtype when 'N' then '17' else '18' end as F_DOCUMENTYYPE  from settlementmaster
+left join personsegmentmaster on (personsegmentmaster.accountno=beneficiarymaster.accountno) inner join (select settlementno,tradedate,settlementtype,case settlementtype when 'N' then '17' else '18' end as F_DOCUMENTYYPE  from settlementmaster
                                 where  exchangecode='" + tcExchangecode + "' and booktypecode='" + tcBooktypecode + @"'   and settlementno=" + tnStartsettlement + @") s
  on (s.settlementno=obl.settlementno and s.settlementno=" + tnStartsettlement + @")
                                 
@@ -1022,7 +1022,7 @@ inner join (select settlementno,tradedate,settlementtype,case settlementtype whe
 and beneficiarymaster.F_STATEREGISTRATIONNUMBER='" + loVelmera.gcFirmnumber + @"'
 and beneficiarymaster.F_CATEGORYCODE='0040'
 " + tcNodelfilter + @"
-and systemmaster.scripcode not like 'ZATRADE-%' 
+and obl.scripcode not like 'ZATRADE-%' 
 and personsegmentmaster.f_segment='0002'
   group by obl.settlementno,obl.scripcode,beneficiarymaster.bpid,beneficiarymaster.F_BPNAME,scrip.scripname,scrip.cusipnumber";
 
@@ -1065,15 +1065,15 @@ inner join f_stockmovementorderlog on (f_stockmovementorderlog.f_orderid=f_stock
                                                 and familymaster.firmnumber=beneficiarymaster.firmnumber) ";
                     lcSqlstring = lcSqlstring + " left join persondetail on (beneficiarymaster.f_stateregistrationnumber=persondetail.firmnumber) ";
 
-                    lcSqlstring = lcSqlstring + ") F_STOCKMOVEMENTDAYBOOKLOG on (F_STOCKMOVEMENTDAYBOOKLOG.F_scripCODE=systemmaster.scripcode and F_STOCKMOVEMENTDAYBOOKLOG.settlementno=systemmaster.settlementno and F_STOCKMOVEMENTDAYBOOKLOG.trn_desc like '%Demat Delivery%' and F_STOCKMOVEMENTDAYBOOKLOG.F_BPID=systemmaster.bpid  and F_STOCKMOVEMENTDAYBOOKLOG.F_DPTYPE=2 and F_STOCKMOVEMENTDAYBOOKLOG.firmnumber='" + loVelmera.gcFirmnumber + @"')  
+                    lcSqlstring = lcSqlstring + ") F_STOCKMOVEMENTDAYBOOKLOG on (F_STOCKMOVEMENTDAYBOOKLOG.F_scripCODE=obl.scripcode and F_STOCKMOVEMENTDAYBOOKLOG.settlementno=obl.settlementno and F_STOCKMOVEMENTDAYBOOKLOG.trn_desc like '%Demat Delivery%' and F_STOCKMOVEMENTDAYBOOKLOG.F_BPID=obl.bpid  and F_STOCKMOVEMENTDAYBOOKLOG.F_DPTYPE=2 and F_STOCKMOVEMENTDAYBOOKLOG.firmnumber='" + loVelmera.gcFirmnumber + @"')  
 
 where obl.exchangecode='" + tcExchangecode + "' and obl.booktypecode='" + tcBooktypecode + "' and obl.settlementno=" + tnStartsettlement + @" and obl.settlementno=" + tnStartsettlement + @"
 and beneficiarymaster.F_STATEREGISTRATIONNUMBER='" + loVelmera.gcFirmnumber + @"'
 and beneficiarymaster.F_CATEGORYCODE<>'0040'
-and systemmaster.scripcode not like 'ZATRADE-%' 
+and obl.scripcode not like 'ZATRADE-%' 
                         and nvl(obl.deliveredqty,0)>=0                        
                         and nvl(obl.marginqty,0)<=0
-NW and  obl.settlementno=" + tnStartsettlement + @"
+and  obl.settlementno=" + tnStartsettlement + @"
 
 
 " + tcNodelfilter + @"
@@ -1119,12 +1119,12 @@ inner join f_stockmovementorderlog on (f_stockmovementorderlog.f_orderid=f_stock
                                                 and familymaster.firmnumber=beneficiarymaster.firmnumber) ";
                     lcSqlstring = lcSqlstring + " left join persondetail on (beneficiarymaster.f_stateregistrationnumber=persondetail.firmnumber) ";
 
-                    lcSqlstring = lcSqlstring + ") F_STOCKMOVEMENTDAYBOOKLOG on (F_STOCKMOVEMENTDAYBOOKLOG.F_scripCODE=systemmaster.scripcode and F_STOCKMOVEMENTDAYBOOKLOG.settlementno=systemmaster.settlementno and F_STOCKMOVEMENTDAYBOOKLOG.trn_desc like '%Demat Delivery%' and F_STOCKMOVEMENTDAYBOOKLOG.F_BPID=systemmaster.bpid  and F_STOCKMOVEMENTDAYBOOKLOG.F_DPTYPE=2 and F_STOCKMOVEMENTDAYBOOKLOG.firmnumber='" + loVelmera.gcFirmnumber + @"') 
+                    lcSqlstring = lcSqlstring + ") F_STOCKMOVEMENTDAYBOOKLOG on (F_STOCKMOVEMENTDAYBOOKLOG.F_scripCODE=obl.scripcode and F_STOCKMOVEMENTDAYBOOKLOG.settlementno=obl.settlementno and F_STOCKMOVEMENTDAYBOOKLOG.trn_desc like '%Demat Delivery%' and F_STOCKMOVEMENTDAYBOOKLOG.F_BPID=obl.bpid  and F_STOCKMOVEMENTDAYBOOKLOG.F_DPTYPE=2 and F_STOCKMOVEMENTDAYBOOKLOG.firmnumber='" + loVelmera.gcFirmnumber + @"') 
 
 where obl.exchangecode='" + tcExchangecode + "' and obl.booktypecode='" + tcBooktypecode + "' and obl.settlementno=" + tnStartsettlement + @" and obl.settlementno=" + tnStartsettlement + @"
 and beneficiarymaster.F_STATEREGISTRATIONNUMBER='" + loVelmera.gcFirmnumber + @"'
 and beneficiarymaster.F_CATEGORYCODE<>'0040'
-and systemmaster.scripcode not like 'ZATRADE-%' 
+and obl.scripcode not like 'ZATRADE-%' 
                         and nvl(obl.deliveredqty,0)>=0                        
                         and nvl(obl.marginqty,0)<=0
 
@@ -1153,7 +1153,7 @@ LEFT JOIN beneficiarymaster benmst ON (benmst.accountno=stkinst.F_benaccno)   " 
                     lcSqlstring = lcSqlstring + @"
 
 inner join settlementmaster sm on (sm.settlementno=stktrnd.settlementno and sm.exchangecode=stktrnd.exchangecode and sm.booktypecode=stktrnd.booktypecode)
-inner join settlementmaster sm1 on (sm1.settlementno=" + tnStartsettlement + @"  and sm1.exchangecode='" + tcExchangecode + @"' and sm1.booktypecode='" + tcBooktypecode + @"')
+left join personsegmentmaster on (personsegmentmaster.accountno=benmst.accountno) inner join settlementmaster sm1 on (sm1.settlementno=" + tnStartsettlement + @"  and sm1.exchangecode='" + tcExchangecode + @"' and sm1.booktypecode='" + tcBooktypecode + @"')
 WHERE     /* stktrnd.firmnumber = '" + loVelmera.gcFirmnumber + @"'  */
           NVL(stktrnd.F_QTY,0)>0  
           /*AND stktrnd.trn_type  IN ('DP','DI','CN')*/ 
@@ -1171,7 +1171,7 @@ AND STKTRND.TRN_DESC  <>'Cr.Void' /*added by jdoe 27-08-2016 to remove authorisa
 AND stktrnd.firmnumber = '" + loVelmera.gcFirmnumber + @"' AND stktrnd.f_filterqty<>0 
                AND stktrnd.trn_desc not like '%Demat Delivery%' " + lcBranchho + @" 
    " + tcDematfilter + @"
- and stktrnd.scripcode not like 'ZATRADE-%' 
+ and stktrnd.F_scripcode not like 'ZATRADE-%' 
    and trn_lowleveldesc not like 'Bonus(Demat)%'
 and benmst.F_STATEREGISTRATIONNUMBER='" + loVelmera.gcFirmnumber + @"'
 and benmst.F_CATEGORYCODE<>'0040'
@@ -1197,7 +1197,7 @@ LEFT JOIN beneficiarymaster benmst ON (benmst.accountno=stkinst.F_benaccno)   " 
 
                     lcSqlstring = lcSqlstring + " left join persondetail on (benmst.f_stateregistrationnumber=persondetail.firmnumber) ";
                     lcSqlstring = lcSqlstring + @" inner join settlementmaster sm1 on (sm1.settlementno=" + tnStartsettlement + @"  and sm1.exchangecode='" + tcExchangecode + @"' and sm1.booktypecode='" + tcBooktypecode + @"')
-inner join settlementmaster sm on (sm.settlementno=stktrnd.settlementno and sm.exchangecode=stktrnd.exchangecode and sm.booktypecode=stktrnd.booktypecode)
+left join personsegmentmaster on (personsegmentmaster.accountno=benmst.accountno) inner join settlementmaster sm on (sm.settlementno=stktrnd.settlementno and sm.exchangecode=stktrnd.exchangecode and sm.booktypecode=stktrnd.booktypecode)
 WHERE    /* stktrnd.firmnumber = '" + loVelmera.gcFirmnumber + @"'   */
           NVL(stktrnd.F_QTY,0)>0 
           /*AND stktrnd.trn_type  IN ('DP','DI','CN')*/ 
@@ -1220,7 +1220,7 @@ and benmst.F_CATEGORYCODE<>'0040'
 and benmst.f_memtype<>'04' 
 and personsegmentmaster.f_segment<>'0002' " + lcBranchho + @" 
  
- and stktrnd.scripcode not like 'ZATRADE-%' 
+ and stktrnd.F_scripcode not like 'ZATRADE-%' 
     and trn_lowleveldesc not like 'Bonus(Demat)%' AND  benmst.F_CATEGORYCODE <> '0040' GROUP BY stktrnd.settlementno,scrip.scripcode,benmst.bpid,benmst.F_BPNAME,scrip.scripname,scrip.cusipnumber
 
  
@@ -1240,7 +1240,7 @@ LEFT JOIN beneficiarymaster benmst ON (benmst.accountno=stkinst.F_benaccno)   " 
                     lcSqlstring = lcSqlstring + " left join persondetail on (benmst.f_stateregistrationnumber=persondetail.firmnumber) ";
                     lcSqlstring = lcSqlstring + @"
 inner join settlementmaster sm on (sm.settlementno=stktrnd.settlementno and sm.exchangecode=stktrnd.exchangecode and sm.booktypecode=stktrnd.booktypecode)
-inner join settlementmaster sm1 on (sm1.settlementno=" + tnStartsettlement + @"  and sm1.exchangecode='" + tcExchangecode + @"' and sm1.booktypecode='" + tcBooktypecode + @"')
+left join personsegmentmaster on (personsegmentmaster.accountno=benmst.accountno) inner join settlementmaster sm1 on (sm1.settlementno=" + tnStartsettlement + @"  and sm1.exchangecode='" + tcExchangecode + @"' and sm1.booktypecode='" + tcBooktypecode + @"')
 WHERE     /* stktrnd.firmnumber = '" + loVelmera.gcFirmnumber + @"'   */
           NVL(stktrnd.F_QTY,0)>0 
           /*AND stktrnd.trn_type  IN ('DP','DI','CN')*/ 
@@ -1260,7 +1260,7 @@ and benmst.F_STATEREGISTRATIONNUMBER='" + loVelmera.gcFirmnumber + @"'
 and benmst.F_CATEGORYCODE<>'0040'
  and personsegmentmaster.f_segment='0002' " + lcBranchho + @" 
 
- and stktrnd.scripcode not like 'ZATRADE-%' 
+ and stktrnd.F_scripcode not like 'ZATRADE-%' 
    and trn_lowleveldesc not like 'Bonus(Demat)%' AND  benmst.F_CATEGORYCODE <> '0040' GROUP BY stktrnd.settlementno,scrip.scripcode,benmst.bpid,benmst.F_BPNAME,scrip.scripname,scrip.cusipnumber
                         ) systemmaster
 
@@ -1300,7 +1300,7 @@ select systemmaster.settlementno,systemmaster.scripcode,systemmaster.bpid,system
 	
                     ----margin
                   
-                    select obl.settlementno,obl.scripcode,beneficiarymaster.bpid,beneficiarymaster.F_BPNAME,scrip.scripname,scrip.cusipnumber,SUM(NVL(obl.clobqty,0)+NVL(obl.obqty,0)+NVL(obl.marginqty,0)-NVL(obl.deliveredqty,0)) as delqty,
+                    select obl.settlementno,obl.scripcode,beneficiarymaster.bpid,beneficiarymaster.F_BPNAME bpname,scrip.scripname,scrip.cusipnumber,SUM(NVL(obl.clobqty,0)+NVL(obl.obqty,0)+NVL(obl.marginqty,0)-NVL(obl.deliveredqty,0)) as delqty,
                     0 as demat_qty,
                     0 as phy_qty
                   from obligationmktmaster obl
@@ -1328,7 +1328,7 @@ and beneficiarymaster.F_STATEREGISTRATIONNUMBER='" + loVelmera.gcFirmnumber + @"
 and beneficiarymaster.F_CATEGORYCODE<>'0040'
 
 " + tcNodelfilter + @"
-and systemmaster.scripcode not like 'ZATRADE-%' 
+and obl.scripcode not like 'ZATRADE-%' 
 
 and (ABS(NVL(obl.clobqty,0)-NVL(obl.deliveredqty,0))<>0 
 or 
@@ -1354,7 +1354,7 @@ and ABS(NVL(obl.deliveredqty,0))>=0
 
                     lcSqlstring = lcSqlstring + @"
                     and nvl(systemmaster.delqty,0)>0
-                    group by systemmaster.settlementno,systemmaster.scripcode,systemmaster.bpid,systemmaster.bpname,systemmaster.scripname,systemmaster.cusipnumber
+                    group by systemmaster.settlementno,systemmaster.scripcode,systemmaster.bpid,systemmaster.bpname,systemmaster.scripname,systemmaster.cusipnumber)
 ";
 
 
@@ -1367,7 +1367,7 @@ select systemmaster.settlementno,systemmaster.scripcode,systemmaster.bpid,system
 
 	
                   
-                    select obl.settlementno,obl.scripcode,beneficiarymaster.bpid,beneficiarymaster.F_BPNAME,scrip.scripname,scrip.cusipnumber,SUM(NVL(obl.clobqty,0)+NVL(obl.obqty,0)+NVL(obl.marginqty,0)-NVL(obl.deliveredqty,0)) as delqty,
+                    select obl.settlementno,obl.scripcode,beneficiarymaster.bpid,beneficiarymaster.F_BPNAME bpname,scrip.scripname,scrip.cusipnumber,SUM(NVL(obl.clobqty,0)+NVL(obl.obqty,0)+NVL(obl.marginqty,0)-NVL(obl.deliveredqty,0)) as delqty,
                     0 as demat_qty,
                     0 as phy_qty
                   from obligationmktmaster obl
@@ -1395,7 +1395,7 @@ and beneficiarymaster.F_STATEREGISTRATIONNUMBER='" + loVelmera.gcFirmnumber + @"
 and beneficiarymaster.F_CATEGORYCODE<>'0040'
 
 " + tcNodelfilter + @"
-and systemmaster.scripcode not like 'ZATRADE-%' 
+and obl.scripcode not like 'ZATRADE-%' 
 
 and (ABS(NVL(obl.clobqty,0)-NVL(obl.deliveredqty,0))<>0 
 or 
@@ -1415,7 +1415,7 @@ and ABS(NVL(obl.deliveredqty,0))>=0
 
                     lcSqlstring = lcSqlstring + @"
                     and nvl(systemmaster.delqty,0)>0
-                    group by systemmaster.settlementno,systemmaster.scripcode,systemmaster.bpid,systemmaster.bpname,systemmaster.scripname,systemmaster.cusipnumber
+                    group by systemmaster.settlementno,systemmaster.scripcode,systemmaster.bpid,systemmaster.bpname,systemmaster.scripname,systemmaster.cusipnumber)
                     
 ";
 
@@ -1423,12 +1423,12 @@ and ABS(NVL(obl.deliveredqty,0))>=0
                     lcSqlstring = lcSqlstring + " union all ";
 
                     lcSqlstring = lcSqlstring + @"
-                    select * from (
+                    select systemmaster.settlementno,systemmaster.scripcode,systemmaster.bpid,systemmaster.bpname,systemmaster.scripname,systemmaster.cusipnumber,ABS(SUM(systemmaster.delqty)),ABS(SUM(systemmaster.demat_qty)),ABS(SUM(systemmaster.phy_qty)) from (
                     ----demat delivery
 select systemmaster.settlementno,systemmaster.scripcode,systemmaster.bpid,systemmaster.bpname,systemmaster.scripname,systemmaster.cusipnumber,ABS(SUM(systemmaster.delqty)) as delqty,SUM(systemmaster.demat_qty) as demat_qty,SUM(systemmaster.phy_qty) as phy_qty from (
 
 	
-                    select obl.settlementno,obl.scripcode,beneficiarymaster.bpid,beneficiarymaster.F_BPNAME,scrip.scripname,scrip.cusipnumber,0 as delqty,SUM(NVL(obl.deliveredqty,0)) as demat_qty,0 as phy_qty from obligationmktmaster obl
+                    select obl.settlementno,obl.scripcode,beneficiarymaster.bpid,beneficiarymaster.F_BPNAME bpname,scrip.scripname,scrip.cusipnumber,0 as delqty,SUM(NVL(obl.deliveredqty,0)) as demat_qty,0 as phy_qty from obligationmktmaster obl
                                 inner join scripmaster scrip 
 
                                 on (trim(scrip.scripcode)=trim(obl.scripcode) 
@@ -1463,15 +1463,15 @@ inner join f_stockmovementorderlog on (f_stockmovementorderlog.f_orderid=f_stock
                                                 and familymaster.firmnumber=beneficiarymaster.firmnumber) ";
                     lcSqlstring = lcSqlstring + " left join persondetail on (beneficiarymaster.f_stateregistrationnumber=persondetail.firmnumber) ";
 
-                    lcSqlstring = lcSqlstring + ") F_STOCKMOVEMENTDAYBOOKLOG on (F_STOCKMOVEMENTDAYBOOKLOG.F_scripCODE=systemmaster.scripcode and F_STOCKMOVEMENTDAYBOOKLOG.settlementno=systemmaster.settlementno and F_STOCKMOVEMENTDAYBOOKLOG.trn_desc like '%Demat Delivery%' and F_STOCKMOVEMENTDAYBOOKLOG.F_BPID=systemmaster.bpid  and F_STOCKMOVEMENTDAYBOOKLOG.F_DPTYPE=2 and F_STOCKMOVEMENTDAYBOOKLOG.firmnumber='" + loVelmera.gcFirmnumber + @"') 
+                    lcSqlstring = lcSqlstring + ") F_STOCKMOVEMENTDAYBOOKLOG on (F_STOCKMOVEMENTDAYBOOKLOG.F_scripCODE=obl.scripcode and F_STOCKMOVEMENTDAYBOOKLOG.settlementno=obl.settlementno and F_STOCKMOVEMENTDAYBOOKLOG.trn_desc like '%Demat Delivery%' and F_STOCKMOVEMENTDAYBOOKLOG.F_BPID=obl.bpid  and F_STOCKMOVEMENTDAYBOOKLOG.F_DPTYPE=2 and F_STOCKMOVEMENTDAYBOOKLOG.firmnumber='" + loVelmera.gcFirmnumber + @"') 
 
 where obl.exchangecode='" + tcExchangecode + "' and obl.booktypecode='" + tcBooktypecode + "' and obl.settlementno=" + tnStartsettlement + @" and obl.settlementno=" + tnStartsettlement + @"
 and beneficiarymaster.F_STATEREGISTRATIONNUMBER='" + loVelmera.gcFirmnumber + @"'
 and beneficiarymaster.F_CATEGORYCODE<>'0040'
-and systemmaster.scripcode not like 'ZATRADE-%' 
+and obl.scripcode not like 'ZATRADE-%' 
                         and nvl(obl.deliveredqty,0)>=0                        
                         and nvl(obl.marginqty,0)<=0
-NW and  obl.settlementno=" + tnStartsettlement + @"
+and  obl.settlementno=" + tnStartsettlement + @"
 
 
 " + tcNodelfilter + @"
@@ -1526,7 +1526,7 @@ AND STKTRND.TRN_DESC  <>'Cr.Void' /*added by jdoe 27-08-2016 to remove authorisa
 AND stktrnd.firmnumber = '" + loVelmera.gcFirmnumber + @"' AND stktrnd.f_filterqty<>0 
                 AND stktrnd.trn_desc not like '%Demat Delivery%' 
                 " + tcNodelfilter + @"
-                     and stktrnd.scripcode not like 'ZATRADE-%' 
+                     and stktrnd.F_scripcode not like 'ZATRADE-%' 
    and trn_lowleveldesc not like 'Bonus(Demat)%'
 and benmst.F_STATEREGISTRATIONNUMBER='" + loVelmera.gcFirmnumber + @"'
 and benmst.F_CATEGORYCODE<>'0040'
@@ -1561,7 +1561,7 @@ and STKTRND.TRN_DESC   not like '%Headerrecord%' and STKTRND.TRN_DESC   not like
 AND STKTRND.TRN_DESC  <>'Cr.Void' /*added by jdoe 27-08-2016 to remove authorisation records*/
 and stktrnd.trn_desc not like '%Demat Delivery%' 
                 " + tcNodelfilter + @"
-                     and stktrnd.scripcode not like 'ZATRADE-%' 
+                     and stktrnd.F_scripcode not like 'ZATRADE-%' 
    and trn_lowleveldesc not like 'Bonus(Demat)%'
 and benmst.F_STATEREGISTRATIONNUMBER='" + loVelmera.gcFirmnumber + @"'
 and benmst.F_CATEGORYCODE<>'0040'
@@ -1584,7 +1584,7 @@ LEFT JOIN beneficiarymaster benmst ON (benmst.accountno=stkinst.F_benaccno)   " 
                     lcSqlstring = lcSqlstring + " left join persondetail on (benmst.f_stateregistrationnumber=persondetail.firmnumber) ";
                     lcSqlstring = lcSqlstring + @"
 inner join settlementmaster sm on (sm.settlementno=stktrnd.settlementno and sm.exchangecode=stktrnd.exchangecode and sm.booktypecode=stktrnd.booktypecode)
-inner join settlementmaster sm1 on (sm1.settlementno=" + tnStartsettlement + @"  and sm1.exchangecode='" + tcExchangecode + @"' and sm1.booktypecode='" + tcBooktypecode + @"')
+left join personsegmentmaster on (personsegmentmaster.accountno=benmst.accountno) inner join settlementmaster sm1 on (sm1.settlementno=" + tnStartsettlement + @"  and sm1.exchangecode='" + tcExchangecode + @"' and sm1.booktypecode='" + tcBooktypecode + @"')
 WHERE stktrnd.firmnumber = '" + loVelmera.gcFirmnumber + @"'   
           AND NVL(stktrnd.F_QTY,0)>0 
           /*AND stktrnd.trn_type  IN ('DP','DI','CN')*/ 
@@ -1601,7 +1601,7 @@ AND STKTRND.TRN_DESC  <>'Cr.Void' /*added by jdoe 27-08-2016 to remove authorisa
 AND stktrnd.firmnumber = '" + loVelmera.gcFirmnumber + @"' AND stktrnd.f_filterqty<>0 
                 AND stktrnd.trn_desc not like '%Demat Delivery%' 
                 " + tcNodelfilter + @"
-                     and stktrnd.scripcode not like 'ZATRADE-%' 
+                     and stktrnd.F_scripcode not like 'ZATRADE-%' 
    and trn_lowleveldesc not like 'Bonus(Demat)%'
 and benmst.F_STATEREGISTRATIONNUMBER='" + loVelmera.gcFirmnumber + @"'
 and benmst.F_CATEGORYCODE<>'0040'
@@ -1634,10 +1634,12 @@ tcDematfilter + "  GROUP BY stktrnd.settlementno,scrip.scripcode,benmst.bpid,ben
 
 
 
+                oltbl1.Columns.Add("result");
+                loChilkatresult.Columns.Add("result");
                 int i2 = 0;
                 while (i2 <= oltbl1.Rows.Count - 1)
                 {
-                    if (!string.IsNullOrEmpty(Convert.ToString(oltbl1.Rows[i2]["demat_qty"])))
+                    if (!string.IsNullOrEmpty(Convert.ToString(oltbl1.Rows[i2]["demat"])))
                     {
                         if (loChilkatresult.Rows.Count == 0 || string.IsNullOrWhiteSpace(Convert.ToString(loChilkatresult.Rows[0]["result"])))
                         {
@@ -1646,18 +1648,18 @@ tcDematfilter + "  GROUP BY stktrnd.settlementno,scrip.scripcode,benmst.bpid,ben
                                 + ",'" + Convert.ToString(oltbl1.Rows[i2]["bpid"]).Trim() + "'" + lcAuthorizedby
                                 + ",'" + Convert.ToString(Convert.ToInt32(oltbl1.Rows[i2]["delqty"])) + lcAuthorizedby
                                 + "','" + Convert.ToString(oltbl1.Rows[i2]["bpname"]).Trim() + lcAuthorizedby
-                                + "'," + Convert.ToString(Math.Abs(Convert.ToDouble(oltbl1.Rows[i2]["qty"]))) + lcAuthorizedby)
+                                + "'," + Convert.ToString(Math.Abs(Convert.ToDouble(oltbl1.Rows[i2]["demat"]))) + lcAuthorizedby)
                                 .Replace("'&'", "PCTRADING").Replace("&", "PCTRADING").Replace(";", "_semicolon_");
 
 
                         }
                         else
                         {
-                            string lcSetvarstring = Convert.ToString(loChilkatresult.Rows[0]["result"]).Replace("$$settlementno$$", Convert.ToString(oltbl1.Rows[i2]["scripcode"]).Trim());
-                            lcSetvarstring = lcSetvarstring.Replace("$$scripcode$$", Convert.ToString(oltbl1.Rows[i2]["bpid"]).Trim());
+                            string lcSetvarstring = Convert.ToString(loChilkatresult.Rows[0]["result"]).Replace("$$settlementno$$", Convert.ToString(oltbl1.Rows[i2]["settlementno"]).Trim());
+                            lcSetvarstring = lcSetvarstring.Replace("$$scripcode$$", Convert.ToString(oltbl1.Rows[i2]["scripcode"]).Trim());
                             lcSetvarstring = lcSetvarstring.Replace("$$qty$$", Convert.ToString(oltbl1.Rows[i2]["delqty"]).Trim());
                             lcSetvarstring = lcSetvarstring.Replace("$$qty1$$", Convert.ToString(oltbl1.Rows[i2]["bpname"]).Trim());
-                            lcSetvarstring = lcSetvarstring.Replace("$$qty3$$", Convert.ToString(Convert.ToDouble(oltbl1.Rows[i2]["qty"])).Trim());
+                            lcSetvarstring = lcSetvarstring.Replace("$$qty3$$", Convert.ToString(Convert.ToDouble(oltbl1.Rows[i2]["demat"])).Trim());
                             oltbl1.Rows[i2]["result"] = lcSetvarstring.Replace("'&'", "PCTRADING").Replace("&", "PCTRADING").Replace(";", "_semicolon_");
                         }
                     }

@@ -85,7 +85,7 @@ namespace Shortage
                 string lcSavePath = lcTempPath + ForwardSlash + lcFilename;
                 file1 = new StreamWriter(lcSavePath);
                 int i;
-                for (i = 0; i < dtblXmlData.Rows.Count - 1; i++)
+                for (i = 0; i < dtblXmlData.Rows.Count; i++)
                 {
                     if (Convert.ToInt64(dtblXmlData.Rows[i]["PSLQUANITY"]) > 0)
                     {

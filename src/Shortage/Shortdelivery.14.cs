@@ -78,7 +78,7 @@ namespace Shortage
                 }
 
                 DataTable loDatatableparam = new DataTable();
-                string lcWhere = " And upper(rtrim(ltrim(bank_code))) = '" + (tcExchangecode ?? "").Replace("'", "''") + "' and finyear = '" + (loVelmera.gcFinancialyear ?? "").Replace("'", "''") + "' # saud #";
+                string lcWhere = " And upper(rtrim(ltrim(bank_code))) = '" + (tcExchangecode ?? "").Replace("'", "''") + "' and finyear = '" + (loVelmera.gcFinancialyear ?? "").Replace("'", "''") + "'";
                 loDatatableparam = loLdAddon.getExchangeparameter(1, 1, lcWhere, "", tcBackend, "BOMF001", tcExchangecode, tcExchangeoperation ,loVelmera);
 
                 if (loVelmera.gcErrormessage.Substring(0, 2) != "T:")
@@ -93,22 +93,22 @@ namespace Shortage
                 DataTable _DataTable_move;
                 _DataTable_move = new DataTable();
 
-                sqlsc = sqlsc + " SELECT clierecno custrecno,isin_code,accno,";
+                sqlsc = sqlsc + " SELECT clierecno custrecno,isin_code,isin_name,egquareshortcut,accno,";
                 sqlsc = sqlsc + " settype, POSITION, settno, CONTINL,reqqty,(reqqty - delqty) as delqty1,";
                 sqlsc = sqlsc + "segment,betaqty,firmnumber,EVENTDATE, selfqty, transqty,edittime,reference1";
                 sqlsc = sqlsc + " FROM deliveryupdate";
                 sqlsc = sqlsc + " WHERE NVL(delqty,0) < reqqty and  NVL(reqqty,0) > '0'";
-                sqlsc += " AND firmnumber=:firmnumber # saud #";
+                sqlsc += " AND firmnumber=:firmnumber";
                 sqlsc = sqlsc + " AND eventdate = to_date('" + tdPreviousdate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY')";
-                sqlsc = sqlsc + " and custtype = 'CU'  # saud #";
-                sqlsc = sqlsc + " UNION ALL                #saud#";
-                sqlsc = sqlsc + " SELECT clierecno custrecno,isin_code,accno,             #saud#";
-                sqlsc = sqlsc + " settype, POSITION, settno, CONTINL,reqqty,(reqqty-delqty) as delqty1,  #saud#";
-                sqlsc = sqlsc + " segment,betaqty,firmnumber,EVENTDATE, selfqty, transqty,edittime,reference1 #saud#";
-                sqlsc = sqlsc + " FROM deliveryupdatearch                    #saud#";
-                sqlsc = sqlsc + " WHERE NVL(delqty,0) < reqqty and  NVL(reqqty,0) > '0'        #saud#";
-                sqlsc += " AND firmnumber=:firmnumber and eventdate = to_date('" + tdPreviousdate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY') #saud#";
-                sqlsc = sqlsc + " and custtype = 'CU'  # saud #";
+                sqlsc = sqlsc + " and custtype = 'CU'";
+                sqlsc = sqlsc + " UNION ALL";
+                sqlsc = sqlsc + " SELECT clierecno custrecno,isin_code,isin_name,egquareshortcut,accno,";
+                sqlsc = sqlsc + " settype, POSITION, settno, CONTINL,reqqty,(reqqty-delqty) as delqty1,";
+                sqlsc = sqlsc + " segment,betaqty,firmnumber,EVENTDATE, selfqty, transqty,edittime,reference1";
+                sqlsc = sqlsc + " FROM deliveryupdatearch";
+                sqlsc = sqlsc + " WHERE NVL(delqty,0) < reqqty and  NVL(reqqty,0) > '0'";
+                sqlsc += " AND firmnumber=:firmnumber and eventdate = to_date('" + tdPreviousdate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY')";
+                sqlsc = sqlsc + " and custtype = 'CU'";
                 OracleDataAdapter loOracleDataadapter = new OracleDataAdapter(sqlsc, loVelmera.gcConn);
                 loOracleDataadapter.SelectCommand.BindByName = true;
                 loOracleDataadapter.SelectCommand.Parameters.Add("firmnumber", loVelmera.gcFirmnumber);
@@ -135,7 +135,7 @@ namespace Shortage
                 int lnRows = 0;
                 if ((tcExchangeoperation.Trim() == ("DST")))
                 {
-                    lcFilename = lcExportFileName + @"\DDPI" + tcExchangeoperation.Trim() + System.Convert.ToString(loDatatableparam.Rows[0]["DPIDNO"]).Trim().PadLeft(4, '0') + tdTransactiondate.ToString("ddMMyyyy") + ".TXT";
+                    lcFilename = lcExportFileName + "/DDPI" + tcExchangeoperation.Trim() + System.Convert.ToString(loDatatableparam.Rows[0]["DPIDNO"]).Trim().PadLeft(4, '0') + tdTransactiondate.ToString("ddMMyyyy") + ".TXT";
                     DataRow insertRow = _DataTable_Export.NewRow();
                     insertRow["path"] = lcFilename;
                     _DataTable_Export.Rows.Add(insertRow);
@@ -157,7 +157,7 @@ namespace Shortage
                 }
                 else
                 {
-                    lcFilename = lcExportFileName + @"\DDPI" + tcExchangeoperation.Trim() + System.Convert.ToString(loDatatableparam.Rows[0]["DPIDNO"]).Trim().PadLeft(4, '0') + tdTransactiondate.ToString("ddMMyyyy") + ".TXT";
+                    lcFilename = lcExportFileName + "/DDPI" + tcExchangeoperation.Trim() + System.Convert.ToString(loDatatableparam.Rows[0]["DPIDNO"]).Trim().PadLeft(4, '0') + tdTransactiondate.ToString("ddMMyyyy") + ".TXT";
                     DataRow insertRow = _DataTable_Export.NewRow();
                     insertRow["path"] = lcFilename;
                     _DataTable_Export.Rows.Add(insertRow);
@@ -203,7 +203,8 @@ namespace Shortage
                 if ((loStreamwriter != null))
                 {
                     loStreamwriter.Close();
-                    loVelmera.setUserImportFilesstat(tdPreviousdate, "DDPI", lcFilename, tcExchangecode, "BOMF001", 0, lnRecords, lnRecords, new FileInfo(lcFilename).Length, File.GetLastWriteTime(lcFilename));
+                    if (loVelmera.setUserImportFilesstat(tdPreviousdate, "DDPI", lcFilename, tcExchangecode, "BOMF001", 0, lnRecords, lnRecords, new FileInfo(lcFilename).Length, File.GetLastWriteTime(lcFilename)) == null)
+                        return null;
                 }
                 loVelmera.gcErrormessage = "T:File Generated Successfully ";
                 return _DataTable_Export;
