@@ -34,6 +34,9 @@ BEGIN
 EXCEPTION WHEN others THEN
   RETURN 0;
 END $$ LANGUAGE plpgsql IMMUTABLE;
+-- Oracle takes date - (date - date); orafce has date - numeric and gives date - date as double precision.
+CREATE FUNCTION oracle_date_minus_days(oracle.date, double precision) RETURNS timestamp AS 'SELECT $1 - $2::numeric' LANGUAGE sql IMMUTABLE;
+CREATE OPERATOR - (LEFTARG = oracle.date, RIGHTARG = double precision, FUNCTION = oracle_date_minus_days);
 CREATE TABLE financialsystemmaster (firmnumber varchar(10), f_name varchar(20), financial_lock varchar(10), issystem numeric);
 CREATE TABLE loginmaster (firmnumber varchar(10), financialyear varchar(20), f_name varchar(60), f_authorisedby numeric);
 CREATE TABLE scripmaster (scripcode varchar(30), scripname varchar(100), cusipnumber varchar(20));

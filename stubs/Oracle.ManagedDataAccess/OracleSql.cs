@@ -143,7 +143,7 @@ namespace Oracle.ManagedDataAccess.Client
                 else if (c == '(')
                 {
                     loOpen.Push(moBeforeDerived.IsMatch(loOut.ToString(0, loOut.Length - 1))
-                        && Regex.IsMatch(tcSql.Substring(i + 1), @"^\s*select\b", RegexOptions.IgnoreCase));
+                        && Regex.IsMatch(tcSql.Substring(i + 1), @"^(\s|--[^\n]*\n)*select\b", RegexOptions.IgnoreCase));
                 }
                 else if (c == ')' && loOpen.Count > 0 && loOpen.Pop() && moAfterDerived.IsMatch(tcSql, i + 1))
                 {

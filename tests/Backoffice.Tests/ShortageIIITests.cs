@@ -67,7 +67,9 @@ namespace Backoffice.Tests
                 var loVelmera = Db.Login();
                 DataTable loRows = Shortages(loVelmera, lnNonPoa);
                 Assert.True(loRows != null, loVelmera.gcErrormessage);
-                Assert.Equal(lnNonPoa == 1 ? 3 : 4, loRows.Select("bpid = 'BP2'").Length + 1);
+                // Each block adds the own client's 25 once more: 1 adds one, 2 its margin and POA blocks.
+                Assert.Equal(1 + lnNonPoa, loRows.Select("bpid = 'BP2' and delqty = 25").Length);
+                Assert.Single(loRows.Select("bpid = 'BP1'"));
             }
         }
 
