@@ -74,6 +74,17 @@ namespace Backoffice.Tests
         }
 
         [Fact]
+        public void ProbableShortagedeliveries_branch_login_sees_its_own_clients_only()
+        {
+            var loVelmera = Db.Login(false, "BBP2");
+            DataTable loRows = Shortages(loVelmera);
+            Assert.True(loRows != null, loVelmera.gcErrormessage);
+            Assert.Equal(new[] { "BP1", "BP2" }, loRows.Rows.Cast<DataRow>().Select(r => r["bpid"].ToString()).OrderBy(x => x));
+            loVelmera = Db.Login(false, "BBP3");
+            Assert.Equal(new[] { "BP1" }, Shortages(loVelmera).Rows.Cast<DataRow>().Select(r => r["bpid"].ToString()));
+        }
+
+        [Fact]
         public void ProbableShortagedeliveries_refuses_and_reports()
         {
             var loVelmera = Db.Login();
@@ -89,6 +100,20 @@ namespace Backoffice.Tests
                     tcPhysical: lnEmpty == 2 ? "" : " and 1=1", tcDemat: lnEmpty == 3 ? "" : " and 1=1"));
                 Assert.Equal(lcMessage, loVelmera.gcErrormessage);
                 Assert.Equal(ConnectionState.Closed, loVelmera.gcConn.State);
+            }
+
+            // Without the firm's financial year, or without its login entry; each UPDATE run twice restores the row.
+            foreach (var (lcMessage, lcHide) in new[] { (Velmera.constants.financialyearnot, "UPDATE financialsystemmaster SET issystem = 1 - issystem"),
+                (Velmera.constants.loginnotpresent, "UPDATE loginmaster SET financialyear = reverse(financialyear)") })
+            {
+                Db.Exec(lcHide);
+                try
+                {
+                    loVelmera = Db.Login();
+                    Assert.Null(Shortages(loVelmera));
+                    Assert.Equal(lcMessage, loVelmera.gcErrormessage);
+                }
+                finally { Db.Exec(lcHide); }
             }
 
             loVelmera = Db.Login();
