@@ -18,21 +18,21 @@ namespace Backoffice.Tests
             mlRows = true;
             Db.Exec("INSERT INTO financialsystemmaster VALUES ('F001', '2026-2027', '0', 1)");
             Db.Exec("INSERT INTO loginmaster VALUES ('F001', '2026-2027', 'Login 1', NULL)");
-            Db.Exec("INSERT INTO settlementmaster VALUES ('NSE', 'N', 101, 'N', $1), ('NSE', 'N', 102, 'N', $1)", Trade);
-            Db.Exec("INSERT INTO scripmaster VALUES ('INFY', 'Infosys', 'INE009A01021'), ('TCS', 'Tata Consultancy', 'INE467B01029')");
-            Db.Exec("INSERT INTO exchangeparameter VALUES ('NSE', '2026-2027', '12')");
-            Db.Exec("INSERT INTO dpmaster VALUES ('BP1', '1', 'Broker One', 2, 1)");
-            Db.Exec("INSERT INTO beneficiarymaster VALUES ('ACC1', 'F001', 'BP1', 'Broker One', NULL, 'F999', '0001', '01', NULL),"
-                + " ('ACC2', 'F001', 'BP2', 'Client Two', NULL, 'F001', '0001', '01', NULL)");
+            Db.Exec("INSERT INTO settlementmaster VALUES ('H6E', 'H6B', 101, 'N', $1), ('H6E', 'H6B', 102, 'N', $1)", Trade);
+            Db.Exec("INSERT INTO scripmaster VALUES ('H6INFY', 'Infosys', 'INE009A01021'), ('H6TCS', 'Tata Consultancy', 'INE467B01029')");
+            Db.Exec("INSERT INTO exchangeparameter VALUES ('H6X', '2026-2027', '12')");
+            Db.Exec("INSERT INTO dpmaster VALUES ('H6BP1', '1', 'Broker One', 2, 1)");
+            Db.Exec("INSERT INTO beneficiarymaster VALUES ('H6ACC1', 'F001', 'H6BP1', 'Broker One', NULL, 'F999', '0001', '01', NULL),"
+                + " ('H6ACC2', 'F001', 'H6BP2', 'Client Two', NULL, 'F001', '0001', '01', NULL)");
             // Outside clients through a DP (70 and 0 left to deliver), an own client (25 left).
-            Db.Exec("INSERT INTO obligationmktmaster VALUES ('NSE', 'N', 101, 'INFY', 'BP1', '1', 'ACC1', 100, 0, 0, 0, 30, 0, 0, 'CLIENT'),"
-                + " ('NSE', 'N', 101, 'TCS', 'BP1', '1', 'ACC1', 50, 0, 0, 0, 50, 0, 0, 'CLIENT'),"
-                + " ('NSE', 'N', 101, 'TCS', 'BP2', '9', 'ACC2', 25, 0, 0, 0, 0, 0, 0, 'CLIENT')");
+            Db.Exec("INSERT INTO obligationmktmaster VALUES ('H6E', 'H6B', 101, 'H6INFY', 'H6BP1', '1', 'H6ACC1', 100, 0, 0, 0, 30, 0, 0, 'CLIENT'),"
+                + " ('H6E', 'H6B', 101, 'H6TCS', 'H6BP1', '1', 'H6ACC1', 50, 0, 0, 0, 50, 0, 0, 'CLIENT'),"
+                + " ('H6E', 'H6B', 101, 'H6TCS', 'H6BP2', '9', 'H6ACC2', 25, 0, 0, 0, 0, 0, 0, 'CLIENT')");
         }
 
         private static DataTable Shortages(Velmera.ldclasslibrary toVelmera, int tnNonPoa = 0, int tnSettlement = 101,
             string tcNodel = " and 1=1", string tcPhysical = " and 1=1", string tcDemat = " and 1=1", string tcSettlement = " and 1=1")
-            => new Shortage.Shortdelivery().ProbableShortagedeliveries(0, 1, "", "", "", "NSE", "N", tnSettlement, tcNodel, tcPhysical, tcDemat,
+            => new Shortage.Shortdelivery().ProbableShortagedeliveries(0, 1, "", "", "", "H6E", "H6B", tnSettlement, tcNodel, tcPhysical, tcDemat,
                 toVelmera, tcSettlement, new LdAddon.ldclasslibrary(), Trade.AddDays(2), Trade.AddDays(1), 0, "", tnNonPoa, 0, "");
 
         private static string Xml(DataTable toTable)
@@ -54,9 +54,9 @@ namespace Backoffice.Tests
             Assert.Equal(ConnectionState.Closed, loVelmera.gcConn.State);
             var loLines = loRows.Rows.Cast<DataRow>().Select(r => $"{r["settlementno"]} {r["scripcode"]} {r["bpid"]} {r["bpname"]} {r["cusipnumber"]} {r["delqty"]} {r["demat"]}")
                 .OrderBy(x => x).ToArray();
-            Assert.Equal(new[] { "101 INFY BP1 Broker One INE009A01021 70 0", "101 TCS BP2 Client Two INE467B01029 25 0" }, loLines);
-            Assert.Equal("{101INVESTOR,INVESTOR'INFY'INVESTOR,'BP1'INVESTOR,'70INVESTOR','Broker OneINVESTOR',0INVESTOR",
-                loRows.Select("scripcode = 'INFY'")[0]["result"]);
+            Assert.Equal(new[] { "101 H6INFY H6BP1 Broker One INE009A01021 70 0", "101 H6TCS H6BP2 Client Two INE467B01029 25 0" }, loLines);
+            Assert.Equal("{101INVESTOR,INVESTOR'H6INFY'INVESTOR,'H6BP1'INVESTOR,'70INVESTOR','Broker OneINVESTOR',0INVESTOR",
+                loRows.Select("scripcode = 'H6INFY'")[0]["result"]);
         }
 
         [Fact]
@@ -68,20 +68,20 @@ namespace Backoffice.Tests
                 DataTable loRows = Shortages(loVelmera, lnNonPoa);
                 Assert.True(loRows != null, loVelmera.gcErrormessage);
                 // Each block adds the own client's 25 once more: 1 adds one, 2 its margin and POA blocks.
-                Assert.Equal(1 + lnNonPoa, loRows.Select("bpid = 'BP2' and delqty = 25").Length);
-                Assert.Single(loRows.Select("bpid = 'BP1'"));
+                Assert.Equal(1 + lnNonPoa, loRows.Select("bpid = 'H6BP2' and delqty = 25").Length);
+                Assert.Single(loRows.Select("bpid = 'H6BP1'"));
             }
         }
 
         [Fact]
         public void ProbableShortagedeliveries_branch_login_sees_its_own_clients_only()
         {
-            var loVelmera = Db.Login(false, "BBP2");
+            var loVelmera = Db.Login(false, "BH6BP2");
             DataTable loRows = Shortages(loVelmera);
             Assert.True(loRows != null, loVelmera.gcErrormessage);
-            Assert.Equal(new[] { "BP1", "BP2" }, loRows.Rows.Cast<DataRow>().Select(r => r["bpid"].ToString()).OrderBy(x => x));
-            loVelmera = Db.Login(false, "BBP3");
-            Assert.Equal(new[] { "BP1" }, Shortages(loVelmera).Rows.Cast<DataRow>().Select(r => r["bpid"].ToString()));
+            Assert.Equal(new[] { "H6BP1", "H6BP2" }, loRows.Rows.Cast<DataRow>().Select(r => r["bpid"].ToString()).OrderBy(x => x));
+            loVelmera = Db.Login(false, "BH6BP3");
+            Assert.Equal(new[] { "H6BP1" }, Shortages(loVelmera).Rows.Cast<DataRow>().Select(r => r["bpid"].ToString()));
         }
 
         [Fact]
@@ -149,7 +149,7 @@ namespace Backoffice.Tests
             Assert.Equal(Velmera.constants.connection, loVelmera.gcErrormessage);
         }
 
-        private static DataTable Notional(Velmera.ldclasslibrary toVelmera, string tcXml, string tcFolder, string tcOperation, string tcExchange = "NSE")
+        private static DataTable Notional(Velmera.ldclasslibrary toVelmera, string tcXml, string tcFolder, string tcOperation, string tcExchange = "H6X")
             => new Shortage.Shortdelivery().NotionalEarlyPayinexport(tcXml, toVelmera, tcFolder, Trade, tcExchange, tcOperation, "", new LdAddon.ldclasslibrary(), 0, Trade.AddDays(1));
 
         private static string NotionalXml()
@@ -179,7 +179,7 @@ namespace Backoffice.Tests
                 "RECORD_DATA_1234_INE009A01021_Infosys_2026101_60_60",
                 "RECORD_DATA_99_INE467B01029_Tata Consultancy_2026100_8_8",
                 "RECORD_DATA_2468_TCS_Tata Consultancy_2026101_11_11" }, File.ReadAllLines(lcFile));
-            Assert.Equal(3m, Db.Scalar("SELECT total_records FROM ldtempapprovedtrades WHERE file_name = $1 AND file_type = 'DDPI' AND exchange_code = 'NSE'", lcFile));
+            Assert.Equal(3m, Db.Scalar("SELECT total_records FROM ldtempapprovedtrades WHERE file_name = $1 AND file_type = 'DDPI' AND exchange_code = 'H6X'", lcFile));
 
             loVelmera = Db.Login();
             Notional(loVelmera, lcXml, lcFolder, "EPI");
@@ -193,7 +193,7 @@ namespace Backoffice.Tests
         {
             string lcFolder = Folder(), lcXml = NotionalXml();
             var loVelmera = Db.Login();
-            Assert.Null(Notional(loVelmera, lcXml, lcFolder, "DST", "BSE"));
+            Assert.Null(Notional(loVelmera, lcXml, lcFolder, "DST", "H6NO"));
             Assert.StartsWith("F:Exchange parameter not set", loVelmera.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loVelmera.gcConn.State);
             Assert.Null(Notional(loVelmera, lcXml, lcFolder, "DST"));
@@ -206,7 +206,7 @@ namespace Backoffice.Tests
             try
             {
                 loVelmera = Db.Login();
-                Assert.Null(Notional(loVelmera, lcXml, lcFolder, "DST", "NSE"));
+                Assert.Null(Notional(loVelmera, lcXml, lcFolder, "DST"));
                 Assert.StartsWith("error := ", loVelmera.gcErrormessage);
             }
             finally { Db.Exec("ALTER TABLE ldtempapprovedtrades_off RENAME TO ldtempapprovedtrades"); }
