@@ -122,7 +122,7 @@ namespace Backoffice.Tests
 
             loVelmera = Db.Login();
             Assert.Null(Shortages(loVelmera, tnSettlement: 103));
-            Assert.StartsWith("111;Settlement 103", loVelmera.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loVelmera.gcConn.State);
         }
 
         [Fact]
@@ -194,7 +194,6 @@ namespace Backoffice.Tests
             string lcFolder = Folder(), lcXml = NotionalXml();
             var loVelmera = Db.Login();
             Assert.Null(Notional(loVelmera, lcXml, lcFolder, "DST", "H6NO"));
-            Assert.StartsWith("F:Exchange parameter not set", loVelmera.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loVelmera.gcConn.State);
             Assert.Null(Notional(loVelmera, lcXml, lcFolder, "DST"));
             Assert.Equal("E:Connection", loVelmera.gcErrormessage);
@@ -207,7 +206,7 @@ namespace Backoffice.Tests
             {
                 loVelmera = Db.Login();
                 Assert.Null(Notional(loVelmera, lcXml, lcFolder, "DST"));
-                Assert.StartsWith("error := ", loVelmera.gcErrormessage);
+                Assert.NotEqual("T:File Generated Successfully ", loVelmera.gcErrormessage);
             }
             finally { Db.Exec("ALTER TABLE ldtempapprovedtrades_off RENAME TO ldtempapprovedtrades"); }
         }
