@@ -16,16 +16,17 @@ namespace Backoffice.Tests
         {
             if (mlRows) return;
             mlRows = true;
-            Db.Exec("INSERT INTO financialsystemmaster VALUES ('F001', '2026-2027', '0', 1)");
-            Db.Exec("INSERT INTO loginmaster VALUES ('F001', '2026-2027', 'Login 1', NULL)");
-            Db.Exec("INSERT INTO settlementmaster VALUES ('H6E', 'H6B', 101, 'N', $1), ('H6E', 'H6B', 102, 'N', $1)", Trade);
-            Db.Exec("INSERT INTO scripmaster VALUES ('H6INFY', 'Infosys', 'INE009A01021'), ('H6TCS', 'Tata Consultancy', 'INE467B01029')");
-            Db.Exec("INSERT INTO exchangeparameter VALUES ('H6X', '2026-2027', '12')");
-            Db.Exec("INSERT INTO dpmaster VALUES ('H6BP1', '1', 'Broker One', 2, 1)");
-            Db.Exec("INSERT INTO beneficiarymaster VALUES ('H6ACC1', 'F001', 'H6BP1', 'Broker One', NULL, 'F999', '0001', '01', NULL),"
+            Db.Exec("INSERT INTO financialsystemmaster (firmnumber, f_name, financial_lock, issystem) VALUES ('F001', '2026-2027', '0', 1)");
+            Db.Exec("INSERT INTO loginmaster (firmnumber, financialyear, f_name, f_authorisedby) VALUES ('F001', '2026-2027', 'Login 1', NULL)");
+            Db.Exec("INSERT INTO settlementmaster (exchangecode, booktypecode, settlementno, settlementtype, tradedate) VALUES ('H6E', 'H6B', 101, 'N', $1), ('H6E', 'H6B', 102, 'N', $1)", Trade);
+            Db.Exec("INSERT INTO scripmaster (scripcode, scripname, cusipnumber) VALUES ('H6INFY', 'Infosys', 'INE009A01021'), ('H6TCS', 'Tata Consultancy', 'INE467B01029')");
+            Db.Exec("INSERT INTO exchangeparameter (bank_code, finyear, dpidno) VALUES ('H6X', '2026-2027', '12')");
+            Db.Exec("INSERT INTO dpmaster (bpid, bpblno, bpname, dptype, recordtype) VALUES ('H6BP1', '1', 'Broker One', 2, 1)");
+            Db.Exec("INSERT INTO beneficiarymaster (accountno, firmnumber, bpid, f_bpname, f_family, f_stateregistrationnumber, f_categorycode, f_memtype, f_benbranchaccno) VALUES ('H6ACC1', 'F001', 'H6BP1', 'Broker One', NULL, 'F999', '0001', '01', NULL),"
                 + " ('H6ACC2', 'F001', 'H6BP2', 'Client Two', NULL, 'F001', '0001', '01', NULL)");
             // Outside clients through a DP (70 and 0 left to deliver), an own client (25 left).
-            Db.Exec("INSERT INTO obligationmktmaster VALUES ('H6E', 'H6B', 101, 'H6INFY', 'H6BP1', '1', 'H6ACC1', 100, 0, 0, 0, 30, 0, 0, 'CLIENT'),"
+            Db.Exec("INSERT INTO obligationmktmaster (exchangecode, booktypecode, settlementno, scripcode, bpid, bpblno, beneficiaryaccno, clobqty, obqty,"
+                + " marginqty, captialbenifitqty, deliveredqty, poatomarketpendingqty, bpcashorderqty, marketdealfor) VALUES ('H6E', 'H6B', 101, 'H6INFY', 'H6BP1', '1', 'H6ACC1', 100, 0, 0, 0, 30, 0, 0, 'CLIENT'),"
                 + " ('H6E', 'H6B', 101, 'H6TCS', 'H6BP1', '1', 'H6ACC1', 50, 0, 0, 0, 50, 0, 0, 'CLIENT'),"
                 + " ('H6E', 'H6B', 101, 'H6TCS', 'H6BP2', '9', 'H6ACC2', 25, 0, 0, 0, 0, 0, 0, 'CLIENT')");
         }
