@@ -58,11 +58,11 @@ CREATE TABLE ldmaster (is_active numeric, ld_client_code varchar(10), ld_fin_yea
   ld_transfer_mtm_position varchar(100));
 CREATE TABLE usermaster (user_name varchar(30), location_name varchar(50), ip_address varchar(40), is_active numeric);
 CREATE TABLE exorbitusers (exo_user_alias varchar(10), exo_custodian_code varchar(30));
-CREATE TABLE ldtempapprovedtrades (transaction_date oracle.date, file_type varchar(10), file_name varchar(255),
+CREATE TABLE ldtempapprovedtrades (transaction_date oracle.date, file_type varchar(20), file_name varchar(400),
   exchange_code varchar(10), booktype_code varchar(10), sett_no numeric, total_records numeric, total_success numeric,
   failed_records numeric, file_date oracle.date, location_name varchar(50), user_id varchar(30), file_size numeric,
   ip_address varchar(40));
-CREATE TABLE transettings (tran_code varchar(10), transaction_date oracle.date, file_type varchar(10), file_name varchar(255),
+CREATE TABLE transettings (tran_code varchar(10), transaction_date oracle.date, file_type varchar(20), file_name varchar(400),
   exchange_code varchar(10), booktype_code varchar(10), sett_no numeric, next_document_no numeric);
 -- The security views ClientSecurity reads (one row a secured record, keyed by CHEQINO).
 CREATE TABLE filvw (insurer_code varchar(10), userid varchar(30), cheqino varchar(20), partycode varchar(10));
@@ -167,16 +167,8 @@ CREATE TABLE deliveryupdate (firmnumber varchar(10), clierecno numeric, accno nu
   reqqty numeric, delqty numeric, segment varchar(10), betaqty numeric, eventdate oracle.date, selfqty numeric, transqty numeric,
   edittime oracle.date, reference1 varchar(50));
 CREATE TABLE deliveryupdatearch (LIKE deliveryupdate);
--- Also in the LdAddon and Velmera sections (getSettlementmaster, getExchangeparameter, setUserImportFilesstat):
 CREATE TABLE settlementmaster (exchangecode varchar(10), booktypecode varchar(10), settlementno numeric, settlementtype varchar(5), tradedate oracle.date);
 CREATE TABLE exchangeparameter (bank_code varchar(10), finyear varchar(20), dpidno varchar(10));
-CREATE TABLE usermaster (user_name varchar(30), location_name varchar(60), ip_address varchar(40), is_active numeric);
-CREATE TABLE exorbitusers (exo_custodian_code varchar(30), exo_user_alias varchar(20));
-CREATE TABLE ldtempapprovedtrades (transaction_date oracle.date, file_type varchar(20), file_name varchar(400), exchange_code varchar(10),
-  booktype_code varchar(10), sett_no numeric, total_records numeric, success_records numeric, failed_records numeric, file_date oracle.date,
-  location_name varchar(60), user_id varchar(30), file_length numeric, ip_address varchar(40));
-CREATE TABLE transettings (tran_code varchar(5), transaction_date oracle.date, file_type varchar(20), file_name varchar(400),
-  exchange_code varchar(10), booktype_code varchar(10), sett_no numeric, next_document_no varchar(20));
 
 
 -- Shortage IV (SaveProvauctiondr, ShortageTradefile, Notionaldematfile)

@@ -59,7 +59,7 @@ namespace Backoffice.Tests
         {
             var session = new Velmera.ldclasslibrary();
             string result = session.Initconnection(Source, User, Password, Firm, Year, "", "", 1, DateTime.Today, branch, oleclass, "127.0.0.1", 0);
-            Assert.True(result == "", "login failed: " + session.gcErrormessage);
+            Assert.True(result == "" && session.gcErrormessage == "", "login failed: " + session.gcErrormessage);
             return session;
         }
 
