@@ -31,6 +31,31 @@ CREATE TABLE user_applications (processid numeric, firmid varchar(10), user_id v
 
 
 -- Shortage IV (SaveProvauctiondr, ShortageTradefile, Notionaldematfile)
+CREATE TABLE intbal (inb_firmnumber varchar(10), inb_bookcode numeric, inb_virtwhstat varchar(10));
+CREATE TABLE stockexchangemaster (firmnumber varchar(10), incomingcode varchar(10), stockexchange varchar(10));
+CREATE TABLE stockmaster (sto_firmnumber varchar(10), sto_stockid varchar(20), sto_entryid numeric, sto_entrydate date,
+  sto_stockexchange varchar(10), sto_virtwhstat varchar(10));
+CREATE TABLE stkbalhistory (sth_trackid numeric, sth_stockexchange varchar(10), sth_entryid numeric, sth_stoentryid numeric,
+  sth_date date, sth_booktype varchar(10), sth_setupby varchar(20), sth_transqty numeric, sth_defectiveqty numeric,
+  sth_docnumber varchar(20), sth_docitem numeric, sth_item numeric, sth_virtwhstat varchar(10));
+CREATE TABLE sohistory (sohist_docrev varchar(20), sohist_entryid numeric, sohist_stoentryid numeric, sohist_date date,
+  sohist_booktype varchar(10), sohist_setupby varchar(20), sohist_transqty numeric, sohist_defectiveqty numeric,
+  sohist_docnumber varchar(20), sohist_docitem numeric, sohist_item numeric, sohist_virtwhstat varchar(10));
+CREATE TABLE merchanthierarchy (merch_number varchar(20), merch_firmnumber varchar(10), merch_stockexchange varchar(10), merch_status varchar(1));
+CREATE TABLE trkstkbal (tsbmerchnumber varchar(20), tsbfirmnumber varchar(10), tsblocationcode varchar(20), tsbstatus varchar(1),
+  tsbvarqty numeric, internaltransdate date);
+CREATE TABLE dncontent (dnc_entryid numeric, dnc_stockid varchar(20), dnc_booktype varchar(10), dnc_inventitem numeric,
+  dnc_trackingno varchar(20), dnc_uniqueno varchar(20), dnc_main varchar(1), dnc_stockexchange varchar(10),
+  dnc_firmnumber varchar(10), dnc_canceled varchar(1));
+CREATE TABLE dncontenthistory (LIKE dncontent);
+CREATE TABLE icstkbal (icstockid varchar(20), icbooktype varchar(10), icsetupby varchar(20), icitem varchar(10),
+  iclocationcode varchar(20), icfirmnumber varchar(10), giicgoodsqty numeric, gircode date);
+CREATE TABLE invorderstktrans (iso_firmnumber varchar(10), iso_stockid varchar(20), iso_booktype varchar(10),
+  iso_inventitem numeric, iso_transdate date);
+CREATE SEQUENCE official_entryno;
+CREATE SEQUENCE official_trackno;
+CREATE FUNCTION logicnext_official_entryno() RETURNS numeric LANGUAGE sql AS 'SELECT nextval(''official_entryno'')';
+CREATE FUNCTION logicnext_official_trackno() RETURNS numeric LANGUAGE sql AS 'SELECT nextval(''official_trackno'')';
 
 
 -- globalreports (getClientlisttable, Futuresnotionalplincl, Globaldigitalclientfilter)

@@ -87,6 +87,7 @@ namespace Shortage
                 List<string> lcU = new List<string>();
                 List<string> lcU2 = new List<string>();
                 List<int> lnU = new List<int>();
+                List<string> lcExchange = new List<string>();
 
                 string lcVirtwhstatus = string.Empty;
 
@@ -133,6 +134,7 @@ namespace Shortage
                     {
                         lcStockexchange = "FIN";
                     }
+                    lcExchange.Add(lcStockexchange);
 
                     //Get the official entry and trackid numbers
                     ldt = new DataTable();
@@ -147,7 +149,7 @@ namespace Shortage
                     lcBooktype.Add(Convert.ToString(tcReversalbooktype));
                     lcDocrev.Add(Convert.ToString(loDatatable.Rows[i]["MERCHNUMBER"]));
                     lcSetupby.Add(Convert.ToString(loDatatable.Rows[i]["LOCATIONCODE"]));
-                    lcDocnumber.Add(Convert.ToString(loDatatable.Rows[i]["INB_VIRTWHSTAT"]));
+                    lcDocnumber.Add(lcVirtwhstatus);
 
                     lnTransqty.Add(Convert.ToDouble(loDatatable.Rows[i]["MERCHQUANTITY"]));
                     lnDefectiveqty.Add(Convert.ToDouble(loDatatable.Rows[i]["DEFECTIVEQUANTITY"]));
@@ -293,7 +295,7 @@ namespace Shortage
                     cmd.Parameters.Add(oMlu2);
                     cmd.Parameters.Add(oMlu1);
                     AddRepeated(cmd, oMlfirmnumber, loVelmera.gcFirmnumber);
-                    AddRepeated(cmd, oMlstockexchange, lcStockexchange);
+                    oMlstockexchange.Value = lcExchange.ToArray(); cmd.Parameters.Add(oMlstockexchange);
                     AddRepeated(cmd, oMlvirtwhstatus, lcVirtwhstatus);
 
                     int rowaffected = cmd.ExecuteNonQuery();
@@ -354,7 +356,7 @@ namespace Shortage
                     lcQ = lcQ + ",:p_entryid ";
                     lcQ = lcQ + ",STO_ENTRYID ";
                     lcQ = lcQ + ",trunc(sysdate) ";
-                    lcQ = lcQ + ",:p_booktype,:p_setupby,:p_transqty,:p_defectiveqty,:p_docnumber,:p_docitem,:p_item,STO_FIRMNUMBER ";
+                    lcQ = lcQ + ",:p_booktype,:p_setupby,:p_transqty,:p_defectiveqty,:p_docnumber,:p_docitem,:p_item,STO_VIRTWHSTAT ";
                     lcQ = lcQ + "from stockmaster ";
                     lcQ = lcQ + "where STO_FIRMNUMBER=:p_firmnumber and STO_STOCKID = :p_stockid ";
                     lcQ = lcQ + "and STO_ENTRYDATE<=to_date('" + tdReversalDate.ToString("yyyy-MM-dd") + "','yyyy-mm-dd') and STO_VIRTWHSTAT is not null ";
@@ -433,7 +435,7 @@ namespace Shortage
                     cmd.Parameters.Add(oMlu2);
                     cmd.Parameters.Add(oMlu1);
                     AddRepeated(cmd, oMlfirmnumber, loVelmera.gcFirmnumber);
-                    AddRepeated(cmd, oMlstockexchange, lcStockexchange);
+                    oMlstockexchange.Value = lcExchange.ToArray(); cmd.Parameters.Add(oMlstockexchange);
                     rowaffected = cmd.ExecuteNonQuery();
 
                     if (lcTStkB.Count > 0)
@@ -565,6 +567,7 @@ namespace Shortage
                 lcU.Clear();
                 lcU2.Clear();
                 lnU.Clear();
+                lcExchange.Clear();
 
                 //We reset the variables
                 List<string> lcTransdate = new List<string>();
@@ -628,6 +631,7 @@ namespace Shortage
                     {
                         lcStockexchange = "FIN";
                     }
+                    lcExchange.Add(lcStockexchange);
 
                     //Get the official entry and trackid numbers
                     ldt = new DataTable();
@@ -642,7 +646,7 @@ namespace Shortage
                     lcBooktype.Add(lcZerStockstatus);
                     lcDocrev.Add(Convert.ToString(loDatatable.Rows[i]["MERCHNUMBER"]));
                     lcSetupby.Add(Convert.ToString(loDatatable.Rows[i]["LOCATIONCODE"]));
-                    lcDocnumber.Add(Convert.ToString(loDatatable.Rows[i]["INB_VIRTWHSTAT"]));
+                    lcDocnumber.Add(lcVirtwhstatus);
 
                     lnTransqty.Add(Convert.ToDouble(loDatatable.Rows[i]["MERCHQUANTITY"]));
                     lnDefectiveqty.Add(Convert.ToDouble(loDatatable.Rows[i]["DEFECTIVEQUANTITY"]));
@@ -763,7 +767,7 @@ namespace Shortage
                     cmd.Parameters.Add(oMlu2);
                     cmd.Parameters.Add(oMlu1);
                     AddRepeated(cmd, oMlfirmnumber, loVelmera.gcFirmnumber);
-                    AddRepeated(cmd, oMlstockexchange, lcStockexchange);
+                    oMlstockexchange.Value = lcExchange.ToArray(); cmd.Parameters.Add(oMlstockexchange);
                     AddRepeated(cmd, oMlvirtwhstatus, lcVirtwhstatus);
                     int rowaffected = cmd.ExecuteNonQuery();
 
@@ -902,7 +906,7 @@ namespace Shortage
                     cmd.Parameters.Add(oMlu2);
                     cmd.Parameters.Add(oMlu1);
                     AddRepeated(cmd, oMlfirmnumber, loVelmera.gcFirmnumber);
-                    AddRepeated(cmd, oMlstockexchange, lcStockexchange);
+                    oMlstockexchange.Value = lcExchange.ToArray(); cmd.Parameters.Add(oMlstockexchange);
                     rowaffected = cmd.ExecuteNonQuery();
 
                     if (lcTStkB.Count > 0)

@@ -89,6 +89,8 @@ namespace Oracle.ManagedDataAccess.Client
             lcCode = moRownum.Replace(lcCode, m => m.Groups[1].Value == ">" || m.Groups[1].Value == ">=" ? "1=1"
                 : "1=1\u0002" + (int.Parse(m.Groups[2].Value) - (m.Groups[1].Value == "<" ? 1 : 0)) + "\u0002");
             // Further rules, one a line:
+            lcCode = moSetAlias.Replace(lcCode, "$1$2");
+            lcCode = moUntypedBind.Replace(lcCode, m => "CAST(" + m.Groups[1].Value + m.Groups[2].Value + m.Groups[3].Value + " AS varchar)");
 
             return moPlaceholder.Replace(lcCode, m =>
             {
@@ -96,6 +98,15 @@ namespace Oracle.ManagedDataAccess.Client
                 return "\u0001" + (toStatement.Placeholders.Count - 1) + "\u0001";
             });
         }
+
+        // Oracle lets UPDATE ... SET (and MERGE's) name a column with the table's alias; PostgreSQL
+        // takes the bare column.
+        private static readonly Regex moSetAlias = new Regex(@"(\bset\s+|,\s*)[A-Za-z_]\w*\.([A-Za-z_]\w*\s*=(?!=))", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+
+        // A bind with no type context (IS [NOT] NULL, TO_CHAR's only argument, NVL's first beside a
+        // quoted literal, where the code part ends) is text to Oracle, as its value goes;
+        // PostgreSQL can't type it alone.
+        private static readonly Regex moUntypedBind = new Regex(@"\bto_char\s*\(\s*(:[A-Za-z_]\w*)\s*\)|(?<![:\w])(:[A-Za-z_]\w*)(?=\s+is\s+(?:not\s+)?null\b)|(?<=\bnvl\s*\(\s*)(:[A-Za-z_]\w*)(?=\s*,\s*\z)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         // ROWNUM = n, <= n or < n stops its query level after so many rows: the mark left in its
         // place becomes a LIMIT at the end of that level (the closing parenthesis or the end).
@@ -175,13 +186,9 @@ namespace Oracle.ManagedDataAccess.Client
                 {
                     loParameter = toParameters[i];
                 }
-                int lnIndex = llByName ? loBound.IndexOf(loParameter) : -1;
-                if (lnIndex < 0)
-                {
-                    loBound.Add(loParameter);
-                    lnIndex = loBound.Count - 1;
-                }
-                loNumbers[i] = "$" + (lnIndex + 1);
+                // Each place gets its own $n, as PostgreSQL types each place by its context.
+                loBound.Add(loParameter);
+                loNumbers[i] = "$" + loBound.Count;
             }
             toStatement.Sql = Regex.Replace(toStatement.Sql, "\u0001(\\d+)\u0001", m => loNumbers[int.Parse(m.Groups[1].Value)]);
             return loBound;
