@@ -61,5 +61,35 @@ namespace Backoffice.Tests
             Assert.Equal("N,Y", Db.Scalar("SELECT string_agg(tsbstatus, ',' ORDER BY tsbstatus) FROM trkstkbal WHERE tsblocationcode = 'LOC1'"));
             Assert.Equal(4L, Count("SELECT count(*) FROM icstkbal WHERE icsetupby = 'LOC1' AND icstockid IN ('S1', 'S2')"));
         }
+
+        [Fact]
+        public void SaveProvauctiondr_on_FIN_books_every_FIN_merchant_not_yet_reversed()
+        {
+            Db.Exec("INSERT INTO stockmaster VALUES ('F001', 'F1', 31, '2026-01-01', 'FIN', 'V1')");
+            Db.Exec("INSERT INTO merchanthierarchy VALUES ('M2', 'F001', 'FIN', 'N'), ('M3', 'F001', 'FIN', 'Y')");
+            Save(AuctionXml("fin", true, new object[] { "NS", "F1", "M1", "LOCF", "5", "0", "3", "4", "9" }), "0REV", 0);
+
+            Assert.Equal(2L, Count("SELECT count(*) FROM stkbalhistory WHERE sth_setupby = 'LOCF' AND sth_stockexchange = 'FIN'"));
+            Assert.Equal("M1,M2", Db.Scalar("SELECT string_agg(tsbmerchnumber, ',' ORDER BY tsbmerchnumber) FROM trkstkbal WHERE tsblocationcode = 'LOCF' AND tsbstatus = 'Y'"));
+            // INDICATOR 9 has no book type: the second pass writes no history of its DN content.
+            Assert.Equal(0L, Count("SELECT count(*) FROM dncontenthistory WHERE dnc_stockid = 'F1'"));
+        }
+
+        [Fact]
+        public void SaveProvauctiondr_rolls_back_the_first_pass_when_the_second_fails()
+        {
+            Db.Exec("INSERT INTO stockmaster VALUES ('F001', 'R1', 41, '2026-01-01', 'NSE', 'V1')");
+            string xml = AuctionXml("rollback", false, new object[] { "NS", "R1", "M1", "LOCR", "5", "0", "1", "1", "1" });
+            var session = Db.Login();
+            Assert.Null(new Shortage.Shortdelivery().SaveProvauctiondr(session, xml, "1REV", 1, Reversal, Reversal));
+            Assert.Contains("INDICATOR", session.gcErrormessage);
+            Assert.Equal(0L, Count("SELECT count(*) FROM stkbalhistory WHERE sth_setupby = 'LOCR'"));
+            Assert.Equal(0L, Count("SELECT count(*) FROM dncontent WHERE dnc_stockid = 'R1'"));
+            Assert.Equal(0L, Count("SELECT count(*) FROM trkstkbal WHERE tsblocationcode = 'LOCR'"));
+
+            session = Db.Login();
+            Assert.Null(new Shortage.Shortdelivery().SaveProvauctiondr(session, "/tmp/h7_none.xml", "1REV", 1, Reversal, Reversal));
+            Assert.Contains("could not be located", session.gcErrormessage);
+        }
     }
 }
