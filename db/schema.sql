@@ -56,6 +56,19 @@ CREATE SEQUENCE official_entryno;
 CREATE SEQUENCE official_trackno;
 CREATE FUNCTION logicnext_official_entryno() RETURNS numeric LANGUAGE sql AS 'SELECT nextval(''official_entryno'')';
 CREATE FUNCTION logicnext_official_trackno() RETURNS numeric LANGUAGE sql AS 'SELECT nextval(''official_trackno'')';
+CREATE TABLE fac_trades (trd_no varchar(20), trd_date date, trd_firm varchar(10), trd_fy varchar(10), trd_book varchar(1),
+  trd_brn varchar(10), trd_code varchar(20), trd_fam varchar(20), trd_scrip varchar(20), trd_isin varchar(12),
+  trd_series varchar(2), trd_bs varchar(1), trd_qty numeric, trd_rate numeric, trd_internal varchar(1), trd_acd varchar(1),
+  trd_actcloseflag varchar(1), trd_exc_ref varchar(20), trd_dlv_ref varchar(20), trd_status varchar(10));
+CREATE TABLE gen_seg (scr_code varchar(20), scr_exc_code varchar(10), scr_name varchar(60));
+CREATE TABLE gen_exc (exc_code varchar(10), exc_exc_id varchar(10));
+CREATE TABLE client_status (client_code varchar(20), ucc_code varchar(20), client_status varchar(1), freeze_status varchar(2),
+  debit_status varchar(2));
+CREATE TABLE client_master_dp (ucc_code varchar(20), pan_no varchar(20), passport_no varchar(20), family_id varchar(20),
+  sub_family_id varchar(20), dealer_code varchar(10), bal_code varchar(10), teamleader_code varchar(10),
+  introducer_code varchar(10), agent_code varchar(10), dp_id varchar(16), beneficiary_id varchar(16));
+CREATE TABLE bah_ahmaster (bad_code varchar(20));
+CREATE TABLE bis_tradefiles (receiptno varchar(400));
 
 
 -- globalreports (getClientlisttable, Futuresnotionalplincl, Globaldigitalclientfilter)

@@ -89,11 +89,11 @@ namespace Shortage
                                 {
                                     if (loVelmera.gnFamilyfilter == 1)
                                     {
-                                        StrSqlBranch2 = StrSqlBranch2 + "SELECT DISTINCT CS.CLIENT_CODE  FROM CLIENT_STATUS CS JOIN  CLIENT_MASTER_DP CM ON CM.UCC_CODE = CS.UCC_CODE WHERE CS.CLIENT_STATUS = 'A' AND (NVL(CM.PAN_NO,'-') <> '-' OR NVL(CM.PASSPORT_NO,'-') <> '-') and (cm.family_id='" + EscapeSqlValue(loVelmera.gaSubbranchcode[j]) + "') ) ";
+                                        StrSqlBranch2 = StrSqlBranch2 + "SELECT DISTINCT CS.CLIENT_CODE  FROM CLIENT_STATUS CS JOIN  CLIENT_MASTER_DP CM ON CM.UCC_CODE = CS.UCC_CODE WHERE CS.CLIENT_STATUS = 'A' AND (NVL(CM.PAN_NO,'-') <> '-' OR NVL(CM.PASSPORT_NO,'-') <> '-') and (cm.family_id='" + EscapeSqlValue(loVelmera.gaSubbranchcode[j]) + "') ";
                                     }
                                     else if (loVelmera.gnSubFamilyfilter == 1)
                                     {
-                                        StrSqlBranch2 = StrSqlBranch2 + "SELECT DISTINCT CS.CLIENT_CODE  FROM CLIENT_STATUS CS JOIN  CLIENT_MASTER_DP CM ON CM.UCC_CODE = CS.UCC_CODE WHERE CS.CLIENT_STATUS = 'A' AND (NVL(CM.PAN_NO,'-') <> '-' OR NVL(CM.PASSPORT_NO,'-') <> '-')  and (cm.sub_family_id='" + EscapeSqlValue(loVelmera.gaSubbranchcode[j]) + "') ) ";
+                                        StrSqlBranch2 = StrSqlBranch2 + "SELECT DISTINCT CS.CLIENT_CODE  FROM CLIENT_STATUS CS JOIN  CLIENT_MASTER_DP CM ON CM.UCC_CODE = CS.UCC_CODE WHERE CS.CLIENT_STATUS = 'A' AND (NVL(CM.PAN_NO,'-') <> '-' OR NVL(CM.PASSPORT_NO,'-') <> '-')  and (cm.sub_family_id='" + EscapeSqlValue(loVelmera.gaSubbranchcode[j]) + "') ";
                                     }
                                     else if (loVelmera.gnDealerfilter == 1)
                                     {
@@ -101,7 +101,7 @@ namespace Shortage
                                     }
                                     else if (loVelmera.gnCurDealerfilter == 1)
                                     {
-                                        StrSqlBranch2 = StrSqlBranch2 + "SELECT DISTINCT CS.CLIENT_CODE  FROM CLIENT_STATUS CS JOIN  CLIENT_MASTER_DP CM ON CM.UCC_CODE = CS.UCC_CODE WHERE CS.CLIENT_STATUS = 'A' AND (NVL(CM.PAN_NO,'-') <> '-' OR NVL(CM.PASSPORT_NO,'-') <> '-')  and (cm.bal_code='" + EscapeSqlValue(loVelmera.gaSubbranchcode[j]) + "') ) ";
+                                        StrSqlBranch2 = StrSqlBranch2 + "SELECT DISTINCT CS.CLIENT_CODE  FROM CLIENT_STATUS CS JOIN  CLIENT_MASTER_DP CM ON CM.UCC_CODE = CS.UCC_CODE WHERE CS.CLIENT_STATUS = 'A' AND (NVL(CM.PAN_NO,'-') <> '-' OR NVL(CM.PASSPORT_NO,'-') <> '-')  and (cm.bal_code='" + EscapeSqlValue(loVelmera.gaSubbranchcode[j]) + "') ";
                                     }
                                     else if (loVelmera.gnCrossdealerfilter == 1)
                                     {
@@ -109,22 +109,22 @@ namespace Shortage
                                     }
                                     else if (loVelmera.gnTeamleaderfilter == 1)
                                     {
-                                        StrSqlBranch2 = StrSqlBranch2 + "SELECT DISTINCT CS.CLIENT_CODE  FROM CLIENT_STATUS CS JOIN  CLIENT_MASTER_DP CM ON CM.UCC_CODE = CS.UCC_CODE WHERE CS.CLIENT_STATUS = 'A' AND (NVL(CM.PAN_NO,'-') <> '-' OR NVL(CM.PASSPORT_NO,'-') <> '-')  and (cm.teamleader_code='" + EscapeSqlValue(loVelmera.gaSubbranchcode[j]) + "') ) ";
+                                        StrSqlBranch2 = StrSqlBranch2 + "SELECT DISTINCT CS.CLIENT_CODE  FROM CLIENT_STATUS CS JOIN  CLIENT_MASTER_DP CM ON CM.UCC_CODE = CS.UCC_CODE WHERE CS.CLIENT_STATUS = 'A' AND (NVL(CM.PAN_NO,'-') <> '-' OR NVL(CM.PASSPORT_NO,'-') <> '-')  and (cm.teamleader_code='" + EscapeSqlValue(loVelmera.gaSubbranchcode[j]) + "') ";
                                     }
                                     else if (loVelmera.gnIntroducerfilter == 1)
                                     {
-                                        StrSqlBranch2 = StrSqlBranch2 + "SELECT DISTINCT CS.CLIENT_CODE  FROM CLIENT_STATUS CS JOIN  CLIENT_MASTER_DP CM ON CM.UCC_CODE = CS.UCC_CODE WHERE CS.CLIENT_STATUS = 'A' AND (NVL(CM.PAN_NO,'-') <> '-' OR NVL(CM.PASSPORT_NO,'-') <> '-')  and (cm.introducer_code='" + EscapeSqlValue(loVelmera.gaSubbranchcode[j]) + "') ) ";
+                                        StrSqlBranch2 = StrSqlBranch2 + "SELECT DISTINCT CS.CLIENT_CODE  FROM CLIENT_STATUS CS JOIN  CLIENT_MASTER_DP CM ON CM.UCC_CODE = CS.UCC_CODE WHERE CS.CLIENT_STATUS = 'A' AND (NVL(CM.PAN_NO,'-') <> '-' OR NVL(CM.PASSPORT_NO,'-') <> '-')  and (cm.introducer_code='" + EscapeSqlValue(loVelmera.gaSubbranchcode[j]) + "') ";
                                     }
                                     else
                                     {
-                                        StrSqlBranch2 = StrSqlBranch2 + "SELECT DISTINCT CS.CLIENT_CODE  FROM CLIENT_STATUS CS JOIN  CLIENT_MASTER_DP CM ON CM.UCC_CODE = CS.UCC_CODE WHERE CS.CLIENT_STATUS = 'A' AND (NVL(CM.PAN_NO,'-') <> '-' OR NVL(CM.PASSPORT_NO,'-') <> '-')  and (cm.agent_code='" + EscapeSqlValue(loVelmera.gaSubbranchcode[j]) + "') ) ";
+                                        StrSqlBranch2 = StrSqlBranch2 + "SELECT DISTINCT CS.CLIENT_CODE  FROM CLIENT_STATUS CS JOIN  CLIENT_MASTER_DP CM ON CM.UCC_CODE = CS.UCC_CODE WHERE CS.CLIENT_STATUS = 'A' AND (NVL(CM.PAN_NO,'-') <> '-' OR NVL(CM.PASSPORT_NO,'-') <> '-')  and (cm.agent_code='" + EscapeSqlValue(loVelmera.gaSubbranchcode[j]) + "') ";
                                     }
 
                                     if (j + 1 <= loVelmera.gaSubbranchcode.Length - 1)
                                     {
                                         if (loVelmera.gaSubbranchcode[j + 1].Trim() != string.Empty)
                                         {
-                                            StrSqlBranch2 = StrSqlBranch2 + ",";
+                                            StrSqlBranch2 = StrSqlBranch2 + " UNION ";
                                         }
                                         else
                                         {
@@ -194,11 +194,14 @@ namespace Shortage
 
                 StrSql = string.Empty;
                 StrSql = StrSql + "SELECT DISTINCT C.TRD_BRN,C.TRD_SCRIP,D.SCR_EXC_CODE,B.EXC_EXC_ID,TRIM(B.EXC_EXC_ID)||trim(c.trd_scrip)||trim(c.trd_isin)||lpad(to_char(ABS(c.trd_qty)),7,'0') TRD_Number ";
+                StrSql = StrSql + ",C.TRD_NO TRADENUMBER,TO_CHAR(C.TRD_DATE,'YYYYMMDD') TRADEDATE,C.TRD_BS BUYSELLFLAG,C.TRD_RATE RATE,C.TRD_QTY PURCHASEQTY,C.TRD_ISIN SCRIPISIN,D.SCR_NAME SCRIPNAME ";
+                StrSql = StrSql + ",C.TRD_EXC_REF EXCTRDGREFID,C.TRD_DLV_REF OUTTRDGDLVRYREFID,C.TRD_STATUS ORDERSTATUS,CMD.DP_ID BENCOLDPIDBID,CMD.DP_ID SELLDPIDCLTID,CMD.DP_ID CUSTOMERDPIDBID,CMD.BENEFICIARY_ID CUSTBENFNUMBER ";
                 StrSql = StrSql + "FROM FAC_TRADES C ";
                 StrSql = StrSql + "INNER JOIN GEN_SEG D ";
                 StrSql = StrSql + "ON C.TRD_SCRIP=D.SCR_CODE ";
                 StrSql = StrSql + "INNER JOIN GEN_EXC B ";
                 StrSql = StrSql + "ON D.SCR_EXC_CODE=B.EXC_CODE ";
+                StrSql = StrSql + "LEFT JOIN CLIENT_STATUS CST ON CST.CLIENT_CODE=C.TRD_CODE AND CST.CLIENT_STATUS='A' LEFT JOIN CLIENT_MASTER_DP CMD ON CMD.UCC_CODE=CST.UCC_CODE ";
                 StrSql = StrSql + "WHERE (c.trd_series IS NULL OR c.trd_series='EQ') ";
                 if (tnIncludeinternalshort == 0)
                 {
@@ -223,6 +226,7 @@ namespace Shortage
                 StrSql = StrSql + tcInternalfilter;
                 StrSql = StrSql + " AND DECODE(C.TRD_ACTCLOSEFLAG,'','X',C.TRD_ACTCLOSEFLAG) <> 'C'";
                 StrSql = StrSql + " and c.trd_fam not in (SELECT DISTINCT  REGEXP_REPLACE(CM.FAMILY_ID, '[^0-9]', '') AS FAMILY_ID FROM CLIENT_MASTER_DP CM, CLIENT_STATUS CS WHERE CS.UCC_CODE=CM.UCC_CODE AND CS.CLIENT_STATUS = 'A' AND CM.FAMILY_ID NOT IN (SELECT  DISTINCT  REGEXP_REPLACE(CMB.FAMILY_ID, '[^0-9]', '') AS FAMILY_ID FROM CLIENT_MASTER_DP CMB, CLIENT_STATUS CSB WHERE CSB.UCC_CODE=CMB.UCC_CODE AND CSB.CLIENT_STATUS = 'A' AND (nvl(CSB.FREEZE_STATUS,'XX')  IN ('Z','X') OR nvl(CSB.DEBIT_STATUS,'XX') IN ('Z','X') )AND (nvl(CMB.PAN_NO,'-')<>'-' AND (CMB.PAN_NO <>'PAN NOT APPLY' AND NVL(CMB.PAN_NO,'-') <>'PANNOTAPPLCBLE'))))";
+                StrSql = StrSql + " ORDER BY TRADENUMBER";
 
                 OracleCommand loCommand = new OracleCommand(StrSql, loVelmera.gcConn);
                 loCommand.BindByName = true;

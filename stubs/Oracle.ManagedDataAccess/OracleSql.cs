@@ -74,7 +74,7 @@ namespace Oracle.ManagedDataAccess.Client
                 i = lnEnd;
             }
             loOut.Append(RewriteCode(loCode.ToString(), loStatement));
-            loStatement.Sql = AliasDerivedTables(PlaceLimits(loOut.ToString()));
+            loStatement.Sql = AliasDerivedTables(PlaceLimits(moRegexpNull.Replace(loOut.ToString(), "$1 '')")));
             return loStatement;
         }
 
@@ -107,6 +107,10 @@ namespace Oracle.ManagedDataAccess.Client
         // quoted literal, where the code part ends) is text to Oracle, as its value goes;
         // PostgreSQL can't type it alone.
         private static readonly Regex moUntypedBind = new Regex(@"\bto_char\s*\(\s*(:[A-Za-z_]\w*)\s*\)|(?<![:\w])(:[A-Za-z_]\w*)(?=\s+is\s+(?:not\s+)?null\b)|(?<=\bnvl\s*\(\s*)(:[A-Za-z_]\w*)(?=\s*,\s*\z)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+
+        // Oracle's REGEXP_REPLACE with a NULL ('') replacement removes every match; PostgreSQL's
+        // gives NULL. Runs on the whole statement, once '' is NULL.
+        private static readonly Regex moRegexpNull = new Regex(@"(\bregexp_replace\s*\((?:[^()']|'(?:[^']|'')*')*?,)\s*NULL\s*\)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         // ROWNUM = n, <= n or < n stops its query level after so many rows: the mark left in its
         // place becomes a LIMIT at the end of that level (the closing parenthesis or the end).

@@ -16,6 +16,11 @@ namespace Backoffice.Tests
             Db.Exec("INSERT INTO intbal VALUES ('F001', 0, 'VW')");
             Db.Exec("INSERT INTO stockexchangemaster VALUES ('F001', 'NS', 'NSE'), ('F001', 'BS', 'BSE')");
             Db.Exec("INSERT INTO merchanthierarchy VALUES ('M1', 'F001', 'FIN', 'N')");
+            Db.Exec("INSERT INTO gen_exc VALUES ('NSE', 'N1')");
+            Db.Exec("INSERT INTO gen_seg VALUES ('A', 'NSE', 'Scrip A'), ('B', 'NSE', 'Scrip B'), ('C', 'NSE', 'Scrip C')");
+            // Client C1 is active; its family FAM77 keeps trades of family 77 out of the files.
+            Db.Exec("INSERT INTO client_status VALUES ('C1', 'U1', 'A', NULL, NULL), ('C9', 'U9', 'I', NULL, NULL)");
+            Db.Exec("INSERT INTO client_master_dp (ucc_code, pan_no, family_id, dp_id, beneficiary_id) VALUES ('U1', 'PAN1', 'FAM77', 'DP1', 'BEN1'), ('U9', 'PAN9', 'FAM9', 'DP9', 'BEN9')");
         }
 
         // The auction file as the front end writes it: one row a stock.
@@ -90,6 +95,37 @@ namespace Backoffice.Tests
             session = Db.Login();
             Assert.Null(new Shortage.Shortdelivery().SaveProvauctiondr(session, "/tmp/h7_none.xml", "1REV", 1, Reversal, Reversal));
             Assert.Contains("could not be located", session.gcErrormessage);
+        }
+
+        private static void Trade(string no, string client, string family, string scrip, string bs, int qty, decimal rate) =>
+            Db.Exec("INSERT INTO fac_trades (trd_no, trd_date, trd_firm, trd_fy, trd_book, trd_brn, trd_code, trd_fam, trd_scrip, trd_isin, trd_bs, trd_qty, trd_rate, trd_exc_ref, trd_dlv_ref, trd_status) " +
+                "VALUES ($1, '2026-12-01', 'F001', '2026-2027', 'D', '1', $2, $3, $4, 'IN' || $4, $5, $6, $7, 'X' || $1, 'D' || $1, 'OPEN')", no, client, family, scrip, bs, qty, rate);
+
+        private static DataTable Tradefile(string filter, out DataTable files, out string error)
+        {
+            var session = Db.Login();
+            string dir = Path.Combine(Path.GetTempPath(), "h7_trades_" + Guid.NewGuid().ToString("N"));
+            DataTable rows = new Shortage.Shortdelivery().ShortageTradefile(0, "", "", dir, filter, session, new LdAddon.ldclasslibrary(), out files, 0, new DateTime(2026, 12, 3));
+            error = session.gcErrormessage;
+            return rows;
+        }
+
+        [Fact]
+        public void ShortageTradefile_writes_one_file_a_trade_with_its_lines()
+        {
+            Trade("T1", "C1", "88", "A", "B", 5, 12.5m);
+            Trade("T2", "C1", "88", "B", "S", -3, 10m);
+            Trade("T1", "C1", "88", "C", "B", 2, 1m);
+            Trade("T3", "C1", "77", "A", "B", 4, 1m);
+            Assert.NotNull(Tradefile(" and c.trd_no in ('T1','T2','T3')", out DataTable files, out string error));
+            Assert.True(files.Rows.Count == 2, error);
+            string[] buy = File.ReadAllLines(Convert.ToString(files.Rows[0]["RECEIPTNO"]));
+            string[] sell = File.ReadAllLines(Convert.ToString(files.Rows[1]["RECEIPTNO"]));
+            Assert.EndsWith("T1N120261201_ldbo.SBM", Convert.ToString(files.Rows[0]["RECEIPTNO"]));
+            Assert.EndsWith("T2N120261201_ldbo.SSM", Convert.ToString(files.Rows[1]["RECEIPTNO"]));
+            Assert.Equal(new[] { "DP100BEN100202612031001250000052002026120300INA00B2012026120312040000003XT1",
+                "DP100BEN10020261203200100000022002026120300INC00B2012026120322040000003XT1" }, buy);
+            Assert.StartsWith("2026120300000018600DP100DP100BEN120020000SETTLED00300DT2201INB00OPEN20120261203Request Exchange", Assert.Single(sell));
         }
     }
 }
