@@ -127,5 +127,38 @@ namespace Backoffice.Tests
                 "DP100BEN10020261203200100000022002026120300INC00B2012026120322040000003XT1" }, buy);
             Assert.StartsWith("2026120300000018600DP100DP100BEN120020000SETTLED00300DT2201INB00OPEN20120261203Request Exchange", Assert.Single(sell));
         }
+
+        [Fact]
+        public void ShortageTradefile_keeps_to_the_branches_and_families_of_a_subbranch_login()
+        {
+            // A family (VMS) user of sub-branches 1 and 2, as Initconnection's rights block leaves
+            // it: trades of branch 1 or 2 whose branch is also an active client of family 1 or 2.
+            Db.Exec("INSERT INTO client_status VALUES ('1', 'UF1', 'A', NULL, NULL), ('2', 'UF2', 'A', NULL, NULL)");
+            Db.Exec("INSERT INTO client_master_dp (ucc_code, pan_no, family_id) VALUES ('UF1', 'PANF1', '1'), ('UF2', 'PANF2', '2')");
+            Trade("T4", "C1", "88", "A", "B", 1, 1m);
+            Trade("T5", "C1", "88", "A", "B", 1, 1m);
+            Trade("T6", "C1", "88", "A", "B", 1, 1m);
+            Db.Exec("UPDATE fac_trades SET trd_brn = '2' WHERE trd_no = 'T5'");
+            Db.Exec("UPDATE fac_trades SET trd_brn = '3' WHERE trd_no = 'T6'");
+            var session = Db.Login();
+            session.gcBranchid = "H1";
+            session.gnSubho = session.gnFamilyfilter = 1;
+            session.gaSubbranchho = session.gaSubbranchcode = new[] { "1", "2", "" };
+            new Shortage.Shortdelivery().ShortageTradefile(0, "", "", Path.GetTempPath(), " and c.trd_no in ('T4','T5','T6')", session, new LdAddon.ldclasslibrary(), out DataTable files, 0, DateTime.Today);
+            Assert.True(files != null, session.gcErrormessage);
+            Assert.Equal(new[] { "T4", "T5" }, files.Rows.Cast<DataRow>().Select(r => Path.GetFileName(Convert.ToString(r["RECEIPTNO"]).Replace('\\', '/')).Substring(0, 2)).ToArray());
+        }
+
+        [Fact]
+        public void ShortageTradefile_stops_on_a_client_not_active_and_on_no_trades()
+        {
+            Trade("T7", "C9", "88", "B", "B", 1, 1m);
+            Assert.Null(Tradefile(" and c.trd_no = 'T7'", out DataTable files, out string error));
+            Assert.Equal("Check the Client Status :Scrip B", error);
+            Assert.Null(Tradefile(" and c.trd_no = 'none'", out files, out error));
+            Assert.Equal("No Shortages Available", error);
+            Assert.Null(Tradefile("", out files, out error));
+            Assert.StartsWith("Internal Filter Is Blank", error);
+        }
     }
 }
