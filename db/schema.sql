@@ -69,6 +69,19 @@ CREATE TABLE client_master_dp (ucc_code varchar(20), pan_no varchar(20), passpor
   introducer_code varchar(10), agent_code varchar(10), dp_id varchar(16), beneficiary_id varchar(16));
 CREATE TABLE bah_ahmaster (bad_code varchar(20));
 CREATE TABLE bis_tradefiles (receiptno varchar(400));
+-- settlementmaster is the LdAddon section's; this minimal one stands until that section lands.
+CREATE TABLE settlementmaster (exchangecode varchar(10), booktypecode varchar(10), settlementno numeric);
+CREATE TABLE bilm (subbranchho varchar(10), l_regional_code varchar(10));
+CREATE SCHEMA isettlements;
+CREATE TABLE isettlements.order_processing_history (firm_no varchar(10), order_id varchar(20), party_code varchar(20),
+  isin varchar(12), branchcode varchar(10), familycode varchar(10), user_id varchar(30), trader_id varchar(20),
+  cterm_id varchar(20), client_type varchar(5), client_logintime date, settlement_date date, settlement_no varchar(10),
+  order_time date, order_date date, bs varchar(1), company_code varchar(10), exchange varchar(10), status varchar(1));
+CREATE SCHEMA cdsl;
+CREATE TABLE cdsl.depmaster (firm_no varchar(10), party_code varchar(20), node_cd varchar(16), beneficairyid varchar(16),
+  depository varchar(10), ee_cd varchar(10), isin_seq numeric, status varchar(10));
+CREATE SCHEMA cdsldp;
+CREATE TABLE cdsldp.drec (dpid varchar(16), beneficiary_ac_no varchar(16), trading_ac_no varchar(16));
 
 
 -- globalreports (getClientlisttable, Futuresnotionalplincl, Globaldigitalclientfilter)

@@ -283,20 +283,20 @@ namespace Shortage
 
                 lcCmdtext = "Select OPM.order_id, bpm.ee_cd,bpm.party_code random_party_code,bpm.party_code,  nvl(drec.trading_ac_no,'')  dpid,nvl(drec.beneficiary_ac_no,'') beneficiaryid," +
                                     "bpm.depository, OPM.isin, OPM.branchcode, OPM.familycode, OPM.party_code," +
-                    "OPM.user_id ee_user,OPM.trader_id ee_trader_id,BILM.l_regional_code ee_region, OPM.cterm_id ee_cterm_id," +
+                    "OPM.user_id ee_user,OPM.trader_id ee_trader_id,(select BILM.l_regional_code from BILM where BILM.subbranchho=OPM.branchcode) ee_region, OPM.cterm_id ee_cterm_id," +
                     "opm.client_type,opm.client_logintime, OPM.settlement_date, OPM.settlement_no,OPM.ORDER_TIME,OPM.order_date,OPM.bs " +
                     ",(case when opm.client_type IS NOT NULL then 'C' ELSE '' END) || opm.client_type" +
                     " || to_char(nvl(opm.order_time,sysdate),'mmddyyyyhh24miss') || opm.order_id || opm.company_code" +
                     " || opm.exchange || lpad(to_char(bpm.isin_seq),15,'0') || (case when opm.status = 'U' then 'U' else 'N' " +
                     " end)      " +
-                    "|| (case when '" + tcSettlementfilter + "' = 'N' then '0' else nvl(LENGTH(opm.settlement_no),0) end )" +
+                    "|| (case when '" + tcSettlementfilter + "' = 'N' then 0 else nvl(LENGTH(opm.settlement_no),0) end )" +
                     "||opm.settlement_no" +
                     "||(case when '" + tcSettlementfilter + "' = 'N' then '000000000000' else to_char(opm.settlement_date,'yymmddhh24miss') end)" +
                     "||(case when '" + tcSettlementfilter + "' = 'N' then '000000000000' else to_char(oPM.order_Time,'yymmddhh24miss') end)" +
                     " short_order_id" +
                     " from isettlements.order_processing_history opm,cdsl.depmaster bpm, CDSLDP.Drec drec " +
                     " where opm.firm_no=bpm.FIRM_NO and opm.party_code=bpm.party_code and bpm.NODE_CD=drec.dpid " +
-                    " and bpm.BENEFICAIRYID=drec.beneficiary_ac_no and opm.firm_no=" + loVelmera.gcFirmnumber + " and " +
+                    " and bpm.BENEFICAIRYID=drec.beneficiary_ac_no and opm.firm_no='" + loVelmera.gcFirmnumber + "' and " +
                     "' ' || opm.bs||'-'||LTRIM(  bpm.DEPOSITORY) || '-' ||TRIM(opm.ISIN)|| '-' ||LTRIM(opm.party_code)" +
                     " <> ' '  " +
                     "and opm.status<>'D' and BPM.status='Active'" +
@@ -305,22 +305,22 @@ namespace Shortage
                        "  union all Select OPM.order_id,'', OPM.party_code random_party_code,OPM.party_code,  ''  dpid,'' beneficiaryid," +
                                    "'' DEPOSITORY, OPM.isin, OPM.branchcode,OPM.familycode, OPM.party_code, " +
                    "OPM.user_id ee_user," +
-                   "OPM.trader_id ee_trader_id,BILM.l_regional_code ee_region, OPM.cterm_id ee_cterm_id" +
+                   "OPM.trader_id ee_trader_id,(select BILM.l_regional_code from BILM where BILM.subbranchho=OPM.branchcode) ee_region, OPM.cterm_id ee_cterm_id" +
                    ",opm.client_type,opM.client_logintime,OPM.settlement_date, OPM.settlement_no,OPM.ORDER_TIME,OPM.order_date,OPM.bs " +
                    ",(case when opm.client_type IS NOT NULL then 'C' ELSE '' END) || opm.client_type" +
                    " || TO_CHAR(NVL(OPM.order_time,SYSDATE),'mmddyyyyhh24miss') " +
                    "|| OPM.oRDER_ID || OPM.COMPANY_CODE || OPM.EXCHANGE || " +
                    "(CASE WHEN OPM.status = 'U' THEN 'U' ELSE 'Y' END)||" +
-                   "(Case when '" + tcSettlementfilter + "'='N' then '0' else nvl(LENGTH(opm.settlement_no),0) end )" +
+                   "(Case when '" + tcSettlementfilter + "'='N' then 0 else nvl(LENGTH(opm.settlement_no),0) end )" +
                    "||opm.settlement_no" +
                     "||(case when '" + tcSettlementfilter + "' = 'N' then '000000000000' else to_char(opm.settlement_date,'yymmddhh24miss') end)" +
                     "||(case when '" + tcSettlementfilter + "' = 'N' then '000000000000' else to_char(oPM.order_Time,'yymmddhh24miss') end)" +
                    " short_order_id" +
-                   " from  isettlements.order_processing_history OPM where opm.firm_no=" + loVelmera.gcFirmnumber + "" +
+                   " from  isettlements.order_processing_history OPM where opm.firm_no='" + loVelmera.gcFirmnumber + "'" +
                    " and bs||'-'|| isin||'-'||party_code  <> ' ' and not " +
                    "((bs||'-'|| isin||'-'||party_code <> ' ') and exists(select * from CDSL.DEPMASTER bpm Where opm.firm_no=bpm.FIRM_NO and BPM.STATUS='Active' and opm.party_code=bpm.party_code)) and opm.status<>'D'" +
                    "" + tcNodelfilter +
-                   tcPhysicalfilter + tcDematfilter + tcSettlementfilter + "";
+                   tcPhysicalfilter + tcDematfilter + tcSettlementfilter + " order by depository";
 
                 loVelmera.moDataadapter = new OracleDataAdapter(lcCmdtext, loVelmera.gcConn);
                 loVelmera.moDataadapter.Fill(loShortdetail);
@@ -335,7 +335,7 @@ namespace Shortage
                     return null;
                 }
 
-                lcCmdtext = "Select  '' file_name";
+                lcCmdtext = "Select  '' file_name from dual";
                 loVelmera.moDataadapter = new OracleDataAdapter(lcCmdtext, loVelmera.gcConn);
                 int lnRow = loVelmera.moDataadapter.Fill(tblFilename);
 

@@ -160,5 +160,44 @@ namespace Backoffice.Tests
             Assert.Null(Tradefile("", out files, out error));
             Assert.StartsWith("Internal Filter Is Blank", error);
         }
+
+        private static DataTable Demat(string criteria, int settlement, out DataTable files, out string error)
+        {
+            var session = Db.Login();
+            string dir = Path.Combine(Path.GetTempPath(), "h7_demat_" + Guid.NewGuid().ToString("N"));
+            DataTable rows = new Shortage.Shortdelivery().Notionaldematfile(0, 1, "", "", "", criteria, "NSE", "N", settlement, " and opm.exchange = 'NSE'",
+                " and opm.bs in ('B','S')", " and opm.isin like 'IN%'", session, " and opm.settlement_date is not null", new LdAddon.ldclasslibrary(), out files, dir, new DateTime(2026, 12, 4));
+            error = session.gcErrormessage;
+            return rows;
+        }
+
+        [Fact]
+        public void Notionaldematfile_writes_one_file_a_depository()
+        {
+            Db.Exec("INSERT INTO settlementmaster VALUES ('NSE', 'N', 2026101)");
+            Db.Exec("INSERT INTO cdsl.depmaster VALUES ('F001', '1001', 'DPA', 'BA', 'CDSL', 'E', 7, 'Active'), ('F001', '1002', 'DPB', 'BB', 'NSDL', 'E', 9, 'Active'), ('F001', '1003', 'DPC', 'BC', 'CDSL', 'E', 8, 'Active')");
+            Db.Exec("INSERT INTO cdsldp.drec VALUES ('DPA', 'BA', 'TA'), ('DPB', 'BB', 'TB'), ('DPC', 'BC', 'TC')");
+            foreach (string party in new[] { "1001", "1002", "1003", "1004" })
+            {
+                Db.Exec("INSERT INTO isettlements.order_processing_history (firm_no, order_id, party_code, isin, branchcode, client_type, settlement_date, settlement_no, order_time, bs, company_code, exchange, status) " +
+                    "VALUES ('F001', 'O' || $1, $1, 'INE' || $1, '1', 'R', '2026-12-02', '2026101', '2026-12-01 10:11:12', 'S', 'CO', 'NSE', 'N')", party);
+            }
+            DataTable rows = Demat("S", 2026101, out DataTable files, out string error);
+            Assert.True(rows != null, error);
+            Assert.Equal(4, rows.Rows.Count);
+            // The first row is the SELECT's own empty file name.
+            Assert.Equal(new[] { "", "CDSLTA2026101_ldbo.txt", "NSDLTB2026101_ldbo.txt", "2026101_ldbo.txt" },
+                files.Rows.Cast<DataRow>().Select(r => Path.GetFileName(Convert.ToString(r["FILE_NAME"]).Replace('\\', '/'))).ToArray());
+            Assert.Equal(2, File.ReadAllLines(Convert.ToString(files.Rows[1]["FILE_NAME"])).Length);
+            Assert.Equal(new[] { "3,CR12012026101112O1002CONSE000000000000009N72026101261202000000261201101112,2026101,S,3,20261204,1002,INE1002,1002," },
+                File.ReadAllLines(Convert.ToString(files.Rows[2]["FILE_NAME"])));
+            Assert.Equal(new[] { "4,CR12012026101112O1004CONSEY72026101261202000000261201101112,2026101,S,4,20261204,1004,INE1004,1004," },
+                File.ReadAllLines(Convert.ToString(files.Rows[3]["FILE_NAME"])));
+
+            Assert.Null(Demat("A", 2026101, out files, out error));
+            Assert.Equal("Please used Notional De Mat Handler for Auction...", error);
+            Assert.Null(Demat("S", 999, out files, out error));
+            Assert.StartsWith("111;Settlement 999 not found", error);
+        }
     }
 }
