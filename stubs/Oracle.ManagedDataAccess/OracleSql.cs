@@ -74,7 +74,7 @@ namespace Oracle.ManagedDataAccess.Client
                 i = lnEnd;
             }
             loOut.Append(RewriteCode(loCode.ToString(), loStatement));
-            loStatement.Sql = AliasDerivedTables(PlaceLimits(loOut.ToString()));
+            loStatement.Sql = AliasDerivedTables(PlaceLimits(moRegexpNull.Replace(loOut.ToString(), "$1 '')")));
             return loStatement;
         }
 
@@ -91,6 +91,8 @@ namespace Oracle.ManagedDataAccess.Client
             // Further rules, one a line:
             lcCode = moTableCollection.Replace(lcCode, "$1$2ROWS FROM (");
             lcCode = moPackageCall.Replace(lcCode, "$1");
+            lcCode = moSetAlias.Replace(lcCode, "$1$2");
+            lcCode = moUntypedBind.Replace(lcCode, m => "CAST(" + m.Groups[1].Value + m.Groups[2].Value + m.Groups[3].Value + " AS varchar)");
 
             return moPlaceholder.Replace(lcCode, m =>
             {
@@ -103,6 +105,19 @@ namespace Oracle.ManagedDataAccess.Client
         // its own here. TABLE(function()) in FROM reads the rows a set-returning function gives.
         private static readonly Regex moPackageCall = new Regex(@"(?<![\w.$#])[A-Za-z_][\w$#]*\.([A-Za-z_][\w$#]*\.[A-Za-z_][\w$#]*\s*\()", RegexOptions.Compiled);
         private static readonly Regex moTableCollection = new Regex(@"(\bfrom|\bjoin|,)(\s*)table\s*\(", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+
+        // Oracle lets UPDATE ... SET (and MERGE's) name a column with the table's alias; PostgreSQL
+        // takes the bare column.
+        private static readonly Regex moSetAlias = new Regex(@"(\bset\s+|,\s*)[A-Za-z_]\w*\.([A-Za-z_]\w*\s*=(?!=))", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+
+        // A bind with no type context (IS [NOT] NULL, TO_CHAR's only argument, NVL's first beside a
+        // quoted literal, where the code part ends) is text to Oracle, as its value goes;
+        // PostgreSQL can't type it alone.
+        private static readonly Regex moUntypedBind = new Regex(@"\bto_char\s*\(\s*(:[A-Za-z_]\w*)\s*\)|(?<![:\w])(:[A-Za-z_]\w*)(?=\s+is\s+(?:not\s+)?null\b)|(?<=\bnvl\s*\(\s*)(:[A-Za-z_]\w*)(?=\s*,\s*\z)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+
+        // Oracle's REGEXP_REPLACE with a NULL ('') replacement removes every match; PostgreSQL's
+        // gives NULL. Runs on the whole statement, once '' is NULL.
+        private static readonly Regex moRegexpNull = new Regex(@"(\bregexp_replace\s*\((?:[^()']|'(?:[^']|'')*')*?,)\s*NULL\s*\)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         // ROWNUM = n, <= n or < n stops its query level after so many rows: the mark left in its
         // place becomes a LIMIT at the end of that level (the closing parenthesis or the end).
@@ -182,13 +197,9 @@ namespace Oracle.ManagedDataAccess.Client
                 {
                     loParameter = toParameters[i];
                 }
-                int lnIndex = llByName ? loBound.IndexOf(loParameter) : -1;
-                if (lnIndex < 0)
-                {
-                    loBound.Add(loParameter);
-                    lnIndex = loBound.Count - 1;
-                }
-                loNumbers[i] = "$" + (lnIndex + 1);
+                // Each place gets its own $n, as PostgreSQL types each place by its context.
+                loBound.Add(loParameter);
+                loNumbers[i] = "$" + loBound.Count;
             }
             toStatement.Sql = Regex.Replace(toStatement.Sql, "\u0001(\\d+)\u0001", m => loNumbers[int.Parse(m.Groups[1].Value)]);
             return loBound;
