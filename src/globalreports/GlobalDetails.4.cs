@@ -54,19 +54,20 @@ namespace globalreports
                                 lcSubbranch = "AND branchcode IN (";
                                 for (lnI = 0; lnI <= loVelmera.gaSubbranchho.GetUpperBound(0); lnI++)
                                 {
-                                    lcSubbranch = lcSubbranch + "'" + loVelmera.gaSubbranchho.GetValue(lnI) + "',";
+                                    lcSubbranch = lcSubbranch + "'" + loVelmera.gaSubbranchho.GetValue(lnI) + "'";
                                     if (lnI + 1 <= loVelmera.gaSubbranchho.GetUpperBound(0))
                                     {
                                         if (loVelmera.gaSubbranchho[lnI + 1].Trim() != string.Empty)
                                         {
-                                            lcSubbranch = lcSubbranch + " ";
+                                            lcSubbranch = lcSubbranch + ",";
                                         }
                                         else
                                         {
-                                            lcSubbranch = lcSubbranch + " ";
+                                            lcSubbranch = lcSubbranch + ")";
                                             break;
                                         }
                                     }
+                                    else { lcSubbranch = lcSubbranch + ")"; }
                                 }
                             }
                             else
@@ -74,7 +75,7 @@ namespace globalreports
                                 lcSubbranch = "AND gc_fromaccount in ";
                                 lcSubbranch = lcSubbranch + " (SELECT chd_branchcode from bocode where f_name='" + loVelmera.gcFirmnumber + "' and u_name='" + loVelmera.gcUserid + "')" +
                                               " AND ";
-                                lcSubbranch = lcSubbranch + "gc_toaccount in ";
+                                lcSubbranch = lcSubbranch + "gc_toaccount in (SELECT chd_branchcode from bocode where f_name='" + loVelmera.gcFirmnumber + "' and u_name='" + loVelmera.gcUserid + "')";
                             }
 
                             if (
@@ -134,7 +135,7 @@ namespace globalreports
                                         }
                                     }
                                 }
-
+                                lcSubbranchname = Regex.Replace(lcSubbranchname, @"\s*OR\s*$", ")");
                             }
 
                         }
@@ -155,14 +156,14 @@ namespace globalreports
                 lcSql = lcSql + "A.GC_BRANCHCODE CHD_BRANCHCODE," + "\r\n";
                 lcSql = lcSql + "NVL(A.GL_RESENTCOUNT,0) GL_RESENTCOUNT," + "\r\n";
                 lcSql = lcSql + "B.REGION," + "\r\n";
-                lcSql = lcSql + "TRIM(A.GL_DIGITAL) GL_DIGITAL," + "\r\n";
+                lcSql = lcSql + "A.GL_DIGITAL," + "\r\n";
                 lcSql = lcSql + "A.C_CATEGORY" + "\r\n";
                 lcSql = lcSql + "FROM DRSTRANSACTIONDIGITAL A" + "\r\n";
                 lcSql = lcSql + "LEFT JOIN BOMASTER B ON A.GC_FROMACCOUNT = B.BRANCHCODE" + "\r\n";
                 lcSql = lcSql + " WHERE A.GFIRM_NUM = :firmnumber";
                 loParameters.Add(new OracleParameter("firmnumber", (object)loVelmera.gcFirmnumber ?? DBNull.Value));
                 lcSql = lcSql + "\r\n" + "AND A.GL_DIGITAL = 1" + "\r\n";
-                lcSql = lcSql + "" + lcSubbranchname + "";
+                lcSql = lcSql + lcSubbranch + lcSubbranchname + "";
                 lcSql = lcSql + "\r\n" + "AND ((A.GL_DIGITAL = 1 AND COALESCE(A.EMAILID,B.EMAILID,'-') <> '-'))" + "\r\n";
                 lcSql = lcSql + "\r\n" + tcClientnamefilter;
                 lcSql = lcSql + "\r\n";

@@ -73,8 +73,8 @@ namespace globalreports
 											{
 												if (loVelmera.gaSubbranchho[X + 1].Trim() != string.Empty)
 												{
-													lcGranfirm = lcGranfirm + " Union ";
-													lcGranbooking = lcGranbooking + " Union ";
+													lcGranfirm = lcGranfirm + " From Dual Union select ";
+													lcGranbooking = lcGranbooking + " From Dual Union select ";
 												}
 												else
 												{
@@ -83,6 +83,7 @@ namespace globalreports
 													break;
 												}
 											}
+											else { lcGranfirm = lcGranfirm + " From Dual )"; lcGranbooking = lcGranbooking + " From Dual )"; }
 										}
 									}
 									else
@@ -166,52 +167,52 @@ namespace globalreports
 						}
 						lcOrigtable = "mtmclientsumm";
 						lcCommodity = "llretail.stfutstf";
-						lcExchangeand = tnEntireexchange == 0 ? "  " + lcOrigtable + ".exchangecode in (" + tcExchangecode.Replace("'", "' ,'" + lcOrigtable + ".exchangecode in (") + ")" : "";
-						lcBookand = tnEntireexchange == 0 ? "  " + lcCommodity + ".exchangecode in (" + tcExchangecode.Replace("'", "' ,'" + lcCommodity + ".exchangecode in (") + ")" : "";
-						lcChavingFilter = tnEntireexchange == 0 && tnEntirebooktype == 0 ? "  " + lcOrigtable + ".booktype in (" + tcBooktypecode.Replace("'", "' ,'" + lcOrigtable + ".booktype in (") + ")" : "";
-						lcClientfilter = tnEntireexchange == 0 && tnEntirebooktype == 0 ? "  " + lcCommodity + ".booktype in (" + tcBooktypecode.Replace("'", "' ,'" + lcCommodity + ".booktype in (") + ")" : "";
+						lcExchangeand = tnEntireexchange == 0 ? " and " + lcOrigtable + ".exchangecode in (" + tcExchangecode + ")" : "";
+						lcBookand = tnEntireexchange == 0 ? " and " + lcCommodity + ".exchangecode in (" + tcExchangecode + ")" : "";
+						lcChavingFilter = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " and " + lcOrigtable + ".booktype in (" + tcBooktypecode + ")" : "";
+						lcClientfilter = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " and " + lcCommodity + ".booktype in (" + tcBooktypecode + ")" : "";
 						lcSettlementand = "";
 						lcNotypeform = "";
 						if (tnEntireexchange == 0 && tnStartsettlement != 0 && tnEndSettlement != 0)
 						{
 							if (tnStartsettlement == tnEndSettlement)
 							{
-								lcSettlementand = " and " + lcOrigtable + ".sdate = " + tnStartsettlement.ToString() + ") ";
-								lcNotypeform = " and " + lcCommodity + ".sdate = " + tnStartsettlement.ToString() + ") ";
+								lcSettlementand = " and " + lcOrigtable + ".tdate = " + tnStartsettlement.ToString() + " ";
+								lcNotypeform = " and " + lcCommodity + ".sdate = " + tnStartsettlement.ToString() + " ";
 							}
 							else
 							{
-								lcSettlementand = " and " + lcOrigtable + ".sdate >= " + tnStartsettlement.ToString() + " and " + lcOrigtable + ".sdate <= " + tnEndSettlement.ToString() + ") ";
-								lcNotypeform = " and " + lcCommodity + ".sdate >= " + tnStartsettlement.ToString() + " and " + lcCommodity + ".sdate <= " + tnEndSettlement.ToString() + ") ";
+								lcSettlementand = " and " + lcOrigtable + ".tdate >= " + tnStartsettlement.ToString() + " and " + lcOrigtable + ".tdate <= " + tnEndSettlement.ToString() + " ";
+								lcNotypeform = " and " + lcCommodity + ".sdate >= " + tnStartsettlement.ToString() + " and " + lcCommodity + ".sdate <= " + tnEndSettlement.ToString() + " ";
 							}
 						}
-						lcFirmfilter = tnIgnorefirmnumber == 0 ? " and " + lcOrigtable + ".firm = '" + loVelmera.gcFirmnumber + "')" : "  " + lcOrigtable + ".firm = '" + tcFirmfilter.Replace("'", "' ,'" + lcOrigtable + ".firm = '") + ")";
-						lcNotypewhere = tnIgnorefirmnumber == 0 ? " and " + lcCommodity + ".firm = '" + loVelmera.gcFirmnumber + "')" : "  " + lcCommodity + ".firm = '" + tcFirmfilter.Replace("'", "' ,'" + lcCommodity + ".firm = '") + ")";
+						lcFirmfilter = tnIgnorefirmnumber == 0 ? " and " + lcOrigtable + ".firm = '" + loVelmera.gcFirmnumber + "'" : " and " + lcOrigtable + ".firm in (" + tcFirmfilter + ")";
+						lcNotypewhere = tnIgnorefirmnumber == 0 ? " and " + lcCommodity + ".firm = '" + loVelmera.gcFirmnumber + "'" : " and " + lcCommodity + ".firm in (" + tcFirmfilter + ")";
 						if (tdStartdate == tdEnddate)
 						{
-							lcDateclause = " and " + lcOrigtable + ".odate = '" + tdStartdate.ToString("dd-MMM-yyyy") + "')";
-							lcOdate = " and " + lcCommodity + ".odate = '" + tdStartdate.ToString("dd-MMM-yyyy") + "')";
+							lcDateclause = " and " + lcOrigtable + ".tdate = '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
+							lcOdate = " and " + lcCommodity + ".odate = '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
 						}
 						else
 						{
-							lcDateclause = " and " + lcOrigtable + ".odate >= '" + tdStartdate.ToString("dd-MMM-yyyy") + "' and " + lcOrigtable + ".odate <= '" + tdEnddate.ToString("dd-MMM-yyyy") + "')";
-							lcOdate = " and " + lcCommodity + ".odate >= '" + tdStartdate.ToString("dd-MMM-yyyy") + "' and " + lcCommodity + ".odate <= '" + tdEnddate.ToString("dd-MMM-yyyy") + "')";
+							lcDateclause = " and " + lcOrigtable + ".tdate >= '" + tdStartdate.ToString("dd-MMM-yyyy") + "' and " + lcOrigtable + ".tdate <= '" + tdEnddate.ToString("dd-MMM-yyyy") + "'";
+							lcOdate = " and " + lcCommodity + ".odate >= '" + tdStartdate.ToString("dd-MMM-yyyy") + "' and " + lcCommodity + ".odate <= '" + tdEnddate.ToString("dd-MMM-yyyy") + "'";
 						}
 						string lcCheckforoption = "";
 
-						lcSqlstring += "select stfxrate.product,stfxrate.contractgroup, stfxrate.fixingcurrency,stfxrate.buydate, stfxrate.buydate2,stfxrate.month,stfxrate.tradcurr,stfxrate.xno,stfxrate.price,stfxrate.price * stfxrate.amendprice amendprice,stfxrate.multfix,stfxrate.brokerpc,stfxrate.stampduty,stfxrate.levy,stfxrate.customduty,stfxrate.cgstduty,stfxrate.sgstduty,stfxrate.igstduty,stfxrate.othercharges, Sum(stfxrate.bnotional) As bnotional,Sum(stfxrate.snotional) As snotional,Sum(stfxrate.net) As net, Sum(stfxrate.brokerage) As brokerage, Sum(stfxrate.sebitax) As sebitax,Sum(stfxrate.billturnover) As billturnover,Sum(stfxrate.billgrossamount) As billgrossamount, Sum(stfxrate.tnoofbuy) As tnoofbuy, Sum(stfxrate.tnoofsell) As tnoofsell,Sum(stfxrate.tbnotional) As tbnotional,Sum(stfxrate.tstampduty) As tstampduty, Sum(stfxrate.tsnotional) As tsnotional,Sum(stfxrate.tlevy) As tlevy,Sum(stfxrate.tnet) As tnet,Sum(stfxrate.tbrokerage) As tbrokerage, Sum(stfxrate.tsebitax) As tsebitax,Sum(stfxrate.tcustomduty) As tcustomduty, Sum(stfxrate.cdeliver) As cdeliver,Sum(stfxrate.bstrikewisenotional) As bstrikewisenotional,Sum(stfxrate.sstrikewisenotional) As sstrikewisenotional, Sum(stfxrate.billnotional) As billnotional, Sum(stfxrate.tdeliver) As tdeliver,Sum(stfxrate.tbillgross) As tbillgross,Sum(stfxrate.tbillnotional) As tbillnotional,Sum(stfxrate.tbillturnover) As tbillturnover,Sum(stfxrate.tbillpartpay) As tbillpartpay,Sum(stfxrate.tbillgrossamount) As tbillgrossamount,stfxrate.firm from ";
-						lcSqlstring += "(SELECT  mtmclientsumm .firm, mtmclientsumm.clientcode as code,booktype as booktype, tdate odate,mtmclientsumm.exchangecode as exchangecode, '' As grname,'' As grname1,llretail.clientaccounts.clientgroup As groupcode, '' grmapcode, llretail.clientaccounts.branchcode clmapcode, '' series,mtmclientsumm.commodity product,mtmclientsumm.commodity, xdate exper,currencycode fixingcurrency, llretail.clientaccounts.clientgroup  contractgroup,buydate buydate, buydate2 buydate2,strikeprice strike,Substr(DECODE(EXTRACTVALUE(XMLTYPE(analysis),'/ANALYSIS/DEFAULT/EXPIRYDATE'),null, To_Char(xdate,'YYYYMMDD'),EXTRACTVALUE(XMLTYPE(analysis),'/ANALYSIS/DEFAULT/EXPIRYDATE')),1,6) mper,xdate As dper,buyqty As notional,buyqty As trnover,buyqty As buyqty,0 As sellqty,0 triggerprice,0 As dtrnover,0 As settleprice, llretail.clientaccounts.branchcode As closerate,buyval As value,DECODE(EXTRACTVALUE(XMLTYPE(analysis),'/ANALYSIS/DEFAULT/EXPIRYDATE'),null,To_Char(xdate,'YYYYMM'),Substr(EXTRACTVALUE(XMLTYPE(analysis),'/ANALYSIS/DEFAULT/EXPIRYDATE'),1,6)) per,DECODE(EXTRACTVALUE(XMLTYPE(analysis),'/ANALYSIS/DEFAULT/EXPIRYDATE'),null,To_Char(xdate,'YYYYMMDD'), EXTRACTVALUE(XMLTYPE(analysis),'/ANALYSIS/DEFAULT/EXPIRYDATE')) expiry, 0 As dkeyno, (buyval / buyqty) /decode(llretail.products.multiplicationfactor,null,1,0,1,llretail.products.multiplicationfactor) As buyrate,buyval buyvalue,0 sellvalue, tdate sdate ,'BU' As groupby,buyqty As bnotional, 0 As snotional, '' trxncode, llretail.clientaccounts.network, llretail.clientaccounts.tradetype, clientaccounts.tradetype, 'Granted Report 5' remark FROM LLRETAIL.mtmclientsumm join llretail.clientaccounts on clientaccounts.clientcode = mtmclientsumm.clientcode left join llretail.products on products.code=llretail.mtmclientsumm.commodity WHERE mtmclientsumm.commodity in (select code from llretail.products where nature in('FUTURES','CASH','SPOT')) and buydate is not null and sellqty=0 ";
+						lcSqlstring += "select stfxrate.product,stfxrate.contractgroup, stfxrate.fixingcurrency,stfxrate.buydate, stfxrate.buydate2, Sum(stfxrate.bnotional) As bnotional,Sum(stfxrate.snotional) As snotional,stfxrate.firm from ";
+						lcSqlstring += "(SELECT  mtmclientsumm .firm, mtmclientsumm.clientcode as code,booktype as booktype, tdate odate,mtmclientsumm.exchangecode as exchangecode, '' As grname,'' As grname1,llretail.clientaccounts.clientgroup As groupcode, '' grmapcode, llretail.clientaccounts.branchcode clmapcode, '' series,mtmclientsumm.commodity product,mtmclientsumm.commodity, xdate exper,currencycode fixingcurrency, llretail.clientaccounts.clientgroup  contractgroup,buydate buydate, buydate2 buydate2,strikeprice strike,Substr(DECODE(EXTRACTVALUE(XMLTYPE(analysis),'/ANALYSIS/DEFAULT/EXPIRYDATE'),null, To_Char(xdate,'YYYYMMDD'),EXTRACTVALUE(XMLTYPE(analysis),'/ANALYSIS/DEFAULT/EXPIRYDATE')),1,6) mper,xdate As dper,buyqty As notional,buyqty As trnover,buyqty As buyqty,0 As sellqty,0 triggerprice,0 As dtrnover,0 As settleprice, 0 As closerate,buyval As value,DECODE(EXTRACTVALUE(XMLTYPE(analysis),'/ANALYSIS/DEFAULT/EXPIRYDATE'),null,To_Char(xdate,'YYYYMM'),Substr(EXTRACTVALUE(XMLTYPE(analysis),'/ANALYSIS/DEFAULT/EXPIRYDATE'),1,6)) per,DECODE(EXTRACTVALUE(XMLTYPE(analysis),'/ANALYSIS/DEFAULT/EXPIRYDATE'),null,To_Char(xdate,'YYYYMMDD'), EXTRACTVALUE(XMLTYPE(analysis),'/ANALYSIS/DEFAULT/EXPIRYDATE')) expiry, 0 As dkeyno, (buyval / buyqty) /decode(llretail.products.multiplicationfactor,null,1,0,1,llretail.products.multiplicationfactor) As buyrate,buyval buyvalue,0 sellvalue, tdate sdate ,'BU' As groupby,buyqty As bnotional, 0 As snotional, '' trxncode, llretail.clientaccounts.network, llretail.clientaccounts.tradetype, clientaccounts.tradetype, 'Granted Report 5' remark FROM LLRETAIL.mtmclientsumm join llretail.clientaccounts on clientaccounts.clientcode = mtmclientsumm.clientcode left join llretail.products on products.code=llretail.mtmclientsumm.commodity WHERE mtmclientsumm.commodity in (select code from llretail.products where nature in('FUTURES','CASH','SPOT')) and buydate is not null and sellqty=0 ";
 						lcSqlstring = lcSqlstring + " " + lcExchnageorclient + lcBookorclient + lcCheckforoption;
-						lcSqlstring = lcSqlstring + lcExchangeand + lcChavingFilter + lcSettlementand + lcFirmfilter + lcGranfirm;
+						lcSqlstring = lcSqlstring + lcExchangeand + lcChavingFilter + lcSettlementand + lcFirmfilter + (lcGranfirm == "" ? "" : " and llretail.clientaccounts.branchcode in " + lcGranfirm);
 						lcSqlstring = lcSqlstring + tcMainstring + tcSubstring + lcDateclause + lcClientinp + " ";
-						lcSqlstring += " Union all Select stfutstf.firm, stfutstf.code,stfutstf.booktype as booktype, stfutstf.odate,stfutstf.exchangecode as exchangecode,byr.name As grname,byr.name1 As grname1, stfutstf.groupcode, byr.mapcode As grmapcode, clr.mapcode As clmapcode, '' series, stfutstf.produ as product,stfutstf.commodity,stfutstf.expiry As exper,stfutstf.fixingcurr as fixingcurrency, stfutstf.err As contractgroup,stfutstf.buydate, stfutstf.buydate2,stfutstf.strike,To_Char(stfutstf.dper,'YYYYMM') As mper, stfutstf.per As dper,0 As notional,stfutstf.buyqty As trnover,stfutstf.bqty As buyqty, 0 As sellqty,0 triggerprice,0 As dtrnover,0 As settleprice, 0 As closerate,stfutstf.buyval As value, 0 reference, To_Char(stfutstf.expiry,'YYYYMM') per, stfutstf.expiry, 0 As dkeyno, stfutstf.tradpricerate buyrate,stfutstf.buyval buyvalue,0 As sellvalue,stfutstf.sdate,'BU' As groupby,stfutstf.buyqty As bnotional, 0 As snotional, '' trxncode, stfutstf.network, byr.tradetype, clr.tradetype branchstatus ,'Granted Report 3' remark from llretail.stfutstf Join llretail.branchview byr on byr.firm = stfutstf.firm and (byr.code = stfutstf.groupcode) Join llretail.branchview clr on clr.firm = stfutstf.firm and (clr.code = stfutstf.code) where stfutstf.product  in (select code from llretail.products where nature in('FUTURES','CASH','SPOT')) ";
+						lcSqlstring += " Union all Select stfutstf.firm, stfutstf.code,stfutstf.booktype as booktype, stfutstf.odate,stfutstf.exchangecode as exchangecode,byr.name As grname,byr.name1 As grname1, stfutstf.groupcode, byr.mapcode As grmapcode, clr.mapcode As clmapcode, '' series, stfutstf.product as product,stfutstf.commodity,stfutstf.expiry As exper,stfutstf.fixingcurr as fixingcurrency, stfutstf.err As contractgroup,stfutstf.buydate, stfutstf.buydate2,stfutstf.strike,To_Char(stfutstf.dper,'YYYYMM') As mper, stfutstf.per As dper,0 As notional,stfutstf.buyqty As trnover,stfutstf.bqty As buyqty, 0 As sellqty,0 triggerprice,0 As dtrnover,0 As settleprice, 0 As closerate,stfutstf.buyval As value, To_Char(stfutstf.expiry,'YYYYMM') per, To_Char(stfutstf.expiry,'YYYYMMDD') expiry, 0 As dkeyno, stfutstf.tradpricerate buyrate,stfutstf.buyval buyvalue,0 As sellvalue,stfutstf.sdate,'BU' As groupby,stfutstf.buyqty As bnotional, 0 As snotional, '' trxncode, stfutstf.network, byr.tradetype, clr.tradetype branchstatus ,'Granted Report 3' remark from llretail.stfutstf Join llretail.branchview byr on byr.firm = stfutstf.firm and (byr.code = stfutstf.groupcode) Join llretail.branchview clr on clr.firm = stfutstf.firm and (clr.code = stfutstf.code) where stfutstf.product  in (select code from llretail.products where nature in('FUTURES','CASH','SPOT')) ";
 						if (tnExcludeOptionsbf == 1)
 						{
 							lcSqlstring += " and stfutstf.qty=0 ";
 						}
 						lcSqlstring += " and stfutstf.buydate is not null ";
 						lcSqlstring = lcSqlstring + " " + lcBookand;
-						lcSqlstring = lcSqlstring + lcClientfilter + lcNotypeform + lcNotypewhere + lcGranbooking + lcCommodityorclient;
+						lcSqlstring = lcSqlstring + lcClientfilter + lcNotypeform + lcNotypewhere + (lcGranbooking == "" ? "" : " and clr.mapcode in " + lcGranbooking) + lcCommodityorclient;
 						lcSqlstring = lcSqlstring + tcMainstring + tcSubstring + lcOdate + lcClientinpOrg + " ";
 						lcSqlstring += ") stfxrate Left Join llretail.product_series_linkage On stfxrate.product = llretail.product_series_linkage.product ";
 						lcSqlstring = lcSqlstring + " and llretail.product_series_linkage.firm = '" + loVelmera.gcFirmnumber + "' ";
@@ -219,7 +220,7 @@ namespace globalreports
 						lcSqlstring = lcSqlstring + " and llretail.txdmatst.firm = '" + loVelmera.gcFirmnumber + "' ";
 						lcSqlstring += " Where coalesce(llretail.txdmatst.scrtype, 'X') <> 'OF'  and llretail.txdmatst.udlc is null ";
 						lcSqlstring = lcSqlstring + " and stfxrate.firm = '" + loVelmera.gcFirmnumber + "' ";
-						lcSqlstring += " Group By stfxrate.product,stfxrate.xno,stfxrate.brokerpc,stfxrate.buydate,stfxrate.buydate2,stfxrate.contractgroup,stfxrate.fixingcurrency, stfxrate.Month,stfxrate.price,stfxrate.amendprice,stfxrate.multfix, stfxrate.stampduty,stfxrate.levy,stfxrate.tradcurr,stfxrate.firm,stfxrate.customduty,stfxrate.cgstduty,stfxrate.sgstduty,stfxrate.igstduty,stfxrate.othercharges Order By stfxrate.product,stfxrate.fixingcurrency,stfxrate.contractgroup,stfxrate.month,stfxrate.buydate,stfxrate.price ";
+						lcSqlstring += " Group By stfxrate.product,stfxrate.buydate,stfxrate.buydate2,stfxrate.contractgroup,stfxrate.fixingcurrency,stfxrate.firm Order By stfxrate.product,stfxrate.fixingcurrency,stfxrate.contractgroup,stfxrate.buydate ";
 
 						loVelmera.moDataadapter = new OracleDataAdapter(lcSqlstring, loVelmera.gcConn);
 						int lnresult = loVelmera.moDataadapter.Fill(Loop1);

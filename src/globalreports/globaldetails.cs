@@ -53,7 +53,6 @@ namespace globalreports
                             {
                                 lcSubbranchho = "select a.firm page_header from enter a";
                                 lcSubbranchho = lcSubbranchho + " where a.firm = '" + loVelmera.gcFirmnumber + "'  and a.user_id = '" + loVelmera.gcUserid + "'";
-                                lcSubbranchho = lcSubbranchho + " union All ";
                             }
                             else
                             {
@@ -75,6 +74,7 @@ namespace globalreports
                                             break;
                                         }
                                     }
+                                    else { lcSubbranchho = lcSubbranchho + ")"; }
                                 }
                             }
 
@@ -125,7 +125,7 @@ namespace globalreports
                                     {
                                         if (loVelmera.gaSubbranchcode[lnAm + 1].Trim() != string.Empty)
                                         {
-                                            lcSubbranchcode = lcSubbranchcode + ",";
+                                            lcSubbranchcode = lcSubbranchcode + " union ";
                                         }
                                         else
                                         {
@@ -133,6 +133,7 @@ namespace globalreports
                                             break;
                                         }
                                     }
+                                    else { lcSubbranchcode = lcSubbranchcode + ")"; }
                                 }
                             }
                         }
@@ -142,6 +143,8 @@ namespace globalreports
                         }
                     }
                 }
+                if (lcSubbranchho != "") lcSubbranchho = " and nfhm_code in (" + lcSubbranchho + ")";
+                if (lcSubbranchcode != "") lcSubbranchcode = " and nfhm_code in (" + lcSubbranchcode + ")";
 
                 string lcFirminn = string.IsNullOrEmpty(tcFirmFilter) ? " and firm_number||firm in (select '" + loVelmera.gcFirmnumber + "' from dual)" : " and firm_number||firm in (select distinct(firm_number) from enter where user_id='" +
                         tcFirmFilter.Replace("'", "") + "')";
@@ -230,22 +233,22 @@ namespace globalreports
                         lcsqlcmd = lcsqlcmd + " and enrol_date is not null";
                         lcsqlcmd = lcsqlcmd + " and action_type is not null";
 
-                        if (tnAngleselection == 18)
+                        if (lnAngselect == 18)
                         {
                             lcsqlcmd = lcsqlcmd + " and enrol_number is not null";
                             lcsqlcmd = lcsqlcmd + " and ltrim(action_type,' ') = 'PENSIONS'";
                         }
-                        else if (tnAngleselection == 22)
+                        else if (lnAngselect == 22)
                         {
                             lcsqlcmd = lcsqlcmd + " and enrol_number is not null";
                             lcsqlcmd = lcsqlcmd + " and ltrim(action_type,' ') = 'ISA'";
                         }
-                        else if (tnAngleselection == 28)
+                        else if (lnAngselect == 28)
                         {
                             lcsqlcmd = lcsqlcmd + " and enrol_number is not null";
                             lcsqlcmd = lcsqlcmd + " and ltrim(action_type,' ') = 'GI'";
                         }
-                        else if (tnAngleselection == 20)
+                        else if (lnAngselect == 20)
                         {
                             lcsqlcmd = lcsqlcmd + " and ltrim(action_type,' ') = 'PROTECTION'";
                         }
@@ -269,11 +272,11 @@ namespace globalreports
                         lcsqlcmd = lcsqlcmd + ", decode(state,'XP','WAITING','PROCESS','COMPLETED (IN PROCESS)','DEFER','DEFERRED',state) state,";
                         lcsqlcmd = lcsqlcmd + " state status_code,";
                         lcsqlcmd = lcsqlcmd + " to_number(0) am,";
-                        if (tnAngleselection == 38)
+                        if (lnAngselect == 38)
                         {
                             lcsqlcmd = lcsqlcmd + " 'KFI' request_type,";
                         }
-                        else if (tnAngleselection == 42)
+                        else if (lnAngselect == 42)
                         {
                             lcsqlcmd = lcsqlcmd + " 'OUT SERVICE TC' request_type,";
                         }
@@ -327,11 +330,11 @@ namespace globalreports
                         lcsqlcmd = lcsqlcmd + " and pd_pr_dsp_method IN ('PEN','PHN')";
                         lcsqlcmd = lcsqlcmd + " and prospect_id is not null";
                         lcsqlcmd = lcsqlcmd + " and date_assigned is not null";
-                        if (tnAngleselection == 19)
+                        if (lnAngselect == 19)
                         {
                             lcsqlcmd = lcsqlcmd + " and prospect_type = 'PENSIONS'";
                         }
-                        else if (tnAngleselection == 23)
+                        else if (lnAngselect == 23)
                         {
                             lcsqlcmd = lcsqlcmd + " and prospect_type = 'PROTECTION'";
                         }
@@ -359,8 +362,7 @@ namespace globalreports
                         lcsqlcmd = lcsqlcmd + " where enrol.firm_number = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlcmd = lcsqlcmd + " and enrol.enrol_date is not null";
                         lcsqlcmd = lcsqlcmd + " and 'OC' in (opt_status_1, opt_status_2)";
-                        lcsqlcmd = lcsqlcmd + " and enrol.nfhm_code in (" + lcSubbranchho;
-                        lcsqlcmd = lcsqlcmd + ")";
+                        lcsqlcmd = lcsqlcmd + lcSubbranchho;
                         lcsqlcmd = lcsqlcmd + " and enrol.enrol_number is not null" + tcMainstring;
                         lcsqlcmd = lcsqlcmd + " UNION ";
                         lcsqlcmd = lcsqlcmd + " select 'UPDATED' CLAIM_REFERENCE, enrol.firm_number,";
@@ -378,8 +380,7 @@ namespace globalreports
                         lcsqlcmd = lcsqlcmd + " where enrol.firm_number = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlcmd = lcsqlcmd + " and enrol.enrol_date is not null";
                         lcsqlcmd = lcsqlcmd + " and 'UP' in (opt_status_1, opt_status_2)";
-                        lcsqlcmd = lcsqlcmd + " and enrol.nfhm_code in (" + lcSubbranchho;
-                        lcsqlcmd = lcsqlcmd + ")";
+                        lcsqlcmd = lcsqlcmd + lcSubbranchho;
                         lcsqlcmd = lcsqlcmd + " and enrol.enrol_number is not null" + tcMainstring;
                         lcsqlcmd = lcsqlcmd + " UNION ";
                         lcsqlcmd = lcsqlcmd + " select 'UNDERWRITING' CLAIM_REFERENCE, enrol.firm_number,";
@@ -397,8 +398,7 @@ namespace globalreports
                         lcsqlcmd = lcsqlcmd + " where enrol.firm_number = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlcmd = lcsqlcmd + " and enrol.enrol_date is not null";
                         lcsqlcmd = lcsqlcmd + " and 'UW' in (opt_status_1, opt_status_2)";
-                        lcsqlcmd = lcsqlcmd + " and enrol.nfhm_code in (" + lcSubbranchho;
-                        lcsqlcmd = lcsqlcmd + ")";
+                        lcsqlcmd = lcsqlcmd + lcSubbranchho;
                         lcsqlcmd = lcsqlcmd + " and enrol.enrol_number is not null" + tcMainstring;
                         lcsqlcmd = lcsqlcmd + " UNION ";
                         lcsqlcmd = lcsqlcmd + " select 'VERIFICATION' CLAIM_REFERENCE, enrol.firm_number,";
@@ -416,8 +416,7 @@ namespace globalreports
                         lcsqlcmd = lcsqlcmd + " where enrol.firm_number = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlcmd = lcsqlcmd + " and enrol.enrol_date is not null";
                         lcsqlcmd = lcsqlcmd + " and 'VF' in (opt_status_1, opt_status_2)";
-                        lcsqlcmd = lcsqlcmd + " and enrol.nfhm_code in (" + lcSubbranchho;
-                        lcsqlcmd = lcsqlcmd + ")";
+                        lcsqlcmd = lcsqlcmd + lcSubbranchho;
                         lcsqlcmd = lcsqlcmd + " and enrol.enrol_number is not null" + tcMainstring;
                         lcsqlcmd = lcsqlcmd + " ";
                         lcsqlcmd = lcsqlcmd + " ORDER BY 6,1 ";

@@ -75,6 +75,7 @@ namespace Oracle.ManagedDataAccess.Client
             }
             loOut.Append(RewriteCode(loCode.ToString(), loStatement));
             loStatement.Sql = AliasDerivedTables(PlaceLimits(loOut.ToString()));
+            loStatement.Sql = ExtractValues(loStatement.Sql);
             return loStatement;
         }
 
@@ -89,6 +90,7 @@ namespace Oracle.ManagedDataAccess.Client
             lcCode = moRownum.Replace(lcCode, m => m.Groups[1].Value == ">" || m.Groups[1].Value == ">=" ? "1=1"
                 : "1=1\u0002" + (int.Parse(m.Groups[2].Value) - (m.Groups[1].Value == "<" ? 1 : 0)) + "\u0002");
             // Further rules, one a line:
+            lcCode = moXmltype.Replace(lcCode, "XMLPARSE(DOCUMENT ");
 
             return moPlaceholder.Replace(lcCode, m =>
             {
@@ -151,6 +153,58 @@ namespace Oracle.ManagedDataAccess.Client
                 }
             }
             return loOut.ToString();
+        }
+
+        // XMLTYPE(text) parses the text as an XML document.
+        private static readonly Regex moXmltype = new Regex(@"\bxmltype\s*\(", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+
+        // EXTRACTVALUE(xml, path) is the text of the node that the path finds, or NULL: PostgreSQL's
+        // xpath() takes the two the other way round.
+        private static readonly Regex moExtractvalue = new Regex(@"\bextractvalue\s*\(", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+
+        // DECODE(e, s1, r1, ..., default) matches NULL to NULL and takes results of mixed number
+        // types, which orafce's decode() does not: a CASE does both.
+        private static readonly Regex moDecode = new Regex(@"\bdecode\s*\(", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+
+        private static string ExtractValues(string tcSql)
+        {
+            tcSql = RewriteCalls(tcSql, moExtractvalue, a => a.Count != 2 ? null : "(xpath((" + a[1] + ") || '/text()', " + a[0] + "))[1]::text");
+            return RewriteCalls(tcSql, moDecode, a =>
+            {
+                if (a.Count < 3) return null;
+                var loCase = new StringBuilder("CASE");
+                for (int i = 1; i + 1 < a.Count; i += 2) loCase.Append(" WHEN (" + a[0] + ") IS NOT DISTINCT FROM (" + a[i] + ") THEN " + a[i + 1]);
+                return loCase + " ELSE " + (a.Count % 2 == 0 ? a[a.Count - 1] : "NULL") + " END";
+            });
+        }
+
+        // Hands the top-level arguments of each call outside quotes to tfRewrite, the last call first
+        // so that inner calls are done before the outer; null leaves the call as it is.
+        private static string RewriteCalls(string tcSql, Regex toCall, Func<List<string>, string> tfRewrite)
+        {
+            foreach (Match loMatch in toCall.Matches(tcSql).Cast<Match>().Reverse())
+            {
+                if (tcSql.Substring(0, loMatch.Index).Count(c => c == '\'') % 2 == 1) continue;
+                var loArgs = new List<string>();
+                int lnDepth = 0, lnArg = loMatch.Index + loMatch.Length, i = lnArg;
+                char lcQuote = '\0';
+                for (; i < tcSql.Length; i++)
+                {
+                    char c = tcSql[i];
+                    if (lcQuote != '\0') { if (c == lcQuote) lcQuote = '\0'; }
+                    else if (c == '\'' || c == '"') lcQuote = c;
+                    else if (c == '(') lnDepth++;
+                    else if ((c == ')' && lnDepth-- == 0) || (c == ',' && lnDepth == 0))
+                    {
+                        loArgs.Add(tcSql.Substring(lnArg, i - lnArg));
+                        lnArg = i + 1;
+                        if (c == ')') break;
+                    }
+                }
+                string lcCall = i < tcSql.Length ? tfRewrite(loArgs) : null;
+                if (lcCall != null) tcSql = tcSql.Substring(0, loMatch.Index) + lcCall + tcSql.Substring(i + 1);
+            }
+            return tcSql;
         }
 
         // ODP.NET binds by position unless BindByName is set; where the count of parameters and
