@@ -52,7 +52,7 @@ namespace globalreports
                             if (loVelmera.gaSubbranchho.Length > 75 && loVelmera.gnIndividuallogin != 1)
                             {
                                 lcSubbranchho = "select a.firm page_header from enter a";
-                                lcSubbranchho = lcSubbranchho + " where a.firm = '" + loVelmera.gcFirmnumber + "'  and a.user_id = '" + loVelmera.gcUserid + "'";
+                                lcSubbranchho = lcSubbranchho + " where a.firm_number = '" + loVelmera.gcFirmnumber + "'  and a.user_id = '" + loVelmera.gcUserid + "'";
                             }
                             else
                             {

@@ -60,6 +60,14 @@ namespace Backoffice.Tests
             Assert.True(loTable != null, loSession.gcErrormessage);
             Assert.Equal(new[] { "E2", "E4" }, Column(loTable, "ENROL_NUMBER"));
 
+            // More than 75 sub branches: the user's firms from enter stand for the list.
+            Db.Exec("DELETE FROM enter");
+            Db.Exec("INSERT INTO enter VALUES ('B2', 'F001', 'ldbo')");
+            loSession = Db.Login(false, "FF001B1");
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = Enumerable.Repeat("F001B1", 76).ToArray();
+            Assert.Equal(new[] { "E2", "E4" }, Column(Clientlist(loSession, 5), "ENROL_NUMBER"));
+
             // Case 4 under the branch list, and for head office (no branch list at all).
             loSession = Db.Login(false, "FF001B1");
             Assert.Equal(new[] { "UPDATED|E5" }, Clientlist(loSession, 4).Rows.Cast<DataRow>().Select(r => r["CLAIM_REFERENCE"] + "|" + r["ENROL_NUMBER"]));
@@ -142,6 +150,12 @@ namespace Backoffice.Tests
             loSession.gnSubho = 1;
             loSession.gaSubbranchho = new[] { "B1", "B2", "" };
             Assert.Equal(15m, Notional(Futuresnotional(loSession)));
+            Db.Exec("DELETE FROM family_firmaccess");
+            Db.Exec("INSERT INTO family_firmaccess VALUES ('F001','ldbo','B1','B1')");
+            loSession = Db.Login(false, "SB1");
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = Enumerable.Repeat("B2", 76).ToArray();
+            Assert.Equal(10m, Notional(Futuresnotional(loSession)));
 
             Assert.Equal(10m, Notional(Futuresnotional(Db.Login(), 0, "'NSE'", "'FO'")));
             Assert.Equal(5m, Notional(Futuresnotional(Db.Login(), 0, "'NSE','BSE'", "'CM'")));
@@ -203,6 +217,15 @@ namespace Backoffice.Tests
             var loTable = Digital(loSession);
             Assert.True(loTable != null, loSession.gcErrormessage);
             Assert.Equal(new[] { "D2" }, Column(loTable, "GL_DRSCODE"));
+
+            // More than 75 sub branches: both accounts among the user's branches in bocode.
+            Db.Exec("DELETE FROM bocode");
+            Db.Exec("INSERT INTO bocode VALUES ('F001','ldbo','B1'),('F001','ldbo','B3')");
+            Db.Exec("UPDATE drstransactiondigital SET gc_toaccount = CASE drscode WHEN 'D1' THEN 'B3' ELSE 'B1' END");
+            loSession = Db.Login(false, "HB1");
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = Enumerable.Repeat("B2", 76).ToArray();
+            Assert.Equal(new[] { "D1" }, Column(Digital(loSession), "GL_DRSCODE"));
         }
 
         [Fact]
