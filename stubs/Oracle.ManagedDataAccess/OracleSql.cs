@@ -75,7 +75,7 @@ namespace Oracle.ManagedDataAccess.Client
             }
             loOut.Append(RewriteCode(loCode.ToString(), loStatement));
             loStatement.Sql = AliasDerivedTables(PlaceLimits(loOut.ToString()));
-            loStatement.Sql = ExtractValues(loStatement.Sql);
+            loStatement.Sql = OracleCalls(loStatement.Sql);
             return loStatement;
         }
 
@@ -166,7 +166,7 @@ namespace Oracle.ManagedDataAccess.Client
         // types, which orafce's decode() does not: a CASE does both.
         private static readonly Regex moDecode = new Regex(@"\bdecode\s*\(", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
-        private static string ExtractValues(string tcSql)
+        private static string OracleCalls(string tcSql)
         {
             tcSql = RewriteCalls(tcSql, moExtractvalue, a => a.Count != 2 ? null : "(xpath((" + a[1] + ") || '/text()', " + a[0] + "))[1]::text");
             return RewriteCalls(tcSql, moDecode, a =>
