@@ -36,8 +36,9 @@ namespace Backoffice.Tests
         [Fact]
         public void getClientlisttable_lists_the_firms_enrolments_for_head_office()
         {
-            var loTable = Clientlist(Db.Login(), 5);
-            Assert.True(loTable != null, Db.Login().gcErrormessage);
+            var loSession = Db.Login();
+            var loTable = Clientlist(loSession, 5);
+            Assert.True(loTable != null, loSession.gcErrormessage);
             Assert.Equal(new[] { "E1", "E2", "E4" }, Column(loTable, "ENROL_NUMBER"));
             Assert.Equal(new[] { "DEFAULT", "NEW", "DEFAULT" }, Column(loTable, "CLAIM_REFERENCE"));
         }
