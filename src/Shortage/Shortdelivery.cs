@@ -144,6 +144,7 @@ public partial class Shortdelivery
                 lcCommand = lcCommand + "       WHERE c.deleted_ind = 1";
                 lcCommand = lcCommand + "   AND l.FIRM_ID = '" + loVelmera.gcFirmnumber + "'";
                 lcCommand = lcCommand + "   AND l.FINANCIAL_YEAR = '" + loVelmera.gcFinancialyear + "'";
+                lcCommand = lcCommand + " GROUP BY c.CLIENT_CODE, c.CLIENT_NAME, L.CLIENT_ID";
                 loVelmera.moDataadapter = new OracleDataAdapter(lcCommand, loVelmera.gcConn);
                 loVelmera.moDataadapter.Fill(loShortrows);
                 if (loShortrows.Rows.Count == 0)
@@ -190,10 +191,10 @@ public partial class Shortdelivery
                         if (loVelmera.gnSubho == 1)
                         { // in case of mapping hierarchy including subho
                             var lnI = 1;
-                            lcwhsubho = "(c.branch_id='CLH'";
-                            lcwhsubho2 = "(c.branch_id='CLH'";
-                            lcdematwhsubho = "(o.branch_id='CLH'";
-                            lcphywhsubho = "(o.branch_id='CLH'";
+                            lcwhsubho = " AND (c.branch_id='CLH'";
+                            lcwhsubho2 = " AND (c.branch_id='CLH'";
+                            lcdematwhsubho = " AND (o.branch_id='CLH'";
+                            lcphywhsubho = " AND (o.branch_id='CLH'";
                             if (loVelmera.gaSubbranchho.Length <= 75 || loVelmera.gnIndividuallogin == 1)
                             {
                                 for (lnI = 0; lnI <= loVelmera.gaSubbranchho.Length - 1; lnI++)
@@ -207,10 +208,10 @@ public partial class Shortdelivery
                                     {
                                         if (loVelmera.gaSubbranchho[lnI + 1].Trim() != string.Empty)
                                         {
-                                            lcwhsubho = lcwhsubho + " or ";
-                                            lcwhsubho2 = lcwhsubho2 + " or ";
-                                            lcdematwhsubho = lcdematwhsubho + " or ";
-                                            lcphywhsubho = lcphywhsubho + " or ";
+                                            lcwhsubho = lcwhsubho + "";
+                                            lcwhsubho2 = lcwhsubho2 + "";
+                                            lcdematwhsubho = lcdematwhsubho + "";
+                                            lcphywhsubho = lcphywhsubho + "";
                                         }
                                         else
                                         {
@@ -225,16 +226,16 @@ public partial class Shortdelivery
                             }
                             else
                             {
-                                lcwhsubho = "(c.branch_id='CLH' and exists (select 1 from dp_acct_mstr d where d.branch_cd=c.branch_code";
+                                lcwhsubho = " AND (c.branch_id='CLH' and exists (select 1 from dp_acct_mstr d where d.branch_cd=c.branch_code";
                                 lcwhsubho = lcwhsubho + " and d.ba_number='" + loVelmera.gcFirmnumber + "' and d.deleted_ind=1 and d.sb_number = '" + loVelmera.gcUserid + "'";
                                 lcwhsubho = lcwhsubho + "))";
-                                lcwhsubho2 = "(c.branch_id='CLH' and exists (select 1 from dp_acct_mstr d where d.branch_cd=c.branch_code";
+                                lcwhsubho2 = " AND (c.branch_id='CLH' and exists (select 1 from dp_acct_mstr d where d.branch_cd=c.branch_code";
                                 lcwhsubho2 = lcwhsubho2 + " and d.ba_number='" + loVelmera.gcFirmnumber + "' and d.deleted_ind=1 and d.sb_number = '" + loVelmera.gcUserid + "'";
                                 lcwhsubho2 = lcwhsubho2 + "))";
-                                lcdematwhsubho = "(o.branch_id='CLH' and exists (select 1 from dp_acct_mstr d where d.branch_cd=o.branch_code";
+                                lcdematwhsubho = " AND (o.branch_id='CLH' and exists (select 1 from dp_acct_mstr d where d.branch_cd=o.branch_code";
                                 lcdematwhsubho = lcdematwhsubho + " and d.ba_number='" + loVelmera.gcFirmnumber + "' and d.deleted_ind=1 and d.sb_number = '" + loVelmera.gcUserid + "'";
                                 lcdematwhsubho = lcdematwhsubho + "))";
-                                lcphywhsubho = "(o.branch_id='CLH' and exists (select 1 from dp_acct_mstr d where d.branch_cd=o.branch_code";
+                                lcphywhsubho = " AND (o.branch_id='CLH' and exists (select 1 from dp_acct_mstr d where d.branch_cd=o.branch_code";
                                 lcphywhsubho = lcphywhsubho + " and d.ba_number='" + loVelmera.gcFirmnumber + "' and d.deleted_ind=1 and d.sb_number = '" + loVelmera.gcUserid + "'";
                                 lcphywhsubho = lcphywhsubho + "))";
 
@@ -242,7 +243,7 @@ public partial class Shortdelivery
                             if (loVelmera.gnFamilyfilter == 1 || loVelmera.gnSubFamilyfilter == 1 || loVelmera.gnDealerfilter == 1 || loVelmera.gnTeamleaderfilter == 1 || loVelmera.gnIntroducerfilter == 1 || loVelmera.gnRelationshipfilter == 1 || loVelmera.gnCurDealerfilter == 1 || loVelmera.gnCrossdealerfilter == 1)
                             {
                                 lnI = 0;
-                                lcsubfamilywhsubho = lcsubfamilywhsubho + "(";
+                                lcsubfamilywhsubho = lcsubfamilywhsubho + " AND (";
                                 lnI = 0;
                                 for (lnI = 0; lnI <= loVelmera.gaSubbranchcode.Length - 1; lnI++)
                                 {
@@ -296,10 +297,10 @@ public partial class Shortdelivery
                         }
                         else
                         {
-                            lcwhsubho = "c.BRANCH_CODE='" + loVelmera.gcBranchcode + "'";
-                            lcwhsubho2 = "c.BRANCH_CODE='" + loVelmera.gcBranchcode + "'";
-                            lcdematwhsubho = "o.BRANCH_CODE='" + loVelmera.gcBranchcode + "'";
-                            lcphywhsubho = "o.BRANCH_CODE='" + loVelmera.gcBranchcode + "'";
+                            lcwhsubho = " AND c.BRANCH_CODE='" + loVelmera.gcBranchcode + "'";
+                            lcwhsubho2 = " AND c.BRANCH_CODE='" + loVelmera.gcBranchcode + "'";
+                            lcdematwhsubho = " AND o.BRANCH_CODE='" + loVelmera.gcBranchcode + "'";
+                            lcphywhsubho = " AND o.BRANCH_CODE='" + loVelmera.gcBranchcode + "'";
                         }
 
 
@@ -324,7 +325,7 @@ public partial class Shortdelivery
                 {
                     if (tnAngleselection == 23 || tnAngleselection == 24)
                     {
-                        lcFilter = lcFilter + " AND PRO_AVG_PRICE !=0 AND L.SETT_NO in (" + tcScripfilter.Replace("'", "''") + ")";
+                        lcFilter = lcFilter + " AND PRO_AVG_PRICE !=0 AND L.PRO_SCRIP_CD in (" + tcScripfilter.Replace("'", "''") + ")";
                     }
                     else
                     {
@@ -345,7 +346,7 @@ public partial class Shortdelivery
                 }
 
                 var loShortdelrows = new DataTable();
-                lcCommand = "";
+                lcCommand = "WITH a AS (";
 
                 switch (tnAngleselection)
                 {
@@ -363,11 +364,11 @@ public partial class Shortdelivery
                         }
                         else
                         {
-                            lcCommand = lcCommand + " SELECT (SELECT COUNT(*) FROM cmb_family WHERE CLIENT_ID=c.CLIENT_ID) AS FAMILY_CNT,(SELECT COUNT(*) FROM cmb_subfamily WHERE CLIENT_ID=c.CLIENT_ID) AS SUBFAMILY_CNT,";
+                            lcCommand = lcCommand + " SELECT (SELECT COUNT(*) FROM cmb_family WHERE CLIENT_ID=l.CLIENT_ID) AS FAMILY_CNT,(SELECT COUNT(*) FROM cmb_subfamily WHERE CLIENT_ID=l.CLIENT_ID) AS SUBFAMILY_CNT,";
                         }
                         lcCommand = lcCommand + " c.client_code as client_code,min(mt_sett_map.settlement_no) as SETT_NO,";
                         lcCommand = lcCommand + " c.client_name as client_name,";
-                        lcCommand = lcCommand + " stuff((select trim(',' +' ' +t.dp_id||t.dp_cltno) from";
+                        lcCommand = lcCommand + " (select trim(t.dp_id||t.dp_cltno) from";
                         lcCommand = lcCommand + " dp_acct_mstr t where t.branch_cd=c.branch_code";
                         if (tnAngleselection == 31 || tnAngleselection == 32)
                         {
@@ -385,7 +386,6 @@ public partial class Shortdelivery
                         lcCommand = lcCommand + " c.phone_o as phone ,";
                         lcCommand = lcCommand + " c.client_type as group_code,";
                         lcCommand = lcCommand + "c.dp_id ||c.dp_cltno as dp_cltno,";
-                        lcCommand = lcCommand + "c.client_name as client_name,";
                         lcCommand = lcCommand + " c.branch_code as branch_cd,";
                         lcCommand = lcCommand + " c.ba_number as head_branch,";
                         lcCommand = lcCommand + " 0 AS SHORT_REC_QTY, ";
@@ -407,8 +407,8 @@ public partial class Shortdelivery
                         lcCommand = lcCommand + " 0 AS SHORT_DEB_NQTY ,";
                         lcCommand = lcCommand + " 0 AS SHORT_OTH_QTY ,";
                         lcCommand = lcCommand + " 0 AS SHORT_OTH_NQTY ,";
-                        lcCommand = lcCommand + " nvl(sum(DEBIT_QTY),0)  as DELIVERY_QTY, ";
-                        lcCommand = lcCommand + " case when sum(SHORTAGE_QTY)> sum(DEBIT_QTY)   then (sum(SHORTAGE_QTY) -  sum(DEBIT_QTY)) else 0 end as NOT_DELIVERY_QTY ,";
+                        lcCommand = lcCommand + " nvl(sum(t.DEBIT_QTY),0)  as DELIVERY_QTY, ";
+                        lcCommand = lcCommand + " case when sum(SHORTAGE_QTY)> sum(t.DEBIT_QTY)   then (sum(SHORTAGE_QTY) -  sum(t.DEBIT_QTY)) else 0 end as NOT_DELIVERY_QTY ,";
                         lcCommand = lcCommand + " (select nvl(sum(n.debit_qty),0) from MT_SETTLEMENT_TRADE n where n.client_id=l.client_id and n.FIRM_ID='" + loVelmera.gcFirmnumber + "'";
                         lcCommand = lcCommand + tcNodelfilter;
                         lcCommand = lcCommand + ") as excess_delivery,";
@@ -426,13 +426,13 @@ public partial class Shortdelivery
                             lcCommand = lcCommand + " NVL(l.PRO_SCRIP_CD,0) AS PRO_SCRIP_CD ,";
                         }
                         lcCommand = lcCommand + " NVL(l.COMPENSATE,0) AS COMPENSATE , nvl(l.SETT_ID,0) AS SETT_ID, nvl(max(l.CLIENT_ID),0) AS CLIENT_ID , mt_sett_map.SERIES as SERIES,";
-                        lcCommand = lcCommand + " l.settlement_no as settno, l.MARKET_TYPE as MARKET_TYPE , l.BO_DP_ID as BO_DP_ID , l.PRO_AVG_PRICE as PRO_AVG_PRICE , mt_sett_map.EXCHANGE as EXCHANGE, l.ISIN as SCRIP_CD";
+                        lcCommand = lcCommand + " l.settlement_no as settno, l.MARKET_TYPE as MARKET_TYPE , l.BO_DP_ID as BO_DP_ID , l.PRO_AVG_PRICE as PRO_AVG_PRICE , mt_sett_map.EXCHANGE as EXCHANGE, l.ISIN as SCRIP_CD, c.BRANCH_CODE, c.BRANCH_NAME, max(l.remarks) as remarks";
                         lcCommand = lcCommand + " FROM  MT_SETTLEMENT_MAPPING MT_SETT_MAP INNER JOIN MT_SETTLEMENT_SHORTF l ON (l.settlement_no=mt_sett_map.settlement_no AND l.series=mt_sett_map.series) INNER JOIN MT_SETTLEMENT_TRADE t ON (t.settlement_no=l.settlement_no AND t.series=l.series AND t.client_id=l.client_id) INNER JOIN bo_client_mstr c ON (c.client_id = l.CLIENT_ID and c.branch_code = l.branch_cd) ";
-                        lcCommand = lcCommand + " WHERE " + lcwhsubho2;
+                        lcCommand = lcCommand + " WHERE 1=1" + lcwhsubho2;
                         lcCommand = lcCommand + " AND l.settlement_no IN (" + tcSettlementfilter;
                         lcCommand = lcCommand + ")" + lcequitywhsubho;
                         lcCommand = lcCommand + " AND (l.shortage_type=0 or l.shortage_type is null)" + lcFilter;
-                        lcCommand = lcCommand + " and nvl(l.isin,'0') like all('%IN%')";
+                        lcCommand = lcCommand + " and nvl(l.isin,'0') like '%IN%'";
                         if (tnAngleselection == 31 || tnAngleselection == 32)
                         {
                             lcCommand = lcCommand + " and case when short_type!=0 then nvl(l.deleted_ind,1) else 1 end=1";
@@ -535,7 +535,7 @@ public partial class Shortdelivery
                         lcCommand = lcCommand + " FROM  MT_SETTLEMENT_MAPPING MT_SETT_MAP INNER JOIN MT_SETTLEMENT_SHORTF l ON (l.settlement_no=mt_sett_map.settlement_no AND l.series=mt_sett_map.series and l.ibt_margin!=0) INNER JOIN MT_SETTLEMENT_TRADE t ON (t.settlement_no=l.settlement_no AND t.series=l.series AND t.client_id=l.client_id) INNER JOIN bo_client_mstr c ON (c.client_id = l.CLIENT_ID and c.branch_code = l.branch_cd) ";
                         lcCommand = lcCommand + " AND l.settlement_no IN (" + tcSettlementfilter;
                         lcCommand = lcCommand + ") and l.ibt_margin!=0  and l.shortage_type=2 " + lcFilter;
-                        lcCommand = lcCommand + " and nvl(l.isin,'0') like all('%IN%')";
+                        lcCommand = lcCommand + " and nvl(l.isin,'0') like '%IN%'";
                         lcCommand = lcCommand + " and (select nvl(max(deliveryout_blocked_ind),0) from ba_exg_seg_mapping where exchange_code=l.exchange_code and  series=l.series and ba_num=c.ba_number) =0 ";
                         lcCommand = lcCommand + " and case when short_type=3 then nvl(l.deleted_ind,1) else 1 end=1";
                         lcCommand = lcCommand + " and (t.BUY_QTY-t.debit_qty)<>0 ";
@@ -626,9 +626,9 @@ public partial class Shortdelivery
                         lcCommand = lcCommand + " FROM  MT_SETTLEMENT_MAPPING MT_SETT_MAP INNER JOIN MT_SETTLEMENT_SHORTF l ON (l.settlement_no=mt_sett_map.settlement_no AND l.series=mt_sett_map.series) ";
                         lcCommand = lcCommand + " INNER JOIN MT_SETTLEMENT_TRADE t ON (t.settlement_no=l.settlement_no AND t.series=l.series AND t.client_id=l.client_id and t.client_id not in (select client_id from bo_client_mstr where branch_id='FOS'))";
                         lcCommand = lcCommand + " INNER JOIN bo_client_mstr c ON ( c.client_id = l.CLIENT_ID  and c.branch_code = l.branch_cd) ";
-                        lcCommand = lcCommand + "      WHERE   " + lcwhsubho;
+                        lcCommand = lcCommand + "      WHERE 1=1" + lcwhsubho;
                         lcCommand = lcCommand + " AND (l.shortage_type=0 or l.shortage_type is null)";
-                        lcCommand = lcCommand + " and nvl(l.isin,'0') like all('%IN%')";
+                        lcCommand = lcCommand + " and nvl(l.isin,'0') like '%IN%'";
                         lcCommand = lcCommand + " AND l.settlement_no IN (" + tcSettlementfilter;
                         lcCommand = lcCommand + ")" + lcCurrencywhsubho;
                         lcCommand = lcCommand + " and (select nvl(max(deliveryout_blocked_ind),0) from ba_exg_seg_mapping where exchange_code=l.exchange_code and  series=l.series and ba_num=c.ba_number) =0 ";
@@ -725,7 +725,7 @@ public partial class Shortdelivery
                         lcCommand = lcCommand + " AND l.settlement_no IN (" + tcSettlementfilter;
                         lcCommand = lcCommand + ") AND (l.shortage_type=0 or l.shortage_type is null)";
                         lcCommand = lcCommand + " and (select nvl(max(deliveryout_blocked_ind),0) from ba_exg_seg_mapping where exchange_code=l.exchange_code and  series=l.series and ba_num=c.ba_number) =0 ";
-                        lcCommand = lcCommand + " and nvl(l.isin,'0') not like all('%IN%')";
+                        lcCommand = lcCommand + " and nvl(l.isin,'0') not like '%IN%'";
                         lcCommand = lcCommand + " GROUP BY c.client_code,";
                         lcCommand = lcCommand + " c.client_name,";
                         lcCommand = lcCommand + " c.client_category,";
@@ -813,7 +813,7 @@ public partial class Shortdelivery
                 AppendDematPart(ref lcCommand, tnAngleselection, tcFirmfilter, tcDematfilter, lcFilter, lcdematwhsubho, lcsliicewhsubho, loVelmera.gcFirmnumber, false);
 
                 /*************** summary ***************/
-                lcCommand = lcCommand + " ) a";
+                lcCommand = lcCommand + " )";
                 lcCommand = lcCommand + " SELECT a.client_code, a.client_name, a.settlement_no, a.SERIES, a.EXCHANGE, a.SCRIP_CD, a.CLIENT_ID, a.PAY_IN, a.mergedclientid,";
                 lcCommand = lcCommand + " a.branch_cd, a.head_branch, a.group_code, a.phone, a.pans, a.client_category, a.BRANCH_CODE, a.BRANCH_NAME,";
                 lcCommand = lcCommand + " sum(a.SHORT_REC_QTY) as SHORT_REC_QTY, sum(a.SHORT_DEL_NQTY) as SHORT_DEL_NQTY, sum(a.SHORT_SET_QTY) as SHORT_SET_QTY, sum(a.SHORT_SET_NQTY) as SHORT_SET_NQTY,";
@@ -984,7 +984,7 @@ public partial class Shortdelivery
                 }
                 else
                 {
-                    lcCommand = lcCommand + " and s.ba_number='" + loVelmera.gcFirmnumber + "'";
+                    lcCommand = lcCommand + " and s.FIRM_ID='" + loVelmera.gcFirmnumber + "'";
                 }
                 lcCommand = lcCommand + " and nvl(s.deleted_ind,1)=9)";
                 lcCommand = lcCommand + " GROUP BY a.client_code, a.client_name, a.settlement_no, a.SERIES, a.EXCHANGE, a.SCRIP_CD, a.CLIENT_ID, a.PAY_IN, a.mergedclientid,";
@@ -1242,18 +1242,12 @@ public partial class Shortdelivery
                 lcCommand = lcCommand + " l.nser_fno, l.disp_qty,";
                 lcCommand = lcCommand + " l.trade_no, l.strike_price,";
             }
-            lcCommand = lcCommand + " person_kyc_code as pans, l.settlement_no as settlement_no, o.phone_o as phone, o.client_type as group_code,";
+            lcCommand = lcCommand + " person_kyc_code as pans, l.settlement_no as settlement_no, '' as affiliate_ind, o.phone_o as phone, o.client_type as group_code, '0' as dp_cltno,";
             lcCommand = lcCommand + " o.branch_code as branch_cd, o.ba_number as head_branch, 0 AS SHORT_REC_QTY,";
-            lcCommand = lcCommand + " 0 AS SHORT_DEL_NQTY ,";
-            lcCommand = lcCommand + " nvl(sum(l.SHORT_QTY),0) AS SHORT_SET_QTY, 0 AS SHORT_SET_NQTY, nvl(sum(l.SHORT_QTY),0) as DELIVERY_QTY, 0 as NOT_DELIVERY_QTY,";
-            lcCommand = lcCommand + " 0 as excess_delivery, max(l.PAY_IN) as PAY_IN, l.series as SERIES, l.exchange as EXCHANGE, l.ISIN as SCRIP_CD, l.client_id as CLIENT_ID,";
-            lcCommand = lcCommand + " 0 AS SHORT_EXP_NQTY ,";
-            lcCommand = lcCommand + " max(l.remarks) as remarks, max(l.PRO_SCRIP_CD) as PRO_SCRIP_CD, max(l.COMPENSATE) as COMPENSATE, o.BRANCH_CODE, o.BRANCH_NAME,";
-            lcCommand = lcCommand + " (select max(x.pay_in2) from mt_exchange_master x";
-            if (tnAngleselection == 31 || tnAngleselection == 32)
-            {
-                lcCommand = lcCommand + " where 1=1";
-            }
+            lcCommand = lcCommand + " 0 AS SHORT_DEL_NQTY , 0 AS SHORT_EXS_QTY, 0 AS SHORT_EXS_NQTY, 0 AS SHORT_EXP_QTY, 0 AS SHORT_EXP_NQTY,";
+            lcCommand = lcCommand + " nvl(sum(l.SHORT_QTY),0) AS SHORT_SET_QTY, 0 AS SHORT_SET_NQTY, 0 AS SHORT_DEB_QTY, 0 AS SHORT_DEB_NQTY, 0 AS SHORT_OTH_QTY, 0 AS SHORT_OTH_NQTY,";
+            lcCommand = lcCommand + " nvl(sum(l.SHORT_QTY),0) as DELIVERY_QTY, 0 as NOT_DELIVERY_QTY, 0 as excess_delivery, max(l.PAY_IN) as PAY_IN,";
+            lcCommand = lcCommand + " (select max(x.pay_in2) from mt_exchange_master x where 1=1";
             if (tcFirmfilter == string.Empty)
             {
                 lcCommand = lcCommand + " and x.ba_number='" + lcFirmnumber + "'";
@@ -1262,7 +1256,9 @@ public partial class Shortdelivery
             {
                 lcCommand = lcCommand + " and x.ba_number in (" + tcFirmfilter.Replace("'", "''") + ")";
             }
-            lcCommand = lcCommand + " AND UPPER(x.remarks)=UPPER(l.exchange)) as pay_in2";
+            lcCommand = lcCommand + " AND UPPER(x.remarks)=UPPER(l.exchange)) as pay_in2,";
+            lcCommand = lcCommand + " max(l.PRO_SCRIP_CD) as PRO_SCRIP_CD, max(l.COMPENSATE) as COMPENSATE, 0 as SETT_ID, l.client_id as CLIENT_ID, l.series as SERIES, l.settlement_no as settno,";
+            lcCommand = lcCommand + " '' as MARKET_TYPE, '' as BO_DP_ID, 0 as PRO_AVG_PRICE, l.exchange as EXCHANGE, l.ISIN as SCRIP_CD, o.BRANCH_CODE, o.BRANCH_NAME, max(l.remarks) as remarks";
             lcCommand = lcCommand + " FROM MT_SETTLEMENT_SHORTF l INNER JOIN bo_client_mstr o ON (o.client_id = l.CLIENT_ID and o.branch_code = l.branch_cd)";
             lcCommand = lcCommand + " WHERE nvl(l.deleted_ind,1)=1 " + lcFilter + lcphywhsubho;
             if (tnAngleselection == 31 || tnAngleselection == 32)
@@ -1276,11 +1272,11 @@ public partial class Shortdelivery
             lcCommand = lcCommand + " AND o.branch_id not in ('FOS')";
             if (tnAngleselection == 1 || tnAngleselection == 2 || tnAngleselection == 5 || tnAngleselection == 6 || tnAngleselection == 21 || tnAngleselection == 22 || tnAngleselection == 31 || tnAngleselection == 32 || tnAngleselection == 9)
             {
-                lcCommand = lcCommand + " AND nvl(l.isin,'0') like all('%IN%') AND o.phy_client_id in (";
+                lcCommand = lcCommand + " AND nvl(l.isin,'0') like '%IN%' AND o.phy_client_id in (";
             }
             else
             {
-                lcCommand = lcCommand + " AND nvl(l.isin,'0') not like all('%IN%') AND o.phy_client_id in (";
+                lcCommand = lcCommand + " AND nvl(l.isin,'0') not like '%IN%' AND o.phy_client_id in (";
             }
             lcCommand = lcCommand + tcPhysicalfilter;
             lcCommand = lcCommand + ")";
@@ -1298,24 +1294,17 @@ public partial class Shortdelivery
         {
             lcCommand = lcCommand + " union ";
             lcCommand = lcCommand + " SELECT 0 AS FAMILY_CNT, 0 AS SUBFAMILY_CNT, o.client_code as client_code, min(l.settlement_no) as SETT_NO, o.client_name as client_name,";
-            lcCommand = lcCommand + " stuff((select trim(',' +' ' +dp.dp_id||dp.dp_cltno) from dp_acct_mstr dp where dp.branch_cd=o.branch_code and dp.deleted_ind=1 FETCH FIRST ROW ONLY ) as mergedclientid,";
+            lcCommand = lcCommand + " (select trim(dp.dp_id||dp.dp_cltno) from dp_acct_mstr dp where dp.branch_cd=o.branch_code and dp.deleted_ind=1 FETCH FIRST ROW ONLY ) as mergedclientid,";
             lcCommand = lcCommand + " '' as scripcode, '0' as MARGIN_PAY, '0' as isin_code, o.client_category as client_category,";
             if (tnAngleselection == 31 || tnAngleselection == 32)
             {
                 lcCommand = lcCommand + " l.nser_fno, l.disp_qty, l.trade_no,";
                 lcCommand = lcCommand + " l.strike_price,";
             }
-            if (tnAngleselection == 2 || tnAngleselection == 4 || tnAngleselection == 6 || tnAngleselection == 8 || tnAngleselection == 22 || tnAngleselection == 24 || tnAngleselection == 32)
-            {
-                lcCommand = lcCommand + " case when sum(t.client_had_qty)> 0 and sum(t.debit_qty)=0  then 0 when  sum(t.client_had_qty)=0 then  sum(t.credit_qty) else sum(t.client_had_qty) - sum(t.debit_qty) end AS SHORT_SET_NQTY,";
-            }
-            else
-            {
-                lcCommand = lcCommand + " 0 AS SHORT_SET_NQTY,";
-            }
             lcCommand = lcCommand + " person_kyc_code as pans,";
             lcCommand = lcCommand + " mt_sett_map.settlement_no||'-'||mt_sett_map.series as settlement_no,";
-            lcCommand = lcCommand + " o.phone_o as phone,";
+            lcCommand = lcCommand + " '' as affiliate_ind, o.phone_o as phone, o.client_type as group_code, '0' as dp_cltno,";
+            lcCommand = lcCommand + " o.branch_code as branch_cd, o.ba_number as head_branch,";
             if (tlFirstpart)
             {
                 lcCommand = lcCommand + " nvl(sum(t.credit_qty),0) AS SHORT_REC_QTY,";
@@ -1324,15 +1313,18 @@ public partial class Shortdelivery
             {
                 lcCommand = lcCommand + " 0 AS SHORT_REC_QTY,";
             }
-            lcCommand = lcCommand + " o.client_type as group_code,";
-            lcCommand = lcCommand + " c.phone_o as phone ,";
-            lcCommand = lcCommand + " o.branch_code as branch_cd, o.ba_number as head_branch,";
-            lcCommand = lcCommand + " 0 AS SHORT_DEL_NQTY ,";
-            lcCommand = lcCommand + " nvl(sum(t.debit_qty),0) as DELIVERY_QTY, case when sum(SHORTAGE_QTY)> sum(DEBIT_QTY) then (sum(SHORTAGE_QTY) - sum(DEBIT_QTY)) else 0 end as NOT_DELIVERY_QTY,";
-            lcCommand = lcCommand + " 0 as excess_delivery, max(l.PAY_IN) as PAY_IN, l.series as SERIES, l.exchange as EXCHANGE, l.ISIN as SCRIP_CD, l.client_id as CLIENT_ID,";
-            lcCommand = lcCommand + " 0 AS SHORT_OTH_QTY ,";
-            lcCommand = lcCommand + " 0 AS SHORT_EXP_NQTY ,";
-            lcCommand = lcCommand + " max(l.remarks) as remarks, max(l.PRO_SCRIP_CD) as PRO_SCRIP_CD, max(l.COMPENSATE) as COMPENSATE, o.BRANCH_CODE, o.BRANCH_NAME,";
+            lcCommand = lcCommand + " 0 AS SHORT_DEL_NQTY , 0 AS SHORT_EXS_QTY, 0 AS SHORT_EXS_NQTY, 0 AS SHORT_EXP_QTY, 0 AS SHORT_EXP_NQTY, 0 AS SHORT_SET_QTY,";
+            if (tnAngleselection == 2 || tnAngleselection == 4 || tnAngleselection == 6 || tnAngleselection == 8 || tnAngleselection == 22 || tnAngleselection == 24 || tnAngleselection == 32)
+            {
+                lcCommand = lcCommand + " case when sum(t.client_had_qty)> 0 and sum(t.debit_qty)=0  then 0 when  sum(t.client_had_qty)=0 then  sum(t.credit_qty) else sum(t.client_had_qty) - sum(t.debit_qty) end AS SHORT_SET_NQTY,";
+            }
+            else
+            {
+                lcCommand = lcCommand + " 0 AS SHORT_SET_NQTY,";
+            }
+            lcCommand = lcCommand + " 0 AS SHORT_DEB_QTY, 0 AS SHORT_DEB_NQTY, 0 AS SHORT_OTH_QTY, 0 AS SHORT_OTH_NQTY,";
+            lcCommand = lcCommand + " nvl(sum(t.debit_qty),0) as DELIVERY_QTY, case when sum(SHORTAGE_QTY)> sum(t.DEBIT_QTY) then (sum(SHORTAGE_QTY) - sum(t.DEBIT_QTY)) else 0 end as NOT_DELIVERY_QTY,";
+            lcCommand = lcCommand + " 0 as excess_delivery, max(l.PAY_IN) as PAY_IN,";
             lcCommand = lcCommand + " (select max(x.pay_in2) from mt_exchange_master x where UPPER(x.remarks)=UPPER(l.exchange)";
             if (tnAngleselection == 31 || tnAngleselection == 32)
             {
@@ -1346,7 +1338,9 @@ public partial class Shortdelivery
             {
                 lcCommand = lcCommand + " and x.ba_number in (" + tcFirmfilter.Replace("'", "''") + ")";
             }
-            lcCommand = lcCommand + ") as pay_in2";
+            lcCommand = lcCommand + ") as pay_in2,";
+            lcCommand = lcCommand + " max(l.PRO_SCRIP_CD) as PRO_SCRIP_CD, max(l.COMPENSATE) as COMPENSATE, 0 as SETT_ID, l.client_id as CLIENT_ID, l.series as SERIES, l.settlement_no as settno,";
+            lcCommand = lcCommand + " '' as MARKET_TYPE, '' as BO_DP_ID, 0 as PRO_AVG_PRICE, l.exchange as EXCHANGE, l.ISIN as SCRIP_CD, o.BRANCH_CODE, o.BRANCH_NAME, max(l.remarks) as remarks";
             lcCommand = lcCommand + " FROM MT_SETTLEMENT_MAPPING MT_SETT_MAP INNER JOIN MT_SETTLEMENT_SHORTF l ON (l.settlement_no=mt_sett_map.settlement_no AND l.series=mt_sett_map.series)";
             lcCommand = lcCommand + " INNER JOIN MT_SETTLEMENT_TRADE t ON (t.settlement_no=l.settlement_no AND t.series=l.series AND t.client_id=l.client_id)";
             lcCommand = lcCommand + " INNER JOIN bo_client_mstr o ON (o.client_id = l.CLIENT_ID and o.branch_code = l.branch_cd)";
@@ -1389,11 +1383,11 @@ public partial class Shortdelivery
             }
             if (tnAngleselection == 1 || tnAngleselection == 2 || tnAngleselection == 5 || tnAngleselection == 6 || tnAngleselection == 21 || tnAngleselection == 22 || tnAngleselection == 31 || tnAngleselection == 32 || tnAngleselection == 9)
             {
-                lcCommand = lcCommand + " and nvl(l.isin,'0') like all('%IN%')" + (tlFirstpart ? string.Empty : lcdematwhsubho);
+                lcCommand = lcCommand + " and nvl(l.isin,'0') like '%IN%'" + (tlFirstpart ? string.Empty : lcdematwhsubho);
             }
             else
             {
-                lcCommand = lcCommand + " and nvl(l.isin,'0') not like all('%IN%')" + (tlFirstpart ? string.Empty : lcdematwhsubho);
+                lcCommand = lcCommand + " and nvl(l.isin,'0') not like '%IN%'" + (tlFirstpart ? string.Empty : lcdematwhsubho);
             }
             lcCommand = lcCommand + " and (select nvl(max(deliveryout_blocked_ind),0) from ba_exg_seg_mapping where exchange_code=l.exchange_code and  series=l.series and ba_num=o.ba_number) =0 ";
             lcCommand = lcCommand + " GROUP BY o.client_code, o.client_name, o.client_category, person_kyc_code, o.phone_o, o.client_type,";

@@ -69,7 +69,8 @@ namespace Oracle.ManagedDataAccess.Client
             set
             {
                 mcConnectionString = value ?? string.Empty;
-                var loBuilder = new NpgsqlConnectionStringBuilder { Pooling = false, Timezone = "UTC" };
+                // Dates given as text read day first, as the session's NLS date format (DD/MM/YYYY).
+                var loBuilder = new NpgsqlConnectionStringBuilder { Pooling = false, Timezone = "UTC", Options = "-c DateStyle=ISO,DMY" };
                 foreach (string lcPart in mcConnectionString.Split(';'))
                 {
                     int lnEq = lcPart.IndexOf('=');

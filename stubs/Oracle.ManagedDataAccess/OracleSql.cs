@@ -89,12 +89,39 @@ namespace Oracle.ManagedDataAccess.Client
             lcCode = moRownum.Replace(lcCode, m => m.Groups[1].Value == ">" || m.Groups[1].Value == ">=" ? "1=1"
                 : "1=1\u0002" + (int.Parse(m.Groups[2].Value) - (m.Groups[1].Value == "<" ? 1 : 0)) + "\u0002");
             // Further rules, one a line:
+            lcCode = UntypedNvlDefaults(lcCode);
 
             return moPlaceholder.Replace(lcCode, m =>
             {
                 toStatement.Placeholders.Add(m.Groups[1].Value);
                 return "\u0001" + (toStatement.Placeholders.Count - 1) + "\u0001";
             });
+        }
+
+        // Oracle's NVL turns its second argument into the first one's type, so NVL(text, 0) is
+        // valid there: a numeric literal as the last argument goes untyped ('0'), and PostgreSQL
+        // then gives it the first argument's type.
+        private static readonly Regex moNvl = new Regex(@"\bnvl\s*\(", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+
+        private static string UntypedNvlDefaults(string tcCode)
+        {
+            foreach (Match m in moNvl.Matches(tcCode).Cast<Match>().Reverse())
+            {
+                int lnDepth = 0, lnComma = -1, i = m.Index + m.Length;
+                for (; i < tcCode.Length; i++)
+                {
+                    if (tcCode[i] == '(') lnDepth++;
+                    else if (tcCode[i] == ',' && lnDepth == 0) lnComma = i;
+                    else if (tcCode[i] == ')' && lnDepth-- == 0) break;
+                }
+                if (i >= tcCode.Length || lnComma < 0) continue;
+                string lcLast = tcCode.Substring(lnComma + 1, i - lnComma - 1).Trim();
+                if (Regex.IsMatch(lcLast, @"^-?\d+(\.\d+)?$"))
+                {
+                    tcCode = tcCode.Substring(0, lnComma + 1) + "'" + lcLast + "'" + tcCode.Substring(i);
+                }
+            }
+            return tcCode;
         }
 
         // ROWNUM = n, <= n or < n stops its query level after so many rows: the mark left in its

@@ -1,0 +1,56 @@
+using System;
+using System.Data;
+using System.Linq;
+using Xunit;
+
+namespace Backoffice.Tests
+{
+    [Collection("db")]
+    public class ShortageITests
+    {
+        private static readonly object moLock = new object();
+        private static bool mlReady;
+
+        // One settlement 2026001/N on NSE: client C1 (branch B1) short by 100 and delivered 60 through
+        // the exchange, 10 more in the physical file; client C2 sits in branch B2.
+        public ShortageITests()
+        {
+            lock (moLock)
+            {
+                if (mlReady) return;
+                Db.Exec("INSERT INTO settlementmaster VALUES ('NSE', 'N', 2026001)");
+                Db.Exec("INSERT INTO bo_client_mstr (client_id, client_code, client_name, client_type, ba_number, phy_client_id, deleted_ind) VALUES ('B0', 'BRK', 'Broker', '*3', 'F001', 1, 1)");
+                foreach (var (lcId, lcBranch) in new[] { ("C1", "B1"), ("C2", "B2") })
+                {
+                    Db.Exec("INSERT INTO bo_client_mstr VALUES ($1, $1, 'Client ' || $1, 'I', 'F001', 5, 1, 'BR', $2, 'Branch ' || $2, 'RET', 'PAN' || $1, '1', '999', NULL, NULL, 1)", lcId, lcBranch);
+                    Db.Exec("INSERT INTO mt_settlement_shortf (client_id, firm_id, financial_year, compensate, settlement_no, series, branch_cd, shortage_type, isin, deleted_ind, pro_scrip_cd, exchange, exchange_code, pay_in, shortage_qty, short_qty, bo_dp_id, remarks) VALUES ($1, 'F001', '2026-2027', 5, '2026001', 'N', $2, 0, 'INE001A01', 1, 'S1', 'NSE', 'NSE', '2026-12-05', 100, 10, 'IN300', 'late')", lcId, lcBranch);
+                    Db.Exec("INSERT INTO mt_settlement_trade (client_id, firm_id, settlement_no, series, debit_qty, credit_qty) VALUES ($1, 'F001', '2026001', 'N', 60, 0)", lcId);
+                }
+                Db.Exec("INSERT INTO mt_settlement_mapping VALUES ('2026001', 'N', 'NSE')");
+                Db.Exec("INSERT INTO dp_acct_mstr VALUES ('B1', 'F001', 'IN300', '111', 'POOL', 1, 1, 1, 1)");
+                mlReady = true;
+            }
+        }
+
+        private static DataTable Shortage(Velmera.ldclasslibrary toSession, int tnAngle = 1, int tnSettlement = 2026001, string tcDematfilter = "'BEN'")
+            => new Shortage.Shortdelivery().Shortagedeliveries(tnAngle, 1, "", "", "", 0, "MATCHED_QUANTITY", "NSE", "N", tnSettlement,
+                " AND n.settlement_no = '2026001'", "5", tcDematfilter, toSession, "'2026001'", "", new LdAddon.ldclasslibrary(), "", "", "", new DateTime(2026, 12, 18));
+
+        [Fact]
+        public void Shortagedeliveries_sums_exchange_and_physical_rows()
+        {
+            var loSession = Db.Login();
+            DataTable loRows = Shortage(loSession);
+            Assert.True(loRows != null, loSession.gcErrormessage);
+            var loExchange = loRows.Select("CLIENT_CODE = 'C1' AND SETTLEMENT_NO = '2026001-N'").Single();
+            Assert.Equal(60m, loExchange["DELIVERY_QTY"]);
+            Assert.Equal(40m, loExchange["NOT_DELIVERY_QTY"]);
+            Assert.Equal(60m, loExchange["EXCESS_DELIVERY"]);
+            Assert.Equal("IN300111", loExchange["MERGEDCLIENTID"]);
+            var loPhysical = loRows.Select("CLIENT_CODE = 'C1' AND SETTLEMENT_NO = '2026001'").Single();
+            Assert.Equal(10m, loPhysical["SHORT_SET_QTY"]);
+            Assert.Equal("late", loPhysical["REMARKS"]);
+            Assert.Equal(4, loRows.Rows.Count);
+        }
+    }
+}
