@@ -50,6 +50,20 @@ CREATE TABLE mt_settlement_trade (client_id varchar(20), firm_id varchar(10), se
 CREATE TABLE dp_acct_mstr (branch_cd varchar(10), ba_number varchar(10), dp_id varchar(16), dp_cltno varchar(16), dptype varchar(10),
   default_ind numeric, default_dp numeric, deleted_ind numeric, sb_number numeric);
 CREATE TABLE mt_exchange_master (ba_number varchar(10), remarks varchar(20), pay_in2 varchar(200));
+CREATE TABLE tbat_poadtl (firmnumber varchar(10), customer_code varchar(20), customername varchar(100), poanumber varchar(20),
+  poadate date, ponumber varchar(20), gradecode varchar(20), productgroupcode varchar(20), poaqty numeric, pondqty numeric,
+  grswt numeric, ntwt numeric, remarks varchar(200), remarks1 varchar(200), shortdelqty numeric, greenstockqty numeric,
+  branchbookedqty numeric, xlstockqty numeric, depot_code varchar(10), personcategorycode varchar(10), branch_code varchar(10));
+CREATE TABLE tbat_customer (subbranchcode varchar(20), depot_code varchar(10), branch_code varchar(10), family_code varchar(20),
+  subfamily_code varchar(20), dealer_code varchar(20), curdealer_code varchar(20), team_code varchar(20), intro_code varchar(20));
+CREATE TABLE tbat_depot (depot_code varchar(10), order_sequence numeric);
+CREATE TABLE tbat_productgrp (productgroup_code varchar(20));
+CREATE TABLE tbat_branch (branchcode varchar(10), branch varchar(60));
+CREATE TABLE vw_customer01 (customer_code varchar(20), confromfile varchar(20));
+CREATE TABLE vw_document01 (branch_code varchar(10), document_finyear varchar(20), document_number varchar(20), confromfile varchar(20), pur_type varchar(10));
+CREATE TABLE tbat_customerexcdelivery (customer_code varchar(20));
+CREATE TABLE tbat_pocategory (pocategory_code varchar(10));
+CREATE TABLE tbat_personcategory (personcategory_code varchar(10), personcategory varchar(60));
 CREATE TABLE ba_exg_seg_mapping (exchange_code varchar(10), series varchar(10), ba_num varchar(10), deliveryout_blocked_ind numeric);
 
 

@@ -52,5 +52,24 @@ namespace Backoffice.Tests
             Assert.Equal("late", loPhysical["REMARKS"]);
             Assert.Equal(4, loRows.Rows.Count);
         }
+    
+        [Fact]
+        public void getClientlisttable_lists_open_orders_with_pending_quantity()
+        {
+            Db.Exec("INSERT INTO tbat_customer (subbranchcode, depot_code) VALUES ('K1', 'D1')");
+            Db.Exec("INSERT INTO tbat_depot VALUES ('D1', 1)");
+            Db.Exec("INSERT INTO tbat_productgrp VALUES ('G1')");
+            Db.Exec("INSERT INTO tbat_branch VALUES ('D1', 'Depot one')");
+            foreach (var (lcPo, lnQty, lnShort) in new[] { ((string)null, 10, 4), ("PO1", 5, 5), ("PO2", 8, 0) })
+            {
+                Db.Exec("INSERT INTO tbat_poadtl (firmnumber, customer_code, customername, poanumber, poadate, ponumber, gradecode, productgroupcode, poaqty, shortdelqty, depot_code) VALUES ('F001', 'K1', 'Buyer', $1, '2026-12-01', 'N1', 'A', 'G1', $2, $3, 'D1')", lcPo, lnQty, lnShort);
+            }
+            var loSession = Db.Login();
+            DataTable loRows = new Shortage.Shortdelivery().getClientlisttable(16, 1, "", "Customername", "", "", "", loSession, DateTime.Today);
+            Assert.True(loRows != null, loSession.gcErrormessage);
+            Assert.Equal("PO Count is 2", loSession.gcErrormessage);
+            Assert.Equal(new object[] { "PO2", DBNull.Value }, loRows.Rows.Cast<DataRow>().Select(r => r["POANUMBER"]).ToArray());
+            Assert.Equal(new object[] { 8m, 6m }, loRows.Rows.Cast<DataRow>().Select(r => r["PENDINGQTY"]).ToArray());
+        }
     }
 }
