@@ -64,6 +64,49 @@ CREATE TABLE vw_document01 (branch_code varchar(10), document_finyear varchar(20
 CREATE TABLE tbat_customerexcdelivery (customer_code varchar(20));
 CREATE TABLE tbat_pocategory (pocategory_code varchar(10));
 CREATE TABLE tbat_personcategory (personcategory_code varchar(10), personcategory varchar(60));
+CREATE TABLE vw_position (segment varchar(40), source varchar(40), statement_type varchar(40), data_type varchar(40),
+  branch_group varchar(40), branch_hierarchy_level varchar(40), branch_code varchar(40), branch_name varchar(40),
+  client_code varchar(40), party_code varchar(40), client_name varchar(40), ucc_code varchar(40), family_code varchar(40),
+  subfamily_code varchar(40), family_name varchar(40), subfamily_name varchar(40), dealer_code varchar(40),
+  dealer_name varchar(40), cross_dealer_code varchar(40), cross_dealer_name varchar(40), compliance_code varchar(40),
+  compliance_name varchar(40), branch_manager_code varchar(40), branch_man_name varchar(40), relationship_code varchar(40),
+  relationship_mgr_name varchar(40), introducer_code varchar(40), introducer_name varchar(40), intreffrencenumber varchar(40),
+  scrippriceseries varchar(40), scrippricedate date, settlement_number varchar(40), trade_date date, settlement_end_date date,
+  payout_date date, scrip_cd varchar(40), scripprice numeric, broker_cost_amt numeric, billable_statement numeric,
+  split_statement numeric, bankcode varchar(40), bank_name varchar(40), bsemembercode varchar(40), bsemembername varchar(40),
+  cmbpid varchar(40), statementtype varchar(40), member_code varchar(40), member_name varchar(40), old_member_name varchar(40),
+  head_broker varchar(40), head_broker_name varchar(40), ho_code varchar(40), ho_name varchar(40), client_broker_id varchar(40),
+  client_account_number varchar(40), scrip_group varchar(40), seg_scrip_type varchar(40), scrip_grp_cat varchar(40),
+  scrip_issuer varchar(40), scrip_series varchar(40), scrip_name varchar(40), isin_code varchar(40), bse_sec_cd varchar(40),
+  nse_sec_cd varchar(40), vat_flg numeric, vat_regd numeric, service_tax numeric, exch_turnover_tax numeric,
+  service_tax_description varchar(40), insurance_charges numeric, sebi_turnover_fees numeric, other_chrg_service_tax numeric,
+  levy_description varchar(40), exch_turnover numeric, exch_code varchar(40), exch_description varchar(40),
+  exch_active_yn varchar(40), sebi_reg_no varchar(40), exch_reg_no varchar(40), comm_rate numeric, comm_amt numeric,
+  stt_rate numeric, transaction_amount numeric, tax_amt_exch_curr numeric, levies_amount numeric, stt_amt numeric,
+  cess_rate numeric, cess_amt numeric, surcharges_amount numeric, educational_cess_amt numeric, shecess_amount numeric,
+  poaching_amount numeric, service_tax_cgst numeric, service_tax_sgst numeric, service_tax_igst numeric,
+  service_tax_utgst varchar(40), service_tax_cess numeric, service_tax_oth_state numeric, levies_cgst varchar(40),
+  levies_sgst varchar(40), levies_igst varchar(40), levies_utgst varchar(40), levies_cess varchar(40),
+  levies_oth_state varchar(40), nettingrate numeric, debit_qty varchar(40), credit_qty varchar(40), open_to_sett numeric,
+  open_to_sett_for_dp numeric, sale_to_oth_dp numeric, buy_for_trading_dp numeric, buy_for_investor_dp numeric,
+  buy_by_oth_dp numeric, openbal_by_member numeric, add_bal_by_member numeric, total_bal_by_member numeric,
+  payin_ap_prov numeric, payin_ac_prov numeric, other_exchanges_cha numeric, deposit_start_no varchar(40),
+  deposit_end_no varchar(40), chequeno varchar(40), cheque_certificate_no varchar(40), cheque_cert_type varchar(40),
+  opening_balance numeric, deposit numeric, withdrawal numeric, closing_balance numeric, bop numeric, total_debits numeric,
+  total_credits numeric, margin_pledge_need numeric, margin_pledge_set numeric, eod_bal_pledged numeric,
+  margin_pledge_avail numeric, add_bal_to_obl numeric, cgst numeric, sgst numeric, igst numeric, utgst varchar(40),
+  oth_state_tax numeric, cess numeric, special_levi numeric, handling_charges numeric, lst_transaction_tax numeric,
+  sauda_amt numeric, nbrok numeric, online_brokerage numeric, ins_charges numeric, ona_instr_charges numeric,
+  ona_broker_cost numeric, direact_bank_name varchar(40), depository_id varchar(40), del_no varchar(40),
+  nse_seb_inc_fee_amt numeric, cb_flag varchar(40), inter_sett_end_date date, indian_co_code varchar(40), cl_code varchar(40),
+  sauda_date date, margin_amount numeric, incr_val varchar(40), schemecode varchar(40), trnx_type varchar(40),
+  accttype varchar(40), cover_order_flg varchar(40), nse_inter_sett_end_date date, int_party_cd varchar(40), dpid varchar(40),
+  billed varchar(40), firm_name varchar(40), participantcode varchar(40), sett_mst varchar(40));
+CREATE TABLE vw_delivery_demat_mst (firm_name varchar(10), branch_cd varchar(10), party_code varchar(20), long_name varchar(100),
+  family_name varchar(60), subfamily_name varchar(60), scrip_cd varchar(20), scrip_name varchar(60), member_code varchar(20), sub_broker varchar(20),
+  sole_deal_cd varchar(20), service_tax_2 numeric, insurance_charges_2 numeric, service_tax_cess_2 numeric, total_dmat_qty numeric);
+CREATE TABLE vw_delivery_physical_mst (LIKE vw_delivery_demat_mst);
+CREATE TABLE vw_delivery_nsdl_mst (LIKE vw_delivery_demat_mst);
 CREATE TABLE ba_exg_seg_mapping (exchange_code varchar(10), series varchar(10), ba_num varchar(10), deliveryout_blocked_ind numeric);
 
 

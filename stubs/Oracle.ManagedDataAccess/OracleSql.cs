@@ -69,8 +69,8 @@ namespace Oracle.ManagedDataAccess.Client
                 loOut.Append(RewriteCode(loCode.ToString(), loStatement));
                 loCode.Clear();
                 string lcQuoted = lcSql.Substring(i, lnEnd - i);
-                // Oracle reads '' as NULL.
-                loOut.Append(lcQuoted == "''" ? "NULL" : lcQuoted);
+                // Oracle reads '' as NULL (spaced, as in ''ALIAS).
+                loOut.Append(lcQuoted == "''" ? " NULL " : lcQuoted);
                 i = lnEnd;
             }
             loOut.Append(RewriteCode(loCode.ToString(), loStatement));

@@ -71,5 +71,21 @@ namespace Backoffice.Tests
             Assert.Equal(new object[] { "PO2", DBNull.Value }, loRows.Rows.Cast<DataRow>().Select(r => r["POANUMBER"]).ToArray());
             Assert.Equal(new object[] { 8m, 6m }, loRows.Rows.Cast<DataRow>().Select(r => r["PENDINGQTY"]).ToArray());
         }
+    
+        [Fact]
+        public void Deliveryposition_joins_position_demat_and_physical_files()
+        {
+            Db.Exec("INSERT INTO vw_position (firm_name, client_code, party_code, scrip_cd, settlement_number, settlement_end_date, debit_qty) VALUES ('F001', 'P1', 'P1', 'S1', '2026001', '2026-12-10', '5')");
+            Db.Exec("INSERT INTO vw_delivery_demat_mst (firm_name, party_code, scrip_cd, member_code, sub_broker, total_dmat_qty) VALUES ('F001', 'P1', 'S1', 'M1', 'SB', 7)");
+            Db.Exec("INSERT INTO vw_delivery_physical_mst (firm_name, party_code, scrip_cd) VALUES ('F001', 'P2', 'S1')");
+            Db.Exec("INSERT INTO vw_delivery_nsdl_mst (firm_name, party_code, scrip_cd) VALUES ('F001', 'P3', 'S2')");
+            var loSession = Db.Login();
+            DataTable loRows = new Shortage.Shortdelivery().Deliveryposition(1, 1, "", "", "", " ", " and A.scrip_cd = 'S1'", " and A.total_dmat_qty > 0",
+                loSession, " and D.SETTLEMENT_NUMBER = '2026001'", "", "", "", "", "", "", "", "", "", "");
+            Assert.True(loRows != null, loSession.gcErrormessage);
+            Assert.Equal(new[] { "P1/Sutira Dematfile/D7", "P1/Sutira/5", "P2/Sutira Physicalfile/0" },
+                loRows.Rows.Cast<DataRow>().Select(r => r["CLIENT_CODE"] + "/" + r["SOURCE"] + "/" + r["DEBIT_QTY"]).ToArray());
+            Assert.Equal("M1/SB", loRows.Rows[0]["CMBPID"]);
+        }
     }
 }
