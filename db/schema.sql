@@ -107,6 +107,35 @@ CREATE TABLE vw_delivery_demat_mst (firm_name varchar(10), branch_cd varchar(10)
   sole_deal_cd varchar(20), service_tax_2 numeric, insurance_charges_2 numeric, service_tax_cess_2 numeric, total_dmat_qty numeric);
 CREATE TABLE vw_delivery_physical_mst (LIKE vw_delivery_demat_mst);
 CREATE TABLE vw_delivery_nsdl_mst (LIKE vw_delivery_demat_mst);
+CREATE TABLE lddilient (firmnumber varchar(10), rate numeric, evtaria_short varchar(10), datatype varchar(10), divtype varchar(10), detailserial numeric);
+CREATE TABLE lddilient_mst (firmnumber varchar(10), evtaria_short varchar(10), datatype varchar(10), divtype varchar(10), detailserial numeric);
+CREATE TABLE ldpicklist (firmnumber varchar(10), dpid varchar(16), clientid varchar(16), orderprefix varchar(10), ordersuffix varchar(10), stckseriescode varchar(10), status varchar(4), lastinstno varchar(20),
+  dealttype varchar(10), segmentcode varchar(10), settlmenttype varchar(10), emailid varchar(60), picklistprintdate date, serialnumber numeric,
+  remarks varchar(100), updatedby varchar(30), dptype varchar(10), orderqty numeric, deleteqty numeric, partfillflag numeric,
+  govvalslipno varchar(20), parentpro varchar(4), canceledflag varchar(1), completed varchar(1));
+CREATE TABLE ldexgbillbo (firmnumber varchar(10), dpid varchar(16), clientid varchar(16), orderprefix varchar(10), ordersuffix varchar(10), stckseriescode varchar(10), status varchar(4), branchcode varchar(10));
+CREATE TABLE ldexgbill (LIKE ldexgbillbo);
+CREATE TABLE ldinv (firmnumber varchar(10), dpid varchar(16), clientid varchar(16), orderprefix varchar(10), ordersuffix varchar(10), stckseriescode varchar(10), sorderqty numeric, orderqty numeric, qty numeric,
+  duration varchar(10), conditions varchar(10), settno varchar(20), settnosource varchar(10), booktype varchar(10), transno varchar(20), canceledflag varchar(1));
+CREATE TABLE ldbillbo (firmnumber varchar(10), dpid varchar(16), clientid varchar(16), orderprefix varchar(10), ordersuffix varchar(10), stckseriescode varchar(10), migratfrombilled numeric);
+CREATE TABLE ldbill (LIKE ldbillbo);
+CREATE TABLE ldaccount (firmnumber varchar(10), dpid varchar(16), clientid varchar(16), fax varchar(20), entitynumber varchar(20), refcltid varchar(20), closedflag varchar(1),
+  accsettfreeze varchar(1), accsettfreezeparty varchar(1), dpaccstatus varchar(1));
+CREATE TABLE ldclientb (firmnumber varchar(10), dpid varchar(16), clientid varchar(16), sebiclientid varchar(20));
+CREATE TABLE ldentitypan (firmnumber varchar(10), entitynumber varchar(20), pan_accholdername varchar(100), pan_fathrername varchar(100));
+CREATE TABLE ldcontactdtl (firmnumber varchar(10), refcltid varchar(20), primaryno varchar(20), emailid varchar(60), branchcode varchar(10),
+  subbrokercode varchar(10), terminalcode varchar(10), stcode varchar(4), fax varchar(20), mapintype varchar(4));
+CREATE TABLE ldbrowsersetting (firmnumber varchar(10), branchcode varchar(10), subbrokercode varchar(10), terminalcode varchar(10), exchbrowserfrmdate date, exchbrowsertodate date);
+CREATE TABLE ldstatewisecourier (firmnumber varchar(10), branchcode varchar(10), statecode varchar(4), courierid varchar(10), pincode varchar(10));
+CREATE TABLE ldcouriermaster (firmnumber varchar(10), branchcode varchar(10), courierid varchar(10), awbno varchar(20));
+CREATE TABLE ldstatusmaster (statuscode varchar(4), status varchar(40), billsagestatus varchar(40));
+CREATE TABLE ldpaymentidtacc (firmnumber varchar(10), dpid varchar(16), clientid varchar(16), govvalslipno varchar(20), serial_no numeric, settlmentperiod varchar(20), booktype varchar(10), s_picklistno varchar(20));
+CREATE TABLE ldstatemast (statecode varchar(4), statename varchar(40));
+CREATE TABLE ldbankacs (firmnumber varchar(10), branchcode varchar(10), subbrokercode varchar(10), terminalcode varchar(10), defaultacc varchar(1),
+  bankid varchar(10), acctype varchar(10), paymentmode varchar(10), interestbearing varchar(1), bankaccno varchar(30));
+CREATE TABLE ldbankmaster (bankid varchar(10), bankname varchar(60));
+CREATE TABLE lddispatchhistory (firmnumber varchar(10), dpid varchar(16), clientid varchar(16), orderprefix varchar(10), ordersuffix varchar(10), sliptype varchar(4), mhqstno varchar(20), mhqedno varchar(20), updatedby varchar(30));
+CREATE TABLE ldquantityidtacc (firmnumber varchar(10), dpid varchar(16), clientid varchar(16), orderyear varchar(10), orderno varchar(10), serial_no numeric);
 CREATE TABLE ba_exg_seg_mapping (exchange_code varchar(10), series varchar(10), ba_num varchar(10), deliveryout_blocked_ind numeric);
 
 

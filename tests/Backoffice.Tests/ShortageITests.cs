@@ -87,5 +87,21 @@ namespace Backoffice.Tests
                 loRows.Rows.Cast<DataRow>().Select(r => r["CLIENT_CODE"] + "/" + r["SOURCE"] + "/" + r["DEBIT_QTY"]).ToArray());
             Assert.Equal("M1/SB", loRows.Rows[0]["CMBPID"]);
         }
+    
+        [Fact]
+        public void InternalmarketShortage_lists_open_picklists_of_the_settlement()
+        {
+            Db.Exec("INSERT INTO lddilient (firmnumber, rate) VALUES ('F001', 12)");
+            Db.Exec("INSERT INTO ldpicklist (firmnumber, dpid, clientid, orderprefix, ordersuffix, stckseriescode, status, dptype, orderqty, deleteqty, parentpro) VALUES ('F001', 'IN300', 'K9', '2026', '7', 'EQ', '30', 'N', 30, 5, 'LD')");
+            Db.Exec("INSERT INTO ldinv (firmnumber, dpid, clientid, orderprefix, ordersuffix, stckseriescode, sorderqty, orderqty, settno, transno) VALUES ('F001', 'IN300', 'K9', '2026', '7', 'EQ', 100, 100, '2026001', 'T1')");
+            Db.Exec("INSERT INTO ldaccount (firmnumber, dpid, clientid, dpaccstatus) VALUES ('F001', 'IN300', 'K9', 'A')");
+            var loSession = Db.Login();
+            DataTable loRows = new Shortage.Shortdelivery().InternalmarketShortage(1, 1, "", "", "", 0, "NSE", "N", 2026001, " AND B.DPID = 'IN300'",
+                " AND B.DPTYPE = 'P'", " ", loSession, "2026001", new LdAddon.ldclasslibrary());
+            Assert.True(loRows != null, loSession.gcErrormessage);
+            Assert.Equal("Rows Count Is: 1", loSession.gcErrormessage);
+            Assert.Equal(70m, loRows.Rows[0]["QTY"]);
+            Assert.Equal("K9", loRows.Rows[0]["CLIENTID"]);
+        }
     }
 }
