@@ -24,7 +24,7 @@ namespace Backoffice.Tests
                 {
                     Db.Exec("INSERT INTO bo_client_mstr VALUES ($1, $1, 'Client ' || $1, 'I', 'F001', 5, 1, 'BR', $2, 'Branch ' || $2, 'RET', 'PAN' || $1, '1', '999', NULL, NULL, 1)", lcId, lcBranch);
                     Db.Exec("INSERT INTO mt_settlement_shortf (client_id, firm_id, financial_year, compensate, settlement_no, series, branch_cd, shortage_type, isin, deleted_ind, pro_scrip_cd, exchange, exchange_code, pay_in, shortage_qty, short_qty, bo_dp_id, remarks) VALUES ($1, 'F001', '2026-2027', 5, '2026001', 'N', $2, 0, 'INE001A01', 1, 'S1', 'NSE', 'NSE', '2026-12-05', 100, 10, 'IN300', 'late')", lcId, lcBranch);
-                    Db.Exec("INSERT INTO mt_settlement_trade (client_id, firm_id, settlement_no, series, debit_qty, credit_qty) VALUES ($1, 'F001', '2026001', 'N', 60, 0)", lcId);
+                    Db.Exec("INSERT INTO mt_settlement_trade (client_id, firm_id, settlement_no, series, debit_qty, credit_qty, client_had_qty) VALUES ($1, 'F001', '2026001', 'N', 60, 0, 90)", lcId);
                 }
                 Db.Exec("INSERT INTO mt_settlement_mapping VALUES ('2026001', 'N', 'NSE')");
                 Db.Exec("INSERT INTO dp_acct_mstr VALUES ('B1', 'F001', 'IN300', '111', 'POOL', 1, 1, 1, 1)");
@@ -32,9 +32,12 @@ namespace Backoffice.Tests
             }
         }
 
-        private static DataTable Shortage(Velmera.ldclasslibrary toSession, int tnAngle = 1, int tnSettlement = 2026001, string tcDematfilter = "'BEN'")
-            => new Shortage.Shortdelivery().Shortagedeliveries(tnAngle, 1, "", "", "", 0, "MATCHED_QUANTITY", "NSE", "N", tnSettlement,
-                " AND n.settlement_no = '2026001'", "5", tcDematfilter, toSession, "'2026001'", "", new LdAddon.ldclasslibrary(), "", "", "", new DateTime(2026, 12, 18));
+        private static DataTable Shortage(Velmera.ldclasslibrary toSession, int tnAngle = 1, int tnSettlement = 2026001, string tcPhysicalfilter = "5",
+            string tcSettlementfilter = "'2026001'", string tcCriteria = "MATCHED_QUANTITY")
+            => new Shortage.Shortdelivery().Shortagedeliveries(tnAngle, 1, "", "", "", 0, tcCriteria, "NSE", "N", tnSettlement,
+                " AND n.settlement_no = '2026001'", tcPhysicalfilter, "'BEN'", toSession, tcSettlementfilter, "", new LdAddon.ldclasslibrary(), "", "", "", new DateTime(2026, 12, 18));
+
+        private static string[] Clients(DataTable toRows) => toRows.Rows.Cast<DataRow>().Select(r => r["CLIENT_CODE"] + "/" + r["SETTLEMENT_NO"]).OrderBy(c => c).ToArray();
 
         [Fact]
         public void Shortagedeliveries_sums_exchange_and_physical_rows()
@@ -102,6 +105,45 @@ namespace Backoffice.Tests
             Assert.Equal("Rows Count Is: 1", loSession.gcErrormessage);
             Assert.Equal(70m, loRows.Rows[0]["QTY"]);
             Assert.Equal("K9", loRows.Rows[0]["CLIENTID"]);
+        }
+    
+        [Fact]
+        public void Shortagedeliveries_branch_logins_see_their_branches_only()
+        {
+            var loSession = Db.Login(false, "CB1");
+            Assert.Equal(new[] { "C1/2026001", "C1/2026001-N" }, Clients(Shortage(loSession)));
+
+            loSession = Db.Login(false, "CB1");
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "B2", "" };
+            Assert.Equal(new[] { "C2/2026001", "C2/2026001-N" }, Clients(Shortage(loSession)));
+        }
+
+        [Fact]
+        public void Shortagedeliveries_angle_2_reports_the_client_held_shortfall()
+        {
+            var loSession = Db.Login();
+            DataTable loRows = Shortage(loSession, 2, tcCriteria: "SHORTAGE_QUANTITY");
+            Assert.True(loRows != null, loSession.gcErrormessage);
+            Assert.Equal(30m, loRows.Select("CLIENT_CODE = 'C1' AND SETTLEMENT_NO = '2026001-N'").Single()["SHORT_SET_NQTY"]);
+        }
+
+        [Fact]
+        public void Shortagedeliveries_stops_on_closed_connection_missing_settlement_or_no_rows()
+        {
+            var loSession = Db.Login();
+            loSession.gcConn.Close();
+            Assert.Null(Shortage(loSession));
+            Assert.StartsWith("Uable to connect", loSession.gcErrormessage);
+
+            loSession = Db.Login();
+            Assert.Null(Shortage(loSession, tnSettlement: 2026999));
+            Assert.StartsWith("111;Settlement 2026999 not found", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+
+            loSession = Db.Login();
+            Assert.Null(Shortage(loSession, tcPhysicalfilter: "0", tcSettlementfilter: "'2026999'"));
+            Assert.Equal("No values to load", loSession.gcErrormessage);
         }
     }
 }
