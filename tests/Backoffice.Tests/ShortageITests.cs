@@ -145,5 +145,42 @@ namespace Backoffice.Tests
             Assert.Null(Shortage(loSession, tcPhysicalfilter: "0", tcSettlementfilter: "'2026999'"));
             Assert.Equal("No values to load", loSession.gcErrormessage);
         }
+    
+        [Fact]
+        public void Deliveryposition_branch_login_keeps_its_participant_and_branch()
+        {
+            foreach (string lcBranch in new[] { "B1", "B2" })
+            {
+                Db.Exec("INSERT INTO vw_position (firm_name, participantcode, client_code, scrip_cd, settlement_number) VALUES ('F001', $1, 'Q' || $1, 'S7', '2026002')", lcBranch);
+                Db.Exec("INSERT INTO vw_delivery_demat_mst (firm_name, branch_cd, party_code, scrip_cd, total_dmat_qty) VALUES ('F001', $1, 'R' || $1, 'S7', 3)", lcBranch);
+            }
+            var loSession = Db.Login(false, "HB1");
+            DataTable loRows = new Shortage.Shortdelivery().Deliveryposition(2, 1, "", "", "", " ", " and A.scrip_cd = 'S7'", " and A.scrip_cd = 'S7'",
+                loSession, " and D.SETTLEMENT_NUMBER = '2026002'", "", "", "", "", "", "", "", "", "", "");
+            Assert.True(loRows != null, loSession.gcErrormessage);
+            Assert.Equal(new[] { "RB1", "QB1" }, loRows.Rows.Cast<DataRow>().Select(r => (string)r["CLIENT_CODE"]).ToArray());
+        }
+
+        [Fact]
+        public void getClientlisttable_branch_login_keeps_its_branch()
+        {
+            foreach (string lcBranch in new[] { "B1", "B2" })
+            {
+                Db.Exec("INSERT INTO tbat_poadtl (firmnumber, customer_code, customername, poanumber, ponumber, productgroupcode, poaqty, depot_code, branch_code) VALUES ('F001', 'K1', 'Buyer', 'PB' || $1, 'N2', 'G1', 3, 'D1', $1)", lcBranch);
+            }
+            var loSession = Db.Login(false, "YB2");
+            DataTable loRows = new Shortage.Shortdelivery().getClientlisttable(16, 1, "", "", "", " and a.ponumber = 'N2'", "", loSession, DateTime.Today);
+            Assert.True(loRows != null, loSession.gcErrormessage);
+            Assert.Equal(new object[] { "PBB2" }, loRows.Rows.Cast<DataRow>().Select(r => r["POANUMBER"]).ToArray());
+        }
+
+        [Fact]
+        public void InternalmarketShortage_says_so_when_no_picklist_is_open()
+        {
+            var loSession = Db.Login();
+            Assert.Null(new Shortage.Shortdelivery().InternalmarketShortage(1, 1, "", "", "", 0, "NSE", "N", 2026001, " AND B.DPID = 'IN300'",
+                " AND B.DPTYPE = 'P'", " ", loSession, "2026999", new LdAddon.ldclasslibrary()));
+            Assert.Equal("Rows Count is 0", loSession.gcErrormessage);
+        }
     }
 }
