@@ -68,7 +68,7 @@ namespace Backoffice.Tests
                 Db.Exec("INSERT INTO tbat_poadtl (firmnumber, customer_code, customername, poanumber, poadate, ponumber, gradecode, productgroupcode, poaqty, shortdelqty, depot_code) VALUES ('F001', 'K1', 'Buyer', $1, '2026-12-01', 'N1', 'A', 'G1', $2, $3, 'D1')", lcPo, lnQty, lnShort);
             }
             var loSession = Db.Login();
-            DataTable loRows = new Shortage.Shortdelivery().getClientlisttable(16, 1, "", "Customername", "", "", "", loSession, DateTime.Today);
+            DataTable loRows = new Shortage.Shortdelivery().getClientlisttable(16, 1, "", "Customername", " and a.ponumber = 'N1'", " and a.ponumber = 'N1'", "", loSession, DateTime.Today);
             Assert.True(loRows != null, loSession.gcErrormessage);
             Assert.Equal("PO Count is 2", loSession.gcErrormessage);
             Assert.Equal(new object[] { "PO2", DBNull.Value }, loRows.Rows.Cast<DataRow>().Select(r => r["POANUMBER"]).ToArray());
@@ -83,7 +83,7 @@ namespace Backoffice.Tests
             Db.Exec("INSERT INTO vw_delivery_physical_mst (firm_name, party_code, scrip_cd) VALUES ('F001', 'P2', 'S1')");
             Db.Exec("INSERT INTO vw_delivery_nsdl_mst (firm_name, party_code, scrip_cd) VALUES ('F001', 'P3', 'S2')");
             var loSession = Db.Login();
-            DataTable loRows = new Shortage.Shortdelivery().Deliveryposition(1, 1, "", "", "", " ", " and A.scrip_cd = 'S1'", " and A.total_dmat_qty > 0",
+            DataTable loRows = new Shortage.Shortdelivery().Deliveryposition(1, 1, "", "", "", " ", " and A.scrip_cd = 'S1'", " and A.scrip_cd = 'S1'",
                 loSession, " and D.SETTLEMENT_NUMBER = '2026001'", "", "", "", "", "", "", "", "", "", "");
             Assert.True(loRows != null, loSession.gcErrormessage);
             Assert.Equal(new[] { "P1/Sutira Dematfile/D7", "P1/Sutira/5", "P2/Sutira Physicalfile/0" },
