@@ -43,7 +43,7 @@ CREATE TABLE mt_settlement_shortf (client_id varchar(20), firm_id varchar(10), f
   deleted_ind numeric, pro_scrip_cd varchar(20), pro_avg_price numeric, sett_id numeric, market_type varchar(10), bo_dp_id varchar(16),
   exchange varchar(10), exchange_code varchar(10), pay_in date, pay_out date, deficiency numeric, margin_pay varchar(10),
   shortage_qty numeric, short_qty numeric, client_had_qty numeric, debit_qty numeric, remarks varchar(100),
-  nser_fno varchar(20), disp_qty numeric, trade_no varchar(20), strike_price numeric);
+  nser_fno varchar(20), disp_qty numeric, trade_no varchar(20), strike_price numeric, ibt_margin numeric);
 CREATE TABLE mt_settlement_trade (client_id varchar(20), firm_id varchar(10), settlement_no varchar(20), series varchar(10),
   scrip_cd varchar(20), exchange_code varchar(10), debit_qty numeric, credit_qty numeric, client_had_qty numeric, client_held numeric,
   buy_qty numeric, deleted_ind numeric, shortage_type numeric);

@@ -472,10 +472,10 @@ public partial class Shortdelivery
                     case 4:
                     case 23:
                     case 24:
-                        lcCommand = lcCommand + " SELECT (SELECT COUNT(*) FROM cmb_family WHERE CLIENT_ID=c.CLIENT_ID) AS FAMILY_CNT,(SELECT COUNT(*) FROM cmb_subfamily WHERE CLIENT_ID=c.CLIENT_ID) AS SUBFAMILY_CNT,";
+                        lcCommand = lcCommand + " SELECT (SELECT COUNT(*) FROM cmb_family WHERE CLIENT_ID=l.CLIENT_ID) AS FAMILY_CNT,(SELECT COUNT(*) FROM cmb_subfamily WHERE CLIENT_ID=l.CLIENT_ID) AS SUBFAMILY_CNT,";
                         lcCommand = lcCommand + " c.client_code as client_code,min(mt_sett_map.settlement_no) as SETT_NO,";
                         lcCommand = lcCommand + " c.client_name as client_name,";
-                        lcCommand = lcCommand + " stuff((select trim(',' +' ' +t.dp_id||t.dp_cltno) from";
+                        lcCommand = lcCommand + " (select trim(t.dp_id||t.dp_cltno) from";
                         lcCommand = lcCommand + " dp_acct_mstr t where t.branch_cd=c.branch_code and t.ba_number=c.ba_number and default_ind=1";
                         lcCommand = lcCommand + " and t.deleted_ind=1 and t.sb_number in (c.subbroker_code,1)";
                         lcCommand = lcCommand + " FETCH FIRST ROW ONLY ) as mergedclientid,";
@@ -489,7 +489,6 @@ public partial class Shortdelivery
                         lcCommand = lcCommand + " c.phone_o as phone ,";
                         lcCommand = lcCommand + " c.client_type as group_code,";
                         lcCommand = lcCommand + "c.dp_id ||c.dp_cltno as dp_cltno,";
-                        lcCommand = lcCommand + "c.client_name as client_name,";
                         lcCommand = lcCommand + " c.branch_code as branch_cd,";
                         lcCommand = lcCommand + " c.ba_number as head_branch,";
                         lcCommand = lcCommand + " nvl(sum(l.SHORT_QTY),0)AS SHORT_REC_QTY,";
@@ -509,11 +508,10 @@ public partial class Shortdelivery
                         }
                         lcCommand = lcCommand + "  0   as  SHORT_DEB_QTY,";
                         lcCommand = lcCommand + "  0   as  SHORT_DEB_NQTY,";
-                        lcCommand = lcCommand + " 0 AS SHORT_DEB_NQTY ,";
                         lcCommand = lcCommand + " 0 AS SHORT_OTH_QTY ,";
                         lcCommand = lcCommand + " 0 AS SHORT_OTH_NQTY ,";
-                        lcCommand = lcCommand + " nvl(sum(DEBIT_QTY),0)  as DELIVERY_QTY, ";
-                        lcCommand = lcCommand + " case when sum(l.SHORT_QTY) > sum(DEBIT_QTY) then (sum(l.SHORT_QTY) - sum(DEBIT_QTY)) else 0 end as NOT_DELIVERY_QTY ,";
+                        lcCommand = lcCommand + " nvl(sum(t.DEBIT_QTY),0)  as DELIVERY_QTY, ";
+                        lcCommand = lcCommand + " case when sum(l.SHORT_QTY) > sum(t.DEBIT_QTY) then (sum(l.SHORT_QTY) - sum(t.DEBIT_QTY)) else 0 end as NOT_DELIVERY_QTY ,";
                         lcCommand = lcCommand + " (select nvl(sum(n.debit_qty),0) from MT_SETTLEMENT_TRADE n where n.client_id=l.client_id and n.FIRM_ID='" + loVelmera.gcFirmnumber + "'";
                         lcCommand = lcCommand + tcNodelfilter;
                         lcCommand = lcCommand + ") as excess_delivery,";
@@ -531,7 +529,7 @@ public partial class Shortdelivery
                             lcCommand = lcCommand + " NVL(l.PRO_SCRIP_CD,0) AS PRO_SCRIP_CD ,";
                         }
                         lcCommand = lcCommand + " NVL(l.COMPENSATE,0) AS COMPENSATE , nvl(l.SETT_ID,0) AS SETT_ID, nvl(max(l.CLIENT_ID),0) AS CLIENT_ID , mt_sett_map.SERIES as SERIES,";
-                        lcCommand = lcCommand + " l.settlement_no as settno, l.MARKET_TYPE as MARKET_TYPE , l.BO_DP_ID as BO_DP_ID , 0 as PRO_AVG_PRICE , mt_sett_map.EXCHANGE as EXCHANGE, l.ISIN as SCRIP_CD";
+                        lcCommand = lcCommand + " l.settlement_no as settno, l.MARKET_TYPE as MARKET_TYPE , l.BO_DP_ID as BO_DP_ID , 0 as PRO_AVG_PRICE , mt_sett_map.EXCHANGE as EXCHANGE, l.ISIN as SCRIP_CD, c.BRANCH_CODE, c.BRANCH_NAME, max(l.remarks) as remarks";
                         lcCommand = lcCommand + " FROM  MT_SETTLEMENT_MAPPING MT_SETT_MAP INNER JOIN MT_SETTLEMENT_SHORTF l ON (l.settlement_no=mt_sett_map.settlement_no AND l.series=mt_sett_map.series and l.ibt_margin!=0) INNER JOIN MT_SETTLEMENT_TRADE t ON (t.settlement_no=l.settlement_no AND t.series=l.series AND t.client_id=l.client_id) INNER JOIN bo_client_mstr c ON (c.client_id = l.CLIENT_ID and c.branch_code = l.branch_cd) ";
                         lcCommand = lcCommand + " AND l.settlement_no IN (" + tcSettlementfilter;
                         lcCommand = lcCommand + ") and l.ibt_margin!=0  and l.shortage_type=2 " + lcFilter;
@@ -545,7 +543,7 @@ public partial class Shortdelivery
                         lcCommand = lcCommand + " c.client_category,";
                         lcCommand = lcCommand + " person_kyc_code,";
                         lcCommand = lcCommand + " c.phone_o , c.client_type ,";
-                        lcCommand = lcCommand + " c.branch_code , c.dp_id , c.dp_cltno ,";
+                        lcCommand = lcCommand + " c.branch_code , c.dp_id , c.dp_cltno , c.subbroker_code ,";
                         if (tnAngleselection == 4 || tnAngleselection == 24)
                         {
                             lcCommand = lcCommand + " l.client_had_qty, l.debit_qty,";

@@ -26,6 +26,9 @@ namespace Backoffice.Tests
                     Db.Exec("INSERT INTO mt_settlement_shortf (client_id, firm_id, financial_year, compensate, settlement_no, series, branch_cd, shortage_type, isin, deleted_ind, pro_scrip_cd, exchange, exchange_code, pay_in, shortage_qty, short_qty, bo_dp_id, remarks) VALUES ($1, 'F001', '2026-2027', 5, '2026001', 'N', $2, 0, 'INE001A01', 1, 'S1', 'NSE', 'NSE', '2026-12-05', 100, 10, 'IN300', 'late')", lcId, lcBranch);
                     Db.Exec("INSERT INTO mt_settlement_trade (client_id, firm_id, settlement_no, series, debit_qty, credit_qty, client_had_qty) VALUES ($1, 'F001', '2026001', 'N', 60, 0, 90)", lcId);
                 }
+                Db.Exec("INSERT INTO bo_client_mstr VALUES ('C3', 'C3', 'Client C3', 'I', 'F001', 6, 1, 'BR', 'B3', 'Branch B3', 'RET', 'PANC3', '1', '999', NULL, NULL, 1)");
+                Db.Exec("INSERT INTO mt_settlement_shortf (client_id, firm_id, financial_year, compensate, settlement_no, series, branch_cd, shortage_type, ibt_margin, isin, deleted_ind, exchange, exchange_code, pay_in, short_qty) VALUES ('C3', 'F001', '2026-2027', 5, '2026001', 'N', 'B3', 2, 1, 'INE003A01', 1, 'NSE', 'NSE', '2026-12-05', 25)");
+                Db.Exec("INSERT INTO mt_settlement_trade (client_id, firm_id, settlement_no, series, debit_qty, buy_qty) VALUES ('C3', 'F001', '2026001', 'N', 5, 30)");
                 Db.Exec("INSERT INTO mt_settlement_mapping VALUES ('2026001', 'N', 'NSE')");
                 Db.Exec("INSERT INTO dp_acct_mstr VALUES ('B1', 'F001', 'IN300', '111', 'POOL', 1, 1, 1, 1)");
                 mlReady = true;
@@ -126,6 +129,17 @@ namespace Backoffice.Tests
             DataTable loRows = Shortage(loSession, 2, tcCriteria: "SHORTAGE_QUANTITY");
             Assert.True(loRows != null, loSession.gcErrormessage);
             Assert.Equal(30m, loRows.Select("CLIENT_CODE = 'C1' AND SETTLEMENT_NO = '2026001-N'").Single()["SHORT_SET_NQTY"]);
+        }
+
+        [Fact]
+        public void Shortagedeliveries_angle_3_reports_interbranch_margin_shortages()
+        {
+            var loSession = Db.Login();
+            DataTable loRows = Shortage(loSession, 3);
+            Assert.True(loRows != null, loSession.gcErrormessage);
+            var loRow = loRows.Select("CLIENT_CODE = 'C3'").Single();
+            Assert.Equal(25m, loRow["SHORT_REC_QTY"]);
+            Assert.Equal(20m, loRow["NOT_DELIVERY_QTY"]);
         }
 
         [Fact]
