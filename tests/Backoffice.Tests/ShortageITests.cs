@@ -18,19 +18,19 @@ namespace Backoffice.Tests
             lock (moLock)
             {
                 if (mlReady) return;
-                Db.Exec("INSERT INTO settlementmaster VALUES ('NSE', 'N', 2026001)");
+                Db.Exec("INSERT INTO settlementmaster (exchangecode, booktypecode, settlementno) VALUES ('NSE', 'N', 2026001)");
                 Db.Exec("INSERT INTO bo_client_mstr (client_id, client_code, client_name, client_type, ba_number, phy_client_id, deleted_ind) VALUES ('B0', 'BRK', 'Broker', '*3', 'F001', 1, 1)");
                 foreach (var (lcId, lcBranch) in new[] { ("C1", "B1"), ("C2", "B2") })
                 {
-                    Db.Exec("INSERT INTO bo_client_mstr VALUES ($1, $1, 'Client ' || $1, 'I', 'F001', 5, 1, 'BR', $2, 'Branch ' || $2, 'RET', 'PAN' || $1, '1', '999', NULL, NULL, 1)", lcId, lcBranch);
+                    Db.Exec("INSERT INTO bo_client_mstr (client_id, client_code, client_name, client_type, ba_number, phy_client_id, deleted_ind, branch_id, branch_code, branch_name, client_category, person_kyc_code, subbroker_code) VALUES ($1, $1, 'Client ' || $1, 'I', 'F001', 5, 1, 'BR', $2, 'Branch ' || $2, 'RET', 'PAN' || $1, 1)", lcId, lcBranch);
                     Db.Exec("INSERT INTO mt_settlement_shortf (client_id, firm_id, financial_year, compensate, settlement_no, series, branch_cd, shortage_type, isin, deleted_ind, pro_scrip_cd, exchange, exchange_code, pay_in, shortage_qty, short_qty, bo_dp_id, remarks) VALUES ($1, 'F001', '2026-2027', 5, '2026001', 'N', $2, 0, 'INE001A01', 1, 'S1', 'NSE', 'NSE', '2026-12-05', 100, 10, 'IN300', 'late')", lcId, lcBranch);
                     Db.Exec("INSERT INTO mt_settlement_trade (client_id, firm_id, settlement_no, series, debit_qty, credit_qty, client_had_qty) VALUES ($1, 'F001', '2026001', 'N', 60, 0, 90)", lcId);
                 }
-                Db.Exec("INSERT INTO bo_client_mstr VALUES ('C3', 'C3', 'Client C3', 'I', 'F001', 6, 1, 'BR', 'B3', 'Branch B3', 'RET', 'PANC3', '1', '999', NULL, NULL, 1)");
+                Db.Exec("INSERT INTO bo_client_mstr (client_id, client_code, client_name, client_type, ba_number, phy_client_id, deleted_ind, branch_id, branch_code, branch_name, subbroker_code) VALUES ('C3', 'C3', 'Client C3', 'I', 'F001', 6, 1, 'BR', 'B3', 'Branch B3', 1)");
                 Db.Exec("INSERT INTO mt_settlement_shortf (client_id, firm_id, financial_year, compensate, settlement_no, series, branch_cd, shortage_type, ibt_margin, isin, deleted_ind, exchange, exchange_code, pay_in, short_qty) VALUES ('C3', 'F001', '2026-2027', 5, '2026001', 'N', 'B3', 2, 1, 'INE003A01', 1, 'NSE', 'NSE', '2026-12-05', 25)");
                 Db.Exec("INSERT INTO mt_settlement_trade (client_id, firm_id, settlement_no, series, debit_qty, buy_qty) VALUES ('C3', 'F001', '2026001', 'N', 5, 30)");
-                Db.Exec("INSERT INTO mt_settlement_mapping VALUES ('2026001', 'N', 'NSE')");
-                Db.Exec("INSERT INTO dp_acct_mstr VALUES ('B1', 'F001', 'IN300', '111', 'POOL', 1, 1, 1, 1)");
+                Db.Exec("INSERT INTO mt_settlement_mapping (settlement_no, series, exchange) VALUES ('2026001', 'N', 'NSE')");
+                Db.Exec("INSERT INTO dp_acct_mstr (branch_cd, dp_id, dp_cltno, dptype, default_dp, deleted_ind, sb_number) VALUES ('B1', 'IN300', '111', 'POOL', 1, 1, 1)");
                 mlReady = true;
             }
         }
@@ -63,9 +63,9 @@ namespace Backoffice.Tests
         public void getClientlisttable_lists_open_orders_with_pending_quantity()
         {
             Db.Exec("INSERT INTO tbat_customer (subbranchcode, depot_code) VALUES ('K1', 'D1')");
-            Db.Exec("INSERT INTO tbat_depot VALUES ('D1', 1)");
-            Db.Exec("INSERT INTO tbat_productgrp VALUES ('G1')");
-            Db.Exec("INSERT INTO tbat_branch VALUES ('D1', 'Depot one')");
+            Db.Exec("INSERT INTO tbat_depot (depot_code, order_sequence) VALUES ('D1', 1)");
+            Db.Exec("INSERT INTO tbat_productgrp (productgroup_code) VALUES ('G1')");
+            Db.Exec("INSERT INTO tbat_branch (branchcode, branch) VALUES ('D1', 'Depot one')");
             foreach (var (lcPo, lnQty, lnShort) in new[] { ((string)null, 10, 4), ("PO1", 5, 5), ("PO2", 8, 0) })
             {
                 Db.Exec("INSERT INTO tbat_poadtl (firmnumber, customer_code, customername, poanumber, poadate, ponumber, gradecode, productgroupcode, poaqty, shortdelqty, depot_code) VALUES ('F001', 'K1', 'Buyer', $1, '2026-12-01', 'N1', 'A', 'G1', $2, $3, 'D1')", lcPo, lnQty, lnShort);
@@ -120,6 +120,14 @@ namespace Backoffice.Tests
             loSession.gnSubho = 1;
             loSession.gaSubbranchho = new[] { "B2", "" };
             Assert.Equal(new[] { "C2/2026001", "C2/2026001-N" }, Clients(Shortage(loSession)));
+
+            Db.Exec("INSERT INTO cmb_family (client_id, tl_client_admin) VALUES ('C1', 'T1')");
+            loSession = Db.Login(false, "CB1");
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "B1", "B2", "" };
+            loSession.gnFamilyfilter = 1;
+            loSession.gaSubbranchcode = new[] { "T1", "" };
+            Assert.Equal(new[] { "C1/2026001", "C1/2026001-N" }, Clients(Shortage(loSession)));
         }
 
         [Fact]
