@@ -99,7 +99,7 @@ namespace Backoffice.Tests
         {
             Db.Exec("INSERT INTO lddilient (firmnumber, rate) VALUES ('F001', 12)");
             Db.Exec("INSERT INTO ldpicklist (firmnumber, dpid, clientid, orderprefix, ordersuffix, stckseriescode, status, dptype, orderqty, deleteqty, parentpro) VALUES ('F001', 'IN300', 'K9', '2026', '7', 'EQ', '30', 'N', 30, 5, 'LD')");
-            Db.Exec("INSERT INTO ldinv (firmnumber, dpid, clientid, orderprefix, ordersuffix, stckseriescode, sorderqty, orderqty, settno, transno) VALUES ('F001', 'IN300', 'K9', '2026', '7', 'EQ', 100, 100, '2026001', 'T1')");
+            Db.Exec("INSERT INTO ldinv (firmnumber, dpid, clientid, orderprefix, ordersuffix, stckseriescode, sorderqty, orderqty, qty, settno, transno) VALUES ('F001', 'IN300', 'K9', '2026', '7', 'EQ', 100, 100, 40, '2026001', 'T1')");
             Db.Exec("INSERT INTO ldaccount (firmnumber, dpid, clientid, dpaccstatus) VALUES ('F001', 'IN300', 'K9', 'A')");
             var loSession = Db.Login();
             DataTable loRows = new Shortage.Shortdelivery().InternalmarketShortage(1, 1, "", "", "", 0, "NSE", "N", 2026001, " AND B.DPID = 'IN300'",
@@ -108,6 +108,13 @@ namespace Backoffice.Tests
             Assert.Equal("Rows Count Is: 1", loSession.gcErrormessage);
             Assert.Equal(70m, loRows.Rows[0]["QTY"]);
             Assert.Equal("K9", loRows.Rows[0]["CLIENTID"]);
+
+            loSession = Db.Login();
+            loRows = new Shortage.Shortdelivery().InternalmarketShortage(2, 1, "", "", "", 0, "NSE", "N", 2026001, " AND B.DPID = 'IN300'",
+                " AND B.DPTYPE = 'N'", " ", loSession, "2026001", new LdAddon.ldclasslibrary());
+            Assert.True(loRows != null, loSession.gcErrormessage);
+            // Angle 2 takes the invoice quantity in its own parts; the parts shared with angle 1 compute it.
+            Assert.Equal("40,40,40,70,70,70", string.Join(",", loRows.Rows.Cast<DataRow>().Select(r => r["QTY"]).OrderBy(q => q)));
         }
     
         [Fact]
