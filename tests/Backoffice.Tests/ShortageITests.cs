@@ -11,8 +11,9 @@ namespace Backoffice.Tests
         private static readonly object moLock = new object();
         private static bool mlReady;
 
-        // One settlement 2026001/N on NSE: client C1 (branch B1) short by 100 and delivered 60 through
-        // the exchange, 10 more in the physical file; client C2 sits in branch B2.
+        // One settlement 2026001/N on NSE: clients C1 (branch B1, with the pool account) and C2 (branch B2)
+        // short by 100 and delivered 60 through the exchange, 10 more in the physical file; C3 (branch
+        // B3) short by 25 on inter-branch margin.
         public ShortageITests()
         {
             lock (moLock)
@@ -36,9 +37,9 @@ namespace Backoffice.Tests
         }
 
         private static DataTable Shortage(Velmera.ldclasslibrary toSession, int tnAngle = 1, int tnSettlement = 2026001, string tcPhysicalfilter = "5",
-            string tcSettlementfilter = "'2026001'", string tcCriteria = "MATCHED_QUANTITY")
+            string tcSettlementfilter = "'2026001'", string tcCriteria = "MATCHED_QUANTITY", string tcDematfilter = "'BEN'")
             => new Shortage.Shortdelivery().Shortagedeliveries(tnAngle, 1, "", "", "", 0, tcCriteria, "NSE", "N", tnSettlement,
-                " AND n.settlement_no = '2026001'", tcPhysicalfilter, "'BEN'", toSession, tcSettlementfilter, "", new LdAddon.ldclasslibrary(), "", "", "", new DateTime(2026, 12, 18));
+                " AND n.settlement_no = '2026001'", tcPhysicalfilter, tcDematfilter, toSession, tcSettlementfilter, "", new LdAddon.ldclasslibrary(), "", "", "", new DateTime(2026, 12, 18));
 
         private static string[] Clients(DataTable toRows) => toRows.Rows.Cast<DataRow>().Select(r => r["CLIENT_CODE"] + "/" + r["SETTLEMENT_NO"]).OrderBy(c => c).ToArray();
 
@@ -57,6 +58,13 @@ namespace Backoffice.Tests
             Assert.Equal(10m, loPhysical["SHORT_SET_QTY"]);
             Assert.Equal("late", loPhysical["REMARKS"]);
             Assert.Equal(4, loRows.Rows.Count);
+
+            // The pool's demat deliveries come on top, for the branch that holds the pool.
+            loSession = Db.Login();
+            loRows = Shortage(loSession, tcDematfilter: "'POOL'");
+            Assert.True(loRows != null, loSession.gcErrormessage);
+            Assert.Equal(120m, loRows.Compute("SUM(DELIVERY_QTY)", "CLIENT_CODE = 'C1' AND SETTLEMENT_NO = '2026001-N'"));
+            Assert.Equal(60m, loRows.Compute("SUM(DELIVERY_QTY)", "CLIENT_CODE = 'C2' AND SETTLEMENT_NO = '2026001-N'"));
         }
     
         [Fact]
