@@ -566,22 +566,22 @@ public partial class Shortdelivery
                         break;
                     case 5:
                     case 6:
-                        lcCommand = lcCommand + " SELECT (SELECT COUNT(*) FROM cmb_family WHERE CLIENT_ID=c.CLIENT_ID) AS FAMILY_CNT,(SELECT COUNT(*) FROM cmb_subfamily WHERE CLIENT_ID=c.CLIENT_ID) AS SUBFAMILY_CNT,";
+                        lcCommand = lcCommand + " SELECT (SELECT COUNT(*) FROM cmb_family WHERE CLIENT_ID=l.CLIENT_ID) AS FAMILY_CNT,(SELECT COUNT(*) FROM cmb_subfamily WHERE CLIENT_ID=l.CLIENT_ID) AS SUBFAMILY_CNT,";
                         lcCommand = lcCommand + " c.client_code as client_code,min(mt_sett_map.settlement_no) as SETT_NO,";
                         lcCommand = lcCommand + " c.client_name as client_name,";
-                        lcCommand = lcCommand + " stuff((select trim(',' +' ' +dp_id||dp_cltno) from";
+                        lcCommand = lcCommand + " (select trim(dp_id||dp_cltno) from";
                         lcCommand = lcCommand + " dp_acct_mstr where branch_cd=c.branch_code and ba_number=c.ba_number and sb_number in (c.subbroker_code,1) and deleted_ind=1 and default_dp=1";
                         lcCommand = lcCommand + " FETCH FIRST ROW ONLY ) as mergedclientid,";
-                        lcCommand = lcCommand + " stuff((select distinct( ',' +' ' +scrip_cd||'/'|| CLIENT_HELD ||'/'||DEBIT_QTY) from";
-                        lcCommand = lcCommand + " mt_settlement_trade z where settlement_no = a.settlement_no";
-                        lcCommand = lcCommand + " and series = a.series and c.client_id = z.client_id";
+                        lcCommand = lcCommand + " (select distinct(scrip_cd||'/'|| CLIENT_HELD ||'/'||DEBIT_QTY) from";
+                        lcCommand = lcCommand + " mt_settlement_trade z where settlement_no = mt_sett_map.settlement_no";
+                        lcCommand = lcCommand + " and series = mt_sett_map.series and l.client_id = z.client_id";
                         lcCommand = lcCommand + " FETCH FIRST ROW ONLY ) as scripcode,";
-                        lcCommand = lcCommand + " c.client_category as client_category,";
-                        lcCommand = lcCommand + " '0' as isin_code,";
-                        lcCommand = lcCommand + " stuff((select distinct(',' +' ' +MARGIN_PAY) from";
-                        lcCommand = lcCommand + " MT_SETTLEMENT_SHORTF t where settlement_no = a.settlement_no";
-                        lcCommand = lcCommand + " and series = a.series and c.client_id = t.client_id";
+                        lcCommand = lcCommand + " (select distinct(MARGIN_PAY) from";
+                        lcCommand = lcCommand + " MT_SETTLEMENT_SHORTF t where settlement_no = mt_sett_map.settlement_no";
+                        lcCommand = lcCommand + " and series = mt_sett_map.series and l.client_id = t.client_id";
                         lcCommand = lcCommand + " and t.shortage_type=0 FETCH FIRST ROW ONLY ) as MARGIN_PAY,";
+                        lcCommand = lcCommand + " '0' as isin_code,";
+                        lcCommand = lcCommand + " c.client_category as client_category,";
                         lcCommand = lcCommand + " person_kyc_code as pans,";
                         lcCommand = lcCommand + " mt_sett_map.settlement_no||'-'||mt_sett_map.series as settlement_no,";
                         lcCommand = lcCommand + " case c.affiliate_ind when '1' then 'Self' when '2' then 'Affiliated' when '3' then 'Clearer' end as affiliate_ind ,";
@@ -604,8 +604,8 @@ public partial class Shortdelivery
                         lcCommand = lcCommand + " 0 AS SHORT_DEB_NQTY ,";
                         lcCommand = lcCommand + " 0 AS SHORT_OTH_QTY ,";
                         lcCommand = lcCommand + " 0 AS SHORT_OTH_NQTY ,";
-                        lcCommand = lcCommand + " nvl(sum(DEBIT_QTY),0)  as DELIVERY_QTY, ";
-                        lcCommand = lcCommand + " case when sum(SHORTAGE_QTY)> sum(DEBIT_QTY)   then (sum(SHORTAGE_QTY) -  sum(DEBIT_QTY)) else 0 end as NOT_DELIVERY_QTY ,";
+                        lcCommand = lcCommand + " nvl(sum(t.DEBIT_QTY),0)  as DELIVERY_QTY, ";
+                        lcCommand = lcCommand + " case when sum(SHORTAGE_QTY)> sum(t.DEBIT_QTY)   then (sum(SHORTAGE_QTY) -  sum(t.DEBIT_QTY)) else 0 end as NOT_DELIVERY_QTY ,";
                         lcCommand = lcCommand + " (select nvl(sum(n.debit_qty),0) from MT_SETTLEMENT_TRADE n where n.client_id=l.client_id and n.FIRM_ID='" + loVelmera.gcFirmnumber + "'";
                         lcCommand = lcCommand + tcNodelfilter;
                         lcCommand = lcCommand + ") as excess_delivery,";
@@ -619,8 +619,8 @@ public partial class Shortdelivery
                         }
                         lcCommand = lcCommand + " AND UPPER(x.remarks)=UPPER(l.exchange)) as pay_in2,";
                         lcCommand = lcCommand + " NVL(l.PRO_SCRIP_CD,0) AS PRO_SCRIP_CD , NVL(l.COMPENSATE,0) AS COMPENSATE , nvl(l.SETT_ID,0) AS SETT_ID ,";
-                        lcCommand = lcCommand + " nvl(max(z.CLIENT_ID),0) AS CLIENT_ID  , mt_sett_map.SERIES as SERIES, max(l.settlement_no) as settno,";
-                        lcCommand = lcCommand + " l.MARKET_TYPE as MARKET_TYPE , l.BO_DP_ID as BO_DP_ID , l.PRO_AVG_PRICE as PRO_AVG_PRICE , mt_sett_map.EXCHANGE as EXCHANGE, l.ISIN as SCRIP_CD";
+                        lcCommand = lcCommand + " nvl(max(l.CLIENT_ID),0) AS CLIENT_ID  , mt_sett_map.SERIES as SERIES, max(l.settlement_no) as settno,";
+                        lcCommand = lcCommand + " l.MARKET_TYPE as MARKET_TYPE , l.BO_DP_ID as BO_DP_ID , l.PRO_AVG_PRICE as PRO_AVG_PRICE , mt_sett_map.EXCHANGE as EXCHANGE, l.ISIN as SCRIP_CD, c.BRANCH_CODE, c.BRANCH_NAME, max(l.remarks) as remarks";
                         lcCommand = lcCommand + " FROM  MT_SETTLEMENT_MAPPING MT_SETT_MAP INNER JOIN MT_SETTLEMENT_SHORTF l ON (l.settlement_no=mt_sett_map.settlement_no AND l.series=mt_sett_map.series) ";
                         lcCommand = lcCommand + " INNER JOIN MT_SETTLEMENT_TRADE t ON (t.settlement_no=l.settlement_no AND t.series=l.series AND t.client_id=l.client_id and t.client_id not in (select client_id from bo_client_mstr where branch_id='FOS'))";
                         lcCommand = lcCommand + " INNER JOIN bo_client_mstr c ON ( c.client_id = l.CLIENT_ID  and c.branch_code = l.branch_cd) ";
@@ -634,7 +634,7 @@ public partial class Shortdelivery
                         lcCommand = lcCommand + " c.client_name,";
                         lcCommand = lcCommand + " c.client_category,";
                         lcCommand = lcCommand + " person_kyc_code,";
-                        lcCommand = lcCommand + " c.phone_o , c.client_type , c.branch_code ,";
+                        lcCommand = lcCommand + " c.phone_o , c.client_type , c.branch_code , c.subbroker_code ,";
                         if (tnAngleselection == 6)
                         {
                             lcCommand = lcCommand + " l.client_had_qty, l.debit_qty,";

@@ -24,7 +24,7 @@ namespace Backoffice.Tests
                 foreach (var (lcId, lcBranch) in new[] { ("C1", "B1"), ("C2", "B2") })
                 {
                     Db.Exec("INSERT INTO bo_client_mstr (client_id, client_code, client_name, client_type, ba_number, phy_client_id, deleted_ind, branch_id, branch_code, branch_name, client_category, person_kyc_code, subbroker_code) VALUES ($1, $1, 'Client ' || $1, 'I', 'F001', 5, 1, 'BR', $2, 'Branch ' || $2, 'RET', 'PAN' || $1, 1)", lcId, lcBranch);
-                    Db.Exec("INSERT INTO mt_settlement_shortf (client_id, firm_id, financial_year, compensate, settlement_no, series, branch_cd, shortage_type, isin, deleted_ind, pro_scrip_cd, exchange, exchange_code, pay_in, shortage_qty, short_qty, bo_dp_id, remarks) VALUES ($1, 'F001', '2026-2027', 5, '2026001', 'N', $2, 0, 'INE001A01', 1, 'S1', 'NSE', 'NSE', '2026-12-05', 100, 10, 'IN300', 'late')", lcId, lcBranch);
+                    Db.Exec("INSERT INTO mt_settlement_shortf (client_id, firm_id, financial_year, compensate, settlement_no, series, branch_cd, shortage_type, isin, deleted_ind, pro_scrip_cd, exchange, exchange_code, pay_in, shortage_qty, short_qty, bo_dp_id, remarks, margin_pay) VALUES ($1, 'F001', '2026-2027', 5, '2026001', 'N', $2, 0, 'INE001A01', 1, 'S1', 'NSE', 'NSE', '2026-12-05', 100, 10, 'IN300', 'late', 'M9')", lcId, lcBranch);
                     Db.Exec("INSERT INTO mt_settlement_trade (client_id, firm_id, settlement_no, series, debit_qty, credit_qty, client_had_qty) VALUES ($1, 'F001', '2026001', 'N', 60, 0, 90)", lcId);
                 }
                 Db.Exec("INSERT INTO bo_client_mstr (client_id, client_code, client_name, client_type, ba_number, phy_client_id, deleted_ind, branch_id, branch_code, branch_name, subbroker_code) VALUES ('C3', 'C3', 'Client C3', 'I', 'F001', 6, 1, 'BR', 'B3', 'Branch B3', 1)");
@@ -146,23 +146,29 @@ namespace Backoffice.Tests
         }
 
         [Fact]
-        public void Shortagedeliveries_angle_2_reports_the_client_held_shortfall()
+        public void Shortagedeliveries_angles_pick_their_own_quantities()
         {
+            // 2: the client-held shortfall beside the exchange rows.
             var loSession = Db.Login();
             DataTable loRows = Shortage(loSession, 2, tcCriteria: "SHORTAGE_QUANTITY");
             Assert.True(loRows != null, loSession.gcErrormessage);
             Assert.Equal(30m, loRows.Select("CLIENT_CODE = 'C1' AND SETTLEMENT_NO = '2026001-N'").Single()["SHORT_SET_NQTY"]);
-        }
 
-        [Fact]
-        public void Shortagedeliveries_angle_3_reports_interbranch_margin_shortages()
-        {
-            var loSession = Db.Login();
-            DataTable loRows = Shortage(loSession, 3);
+            // 3: inter-branch margin shortages only.
+            loSession = Db.Login();
+            loRows = Shortage(loSession, 3);
             Assert.True(loRows != null, loSession.gcErrormessage);
             var loRow = loRows.Select("CLIENT_CODE = 'C3'").Single();
             Assert.Equal(25m, loRow["SHORT_REC_QTY"]);
             Assert.Equal(20m, loRow["NOT_DELIVERY_QTY"]);
+
+            // 5: the settlement shortfall with the client's margin pay.
+            loSession = Db.Login();
+            loRows = Shortage(loSession, 5);
+            Assert.True(loRows != null, loSession.gcErrormessage);
+            loRow = loRows.Select("CLIENT_CODE = 'C2' AND SETTLEMENT_NO = '2026001-N'").Single();
+            Assert.Equal(30m, loRow["SHORT_SET_QTY"]);
+            Assert.Equal("M9", loRow["MARGIN_PAY"]);
         }
 
         [Fact]
