@@ -360,7 +360,7 @@ public partial class Shortdelivery
                     case 32:
                         if (tnAngleselection == 31 || tnAngleselection == 32)
                         {
-                            lcCommand = lcCommand + " SELECT (SELECT COUNT(*) FROM cmb_family WHERE CLIENT_ID=c.CLIENT_ID) AS FAMILY_CNT,(SELECT COUNT(*) FROM cmb_subfamily WHERE CLIENT_ID=c.CLIENT_ID) AS SUBFAMILY_CNT,";
+                            lcCommand = lcCommand + " SELECT (SELECT COUNT(*) FROM cmb_family WHERE CLIENT_ID=l.CLIENT_ID) AS FAMILY_CNT,(SELECT COUNT(*) FROM cmb_subfamily WHERE CLIENT_ID=l.CLIENT_ID) AS SUBFAMILY_CNT,";
                         }
                         else
                         {
@@ -380,6 +380,10 @@ public partial class Shortdelivery
                         lcCommand = lcCommand + " '0' as MARGIN_PAY,";
                         lcCommand = lcCommand + " '0' as isin_code,";
                         lcCommand = lcCommand + " c.client_category as client_category,";
+                        if (tnAngleselection == 31 || tnAngleselection == 32)
+                        {
+                            lcCommand = lcCommand + " l.nser_fno, l.disp_qty, l.trade_no, l.strike_price,";
+                        }
                         lcCommand = lcCommand + " person_kyc_code as pans,";
                         lcCommand = lcCommand + " mt_sett_map.settlement_no||'-'||mt_sett_map.series as settlement_no,";
                         lcCommand = lcCommand + " case c.affiliate_ind when '1' then 'Self' when '2' then 'Affiliated' when '3' then 'Clearer' end as affiliate_ind ,";
@@ -441,7 +445,7 @@ public partial class Shortdelivery
                         lcCommand = lcCommand + " c.client_name,";
                         lcCommand = lcCommand + " c.client_category,";
                         lcCommand = lcCommand + " person_kyc_code,";
-                        lcCommand = lcCommand + " c.dp_id , c.dp_cltno ,";
+                        lcCommand = lcCommand + " c.dp_id , c.dp_cltno , c.subbroker_code ,";
                         if (tnAngleselection == 31 || tnAngleselection == 32)
                         {
                             lcCommand = lcCommand + " l.nser_fno, l.disp_qty,";
@@ -962,7 +966,7 @@ public partial class Shortdelivery
                 }
                 if (!string.IsNullOrEmpty(tcClientfilter))
                 {
-                    lcCommand = lcCommand + " AND c.client_code in (" + tcClientfilter.Replace("'", "''") + ")";
+                    lcCommand = lcCommand + (tnAngleselection == 31 || tnAngleselection == 32 ? loVelmera.Inputstringsplitter(tcClientfilter, 1) : " AND c.client_code in (" + tcClientfilter.Replace("'", "''") + ")");
                 }
                 lcCommand = lcCommand + " WHERE c.deleted_ind=1";
                 lcCommand = lcCommand + " AND a.CLIENT_ID is not null";
@@ -987,6 +991,10 @@ public partial class Shortdelivery
                 lcCommand = lcCommand + " and nvl(s.deleted_ind,1)=9)";
                 lcCommand = lcCommand + " GROUP BY a.client_code, a.client_name, a.settlement_no, a.SERIES, a.EXCHANGE, a.SCRIP_CD, a.CLIENT_ID, a.PAY_IN, a.mergedclientid,";
                 lcCommand = lcCommand + " a.branch_cd, a.head_branch, a.group_code, a.phone, a.pans, a.client_category, a.BRANCH_CODE, a.BRANCH_NAME";
+                if (tnAngleselection == 31 || tnAngleselection == 32)
+                {
+                    lcCommand = lcCommand + ", a.nser_fno, a.disp_qty, a.trade_no, a.strike_price";
+                }
                 if (tnAngleselection < 9)
                 {
                     string lcCriteria = tcShortagecriteria.Trim();
@@ -1255,7 +1263,11 @@ public partial class Shortdelivery
                 lcCommand = lcCommand + " and x.ba_number in (" + tcFirmfilter.Replace("'", "''") + ")";
             }
             lcCommand = lcCommand + " AND UPPER(x.remarks)=UPPER(l.exchange)) as pay_in2,";
-            lcCommand = lcCommand + " max(l.PRO_SCRIP_CD) as PRO_SCRIP_CD, max(l.COMPENSATE) as COMPENSATE, 0 as SETT_ID, l.client_id as CLIENT_ID, l.series as SERIES, l.settlement_no as settno,";
+            if (tnAngleselection != 31 && tnAngleselection != 32)
+            {
+                lcCommand = lcCommand + " max(l.PRO_SCRIP_CD) as PRO_SCRIP_CD,";
+            }
+            lcCommand = lcCommand + " max(l.COMPENSATE) as COMPENSATE, 0 as SETT_ID, l.client_id as CLIENT_ID, l.series as SERIES, l.settlement_no as settno,";
             lcCommand = lcCommand + " '' as MARKET_TYPE, '' as BO_DP_ID, 0 as PRO_AVG_PRICE, l.exchange as EXCHANGE, l.ISIN as SCRIP_CD, o.BRANCH_CODE, o.BRANCH_NAME, max(l.remarks) as remarks";
             lcCommand = lcCommand + " FROM MT_SETTLEMENT_SHORTF l INNER JOIN bo_client_mstr o ON (o.client_id = l.CLIENT_ID and o.branch_code = l.branch_cd)";
             lcCommand = lcCommand + " WHERE nvl(l.deleted_ind,1)=1 " + lcFilter + lcphywhsubho;
@@ -1337,16 +1349,20 @@ public partial class Shortdelivery
                 lcCommand = lcCommand + " and x.ba_number in (" + tcFirmfilter.Replace("'", "''") + ")";
             }
             lcCommand = lcCommand + ") as pay_in2,";
-            lcCommand = lcCommand + " max(l.PRO_SCRIP_CD) as PRO_SCRIP_CD, max(l.COMPENSATE) as COMPENSATE, 0 as SETT_ID, l.client_id as CLIENT_ID, l.series as SERIES, l.settlement_no as settno,";
+            if (tnAngleselection != 31 && tnAngleselection != 32)
+            {
+                lcCommand = lcCommand + " max(l.PRO_SCRIP_CD) as PRO_SCRIP_CD,";
+            }
+            lcCommand = lcCommand + " max(l.COMPENSATE) as COMPENSATE, 0 as SETT_ID, l.client_id as CLIENT_ID, l.series as SERIES, l.settlement_no as settno,";
             lcCommand = lcCommand + " '' as MARKET_TYPE, '' as BO_DP_ID, 0 as PRO_AVG_PRICE, l.exchange as EXCHANGE, l.ISIN as SCRIP_CD, o.BRANCH_CODE, o.BRANCH_NAME, max(l.remarks) as remarks";
             lcCommand = lcCommand + " FROM MT_SETTLEMENT_MAPPING MT_SETT_MAP INNER JOIN MT_SETTLEMENT_SHORTF l ON (l.settlement_no=mt_sett_map.settlement_no AND l.series=mt_sett_map.series)";
             lcCommand = lcCommand + " INNER JOIN MT_SETTLEMENT_TRADE t ON (t.settlement_no=l.settlement_no AND t.series=l.series AND t.client_id=l.client_id)";
             lcCommand = lcCommand + " INNER JOIN bo_client_mstr o ON (o.client_id = l.CLIENT_ID and o.branch_code = l.branch_cd)";
             lcCommand = lcCommand + " INNER JOIN dp_acct_mstr dp ON (dp.branch_cd = o.branch_code AND dp.dp_id = l.bo_dp_id AND dp.dptype in (";
             lcCommand = lcCommand + tcDematfilter;
+            lcCommand = lcCommand + ")";
             if (tnAngleselection != 31 && tnAngleselection != 32)
             {
-                lcCommand = lcCommand + ")";
                 lcCommand = lcCommand + " AND dp.deleted_ind <> 9";
                 lcCommand = lcCommand + " AND dp.default_dp = 1";
                 lcCommand = lcCommand + " AND dp.sb_number = nvl(o.subbroker_code,1)";

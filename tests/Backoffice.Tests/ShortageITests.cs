@@ -37,9 +37,9 @@ namespace Backoffice.Tests
         }
 
         private static DataTable Shortage(Velmera.ldclasslibrary toSession, int tnAngle = 1, int tnSettlement = 2026001, string tcPhysicalfilter = "5",
-            string tcSettlementfilter = "'2026001'", string tcCriteria = "MATCHED_QUANTITY", string tcDematfilter = "'BEN'")
+            string tcSettlementfilter = "'2026001'", string tcCriteria = "MATCHED_QUANTITY", string tcDematfilter = "'BEN'", string tcClientfilter = "")
             => new Shortage.Shortdelivery().Shortagedeliveries(tnAngle, 1, "", "", "", 0, tcCriteria, "NSE", "N", tnSettlement,
-                " AND n.settlement_no = '2026001'", tcPhysicalfilter, tcDematfilter, toSession, tcSettlementfilter, "", new LdAddon.ldclasslibrary(), "", "", "", new DateTime(2026, 12, 18));
+                " AND n.settlement_no = '2026001'", tcPhysicalfilter, tcDematfilter, toSession, tcSettlementfilter, tcClientfilter, new LdAddon.ldclasslibrary(), "", "", "", new DateTime(2026, 12, 18));
 
         private static string[] Clients(DataTable toRows) => toRows.Rows.Cast<DataRow>().Select(r => r["CLIENT_CODE"] + "/" + r["SETTLEMENT_NO"]).OrderBy(c => c).ToArray();
 
@@ -169,6 +169,10 @@ namespace Backoffice.Tests
             loRow = loRows.Select("CLIENT_CODE = 'C2' AND SETTLEMENT_NO = '2026001-N'").Single();
             Assert.Equal(30m, loRow["SHORT_SET_QTY"]);
             Assert.Equal("M9", loRow["MARGIN_PAY"]);
+
+            // 31: the client list is a plain comma list that Inputstringsplitter quotes.
+            loSession = Db.Login();
+            Assert.Equal(new[] { "C2/2026001-N" }, Clients(Shortage(loSession, 31, tcClientfilter: "C2, C9")));
         }
 
         [Fact]
