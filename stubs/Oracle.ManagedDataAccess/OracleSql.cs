@@ -69,8 +69,8 @@ namespace Oracle.ManagedDataAccess.Client
                 loOut.Append(RewriteCode(loCode.ToString(), loStatement));
                 loCode.Clear();
                 string lcQuoted = lcSql.Substring(i, lnEnd - i);
-                // Oracle reads '' as NULL.
-                loOut.Append(lcQuoted == "''" ? "NULL" : lcQuoted);
+                // Oracle reads '' as NULL (spaced, as in ''ALIAS).
+                loOut.Append(lcQuoted == "''" ? " NULL " : lcQuoted);
                 i = lnEnd;
             }
             loOut.Append(RewriteCode(loCode.ToString(), loStatement));
@@ -94,6 +94,7 @@ namespace Oracle.ManagedDataAccess.Client
             lcCode = moSetAlias.Replace(lcCode, "$1$2");
             lcCode = moUntypedBind.Replace(lcCode, m => "CAST(" + m.Groups[1].Value + m.Groups[2].Value + m.Groups[3].Value + " AS varchar)");
             lcCode = moXmltype.Replace(lcCode, "XMLPARSE(DOCUMENT ");
+            lcCode = UntypedNvlDefaults(lcCode);
 
             return moPlaceholder.Replace(lcCode, m =>
             {
@@ -119,6 +120,32 @@ namespace Oracle.ManagedDataAccess.Client
         // Oracle's REGEXP_REPLACE with a NULL ('') replacement removes every match; PostgreSQL's
         // gives NULL. Runs on the whole statement, once '' is NULL.
         private static readonly Regex moRegexpNull = new Regex(@"(\bregexp_replace\s*\((?:[^()']|'(?:[^']|'')*')*?,)\s*NULL\s*\)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+
+        // Oracle's NVL turns its second argument into the first one's type, so NVL(text, 0) is
+        // valid there: a numeric literal as the last argument goes untyped ('0'), and PostgreSQL
+        // then gives it the first argument's type.
+        private static readonly Regex moNvl = new Regex(@"\bnvl\s*\(", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+
+        private static string UntypedNvlDefaults(string tcCode)
+        {
+            foreach (Match m in moNvl.Matches(tcCode).Cast<Match>().Reverse())
+            {
+                int lnDepth = 0, lnComma = -1, i = m.Index + m.Length;
+                for (; i < tcCode.Length; i++)
+                {
+                    if (tcCode[i] == '(') lnDepth++;
+                    else if (tcCode[i] == ',' && lnDepth == 0) lnComma = i;
+                    else if (tcCode[i] == ')' && lnDepth-- == 0) break;
+                }
+                if (i >= tcCode.Length || lnComma < 0) continue;
+                string lcLast = tcCode.Substring(lnComma + 1, i - lnComma - 1).Trim();
+                if (Regex.IsMatch(lcLast, @"^-?\d+(\.\d+)?$"))
+                {
+                    tcCode = tcCode.Substring(0, lnComma + 1) + "'" + lcLast + "'" + tcCode.Substring(i);
+                }
+            }
+            return tcCode;
+        }
 
         // ROWNUM = n, <= n or < n stops its query level after so many rows: the mark left in its
         // place becomes a LIMIT at the end of that level (the closing parenthesis or the end).
