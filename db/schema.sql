@@ -19,6 +19,9 @@ CREATE TABLE user_applications (processid numeric, firmid varchar(10), user_id v
 
 
 -- LdAddon (account lists, settlement master, exchange parameters)
+CREATE TABLE settlementmaster (exchangecode varchar(10), booktypecode varchar(10), settlementno numeric, tradedate date,
+  settlementtype varchar(2), settled_from date, settled_todate date);
+CREATE TABLE exchangeparameter (bank_code varchar(10), finyear varchar(20), dpidno varchar(10));
 
 
 -- Shortage reports I (Shortagedeliveries, getClientlisttable, Deliveryposition, InternalmarketShortage)
