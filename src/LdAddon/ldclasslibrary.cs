@@ -45,16 +45,16 @@ namespace LdAddon
                                     case 1:
                                     case 3:
                                     case 27:
+                                    case 7:
+                                    case 47:
                                         vcSubbranch = vcSubbranch + " (acc.branch_number = '" + Velmera.gaSubbranchho[lnLoop] + "')";
                                         break;
                                     case 5:
                                     case 6:
-                                    case 7:
-                                    case 47:
                                         vcSubbranch = vcSubbranch + " (ptsacc.branch_number = '" + Velmera.gaSubbranchho[lnLoop] + "')";
                                         break;
                                     case 17:
-                                        vcSubbranch = vcSubbranch + " (ptsacc.branch_number = '" + Velmera.gaSubbranchho[lnLoop] + "')";
+                                        vcSubbranch = vcSubbranch + " (mtr.branch_number = '" + Velmera.gaSubbranchho[lnLoop] + "')";
                                         break;
                                     default:
                                         vcSubbranch = vcSubbranch + " (mtr.branch_number= '" + Velmera.gaSubbranchho[lnLoop] + "')";
@@ -76,7 +76,7 @@ namespace LdAddon
                             }
                             if (Velmera.gnClientfilter == 1)
                             {
-                                vcSubbranch = vcSubbranch + " ( ";
+                                vcSubbranch = vcSubbranch + " AND ( ";
                                 for (lnLoop = 0; lnLoop <= Velmera.gaSubbranchclient.Length - 1; lnLoop++)
                                 {
                                     switch (Math.Abs(tnAngleselection))
@@ -84,12 +84,12 @@ namespace LdAddon
                                         case 1:
                                         case 3:
                                         case 27:
+                                        case 7:
+                                        case 47:
                                             vcSubbranch = vcSubbranch + " (acc.client_id = '" + Velmera.gaSubbranchclient[lnLoop] + "')";
                                             break;
                                         case 5:
                                         case 6:
-                                        case 7:
-                                        case 47:
                                             vcSubbranch = vcSubbranch + " (ptsacc.client_id = '" + Velmera.gaSubbranchclient[lnLoop] + "')";
                                             break;
                                         default:
@@ -119,12 +119,12 @@ namespace LdAddon
                                 case 1:
                                 case 3:
                                 case 27:
+                                case 7:
+                                case 47:
                                     vcSubbranch = " acc.branch_number = '" + Velmera.gcBranchcode + "' ";
                                     break;
                                 case 5:
                                 case 6:
-                                case 7:
-                                case 47:
                                     vcSubbranch = " ptsacc.branch_number = '" + Velmera.gcBranchcode + "' ";
                                     break;
                                 default:
@@ -539,13 +539,13 @@ namespace LdAddon
                         vcQuery = vcQuery + " AND TRUNC(sys_extract_utc(nao.client_signature_date)) BETWEEN TO_DATE('" + Velmera.gcSqldatestampset + "','yyyy-mm-dd') AND TO_DATE('" + Velmera.gcSqldatestampnext + "','yyyy-mm-dd') + 1";
                         break;
                     case 55:
-                        vcQuery = vcQuery + "SELECT prospect.prospect_last_name Last_Name,prp.referred_by Referred,prospect.branch_number,agency.title Intermediary,intai.first_name || ' ' || intai.last_name Investmenti ";
+                        vcQuery = vcQuery + "SELECT prospect.prospect_last_name Last_Name,prospect.referred_by Referred,prospect.branch_number,agency.title Intermediary,intai.first_name || ' ' || intai.last_name Investmenti ";
                         vcQuery = vcQuery + "FROM \"" + Velmera.gcFirmnumber + "\".prospect_intermediary_dealer agency, \"" + Velmera.gcFirmnumber + "\".investment_rep intai, \"" + Velmera.gcFirmnumber + "\".prospect prospect, ";
                         vcQuery = vcQuery + "    \"" + Velmera.gcFirmnumber + "\".prospect_details prodet  WHERE " + tcMainstring + tcSubstring + vcSubbranch + " ";
                         vcQuery = vcQuery + " AND prospect.prospect_number = prodet.prospect_number AND prodet.investment_rep_id = intai.user_id(+) AND prospect.intermediary_dealer_code = agency.agency_code";
                         break;
                     case 56:
-                        vcQuery = vcQuery + "SELECT deal.agency_name Intermediary,prp.referred_by Referred,prospect.branch_number,intai.first_name || ' ' || intai.last_name Investmenti ";
+                        vcQuery = vcQuery + "SELECT deal.agency_name Intermediary,prospect.referred_by Referred,prospect.branch_number,intai.first_name || ' ' || intai.last_name Investmenti ";
                         vcQuery = vcQuery + "FROM \"" + Velmera.gcFirmnumber + "\".investment_rep intai, \"" + Velmera.gcFirmnumber + "\".intermediary_dealer deal, \"" + Velmera.gcFirmnumber + "\".prospect_details prodet, ";
                         vcQuery = vcQuery + "    \"" + Velmera.gcFirmnumber + "\".prospect prospect WHERE " + vcSubbranch + tcMainstring + tcSubstring + " ";
                         vcQuery = vcQuery + " AND prospect.prospect_number = prodet.prospect_number AND intai.main_agency_code = deal.agency_code AND intai.main_agency_number = deal.agency_number";
@@ -558,7 +558,7 @@ namespace LdAddon
                         break;
                     case 58:
                         vcQuery = vcQuery + "SELECT cln.last_name Last_Name,acc.account_number Account_Number,atype.account_type Type,status.title Status,cln.ssn_sin_id SSN,";
-                        vcQuery = vcQuery + "asd.work_institution Employer,prdt.cusip_id CUSIP,prdt.brokerage_price Price,prd.market_value Market_Value,prd.payor_category PayorCategory,";
+                        vcQuery = vcQuery + "asd.work_institution Employer,prd.cusip_id CUSIP,prd.brokerage_price Price,prd.market_value Market_Value,prd.payor_category PayorCategory,";
                         vcQuery = vcQuery + "prd.consultant_compensation Compensation,prd. wholesaler_category WholeSalerCategory,whole.title ||' '||whole.first_name ||' '||whole.last_name Wholesaler,";
                         vcQuery = vcQuery + "prd.wholesaler_branch_number BranchNumber,prd.wholesaler_extra_interest ExtraInterest,au.first_name || ' ' || au.last_name AssesAssign, acc.branch_number, acc.institution_number, acc.client_id ";
                         vcQuery = vcQuery + "FROM\"" + Velmera.gcFirmnumber + "\".account acc, \"" + Velmera.gcFirmnumber + "\".client cln,\"" + Velmera.gcFirmnumber + "\".account_type atype,\"" + Velmera.gcFirmnumber + "\".account_status status,";
