@@ -74,7 +74,7 @@ namespace Oracle.ManagedDataAccess.Client
                 i = lnEnd;
             }
             loOut.Append(RewriteCode(loCode.ToString(), loStatement));
-            loStatement.Sql = AliasDerivedTables(PlaceLimits(loOut.ToString()));
+            loStatement.Sql = AliasDerivedTables(PlaceLimits(SysExtractUtc(OuterJoins(loOut.ToString()))));
             return loStatement;
         }
 
@@ -151,6 +151,116 @@ namespace Oracle.ManagedDataAccess.Client
                 }
             }
             return loOut.ToString();
+        }
+
+        // Marks the characters that stand inside quotes, which the statement-level rules skip.
+        private static bool[] Quoted(string tcSql)
+        {
+            var laQuoted = new bool[tcSql.Length];
+            char lcQuote = '\0';
+            for (int i = 0; i < tcSql.Length; i++)
+            {
+                if (lcQuote != '\0') { laQuoted[i] = true; if (tcSql[i] == lcQuote) lcQuote = '\0'; }
+                else if (tcSql[i] == '\'' || tcSql[i] == '"') { laQuoted[i] = true; lcQuote = tcSql[i]; }
+            }
+            return laQuoted;
+        }
+
+        // Oracle's (+) outer join: each "x = t.c(+)" (or "t.c(+) = x") becomes 1=1 where it stood, and
+        // the table t leaves its query level's FROM list for a LEFT JOIN t ON (x = t.c) at the list's
+        // end; the other entries are joined by CROSS JOIN, so that ON may name any of them.
+        private const string mcName = @"(?:[A-Za-z_][\w$#]*|""[^""]+"")";
+        private const string mcOperand = @"(?:" + mcName + @"(?:\s*\.\s*" + mcName + @")*|'(?:[^']|'')*'|-?\d+(?:\.\d+)?|\u0001\d+\u0001)";
+        private static readonly Regex moOuterjoin = new Regex(@"(?<x>" + mcOperand + @")\s*(?<op>=|<>|!=|<=|>=|<|>)\s*(?<t>" + mcName + @")\s*\.\s*(?<c>" + mcName + @")\s*\(\+\)"
+            + @"|(?<t>" + mcName + @")\s*\.\s*(?<c>" + mcName + @")\s*\(\+\)\s*(?<op>=|<>|!=|<=|>=|<|>)\s*(?<x>" + mcOperand + ")", RegexOptions.Compiled);
+        private static readonly Regex moPlus = new Regex(@"\s*\(\+\)(?=\s*(=|<>|!=|<=|>=|<|>|$))", RegexOptions.Compiled);
+        private static readonly Regex moFromEnd = new Regex(@"\G(where|group|order|having|union|minus|intersect|except|connect|start|fetch|limit|for)\b", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+
+        private static string OuterJoins(string tcSql)
+        {
+            while (true)
+            {
+                bool[] laQuoted = Quoted(tcSql);
+                var loMatches = moOuterjoin.Matches(tcSql).Cast<Match>().Where(m => !laQuoted[m.Index]).ToList();
+                if (loMatches.Count == 0) return tcSql;
+                int lnFrom = FromOf(tcSql, laQuoted, loMatches[0].Index);
+                if (lnFrom < 0) return tcSql;
+                loMatches = loMatches.Where(m => FromOf(tcSql, laQuoted, m.Index) == lnFrom).ToList();
+                // The FROM list runs to its level's WHERE (or the like), closing parenthesis or end.
+                int lnEnd = lnFrom + 4, lnDepth = 0;
+                var loCommas = new List<int>();
+                for (; lnEnd < tcSql.Length; lnEnd++)
+                {
+                    if (laQuoted[lnEnd]) continue;
+                    char c = tcSql[lnEnd];
+                    if (c == '(') lnDepth++;
+                    else if (c == ')' && lnDepth-- == 0) break;
+                    else if (lnDepth == 0 && c == ',') loCommas.Add(lnEnd);
+                    else if (lnDepth == 0 && !char.IsLetterOrDigit(tcSql[lnEnd - 1]) && tcSql[lnEnd - 1] != '_' && moFromEnd.IsMatch(tcSql, lnEnd)) break;
+                }
+                var loItems = new List<string>();
+                int lnStart = lnFrom + 4;
+                foreach (int lnComma in loCommas.Concat(new[] { lnEnd }))
+                {
+                    loItems.Add(tcSql.Substring(lnStart, lnComma - lnStart).Trim());
+                    lnStart = lnComma + 1;
+                }
+                var loJoins = new List<string>();
+                foreach (var loGroup in loMatches.GroupBy(m => m.Groups["t"].Value.Trim('"').ToUpperInvariant()))
+                {
+                    string lcItem = loItems.FirstOrDefault(x => Regex.Match(x, mcName + @"\s*$").Value.Trim('"').ToUpperInvariant() == loGroup.Key);
+                    if (lcItem == null) return tcSql;
+                    loItems.Remove(lcItem);
+                    loJoins.Add(" LEFT JOIN " + lcItem + " ON (" + string.Join(" AND ", loGroup.Select(m => moPlus.Replace(m.Value, "", 1))) + ")");
+                }
+                var loOut = new StringBuilder(tcSql);
+                foreach (Match m in loMatches.OrderByDescending(m => m.Index)) loOut.Remove(m.Index, m.Length).Insert(m.Index, "1=1");
+                loOut.Remove(lnFrom + 4, lnEnd - lnFrom - 4).Insert(lnFrom + 4, " " + string.Join(" CROSS JOIN ", loItems) + string.Concat(loJoins) + " ");
+                tcSql = loOut.ToString();
+            }
+        }
+
+        // The FROM of the query level that holds position tnAt: the nearest one before it that is
+        // not inside a parenthesis closed before tnAt.
+        private static int FromOf(string tcSql, bool[] laQuoted, int tnAt)
+        {
+            int lnDepth = 0;
+            for (int i = tnAt - 1; i >= 0; i--)
+            {
+                if (laQuoted[i]) continue;
+                if (tcSql[i] == ')') lnDepth++;
+                else if (tcSql[i] == '(') lnDepth = Math.Max(lnDepth - 1, 0);
+                else if (lnDepth == 0 && string.Compare(tcSql, i, "from", 0, 4, StringComparison.OrdinalIgnoreCase) == 0
+                    && (i == 0 || !char.IsLetterOrDigit(tcSql[i - 1]) && tcSql[i - 1] != '_')
+                    && (i + 4 == tcSql.Length || !char.IsLetterOrDigit(tcSql[i + 4]) && tcSql[i + 4] != '_')) return i;
+            }
+            return -1;
+        }
+
+        // SYS_EXTRACT_UTC(x) is x as a timestamp with time zone, read at UTC.
+        private static readonly Regex moSysextractutc = new Regex(@"\bsys_extract_utc\s*\(", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+
+        private static string SysExtractUtc(string tcSql)
+        {
+            Match m;
+            int lnFrom = 0;
+            while ((m = moSysextractutc.Match(tcSql, lnFrom)).Success)
+            {
+                bool[] laQuoted = Quoted(tcSql);
+                lnFrom = m.Index + 1;
+                if (laQuoted[m.Index]) continue;
+                int lnEnd = m.Index + m.Length, lnDepth = 0;
+                for (; lnEnd < tcSql.Length; lnEnd++)
+                {
+                    if (laQuoted[lnEnd]) continue;
+                    if (tcSql[lnEnd] == '(') lnDepth++;
+                    else if (tcSql[lnEnd] == ')' && lnDepth-- == 0) break;
+                }
+                if (lnEnd >= tcSql.Length) break;
+                string lcArgument = tcSql.Substring(m.Index + m.Length, lnEnd - m.Index - m.Length);
+                tcSql = tcSql.Substring(0, m.Index) + "pg_catalog.timezone('UTC', CAST(" + lcArgument + " AS timestamptz))" + tcSql.Substring(lnEnd + 1);
+            }
+            return tcSql;
         }
 
         // ODP.NET binds by position unless BindByName is set; where the count of parameters and
