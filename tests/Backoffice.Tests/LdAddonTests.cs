@@ -89,6 +89,8 @@ INSERT INTO ""F001"".account_opening VALUES ('A1', '2026-03-31 10:00+00', '2026-
             var session = Db.Login();
             session.gcSqldatestampset = "2026-04-01";
             session.gcSqldatestampnext = "2026-04-02";
+            // A session zone east of UTC, where A2's signing date is already the 2nd.
+            new Oracle.ManagedDataAccess.Client.OracleCommand("SET TIME ZONE 'Asia/Kolkata'", session.gcConn).ExecuteNonQuery();
             DataTable table = List(session, 53, @"""F001"".account mtr, ""F001"".account_opening nao WHERE (mtr.account_number = acc.account_number AND acc.client_id = cln.client_id");
             Assert.Equal(new[] { "A2" }, Column(table, "ACCOUNT"));
         }
