@@ -63,7 +63,7 @@ CREATE TABLE "F001".representative_status (title varchar);
 CREATE TABLE "F001".user_profile (first_name varchar, last_name varchar, user_id varchar);
 CREATE TABLE "F001".wholesaler (first_name varchar, last_name varchar, title varchar, wholesaler_id varchar);
 CREATE TABLE settlementmaster (exchangecode varchar(10), booktypecode varchar(10), settlementno numeric, tradedate date,
-  settlementtype varchar(2), settled_from date, settled_todate date);
+  settlementtype varchar(5), settled_from date, settled_todate date);
 CREATE TABLE exchangeparameter (bank_code varchar(10), finyear varchar(20), dpidno varchar(10));
 
 
