@@ -171,13 +171,13 @@ namespace LdAddon
                         vcQuery = vcQuery + "SELECT ptsacc.account_number,acctype.account_type,cln.last_name,ptsacc.branch_number,ptsacc.advisor_id,cln.ssn_sin_id,";
                         vcQuery = vcQuery + "ptsacc.agency_code, ptsacc.institution_number, ptsacc.client_id ";
                         vcQuery = vcQuery + "FROM \"" + Velmera.gcFirmnumber + "\".account   ptsacc, \"" + Velmera.gcFirmnumber + "\".account_pts  ptsacc1, ";
-                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".account_type acctype, \"" + Velmera.gcFirmnumber + "\".client cln, " + vcSubbranch + tcMainstring + tcSubstring + ") ";
+                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".account_type acctype, \"" + Velmera.gcFirmnumber + "\".client cln, " + tcMainstring + tcSubstring + vcSubbranch + ") ";
                         break;
                     case 6:
                         vcQuery = vcQuery + "SELECT ptsacc.account_number,acctype.account_type,cln.last_name,ptsacc.branch_number,ptsacc.advisor_id,cln.ssn_sin_id,";
                         vcQuery = vcQuery + "ptsacc.agency_code, ptsacc.institution_number, ptsacc.client_id ";
                         vcQuery = vcQuery + "FROM \"" + Velmera.gcFirmnumber + "\".account   ptsacc, \"" + Velmera.gcFirmnumber + "\".account_pts  ptsacc1, ";
-                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".account_type acctype, \"" + Velmera.gcFirmnumber + "\".client cln, " + vcSubbranch + tcMainstring + tcSubstring + ") ";
+                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".account_type acctype, \"" + Velmera.gcFirmnumber + "\".client cln, " + tcMainstring + tcSubstring + vcSubbranch + ") ";
                         break;
                     case 7:
                         vcQuery = vcQuery + "SELECT cln.last_name, acc.account_number, atype.account_type, status.title, ";
@@ -186,7 +186,7 @@ namespace LdAddon
                         vcQuery = vcQuery + "FROM\"" + Velmera.gcFirmnumber + "\".account acc, \"" + Velmera.gcFirmnumber + "\".client cln,\"" + Velmera.gcFirmnumber + "\".account_type atype,\"" + Velmera.gcFirmnumber + "\".account_status status, ";
                         vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".address_relationship asd,\"" + Velmera.gcFirmnumber + "\".employer emp,\"" + Velmera.gcFirmnumber + "\".employee emp1, ";
                         vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".account_eisa aeisa,\"" + Velmera.gcFirmnumber + "\".investment_rep adv, \"" + Velmera.gcFirmnumber + "\".back_office_workflow backoff, ";
-                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".user_profile au, " + vcSubbranch + " " + tcMainstring + tcSubstring + ") ";
+                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".user_profile au, " + tcMainstring + tcSubstring + " " + vcSubbranch + ") ";
                         break;
                     case 8:
                         vcQuery = vcQuery + "SELECT cln.last_name, acc.account_number, atype.account_type, status.title, ";
@@ -194,7 +194,7 @@ namespace LdAddon
                         vcQuery = vcQuery + "FROM\"" + Velmera.gcFirmnumber + "\".account acc, \"" + Velmera.gcFirmnumber + "\".client cln,\"" + Velmera.gcFirmnumber + "\".account_type atype,\"" + Velmera.gcFirmnumber + "\".account_status status, ";
                         vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".address_relationship asd,\"" + Velmera.gcFirmnumber + "\".employer emp,\"" + Velmera.gcFirmnumber + "\".employee emp1, ";
                         vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".account_eisa aeisa,\"" + Velmera.gcFirmnumber + "\".investment_rep adv, \"" + Velmera.gcFirmnumber + "\".back_office_workflow backoff, ";
-                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".user_profile au, " + vcSubbranch + " " + tcMainstring + tcSubstring + ")";
+                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".user_profile au, " + tcMainstring + tcSubstring + " " + vcSubbranch + ")";
                         break;
                     case 9:
                         vcQuery = vcQuery + "SELECT cln.last_name, acc.account_number, atype.account_type, status.title, ";
@@ -202,7 +202,7 @@ namespace LdAddon
                         vcQuery = vcQuery + "FROM\"" + Velmera.gcFirmnumber + "\".account acc, \"" + Velmera.gcFirmnumber + "\".client cln,\"" + Velmera.gcFirmnumber + "\".account_type atype,\"" + Velmera.gcFirmnumber + "\".account_status status, ";
                         vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".address_relationship asd,\"" + Velmera.gcFirmnumber + "\".employer emp,\"" + Velmera.gcFirmnumber + "\".employee emp1, ";
                         vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".account_eisa aeisa,\"" + Velmera.gcFirmnumber + "\".investment_rep adv, ";
-                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".user_profile au, " + vcSubbranch + " " + tcMainstring + tcSubstring + ")";
+                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".user_profile au, " + tcMainstring + tcSubstring + " " + vcSubbranch + ")";
                         break;
                     case 10:
                         vcQuery = vcQuery + "SELECT cln.last_name, acc.account_number, atype.account_type, status.title, ";
@@ -210,7 +210,7 @@ namespace LdAddon
                         vcQuery = vcQuery + "FROM\"" + Velmera.gcFirmnumber + "\".account acc,\"" + Velmera.gcFirmnumber + "\".client cln,\"" + Velmera.gcFirmnumber + "\".account_type atype,\"" + Velmera.gcFirmnumber + "\".account_status status, ";
                         vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".address_relationship asd,\"" + Velmera.gcFirmnumber + "\".employer emp,\"" + Velmera.gcFirmnumber + "\".employee emp1, ";
                         vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".account_eisa aeisa,\"" + Velmera.gcFirmnumber + "\".investment_rep adv, \"" + Velmera.gcFirmnumber + "\".back_office_workflow backoff, ";
-                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".user_profile au, " + vcSubbranch + " " + tcMainstring + tcSubstring + ")";
+                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".user_profile au, " + tcMainstring + tcSubstring + " " + vcSubbranch + ")";
                         break;
                     case 11:
                         vcQuery = vcQuery + "SELECT cln.last_name, acc.account_number, atype.account_type, status.title, ";
@@ -247,13 +247,13 @@ namespace LdAddon
                         vcQuery = vcQuery + "   emp.employer_name Employers, cln.ssn_sin_id SSN, cln.phone Phone, acc.branch_number, acc.institution_number, acc.client_id  ";
                         vcQuery = vcQuery + " FROM   \"" + Velmera.gcFirmnumber + "\".account   acc, \"" + Velmera.gcFirmnumber + "\".client   cln,\"" + Velmera.gcFirmnumber + "\".account_type   atype,\"" + Velmera.gcFirmnumber + "\".account_status   status,";
                         vcQuery = vcQuery + "    \"" + Velmera.gcFirmnumber + "\".address_relationship asd,\"" + Velmera.gcFirmnumber + "\".address add1,\"" + Velmera.gcFirmnumber + "\".employer emp,\"" + Velmera.gcFirmnumber + "\".employee emp1,\"" + Velmera.gcFirmnumber + "\".account_eisa eisa,";
-                        vcQuery = vcQuery + "   \"" + Velmera.gcFirmnumber + "\".investment_rep adv,\"" + Velmera.gcFirmnumber + "\".back_office_workflow backoff, " + vcSubbranch + tcMainstring + tcSubstring;
+                        vcQuery = vcQuery + "   \"" + Velmera.gcFirmnumber + "\".investment_rep adv,\"" + Velmera.gcFirmnumber + "\".back_office_workflow backoff, " + tcMainstring + tcSubstring + vcSubbranch;
                         break;
                     case 17:
                         vcQuery = vcQuery + "SELECT   prd.agency_code, prd.product_id, prd.product_type, pt.title, prdt.product_name, prd.cusip_id, prd.issuer_number, prd.load_description, prd.load_code, prd.load_schedule_id, prd.market_value,";
                         vcQuery = vcQuery + " prd.brokerage_price, prd.payor_category, prd.wholesaler_category, prd.wholesaler_id, prd.wholesaler_extra_interest, whole.title, whole.first_name, whole.last_name, acc.branch_number, acc.institution_number, acc.client_id  ";
                         vcQuery = vcQuery + " FROM   \"" + Velmera.gcFirmnumber + "\".product   prd,   \"" + Velmera.gcFirmnumber + "\".product_type   pt, \"" + Velmera.gcFirmnumber + "\".product_name   prdt ,";
-                        vcQuery = vcQuery + "  \"" + Velmera.gcFirmnumber + "\".wholesaler whole,       \"" + Velmera.gcFirmnumber + "\".account acc,\"" + Velmera.gcFirmnumber + "\".client cln, " + vcSubbranch + tcMainstring + tcSubstring + ")";
+                        vcQuery = vcQuery + "  \"" + Velmera.gcFirmnumber + "\".wholesaler whole,       \"" + Velmera.gcFirmnumber + "\".account acc,\"" + Velmera.gcFirmnumber + "\".client cln, " + tcMainstring + tcSubstring + vcSubbranch + ")";
                         break;
                     case 18:
                         vcQuery = vcQuery + "SELECT cln.last_name,acc.account_number Account,acttype.account_type Type,status.title Status,cln.ssn_sin_id SSN,";
@@ -311,7 +311,7 @@ namespace LdAddon
                         vcQuery = vcQuery + "SELECT cln.last_name,acc.account_number Account,atype.account_type Type,status.title Status,cln.ssn_sin_id SSN,asd.work_institution Employer,";
                         vcQuery = vcQuery + "sv.service_code Services,au.first_name || ' ' || au.last_name AssesAssign, acc.branch_number, acc.institution_number, acc.client_id ";
                         vcQuery = vcQuery + "FROM\"" + Velmera.gcFirmnumber + "\".account acc, \"" + Velmera.gcFirmnumber + "\".client cln,\"" + Velmera.gcFirmnumber + "\".account_type atype,\"" + Velmera.gcFirmnumber + "\".account_status status, \"" + Velmera.gcFirmnumber + "\".account_service sv, ";
-                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".address_relationship asd,\"" + Velmera.gcFirmnumber + "\".employer emp,\"" + Velmera.gcFirmnumber + "\".user_profile au, " + vcSubbranch + " " + tcMainstring + tcSubstring + ")";
+                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".address_relationship asd,\"" + Velmera.gcFirmnumber + "\".employer emp,\"" + Velmera.gcFirmnumber + "\".user_profile au, " + tcMainstring + tcSubstring + " " + vcSubbranch + ")";
                         break;
                     case 27:
                         vcQuery = vcQuery + "SELECT cln.last_name Last_Name,acc.account_number Account_Number,atype.account_type Type,status.title Status,adv.last_name Advisors_Name,";
@@ -320,7 +320,7 @@ namespace LdAddon
                         vcQuery = vcQuery + "sol.audit_trail_user_id Audit_Trail, acc.branch_number, acc.institution_number, acc.client_id ";
                         vcQuery = vcQuery + "FROM \"" + Velmera.gcFirmnumber + "\".account_holding_solicited sol,\"" + Velmera.gcFirmnumber + "\".account acc,\"" + Velmera.gcFirmnumber + "\".investment_rep adv,\"" + Velmera.gcFirmnumber + "\".account_status status,";
                         vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".account_type atype,\"" + Velmera.gcFirmnumber + "\".branch,\"" + Velmera.gcFirmnumber + "\".account_eisa eisa,";
-                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".product prod,\"" + Velmera.gcFirmnumber + "\".plan pl,\"" + Velmera.gcFirmnumber + "\".client cln, " + vcSubbranch + " " + tcMainstring + tcSubstring + ")";
+                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".product prod,\"" + Velmera.gcFirmnumber + "\".plan pl,\"" + Velmera.gcFirmnumber + "\".client cln, " + tcMainstring + tcSubstring + " " + vcSubbranch + ")";
                         break;
                     case 28:
                         vcQuery = vcQuery + "SELECT cln.last_name Last_Name,acc.account_number Account_Number,atype.account_type Type,status.title Status,adv.last_name Advisors_Name,";
@@ -329,7 +329,7 @@ namespace LdAddon
                         vcQuery = vcQuery + "sol.audit_trail_user_id Audit_Trail, acc.branch_number, acc.institution_number, acc.client_id ";
                         vcQuery = vcQuery + "FROM \"" + Velmera.gcFirmnumber + "\".account_holding_solicited sol,\"" + Velmera.gcFirmnumber + "\".account acc,\"" + Velmera.gcFirmnumber + "\".investment_rep adv,\"" + Velmera.gcFirmnumber + "\".account_status status,";
                         vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".account_type atype,\"" + Velmera.gcFirmnumber + "\".branch,\"" + Velmera.gcFirmnumber + "\".account_eisa eisa,\"" + Velmera.gcFirmnumber + "\".product prod,";
-                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".plan pl,\"" + Velmera.gcFirmnumber + "\".client cln," + vcSubbranch + " " + tcMainstring + tcSubstring + ") ";
+                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".plan pl,\"" + Velmera.gcFirmnumber + "\".client cln," + tcMainstring + tcSubstring + " " + vcSubbranch + ") ";
                         break;
                     case 29:
                         vcQuery = vcQuery + "SELECT cln.last_name client, acc.account_number account, stat.title status, psup.title psu_status, pc.title plan_category, ";
@@ -345,7 +345,7 @@ namespace LdAddon
                         vcQuery = vcQuery + "        acc.branch_number, acc.institution_number, acc.client_id  ";
                         vcQuery = vcQuery + " FROM \"" + Velmera.gcFirmnumber + "\".account acc, \"" + Velmera.gcFirmnumber + "\".client cln, ";
                         vcQuery = vcQuery + "   \"" + Velmera.gcFirmnumber + "\".plan_status stat, \"" + Velmera.gcFirmnumber + "\".plan_psu psu, ";
-                        vcQuery = vcQuery + "   \"" + Velmera.gcFirmnumber + "\".plan_provider pxx, " + vcSubbranch + " " + tcMainstring + tcSubstring + ")";
+                        vcQuery = vcQuery + "   \"" + Velmera.gcFirmnumber + "\".plan_provider pxx, " + tcMainstring + tcSubstring + " " + vcSubbranch + ")";
                         vcQuery = vcQuery + "       AND pxx.provider_type_id = '1'";
                         break;
                     case 31:
@@ -367,7 +367,7 @@ namespace LdAddon
                         vcQuery = vcQuery + "   emp.employer_name Employers, cln.ssn_sin_id SSN, cln.phone Phone, acc.branch_number, acc.institution_number, acc.client_id  ";
                         vcQuery = vcQuery + " FROM   \"" + Velmera.gcFirmnumber + "\".account   acc, \"" + Velmera.gcFirmnumber + "\".client   cln,\"" + Velmera.gcFirmnumber + "\".account_type   atype,\"" + Velmera.gcFirmnumber + "\".account_status   status,";
                         vcQuery = vcQuery + "    \"" + Velmera.gcFirmnumber + "\".address_relationship asd,\"" + Velmera.gcFirmnumber + "\".address add1,\"" + Velmera.gcFirmnumber + "\".employer emp,\"" + Velmera.gcFirmnumber + "\".employee emp1,\"" + Velmera.gcFirmnumber + "\".account_eisa eisa,";
-                        vcQuery = vcQuery + "   \"" + Velmera.gcFirmnumber + "\".investment_rep adv,\"" + Velmera.gcFirmnumber + "\".back_office_workflow backoff, " + vcSubbranch + tcMainstring + tcSubstring + " ";
+                        vcQuery = vcQuery + "   \"" + Velmera.gcFirmnumber + "\".investment_rep adv,\"" + Velmera.gcFirmnumber + "\".back_office_workflow backoff, " + tcMainstring + tcSubstring + vcSubbranch + " ";
                         vcQuery = vcQuery + "   AND acc.back_office_assign_team_id = backoff.assign_team_id";
                         break;
                     case 34:
@@ -383,12 +383,12 @@ namespace LdAddon
                         vcQuery = vcQuery + "SELECT cln.last_name,rep.rep_code RepCode,dealer.agency_name Dealer,stat.title Status,cln.ssn_sin_id SSN,";
                         vcQuery = vcQuery + "emp.employer_name Employer,au.first_name || ' ' || au.last_name AssesAssign, rep.branch_number, rep.institution_number, rep.client_id  ";
                         vcQuery = vcQuery + "FROM\"" + Velmera.gcFirmnumber + "\".representative rep, \"" + Velmera.gcFirmnumber + "\".client cln,\"" + Velmera.gcFirmnumber + "\".representative_status stat,\"" + Velmera.gcFirmnumber + "\".intermediary_dealer dealer, ";
-                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".address_relationship asd,\"" + Velmera.gcFirmnumber + "\".employer emp, \"" + Velmera.gcFirmnumber + "\".account acc, \"" + Velmera.gcFirmnumber + "\".user_profile au, " + vcSubbranch + " " + tcMainstring + tcSubstring + ")";
+                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".address_relationship asd,\"" + Velmera.gcFirmnumber + "\".employer emp, \"" + Velmera.gcFirmnumber + "\".account acc, \"" + Velmera.gcFirmnumber + "\".user_profile au, " + tcMainstring + tcSubstring + " " + vcSubbranch + ")";
                         break;
                     case 36:
                         vcQuery = vcQuery + "SELECT cln.last_name,acc.account_number Account,status.title Status,cln.ssn_sin_id SSN,asd.work_institution Employer,au.first_name || ' ' || au.last_name BackOfficeUser, acc.branch_number, acc.institution_number, acc.client_id  ";
                         vcQuery = vcQuery + "FROM\"" + Velmera.gcFirmnumber + "\".account acc, \"" + Velmera.gcFirmnumber + "\".client cln,\"" + Velmera.gcFirmnumber + "\".account_status status, ";
-                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".address_relationship asd,\"" + Velmera.gcFirmnumber + "\".employer emp, \"" + Velmera.gcFirmnumber + "\".user_profile au, " + vcSubbranch + tcMainstring + tcSubstring + ")";
+                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".address_relationship asd,\"" + Velmera.gcFirmnumber + "\".employer emp, \"" + Velmera.gcFirmnumber + "\".user_profile au, " + tcMainstring + tcSubstring + vcSubbranch + ")";
                         break;
                     case 37:
                         vcQuery = vcQuery + "SELECT  cln.last_name Client, acc.account_number Account, atype.account_type Type, status.title Status, eisa.title ISAdvisors, ";
@@ -396,7 +396,7 @@ namespace LdAddon
                         vcQuery = vcQuery + "FROM\"" + Velmera.gcFirmnumber + "\".account acc, \"" + Velmera.gcFirmnumber + "\".client cln,\"" + Velmera.gcFirmnumber + "\".account_type atype,\"" + Velmera.gcFirmnumber + "\".account_status status, ";
                         vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".address_relationship asd,\"" + Velmera.gcFirmnumber + "\".address add1,\"" + Velmera.gcFirmnumber + "\".employer emp,\"" + Velmera.gcFirmnumber + "\".employee emp1, ";
                         vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".account_eisa eisa,\"" + Velmera.gcFirmnumber + "\".investment_rep adv,\"" + Velmera.gcFirmnumber + "\".back_office_workflow backoff, ";
-                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".user_profile au, " + vcSubbranch + "  " + tcMainstring + tcSubstring + ")";
+                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".user_profile au, " + tcMainstring + tcSubstring + "  " + vcSubbranch + ")";
                         break;
                     case 38:
                         vcQuery = vcQuery + "SELECT  cln.last_name Client, acc.account_number Account, atype.account_type Type, status.title Status, eisa.title ISAdvisors,";
@@ -422,7 +422,7 @@ namespace LdAddon
                         vcQuery = vcQuery + "sol.audit_trail_user_id Audit_Trail, acc.branch_number, acc.institution_number, acc.client_id  ";
                         vcQuery = vcQuery + "FROM \"" + Velmera.gcFirmnumber + "\".account_holding_solicited sol,\"" + Velmera.gcFirmnumber + "\".account acc,\"" + Velmera.gcFirmnumber + "\".investment_rep adv,\"" + Velmera.gcFirmnumber + "\".account_status status,";
                         vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".account_type atype,\"" + Velmera.gcFirmnumber + "\".branch,\"" + Velmera.gcFirmnumber + "\".account_eisa eisa,";
-                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".product prod,\"" + Velmera.gcFirmnumber + "\".plan pl,\"" + Velmera.gcFirmnumber + "\".client cln," + vcSubbranch + "  " + tcMainstring + tcSubstring + ")";
+                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".product prod,\"" + Velmera.gcFirmnumber + "\".plan pl,\"" + Velmera.gcFirmnumber + "\".client cln," + tcMainstring + tcSubstring + "  " + vcSubbranch + ")";
                         break;
                     case 41:
                     case 51:
@@ -432,7 +432,7 @@ namespace LdAddon
                         vcQuery = vcQuery + "sol.audit_trail_user_id Audit_Trail, acc.branch_number, acc.institution_number, acc.client_id ";
                         vcQuery = vcQuery + "FROM \"" + Velmera.gcFirmnumber + "\".account_holding_solicited sol,\"" + Velmera.gcFirmnumber + "\".account acc,\"" + Velmera.gcFirmnumber + "\".investment_rep adv,\"" + Velmera.gcFirmnumber + "\".account_status status,";
                         vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".account_type atype,\"" + Velmera.gcFirmnumber + "\".branch,\"" + Velmera.gcFirmnumber + "\".account_eisa eisa,\"" + Velmera.gcFirmnumber + "\".product prod,";
-                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".plan pl,\"" + Velmera.gcFirmnumber + "\".client cln," + vcSubbranch + "  " + tcMainstring + tcSubstring + ")";
+                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".plan pl,\"" + Velmera.gcFirmnumber + "\".client cln," + tcMainstring + tcSubstring + "  " + vcSubbranch + ")";
                         vcQuery = vcQuery + " AND sol.solicited_indicator = 'N'";
                         break;
                     case 42:

@@ -66,8 +66,10 @@ INSERT INTO ""F001"".account_opening VALUES ('A1', '2026-03-31 10:00+00', '2026-
             branch.gaSubbranchclient = new[] { "C1", "" };
             Assert.Equal(new[] { "A1" }, Column(List(branch, 3, Accounts, " AND "), "ACCOUNT_NUMBER"));
 
-            // One branch, no sub branches: angle 47 filters on its account table.
+            // One branch, no sub branches: angles 47 and 5 filter on their account tables.
             Assert.Equal(new[] { "A2" }, Column(List(Db.Login(false, "YB2"), 47, Accounts, " AND "), "ACCOUNT_NUMBER"));
+            Assert.Equal(new[] { "A1" }, Column(List(Db.Login(false, "YB1"), 5, @"""F001"".account_pts mtr WHERE (mtr.account_number = ptsacc.account_number"
+                + " AND ptsacc1.account_number = ptsacc.account_number AND ptsacc.client_id = cln.client_id", " AND "), "ACCOUNT_NUMBER"));
         }
 
         [Fact]
