@@ -198,6 +198,7 @@ namespace Oracle.ManagedDataAccess.Client
                     else if (lnDepth == 0 && c == ',') loCommas.Add(lnEnd);
                     else if (lnDepth == 0 && !char.IsLetterOrDigit(tcSql[lnEnd - 1]) && tcSql[lnEnd - 1] != '_' && moFromEnd.IsMatch(tcSql, lnEnd)) break;
                 }
+                if (loMatches.Any(m => m.Index < lnEnd)) return tcSql;
                 var loItems = new List<string>();
                 int lnStart = lnFrom + 4;
                 foreach (int lnComma in loCommas.Concat(new[] { lnEnd }))
