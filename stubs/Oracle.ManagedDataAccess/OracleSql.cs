@@ -181,7 +181,7 @@ namespace Oracle.ManagedDataAccess.Client
             while (true)
             {
                 bool[] laQuoted = Quoted(tcSql);
-                var loMatches = moOuterjoin.Matches(tcSql).Cast<Match>().Where(m => !laQuoted[m.Index]).ToList();
+                var loMatches = moOuterjoin.Matches(tcSql).Cast<Match>().Where(m => !laQuoted[m.Index + m.Value.IndexOf("(+)", StringComparison.Ordinal)]).ToList();
                 if (loMatches.Count == 0) return tcSql;
                 int lnFrom = FromOf(tcSql, laQuoted, loMatches[0].Index);
                 if (lnFrom < 0) return tcSql;
