@@ -2,6 +2,15 @@
 -- every statement on it). Oracle DATE columns are oracle.date, NUMBER numeric, text varchar.
 -- Loaded into a database that has the orafce extension and search_path oracle, public, pg_catalog.
 
+-- Oracle's || skips a NULL operand: this one, found before pg_catalog's, does the same.
+CREATE FUNCTION oracle_concat(text, text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT concat($1, $2)';
+CREATE OPERATOR || (LEFTARG = text, RIGHTARG = text, FUNCTION = oracle_concat);
+-- Oracle takes date - (date - date); orafce has date - numeric and gives date - date as double precision.
+CREATE FUNCTION oracle_date_minus_days(oracle.date, double precision) RETURNS timestamp AS 'SELECT $1 - $2::numeric' LANGUAGE sql IMMUTABLE;
+CREATE OPERATOR - (LEFTARG = oracle.date, RIGHTARG = double precision, FUNCTION = oracle_date_minus_days);
+-- Oracle's NVL takes max(DATE) (a timestamp here) beside a DATE (orafce's domain): one plain overload.
+CREATE FUNCTION nvl(timestamp, timestamp) RETURNS timestamp LANGUAGE sql IMMUTABLE AS 'SELECT coalesce($1, $2)';
+
 -- Login (Velmera.ldclasslibrary.Initconnection)
 CREATE TABLE vuserlogon (datasessionid numeric, username varchar(30), loginipaddress varchar(40));
 CREATE TABLE vparameter (filestorage varchar(200), bankainvoicedir varchar(200), filepaths varchar(200), oracledmpdir varchar(200));
@@ -120,8 +129,6 @@ CREATE TABLE exchangeparameter (bank_code varchar(10), finyear varchar(20), dpid
 
 
 -- Shortage reports I (Shortagedeliveries, getClientlisttable, Deliveryposition, InternalmarketShortage)
--- Oracle's NVL takes max(DATE) (a timestamp here) beside a DATE (orafce's domain): one plain overload.
-CREATE FUNCTION nvl(timestamp, timestamp) RETURNS timestamp LANGUAGE sql IMMUTABLE AS 'SELECT coalesce($1, $2)';
 CREATE TABLE bo_client_mstr (client_id varchar(20), client_code varchar(20), client_name varchar(100), client_type varchar(10),
   ba_number varchar(10), phy_client_id numeric, deleted_ind numeric, branch_id varchar(10), branch_code varchar(10),
   branch_name varchar(60), client_category varchar(20), person_kyc_code varchar(20), affiliate_ind varchar(1),
@@ -302,9 +309,6 @@ BEGIN
 EXCEPTION WHEN others THEN
   RETURN 0;
 END $$ LANGUAGE plpgsql IMMUTABLE;
--- Oracle takes date - (date - date); orafce has date - numeric and gives date - date as double precision.
-CREATE FUNCTION oracle_date_minus_days(oracle.date, double precision) RETURNS timestamp AS 'SELECT $1 - $2::numeric' LANGUAGE sql IMMUTABLE;
-CREATE OPERATOR - (LEFTARG = oracle.date, RIGHTARG = double precision, FUNCTION = oracle_date_minus_days);
 CREATE TABLE financialsystemmaster (firmnumber varchar(10), f_name varchar(20), financial_lock varchar(10), issystem numeric);
 CREATE TABLE loginmaster (firmnumber varchar(10), financialyear varchar(20), f_name varchar(60), f_authorisedby numeric);
 CREATE TABLE scripmaster (scripcode varchar(30), scripname varchar(100), cusipnumber varchar(20));

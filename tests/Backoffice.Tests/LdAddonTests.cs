@@ -78,7 +78,7 @@ INSERT INTO ""F001"".account_opening VALUES ('A1', '2026-03-31 10:00+00', '2026-
             var session = Db.Login();
             DataTable prospects = List(session, 55, "prospect.branch_number IS NOT NULL");
             Assert.Equal(new[] { "Ref1", "Ref2" }, Column(prospects, "REFERRED"));
-            Assert.Equal(new[] { "", "Ivan Rep" }, Column(prospects, "INVESTMENTI"));
+            Assert.Equal(new[] { " ", "Ivan Rep" }, Column(prospects, "INVESTMENTI"));
 
             DataTable referrals = List(session, 34, @"""F001"".account mtr WHERE (mtr.account_number = 'A1' AND cln.client_id = 'C1' AND prp.prospect_number = pdet.prospect_number");
             Assert.Equal(new[] { "", "Link" }, Column(referrals, "REFERRALON"));
