@@ -95,6 +95,7 @@ namespace Oracle.ManagedDataAccess.Client
             lcCode = moUntypedBind.Replace(lcCode, m => "CAST(" + m.Groups[1].Value + m.Groups[2].Value + m.Groups[3].Value + " AS varchar)");
             lcCode = moXmltype.Replace(lcCode, "XMLPARSE(DOCUMENT ");
             lcCode = UntypedNvlDefaults(lcCode);
+            lcCode = moIntegerDivision.Replace(lcCode, "$1.0");
 
             return moPlaceholder.Replace(lcCode, m =>
             {
@@ -202,6 +203,9 @@ namespace Oracle.ManagedDataAccess.Client
             }
             return loOut.ToString();
         }
+
+        // Oracle divides whole numbers exactly (50 / 100 is 0.5); PostgreSQL's integers truncate.
+        private static readonly Regex moIntegerDivision = new Regex(@"(?<![\w.$])(\d+)(?=\s*/(?![*/]))", RegexOptions.Compiled);
 
         // XMLTYPE(text) parses the text as an XML document.
         private static readonly Regex moXmltype = new Regex(@"\bxmltype\s*\(", RegexOptions.Compiled | RegexOptions.IgnoreCase);
