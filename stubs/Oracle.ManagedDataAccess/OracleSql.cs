@@ -74,7 +74,7 @@ namespace Oracle.ManagedDataAccess.Client
                 i = lnEnd;
             }
             loOut.Append(RewriteCode(loCode.ToString(), loStatement));
-            loStatement.Sql = OracleCalls(AliasDerivedTables(PlaceLimits(SysExtractUtc(OuterJoins(moRegexpNull.Replace(loOut.ToString(), "$1 '')"))))));
+            loStatement.Sql = OracleCalls(AliasDerivedTables(PlaceLimits(OuterJoins(moRegexpNull.Replace(loOut.ToString(), "$1 '')")))));
             return loStatement;
         }
 
@@ -160,19 +160,27 @@ namespace Oracle.ManagedDataAccess.Client
                 int lnMarkEnd = tcSql.IndexOf('\u0002', lnMark + 1);
                 string lcLimit = " LIMIT " + tcSql.Substring(lnMark + 1, lnMarkEnd - lnMark - 1) + " ";
                 tcSql = tcSql.Remove(lnMark, lnMarkEnd - lnMark + 1);
-                int lnDepth = 0, i = lnMark;
-                char lcQuote = '\0';
-                for (; i < tcSql.Length; i++)
-                {
-                    char c = tcSql[i];
-                    if (lcQuote != '\0') { if (c == lcQuote) lcQuote = '\0'; }
-                    else if (c == '\'' || c == '"') lcQuote = c;
-                    else if (c == '(') lnDepth++;
-                    else if (c == ')' && lnDepth-- == 0) break;
-                }
-                tcSql = tcSql.Insert(i, lcLimit);
+                tcSql = tcSql.Insert(LevelEnd(tcSql, lnMark, null), lcLimit);
             }
             return tcSql;
+        }
+
+        // Where the level that runs from tnFrom ends: at the parenthesis that closes it, or at the
+        // end. Quoted text is skipped; the level's own commas go into toCommas.
+        private static int LevelEnd(string tcSql, int tnFrom, List<int> toCommas)
+        {
+            int lnDepth = 0, i = tnFrom;
+            char lcQuote = '\0';
+            for (; i < tcSql.Length; i++)
+            {
+                char c = tcSql[i];
+                if (lcQuote != '\0') { if (c == lcQuote) lcQuote = '\0'; }
+                else if (c == '\'' || c == '"') lcQuote = c;
+                else if (c == '(') lnDepth++;
+                else if (c == ')' && lnDepth-- == 0) break;
+                else if (c == ',' && lnDepth == 0) toCommas?.Add(i);
+            }
+            return i;
         }
 
         // Oracle lets a derived table in FROM go without an alias; PostgreSQL 15 wants one.
@@ -218,8 +226,12 @@ namespace Oracle.ManagedDataAccess.Client
         // types, which orafce's decode() does not: a CASE does both.
         private static readonly Regex moDecode = new Regex(@"\bdecode\s*\(", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
+        // SYS_EXTRACT_UTC(x) is x as a timestamp with time zone, read at UTC.
+        private static readonly Regex moSysextractutc = new Regex(@"\bsys_extract_utc\s*\(", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+
         private static string OracleCalls(string tcSql)
         {
+            tcSql = RewriteCalls(tcSql, moSysextractutc, a => a.Count != 1 ? null : "pg_catalog.timezone('UTC', CAST(" + a[0] + " AS timestamptz))");
             tcSql = RewriteCalls(tcSql, moExtractvalue, a => a.Count != 2 ? null : "(xpath((" + a[1] + ") || '/text()', " + a[0] + "))[1]::text");
             return RewriteCalls(tcSql, moDecode, a =>
             {
@@ -238,20 +250,12 @@ namespace Oracle.ManagedDataAccess.Client
             {
                 if (tcSql.Substring(0, loMatch.Index).Count(c => c == '\'') % 2 == 1) continue;
                 var loArgs = new List<string>();
-                int lnDepth = 0, lnArg = loMatch.Index + loMatch.Length, i = lnArg;
-                char lcQuote = '\0';
-                for (; i < tcSql.Length; i++)
+                var loCommas = new List<int>();
+                int lnArg = loMatch.Index + loMatch.Length, i = LevelEnd(tcSql, lnArg, loCommas);
+                foreach (int lnComma in loCommas.Concat(new[] { i }))
                 {
-                    char c = tcSql[i];
-                    if (lcQuote != '\0') { if (c == lcQuote) lcQuote = '\0'; }
-                    else if (c == '\'' || c == '"') lcQuote = c;
-                    else if (c == '(') lnDepth++;
-                    else if ((c == ')' && lnDepth-- == 0) || (c == ',' && lnDepth == 0))
-                    {
-                        loArgs.Add(tcSql.Substring(lnArg, i - lnArg));
-                        lnArg = i + 1;
-                        if (c == ')') break;
-                    }
+                    loArgs.Add(tcSql.Substring(lnArg, lnComma - lnArg));
+                    lnArg = lnComma + 1;
                 }
                 string lcCall = i < tcSql.Length ? tfRewrite(loArgs) : null;
                 if (lcCall != null) tcSql = tcSql.Substring(0, loMatch.Index) + lcCall + tcSql.Substring(i + 1);
@@ -342,32 +346,6 @@ namespace Oracle.ManagedDataAccess.Client
                     && (i + 4 == tcSql.Length || !char.IsLetterOrDigit(tcSql[i + 4]) && tcSql[i + 4] != '_')) return i;
             }
             return -1;
-        }
-
-        // SYS_EXTRACT_UTC(x) is x as a timestamp with time zone, read at UTC.
-        private static readonly Regex moSysextractutc = new Regex(@"\bsys_extract_utc\s*\(", RegexOptions.Compiled | RegexOptions.IgnoreCase);
-
-        private static string SysExtractUtc(string tcSql)
-        {
-            Match m;
-            int lnFrom = 0;
-            while ((m = moSysextractutc.Match(tcSql, lnFrom)).Success)
-            {
-                bool[] laQuoted = Quoted(tcSql);
-                lnFrom = m.Index + 1;
-                if (laQuoted[m.Index]) continue;
-                int lnEnd = m.Index + m.Length, lnDepth = 0;
-                for (; lnEnd < tcSql.Length; lnEnd++)
-                {
-                    if (laQuoted[lnEnd]) continue;
-                    if (tcSql[lnEnd] == '(') lnDepth++;
-                    else if (tcSql[lnEnd] == ')' && lnDepth-- == 0) break;
-                }
-                if (lnEnd >= tcSql.Length) break;
-                string lcArgument = tcSql.Substring(m.Index + m.Length, lnEnd - m.Index - m.Length);
-                tcSql = tcSql.Substring(0, m.Index) + "pg_catalog.timezone('UTC', CAST(" + lcArgument + " AS timestamptz))" + tcSql.Substring(lnEnd + 1);
-            }
-            return tcSql;
         }
 
         // ODP.NET binds by position unless BindByName is set; where the count of parameters and
