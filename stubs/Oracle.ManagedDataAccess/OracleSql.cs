@@ -94,7 +94,6 @@ namespace Oracle.ManagedDataAccess.Client
             lcCode = moSetAlias.Replace(lcCode, "$1$2");
             lcCode = moUntypedBind.Replace(lcCode, m => "CAST(" + m.Groups[1].Value + m.Groups[2].Value + m.Groups[3].Value + " AS varchar)");
             lcCode = moXmltype.Replace(lcCode, "XMLPARSE(DOCUMENT ");
-            lcCode = UntypedNvlDefaults(lcCode);
             lcCode = moIntegerDivision.Replace(lcCode, "$1.0");
 
             return moPlaceholder.Replace(lcCode, m =>
@@ -126,27 +125,6 @@ namespace Oracle.ManagedDataAccess.Client
         // valid there: a numeric literal as the last argument goes untyped ('0'), and PostgreSQL
         // then gives it the first argument's type.
         private static readonly Regex moNvl = new Regex(@"\bnvl\s*\(", RegexOptions.Compiled | RegexOptions.IgnoreCase);
-
-        private static string UntypedNvlDefaults(string tcCode)
-        {
-            foreach (Match m in moNvl.Matches(tcCode).Cast<Match>().Reverse())
-            {
-                int lnDepth = 0, lnComma = -1, i = m.Index + m.Length;
-                for (; i < tcCode.Length; i++)
-                {
-                    if (tcCode[i] == '(') lnDepth++;
-                    else if (tcCode[i] == ',' && lnDepth == 0) lnComma = i;
-                    else if (tcCode[i] == ')' && lnDepth-- == 0) break;
-                }
-                if (i >= tcCode.Length || lnComma < 0) continue;
-                string lcLast = tcCode.Substring(lnComma + 1, i - lnComma - 1).Trim();
-                if (Regex.IsMatch(lcLast, @"^-?\d+(\.\d+)?$"))
-                {
-                    tcCode = tcCode.Substring(0, lnComma + 1) + "'" + lcLast + "'" + tcCode.Substring(i);
-                }
-            }
-            return tcCode;
-        }
 
         // ROWNUM = n, <= n or < n stops its query level after so many rows: the mark left in its
         // place becomes a LIMIT at the end of that level (the closing parenthesis or the end).
@@ -231,6 +209,7 @@ namespace Oracle.ManagedDataAccess.Client
 
         private static string OracleCalls(string tcSql)
         {
+            tcSql = RewriteCalls(tcSql, moNvl, a => a.Count == 2 && Regex.IsMatch(a[1].Trim(), @"^-?\d+(\.\d+)?$") ? "nvl(" + a[0] + ", '" + a[1].Trim() + "')" : null);
             tcSql = RewriteCalls(tcSql, moSysextractutc, a => a.Count != 1 ? null : "pg_catalog.timezone('UTC', CAST(" + a[0] + " AS timestamptz))");
             tcSql = RewriteCalls(tcSql, moExtractvalue, a => a.Count != 2 ? null : "(xpath((" + a[1] + ") || '/text()', " + a[0] + "))[1]::text");
             return RewriteCalls(tcSql, moDecode, a =>
