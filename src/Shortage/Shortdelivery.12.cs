@@ -610,8 +610,7 @@ GROUP BY stktrnd.settlementno,scrip.scripcode,dpm.bpid,dpm.bpname,scrip.scripnam
 
 
                 lcSqlstring = lcSqlstring + @"
-                    and nvl(systemmaster.delqty,0)>0
-                    group by systemmaster.settlementno,systemmaster.scripcode,systemmaster.bpid,systemmaster.bpname,systemmaster.scripname,systemmaster.cusipnumber
+                    group by systemmaster.settlementno,systemmaster.scripcode,systemmaster.bpid,systemmaster.bpname,systemmaster.scripname,systemmaster.cusipnumber having sum(nvl(systemmaster.delqty,0))>0
                     ";
 
                 lcSqlstring = lcSqlstring + @"
@@ -942,8 +941,7 @@ AND  benmst.F_CATEGORYCODE <> '0040' GROUP BY stktrnd.settlementno,scrip.scripco
                     }
                 }
                 lcSqlstring = lcSqlstring + @"
-                    and nvl(systemmaster.delqty,0)>0
-                    group by systemmaster.settlementno,systemmaster.scripcode,systemmaster.bpid,systemmaster.bpname,systemmaster.scripname,systemmaster.cusipnumber
+                    group by systemmaster.settlementno,systemmaster.scripcode,systemmaster.bpid,systemmaster.bpname,systemmaster.scripname,systemmaster.cusipnumber having sum(nvl(systemmaster.delqty,0))>0
 ";
 
 
@@ -1281,8 +1279,8 @@ and benmst.F_CATEGORYCODE<>'0040'
 
                     lcSqlstring = lcSqlstring + @"
 
-and  systemmaster.scripcode not like 'ZATRADE-%'  and nvl(systemmaster.delqty,0)>0
-                    group by systemmaster.settlementno,systemmaster.scripcode,systemmaster.bpid,systemmaster.bpname,systemmaster.scripname,systemmaster.cusipnumber";
+and  systemmaster.scripcode not like 'ZATRADE-%'
+                    group by systemmaster.settlementno,systemmaster.scripcode,systemmaster.bpid,systemmaster.bpname,systemmaster.scripname,systemmaster.cusipnumber having sum(nvl(systemmaster.delqty,0))>0";
 
                 }
 

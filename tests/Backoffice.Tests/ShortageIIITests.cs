@@ -55,8 +55,8 @@ namespace Backoffice.Tests
             Assert.Equal(ConnectionState.Closed, loVelmera.gcConn.State);
             var loLines = loRows.Rows.Cast<DataRow>().Select(r => $"{r["settlementno"]} {r["scripcode"]} {r["bpid"]} {r["bpname"]} {r["cusipnumber"]} {r["delqty"]} {r["demat"]}")
                 .OrderBy(x => x).ToArray();
-            Assert.Equal(new[] { "101 H6INFY H6BP1 Broker One INE009A01021 70 0", "101 H6TCS H6BP2 Client Two INE467B01029 25 0" }, loLines);
-            Assert.Equal("{101INVESTOR,INVESTOR'H6INFY'INVESTOR,'H6BP1'INVESTOR,'70INVESTOR','Broker OneINVESTOR',0INVESTOR",
+            Assert.Equal(new[] { "101 H6INFY H6BP1 Broker One INE009A01021 70 30", "101 H6TCS H6BP2 Client Two INE467B01029 25 0" }, loLines);
+            Assert.Equal("{101INVESTOR,INVESTOR'H6INFY'INVESTOR,'H6BP1'INVESTOR,'70INVESTOR','Broker OneINVESTOR',30INVESTOR",
                 loRows.Select("scripcode = 'H6INFY'")[0]["result"]);
         }
 
