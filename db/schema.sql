@@ -412,6 +412,8 @@ CREATE TABLE llretail.mtmclientsumm (firm varchar(10), clientcode varchar(10), b
   commodity varchar(20), xdate oracle.date, currencycode varchar(5), buydate oracle.date, buydate2 oracle.date, strikeprice numeric, analysis text,
   buyqty numeric, buyval numeric, sellqty numeric);
 CREATE TABLE llretail.clientaccounts (clientcode varchar(10), clientgroup varchar(10), branchcode varchar(10), network varchar(10), tradetype varchar(10));
+-- The name that the sub-branch filters read without the schema (a synonym on Oracle).
+CREATE VIEW clientaccounts AS SELECT * FROM llretail.clientaccounts;
 CREATE TABLE llretail.products (code varchar(20), nature varchar(10), multiplicationfactor numeric);
 CREATE TABLE llretail.stfutstf (firm varchar(10), code varchar(10), booktype varchar(10), odate oracle.date, exchangecode varchar(10),
   groupcode varchar(10), product varchar(20), commodity varchar(20), expiry oracle.date, fixingcurr varchar(5), err varchar(10), buydate oracle.date,

@@ -143,11 +143,14 @@ namespace globalreports
 												}
 												else
 												{
-													lcClientdownlinefirm = lcClientdownlinefirm + " From Dual )";
+													lcClientdownlinefirm = lcClientdownlinefirm + " )";
 													break;
 												}
 											}
+											else { lcClientdownlinefirm = lcClientdownlinefirm + " )"; }
 										}
+										lcExchnageorclient = " and mtmclientsumm.clientcode in " + lcClientdownlinefirm;
+										lcCommodityorclient = " and stfutstf.code in " + lcClientdownlinefirm;
 									}
 								}
 								else

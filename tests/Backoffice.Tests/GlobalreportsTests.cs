@@ -41,6 +41,11 @@ namespace Backoffice.Tests
             Assert.True(loTable != null, loSession.gcErrormessage);
             Assert.Equal(new[] { "E1", "E2", "E4" }, Column(loTable, "ENROL_NUMBER"));
             Assert.Equal(new[] { "DEFAULT", "NEW", "DEFAULT" }, Column(loTable, "CLAIM_REFERENCE"));
+
+            // A firm filter: the enrolments of the firms that the named user enters, whichever the login's firm.
+            Db.Exec("DELETE FROM enter");
+            Db.Exec("INSERT INTO enter VALUES ('01','F001','U1'),('01','F002','U2')");
+            Assert.Equal(new[] { "E3" }, Column(moReports.getClientlisttable(18, 1, "", "", "", "", "", Db.Login(), "'U2'"), "ENROL_NUMBER"));
         }
 
         [Fact]
@@ -162,6 +167,28 @@ namespace Backoffice.Tests
             Assert.Equal(5m, Notional(Futuresnotional(Db.Login(), 0, "'NSE','BSE'", "'CM'")));
             Assert.Equal(5m, Notional(Futuresnotional(Db.Login(), 1, "", "", "C2, C9")));
             Assert.Equal(10m, Notional(Futuresnotional(Db.Login(), 1, "", "", "'C1'")));
+        }
+
+        [Fact]
+        public void Futuresnotionalplincl_keeps_to_the_clients_of_the_logins_groups()
+        {
+            Futures();
+            Db.Exec("INSERT INTO llretail.clientaccounts VALUES ('C2','G2','B2',NULL,NULL)");
+            var loSession = Db.Login(false, "SB1");
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "B1", "B2", "" };
+            loSession.gnFamilyfilter = 1;
+            loSession.gaSubbranchcode = new[] { "G2" };
+            Assert.Equal(5m, Notional(Futuresnotional(loSession)));
+
+            loSession = Db.Login(false, "SB1");
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "B1", "B2", "" };
+            loSession.gnCrossdealerfilter = 1;
+            loSession.gaSubbranchcode = new[] { "G1", "G9" };
+            var loTable = Futuresnotional(loSession);
+            Assert.True(loTable != null, loSession.gcErrormessage);
+            Assert.Equal(10m, Notional(loTable));
         }
 
         [Fact]
