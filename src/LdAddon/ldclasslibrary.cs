@@ -56,6 +56,15 @@ namespace LdAddon
                                     case 17:
                                         vcSubbranch = vcSubbranch + " (mtr.branch_number = '" + Velmera.gaSubbranchho[lnLoop] + "')";
                                         break;
+                                    case 31:
+                                    case 32:
+                                    case 55:
+                                    case 56:
+                                        vcSubbranch = vcSubbranch + " (prospect.branch_number = '" + Velmera.gaSubbranchho[lnLoop] + "')";
+                                        break;
+                                    case 57:
+                                        vcSubbranch = vcSubbranch + " (account.branch_number = '" + Velmera.gaSubbranchho[lnLoop] + "')";
+                                        break;
                                     default:
                                         vcSubbranch = vcSubbranch + " (mtr.branch_number= '" + Velmera.gaSubbranchho[lnLoop] + "')";
                                         break;
@@ -92,6 +101,17 @@ namespace LdAddon
                                         case 6:
                                             vcSubbranch = vcSubbranch + " (ptsacc.client_id = '" + Velmera.gaSubbranchclient[lnLoop] + "')";
                                             break;
+                                        case 31:
+                                        case 32:
+                                            vcSubbranch = vcSubbranch + " (pros_det.client_id = '" + Velmera.gaSubbranchclient[lnLoop] + "')";
+                                            break;
+                                        case 55:
+                                        case 56:
+                                            vcSubbranch = vcSubbranch + " (prodet.client_id = '" + Velmera.gaSubbranchclient[lnLoop] + "')";
+                                            break;
+                                        case 57:
+                                            vcSubbranch = vcSubbranch + " (account.client_id = '" + Velmera.gaSubbranchclient[lnLoop] + "')";
+                                            break;
                                         default:
                                             vcSubbranch = vcSubbranch + " (mtr.client_id = '" + Velmera.gaSubbranchclient[lnLoop] + "')";
                                             break;
@@ -126,6 +146,15 @@ namespace LdAddon
                                 case 5:
                                 case 6:
                                     vcSubbranch = " ptsacc.branch_number = '" + Velmera.gcBranchcode + "' ";
+                                    break;
+                                case 31:
+                                case 32:
+                                case 55:
+                                case 56:
+                                    vcSubbranch = " prospect.branch_number = '" + Velmera.gcBranchcode + "' ";
+                                    break;
+                                case 57:
+                                    vcSubbranch = " account.branch_number = '" + Velmera.gcBranchcode + "' ";
                                     break;
                                 default:
                                     vcSubbranch = " mtr.branch_number = '" + Velmera.gcBranchcode + "' ";
@@ -218,8 +247,8 @@ namespace LdAddon
                         vcQuery = vcQuery + "FROM\"" + Velmera.gcFirmnumber + "\".account acc,\"" + Velmera.gcFirmnumber + "\".client cln,\"" + Velmera.gcFirmnumber + "\".account_type atype,\"" + Velmera.gcFirmnumber + "\".account_status status, ";
                         vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".address_relationship asd,\"" + Velmera.gcFirmnumber + "\".employer emp,\"" + Velmera.gcFirmnumber + "\".employee emp1, ";
                         vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".account_eisa aeisa,\"" + Velmera.gcFirmnumber + "\".investment_rep adv, \"" + Velmera.gcFirmnumber + "\".back_office_workflow backoff, ";
-                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".user_profile au, " + vcSubbranch + tcMainstring + tcSubstring;
-                        vcQuery = vcQuery + " acc.back_office_assignment_user_id = au.user_id(+) )";
+                        vcQuery = vcQuery + "\"" + Velmera.gcFirmnumber + "\".user_profile au, " + tcMainstring + tcSubstring + vcSubbranch;
+                        vcQuery = vcQuery + (vcSubbranch == "" ? "" : " AND") + " acc.back_office_assignment_user_id = au.user_id(+) )";
                         break;
                     case 12:
                         vcQuery = vcQuery + "SELECT  cln.last_name Client,acc.account_number Account,atype.account_type Type,status.title Status, ";
@@ -547,7 +576,7 @@ namespace LdAddon
                     case 56:
                         vcQuery = vcQuery + "SELECT deal.agency_name Intermediary,prospect.referred_by Referred,prospect.branch_number,intai.first_name || ' ' || intai.last_name Investmenti ";
                         vcQuery = vcQuery + "FROM \"" + Velmera.gcFirmnumber + "\".investment_rep intai, \"" + Velmera.gcFirmnumber + "\".intermediary_dealer deal, \"" + Velmera.gcFirmnumber + "\".prospect_details prodet, ";
-                        vcQuery = vcQuery + "    \"" + Velmera.gcFirmnumber + "\".prospect prospect WHERE " + vcSubbranch + tcMainstring + tcSubstring + " ";
+                        vcQuery = vcQuery + "    \"" + Velmera.gcFirmnumber + "\".prospect prospect WHERE " + tcMainstring + tcSubstring + vcSubbranch + " ";
                         vcQuery = vcQuery + " AND prospect.prospect_number = prodet.prospect_number AND intai.main_agency_code = deal.agency_code AND intai.main_agency_number = deal.agency_number";
                         break;
                     case 57:

@@ -73,6 +73,26 @@ INSERT INTO ""F001"".account_opening VALUES ('A1', '2026-03-31 10:00+00', '2026-
         }
 
         [Fact]
+        public void Prospect_branch_and_outer_joined_angles_keep_a_branch_login_to_its_branches_and_clients()
+        {
+            Db.Exec(@"INSERT INTO ""F001"".intermediary_dealer VALUES ('D1', 'Dealer', 'N1');
+UPDATE ""F001"".investment_rep SET main_agency_code = 'D1', main_agency_number = 'N1';
+UPDATE ""F001"".prospect_details SET client_id = 'C' || substr(prospect_number, 2);
+INSERT INTO ""F001"".branch VALUES ('One', 'B1'), ('Two', 'B2');");
+            var subbranches = Db.Login(false, "YB1");
+            subbranches.gnSubho = 1;
+            subbranches.gaSubbranchho = new[] { "B1", "B2", "" };
+            subbranches.gnClientfilter = 1;
+            subbranches.gaSubbranchclient = new[] { "C2", "" };
+            foreach (var (branch, expected) in new[] { (Db.Login(false, "YB1"), "B1"), (subbranches, "B2") })
+                foreach (int angle in new[] { 11, 31, 32, 55, 56, 57 })
+                {
+                    string main = angle == 11 ? Accounts : angle == 57 ? " (account.branch_number = branch.branch_number" : "prospect.branch_number IS NOT NULL";
+                    Assert.Equal(new[] { expected }, Column(List(branch, angle, main, " AND "), "BRANCH_NUMBER"));
+                }
+        }
+
+        [Fact]
         public void Outer_joined_tables_keep_the_rows_that_have_no_match()
         {
             var session = Db.Login();
