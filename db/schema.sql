@@ -241,6 +241,7 @@ CREATE TABLE ldbankmaster (bankid varchar(10), bankname varchar(60));
 CREATE TABLE lddispatchhistory (firmnumber varchar(10), dpid varchar(16), clientid varchar(16), orderprefix varchar(10), ordersuffix varchar(10), sliptype varchar(4), mhqstno varchar(20), mhqedno varchar(20), updatedby varchar(30));
 CREATE TABLE ldquantityidtacc (firmnumber varchar(10), dpid varchar(16), clientid varchar(16), orderyear varchar(10), orderno varchar(10), serial_no numeric);
 CREATE TABLE ba_exg_seg_mapping (exchange_code varchar(10), series varchar(10), ba_num varchar(10), deliveryout_blocked_ind numeric);
+CREATE TABLE cmn_scrip_master (scrip_cd varchar(20), isin varchar(20), exchange_code varchar(10), bsda_applicable numeric);
 
 
 -- Shortage II (internal market shortage, Positioncloseout, Dematreversal, demattransaction)

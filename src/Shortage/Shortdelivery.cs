@@ -661,36 +661,34 @@ public partial class Shortdelivery
                         break;
                     case 7:
                     case 8:
-                        lcCommand = lcCommand + " SELECT (SELECT COUNT(*) FROM cmb_family WHERE CLIENT_ID=c.CLIENT_ID) AS FAMILY_CNT,(SELECT COUNT(*) FROM cmb_subfamily WHERE CLIENT_ID=c.CLIENT_ID) AS SUBFAMILY_CNT,";
+                        lcCommand = lcCommand + " SELECT (SELECT COUNT(*) FROM cmb_family WHERE CLIENT_ID=l.CLIENT_ID) AS FAMILY_CNT,(SELECT COUNT(*) FROM cmb_subfamily WHERE CLIENT_ID=l.CLIENT_ID) AS SUBFAMILY_CNT,";
                         lcCommand = lcCommand + " c.client_code as client_code,min(mt_sett_map.settlement_no) as SETT_NO,";
                         lcCommand = lcCommand + " c.client_name as client_name,";
-                        lcCommand = lcCommand + " stuff((select trim(',' +' ' + z.scrip_cd||'-'||z.isin ||'/'|| case  when t.deleted_ind=1 then t.DEBIT_QTY end) from MT_SETTLEMENT_TRADE t";
-                        lcCommand = lcCommand + " inner join cmn_scrip_master z on (t.scrip_cd=z.isin and t.exchange_code=z.exchange_code)";
+                        lcCommand = lcCommand + " (select trim(t.dp_id||t.dp_cltno) from dp_acct_mstr t where t.branch_cd=c.branch_code";
                         lcCommand = lcCommand + " FETCH FIRST ROW ONLY ) as mergedclientid,";
-                        lcCommand = lcCommand + " where t.settlement_no = a.settlement_no";
-                        lcCommand = lcCommand + " and series = a.series and c.client_id = t.client_id";
+                        lcCommand = lcCommand + " (select trim(z.scrip_cd||'-'||z.isin ||'/'|| case  when t.deleted_ind=1 then t.DEBIT_QTY end) from MT_SETTLEMENT_TRADE t";
+                        lcCommand = lcCommand + " inner join cmn_scrip_master z on (t.scrip_cd=z.isin and t.exchange_code=z.exchange_code)";
+                        lcCommand = lcCommand + " where t.settlement_no = mt_sett_map.settlement_no";
+                        lcCommand = lcCommand + " and series = mt_sett_map.series and l.client_id = t.client_id";
                         lcCommand = lcCommand + " and nvl(z.BSDA_APPLICABLE,0)=0";
-                        lcCommand = lcCommand + " and series = a.series and c.client_id = t.client_id";
-                        lcCommand = lcCommand + " '0' as isin_code,";
                         lcCommand = lcCommand + " and t.shortage_type=0 FETCH FIRST ROW ONLY ) as scripcode,";
+                        lcCommand = lcCommand + " '0' as MARGIN_PAY,";
+                        lcCommand = lcCommand + " '0' as isin_code,";
+                        lcCommand = lcCommand + " c.client_category as client_category,";
                         lcCommand = lcCommand + " person_kyc_code as pans,";
                         lcCommand = lcCommand + " mt_sett_map.settlement_no||'-'||mt_sett_map.series as settlement_no,";
-                        lcCommand = lcCommand + " c.client_category as client_category,";
-                        lcCommand = lcCommand + " c.phone_o as phone ,";
-                        lcCommand = lcCommand + " '0' as MARGIN_PAY,";
+                        lcCommand = lcCommand + " c.affiliate_ind as affiliate_ind,";
                         lcCommand = lcCommand + " c.phone_o as phone ,";
                         lcCommand = lcCommand + " c.client_type as group_code,";
                         lcCommand = lcCommand + " '0' as dp_cltno,";
-                        lcCommand = lcCommand + "c.client_name as client_name,";
                         lcCommand = lcCommand + " c.branch_code as branch_cd,";
                         lcCommand = lcCommand + " c.ba_number as head_branch,";
                         lcCommand = lcCommand + " 0 AS SHORT_REC_QTY, ";
                         lcCommand = lcCommand + " 0 AS SHORT_DEL_NQTY ,";
                         lcCommand = lcCommand + " 0 AS SHORT_EXS_QTY , 0 AS SHORT_EXS_NQTY ,";
-                        lcCommand = lcCommand + " case when sum(t.client_had_qty)> 0 and sum(t.debit_qty)=0  then 0 when  sum(t.client_had_qty)=0 then  sum(t.credit_qty) else sum(t.client_had_qty) - sum(t.debit_qty) end AS SHORT_SET_QTY ,";
                         lcCommand = lcCommand + " 0 AS SHORT_EXP_QTY ,";
                         lcCommand = lcCommand + " 0 AS SHORT_EXP_NQTY ,";
-                        lcCommand = lcCommand + " 0 AS SHORT_SET_QTY ,";
+                        lcCommand = lcCommand + " case when sum(t.client_had_qty)> 0 and sum(t.debit_qty)=0  then 0 when  sum(t.client_had_qty)=0 then  sum(t.credit_qty) else sum(t.client_had_qty) - sum(t.debit_qty) end AS SHORT_SET_QTY ,";
                         if (tnAngleselection == 8)
                         {
                             lcCommand = lcCommand + " case when sum(t.client_had_qty) > sum(t.debit_qty) then sum(t.client_had_qty) - sum(t.debit_qty) else 0 end AS SHORT_SET_NQTY ,";
@@ -703,8 +701,8 @@ public partial class Shortdelivery
                         lcCommand = lcCommand + " 0 AS SHORT_DEB_NQTY ,";
                         lcCommand = lcCommand + " 0 AS SHORT_OTH_QTY ,";
                         lcCommand = lcCommand + " 0 AS SHORT_OTH_NQTY ,";
-                        lcCommand = lcCommand + " nvl(sum(DEBIT_QTY),0)  as DELIVERY_QTY, ";
-                        lcCommand = lcCommand + " case when sum(SHORTAGE_QTY)> sum(DEBIT_QTY)   then (sum(SHORTAGE_QTY) -  sum(DEBIT_QTY)) else 0 end as NOT_DELIVERY_QTY ,";
+                        lcCommand = lcCommand + " nvl(sum(t.DEBIT_QTY),0)  as DELIVERY_QTY, ";
+                        lcCommand = lcCommand + " case when sum(SHORTAGE_QTY)> sum(t.DEBIT_QTY)   then (sum(SHORTAGE_QTY) -  sum(t.DEBIT_QTY)) else 0 end as NOT_DELIVERY_QTY ,";
                         lcCommand = lcCommand + " (select nvl(sum(n.debit_qty),0) from MT_SETTLEMENT_TRADE n where n.client_id=l.client_id and n.FIRM_ID='" + loVelmera.gcFirmnumber + "'";
                         lcCommand = lcCommand + tcNodelfilter;
                         lcCommand = lcCommand + ") as excess_delivery,";
@@ -719,15 +717,15 @@ public partial class Shortdelivery
                         lcCommand = lcCommand + " AND UPPER(x.remarks)=UPPER(l.exchange)) as pay_in2,";
                         lcCommand = lcCommand + " NVL(l.PRO_SCRIP_CD,0) AS PRO_SCRIP_CD , NVL(l.COMPENSATE,0) AS COMPENSATE , nvl(l.SETT_ID,0) AS SETT_ID ,";
                         lcCommand = lcCommand + " nvl(max(l.CLIENT_ID),0) AS CLIENT_ID , mt_sett_map.SERIES as SERIES, l.settlement_no as settno,";
-                        lcCommand = lcCommand + " l.MARKET_TYPE as MARKET_TYPE , l.BO_DP_ID as BO_DP_ID , l.PRO_AVG_PRICE as PRO_AVG_PRICE , mt_sett_map.EXCHANGE as EXCHANGE, l.ISIN as SCRIP_CD";
+                        lcCommand = lcCommand + " l.MARKET_TYPE as MARKET_TYPE , l.BO_DP_ID as BO_DP_ID , l.PRO_AVG_PRICE as PRO_AVG_PRICE , mt_sett_map.EXCHANGE as EXCHANGE, l.ISIN as SCRIP_CD, c.BRANCH_CODE, c.BRANCH_NAME, max(l.remarks) as remarks";
                         lcCommand = lcCommand + " FROM  MT_SETTLEMENT_MAPPING MT_SETT_MAP INNER JOIN MT_SETTLEMENT_SHORTF l ON (l.settlement_no=mt_sett_map.settlement_no AND l.series=mt_sett_map.series) ";
                         lcCommand = lcCommand + " INNER JOIN MT_SETTLEMENT_TRADE t ON (t.settlement_no=l.settlement_no AND t.series=l.series AND t.client_id=l.client_id and t.client_id not in (select client_id from bo_client_mstr where branch_id='FOS'))";
-                        lcCommand = lcCommand + " " + lcCurrencywhsubho.Replace("CHILD_CLIENT_ID", "l.CLIENT_ID");
                         lcCommand = lcCommand + " INNER JOIN bo_client_mstr c ON ( c.client_id = l.CLIENT_ID  and c.branch_code = l.branch_cd)";
                         lcCommand = lcCommand + " AND l.settlement_no IN (" + tcSettlementfilter;
                         lcCommand = lcCommand + ") AND (l.shortage_type=0 or l.shortage_type is null)";
                         lcCommand = lcCommand + " and (select nvl(max(deliveryout_blocked_ind),0) from ba_exg_seg_mapping where exchange_code=l.exchange_code and  series=l.series and ba_num=c.ba_number) =0 ";
                         lcCommand = lcCommand + " and nvl(l.isin,'0') not like '%IN%'";
+                        lcCommand = lcCommand + " " + lcCurrencywhsubho.Replace("CHILD_CLIENT_ID", "l.CLIENT_ID");
                         lcCommand = lcCommand + " GROUP BY c.client_code,";
                         lcCommand = lcCommand + " c.client_name,";
                         lcCommand = lcCommand + " c.client_category,";
@@ -1089,9 +1087,9 @@ public partial class Shortdelivery
                         {
                             if (Convert.ToString(loShortdelrows.Rows[lnI]["exchange"]) == "NSECD") //--------------check in case of currency 
                             {
-                                if (lcsett_no != Convert.ToString(loShortdelrows.Rows[lnI]["settlement_no"]) || lcscrip_cd != Convert.ToString(loShortdelrows.Rows[lnI]["scrip_cd"]) || lcscrip != Convert.ToString(loShortdelrows.Rows[lnI]["client_id"]) || lnPay_in != Convert.ToInt32(loShortdelrows.Rows[lnI]["pay_in"]))
+                                if (lcsett_no != Convert.ToString(loShortdelrows.Rows[lnI]["settlement_no"]) || lcscrip_cd != Convert.ToString(loShortdelrows.Rows[lnI]["scrip_cd"]) || lcscrip != Convert.ToString(loShortdelrows.Rows[lnI]["client_id"]) || lnPay_in != Convert.ToInt32(Convert.ToDateTime(loShortdelrows.Rows[lnI]["pay_in"]).ToOADate()))
                                 {
-                                    if (loShortrows.Rows.Count == 0 || string.IsNullOrWhiteSpace(Convert.ToString(loShortrows.Rows[0]["mergedclientid"])))
+                                    if (loShortrows.Rows.Count == 0 || string.IsNullOrWhiteSpace(Convert.ToString(loShortdelrows.Rows[lnI]["mergedclientid"])))
                                     {
                                         if (lcsett_no != Convert.ToString(loShortdelrows.Rows[lnI]["settlement_no"]))
                                         {
@@ -1103,12 +1101,12 @@ public partial class Shortdelivery
                                             lcPay_in = lcPay_in + "<exchangename>" + tcShortagecriteria.Trim() + lcDelimiter;
                                             lcsett_no = Convert.ToString(loShortdelrows.Rows[lnI]["settlement_no"]);
                                         }
-                                        if (lcscrip_cd != Convert.ToString(loShortdelrows.Rows[lnI]["scrip_cd"]) || lcscrip != Convert.ToString(loShortdelrows.Rows[lnI]["client_id"]) || lnPay_in != Convert.ToInt32(loShortdelrows.Rows[lnI]["pay_in"]))
+                                        if (lcscrip_cd != Convert.ToString(loShortdelrows.Rows[lnI]["scrip_cd"]) || lcscrip != Convert.ToString(loShortdelrows.Rows[lnI]["client_id"]) || lnPay_in != Convert.ToInt32(Convert.ToDateTime(loShortdelrows.Rows[lnI]["pay_in"]).ToOADate()))
                                         {
-                                            lcPay_in = lcPay_in + "<short_del_nqty>" + Convert.ToString(loShortdelrows.Rows[lnI]["scrip_cd"]).Trim() + "" + Convert.ToString(loShortdelrows.Rows[lnI]["client_id"]).Trim() + "" + Convert.ToString(Convert.ToInt32(loShortdelrows.Rows[lnI]["pay_in"])) + lcDelimiter;
+                                            lcPay_in = lcPay_in + "<short_del_nqty>" + Convert.ToString(loShortdelrows.Rows[lnI]["scrip_cd"]).Trim() + "" + Convert.ToString(loShortdelrows.Rows[lnI]["client_id"]).Trim() + "" + Convert.ToString(Convert.ToInt32(Convert.ToDateTime(loShortdelrows.Rows[lnI]["pay_in"]).ToOADate())) + lcDelimiter;
                                             lcscrip_cd = Convert.ToString(loShortdelrows.Rows[lnI]["scrip_cd"]);
                                             lcscrip = Convert.ToString(loShortdelrows.Rows[lnI]["client_id"]);
-                                            lnPay_in = Convert.ToInt32(loShortdelrows.Rows[lnI]["pay_in"]);
+                                            lnPay_in = Convert.ToInt32(Convert.ToDateTime(loShortdelrows.Rows[lnI]["pay_in"]).ToOADate());
                                         }
                                     }
                                     else
@@ -1117,16 +1115,16 @@ public partial class Shortdelivery
                                         {
                                             if (!string.IsNullOrEmpty(lcsett_no))
                                             {
-                                                lcPay_in = lcPay_in + Convert.ToString(loShortrows.Rows[0]["pay_in2"]).Replace("{pay_in}", Convert.ToString(loMainBranchdetails.Rows[0]["pay_in"]));
+                                                lcPay_in = lcPay_in + Convert.ToString(loShortdelrows.Rows[lnI - 1]["pay_in2"]).Replace("{pay_in}", Convert.ToString(loShortdelrows.Rows[lnI - 1]["pay_in"]));
                                                 loShortdelrows.Rows[lnI - 1]["mergedclientid"] = lcPay_in;
                                             }
-                                            lcPay_in = Convert.ToString(loShortrows.Rows[0]["pay_in2"]).Replace("{pay_in}", Convert.ToString(loShortdelrows.Rows[lnI]["settlement_no"]).Trim());
+                                            lcPay_in = Convert.ToString(loShortdelrows.Rows[lnI]["pay_in2"]).Replace("{pay_in}", Convert.ToString(loShortdelrows.Rows[lnI]["settlement_no"]).Trim());
                                             lcPay_in = (lcPay_in.Replace("{short_del_nqty}", Convert.ToString(loShortdelrows.Rows[lnI]["pay_in"]).Trim()) + lcDelimiter).Replace("Broadcastdetailsfrombse", "Table").Replace("<merged1>", "").Replace("<merged2>", "");
 
 
                                             lcsett_no = Convert.ToString(loShortdelrows.Rows[lnI]["settlement_no"]);
                                         }
-                                        if (lcscrip_cd != Convert.ToString(loShortdelrows.Rows[lnI]["scrip_cd"]) || lcscrip != Convert.ToString(loShortdelrows.Rows[lnI]["client_id"]) || lnPay_in != Convert.ToInt32(loShortdelrows.Rows[lnI]["pay_in"]))
+                                        if (lcscrip_cd != Convert.ToString(loShortdelrows.Rows[lnI]["scrip_cd"]) || lcscrip != Convert.ToString(loShortdelrows.Rows[lnI]["client_id"]) || lnPay_in != Convert.ToInt32(Convert.ToDateTime(loShortdelrows.Rows[lnI]["pay_in"]).ToOADate()))
                                         {
                                             if (lcPay_in.IndexOf("{pay_in}") >= 0)
                                             {
@@ -1136,26 +1134,26 @@ public partial class Shortdelivery
                                             }
                                             else if (!string.IsNullOrEmpty(lcscrip_cd))
                                             {
-                                                lcPay_in = lcPay_in + "<short_del_nqty>" + Convert.ToString(loShortdelrows.Rows[lnI]["scrip_cd"]).Trim() + "" + Convert.ToString(loShortdelrows.Rows[lnI]["client_id"]).Trim() + "" + Convert.ToString(Convert.ToInt32(loShortdelrows.Rows[lnI]["pay_in"])) + lcDelimiter;
+                                                lcPay_in = lcPay_in + "<short_del_nqty>" + Convert.ToString(loShortdelrows.Rows[lnI]["scrip_cd"]).Trim() + "" + Convert.ToString(loShortdelrows.Rows[lnI]["client_id"]).Trim() + "" + Convert.ToString(Convert.ToInt32(Convert.ToDateTime(loShortdelrows.Rows[lnI]["pay_in"]).ToOADate())) + lcDelimiter;
                                             }
                                             lcscrip_cd = Convert.ToString(loShortdelrows.Rows[lnI]["scrip_cd"]);
                                             lcscrip = Convert.ToString(loShortdelrows.Rows[lnI]["client_id"]);
-                                            lnPay_in = Convert.ToInt32(loShortdelrows.Rows[lnI]["pay_in"]);
+                                            lnPay_in = Convert.ToInt32(Convert.ToDateTime(loShortdelrows.Rows[lnI]["pay_in"]).ToOADate());
 
 
                                         }
                                     }
                                 }
-                                if (loShortrows.Rows.Count == 0 || string.IsNullOrWhiteSpace(Convert.ToString(loShortrows.Rows[0]["mergedclientid"])))
+                                if (loShortrows.Rows.Count == 0 || string.IsNullOrWhiteSpace(Convert.ToString(loShortdelrows.Rows[lnI]["mergedclientid"])))
                                 {
                                     lcPay_in = lcPay_in + ("<short_del_nqty>" + Convert.ToString(loShortdelrows.Rows[lnI]["scrip_cd"]).Trim() + lcDelimiter
                                         + "<client_code>" + Convert.ToString(loShortdelrows.Rows[lnI]["client_code"]) + lcDelimiter
-                                        + "<enddate>" + Convert.ToString(Math.Abs(Convert.ToDouble(loShortdelrows.Rows[lnI]["pay_in"]))) + lcDelimiter).Replace("Broadcastdetailsfrombse", "Table").Replace("<merged1>", "").Replace("<merged2>", "");
+                                        + "<enddate>" + Convert.ToString(Math.Abs(Convert.ToDateTime(loShortdelrows.Rows[lnI]["pay_in"]).ToOADate())) + lcDelimiter).Replace("Broadcastdetailsfrombse", "Table").Replace("<merged1>", "").Replace("<merged2>", "");
                                     lnI++;
                                     continue;
                                 }
-                                lcPay_in = lcPay_in + Convert.ToString(loShortrows.Rows[0]["mergedclientid"]).Replace("{scrip_cd}", Convert.ToString(loShortdelrows.Rows[lnI]["scrip_cd"]).Trim());
-                                lcPay_in = (lcPay_in.Replace("{quantity}", Convert.ToString(Convert.ToDouble(loShortdelrows.Rows[lnI]["pay_in"])).Trim()) + lcDelimiter).Replace("Broadcastdetailsfrombse", "Table").Replace("<merged1>", "").Replace("<merged2>", "");
+                                lcPay_in = lcPay_in + Convert.ToString(loShortdelrows.Rows[lnI]["mergedclientid"]).Replace("{scrip_cd}", Convert.ToString(loShortdelrows.Rows[lnI]["scrip_cd"]).Trim());
+                                lcPay_in = (lcPay_in.Replace("{quantity}", Convert.ToString(Convert.ToDateTime(loShortdelrows.Rows[lnI]["pay_in"]).ToOADate()).Trim()) + lcDelimiter).Replace("Broadcastdetailsfrombse", "Table").Replace("<merged1>", "").Replace("<merged2>", "");
                                 if (lcPay_in.IndexOf("{pay_in}") != -1)
                                 {
                                     lcPay_in = lcPay_in.Replace("{pay_in}", Convert.ToString(loShortdelrows.Rows[lnI]["scrip_cd"]).Trim()).Replace("Broadcastdetailsfrombse", "Table").Replace("<merged1>", "").Replace("<merged2>", "");
@@ -1182,10 +1180,10 @@ public partial class Shortdelivery
                         }
                         if (!string.IsNullOrEmpty(lcPay_in))
                         {
-                            if (!string.IsNullOrEmpty(Convert.ToString(loShortrows.Rows[0]["pay_in2"])))
+                            if (!string.IsNullOrEmpty(Convert.ToString(loShortdelrows.Rows[lnI - 1]["pay_in2"])))
                             {
                                 
-                                lcPay_in = lcPay_in + Convert.ToString(loShortrows.Rows[0]["pay_in2"]).Replace("{pay_in}", Convert.ToString(loMainBranchdetails.Rows[0]["pay_in"]));
+                                lcPay_in = lcPay_in + Convert.ToString(loShortdelrows.Rows[lnI - 1]["pay_in2"]).Replace("{pay_in}", Convert.ToString(loShortdelrows.Rows[lnI - 1]["pay_in"]));
                             }
                             loShortdelrows.Rows[lnI - 1]["mergedclientid"] = lcPay_in;
                             lcPay_in = string.Empty;
@@ -1196,10 +1194,10 @@ public partial class Shortdelivery
                     {
                         if (!string.IsNullOrEmpty(lcPay_in))
                         {
-                            if (!string.IsNullOrEmpty(Convert.ToString(loShortrows.Rows[0]["pay_in2"])))
+                            if (!string.IsNullOrEmpty(Convert.ToString(loShortdelrows.Rows[lnI - 1]["pay_in2"])))
                             {
 
-                                lcPay_in = lcPay_in + Convert.ToString(loShortrows.Rows[0]["pay_in2"]).Replace("{pay_in}", Convert.ToString(loMainBranchdetails.Rows[0]["pay_in"]));
+                                lcPay_in = lcPay_in + Convert.ToString(loShortdelrows.Rows[lnI - 1]["pay_in2"]).Replace("{pay_in}", Convert.ToString(loShortdelrows.Rows[lnI - 1]["pay_in"]));
                             }
                         }
                         loShortdelrows.Rows[lnI - 1]["mergedclientid"] = lcPay_in;

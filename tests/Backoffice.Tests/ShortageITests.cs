@@ -170,6 +170,20 @@ namespace Backoffice.Tests
             Assert.Equal(30m, loRow["SHORT_SET_QTY"]);
             Assert.Equal("M9", loRow["MARGIN_PAY"]);
 
+            // 8: scrips without an IN ISIN; currency (NSECD) rows get the settlement's pay-in text in MERGEDCLIENTID.
+            Db.Exec("INSERT INTO bo_client_mstr (client_id, client_code, client_name, client_type, ba_number, phy_client_id, deleted_ind, branch_id, branch_code) VALUES ('C4', 'C4', 'Client C4', 'I', 'F001', 7, 1, 'BR', 'B4')");
+            Db.Exec("INSERT INTO mt_settlement_mapping (settlement_no, series, exchange) VALUES ('2026002', 'CD', 'NSECD')");
+            Db.Exec("INSERT INTO mt_settlement_shortf (client_id, firm_id, financial_year, compensate, settlement_no, series, branch_cd, shortage_type, isin, deleted_ind, exchange, exchange_code, pay_in, shortage_qty) VALUES ('C4', 'F001', '2026-2027', 5, '2026002', 'CD', 'B4', 0, 'EURUSD01', 1, 'NSECD', 'NSECD', '2026-12-07', 50)");
+            Db.Exec("INSERT INTO mt_settlement_trade (client_id, firm_id, settlement_no, series, scrip_cd, exchange_code, debit_qty, client_had_qty, shortage_type, deleted_ind) VALUES ('C4', 'F001', '2026002', 'CD', 'EURUSD01', 'NSECD', 20, 45, 0, 1)");
+            Db.Exec("INSERT INTO cmn_scrip_master (scrip_cd, isin, exchange_code) VALUES ('EUR', 'EURUSD01', 'NSECD')");
+            Db.Exec("INSERT INTO mt_exchange_master (ba_number, remarks, pay_in2) VALUES ('F001', 'NSECD', '</Table>')");
+            loSession = Db.Login();
+            loRows = Shortage(loSession, 8, tcSettlementfilter: "'2026002'");
+            Assert.True(loRows != null, loSession.gcErrormessage);
+            loRow = loRows.Rows.Cast<DataRow>().Single();
+            Assert.Equal(new object[] { "C4", 20m, 30m, 25m, 25m }, new[] { "CLIENT_CODE", "DELIVERY_QTY", "NOT_DELIVERY_QTY", "SHORT_SET_QTY", "SHORT_SET_NQTY" }.Select(c => loRow[c]));
+            Assert.Equal("<Table><pay_in>2026002-CD<exchangename>MATCHED_QUANTITY<short_del_nqty>EURUSD01C446363<short_del_nqty>EURUSD01<client_code>C4<enddate>46363</Table>", loRow["MERGEDCLIENTID"]);
+
             // 31: the client list is a plain comma list that Inputstringsplitter quotes.
             loSession = Db.Login();
             Assert.Equal(new[] { "C2/2026001-N" }, Clients(Shortage(loSession, 31, tcClientfilter: "C2, C9")));
