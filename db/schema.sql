@@ -211,6 +211,11 @@ CREATE TABLE vw_delivery_demat_mst (firm_name varchar(10), branch_cd varchar(10)
   sole_deal_cd varchar(20), service_tax_2 numeric, insurance_charges_2 numeric, service_tax_cess_2 numeric, total_dmat_qty numeric);
 CREATE TABLE vw_delivery_physical_mst (LIKE vw_delivery_demat_mst);
 CREATE TABLE vw_delivery_nsdl_mst (LIKE vw_delivery_demat_mst);
+CREATE TABLE vw_brkmt_delivery_nit (segment_name_ varchar(20), exchange varchar(4), firm_name varchar(10), branch_cd varchar(10),
+  participantcode varchar(10), sett_mst varchar(20), client_cd varchar(20), client_code varchar(20), long_name varchar(100), series varchar(10),
+  sauda_date date, insett_no varchar(20), sett_start_date date, sett_end_date date, scrip_cd varchar(20), scripcode varchar(20),
+  scrip_name varchar(60), tm_cd varchar(20), instru_type varchar(10), buy_qty numeric, sale_qty numeric, net_open_qty numeric,
+  net_settlement_qty numeric, trd_no varchar(20), trd_flg varchar(4), subtyp varchar(10));
 CREATE TABLE lddilient (firmnumber varchar(10), rate numeric, evtaria_short varchar(10), datatype varchar(10), divtype varchar(10), detailserial numeric);
 CREATE TABLE lddilient_mst (firmnumber varchar(10), evtaria_short varchar(10), datatype varchar(10), divtype varchar(10), detailserial numeric);
 CREATE TABLE ldpicklist (firmnumber varchar(10), dpid varchar(16), clientid varchar(16), orderprefix varchar(10), ordersuffix varchar(10), stckseriescode varchar(10), status varchar(4), lastinstno varchar(20),

@@ -327,7 +327,7 @@ namespace Shortage
                     lcQuery = lcQuery + "DPID,BILLED ";
                     lcQuery = lcQuery + "from vw_position D ";
                     lcQuery = lcQuery + "WHERE  D.FIRM_NAME=  '" + loVelmera.gcFirmnumber + "' " + tcSettlementfilter;
-                    lcQuery = lcQuery + " " + lcsubBranchFilterNsdl;
+                    lcQuery = lcQuery + " " + lcsubBranchFilterNsdl + lcstrSettfil;
                     lcQuery = lcQuery + " " + lcMaingetscripfilter + lcMaingetclientfilter;
 
                     //Second Part
@@ -430,7 +430,7 @@ namespace Shortage
                     lcQuery = lcQuery + "                 0 SEBI_TURNOVER_FEES, 0 OTHER_CHRG_SERVICE_TAX, 'NA' LEVY_DESCRIPTION, 0 EXCH_TURNOVER, 'MCX' EXCH_CODE, 'NA' EXCH_DESCRIPTION,  ";
                     lcQuery = lcQuery + "               '' EXCH_ACTIVE_YN, '' SEBI_REG_NO, '' EXCH_REG_NO,  0 comm_rate, 0 comm_amt, 0 STT_RATE , 0 STT_AMT, 0 CESS_RATE, ";
                     lcQuery = lcQuery + "                        0 cess_amt, 0 SURCHARGEs_AMOUNT, 0 EDUCATIONAL_CESS_AMT, 0 SHECESS_AMOUNT,0 POACHING_AMOUNT, 0 SERVICE_TAX_CGST, 0 SERVICE_TAX_SGST, 0 SERVICE_TAX_IGST,'0' SERVICE_TAX_UTGST, 0 SERVICE_TAX_CESS, 0 SERVICE_TAX_OTH_STATE, '0' LEVIES_CGST,   '0' LEVIES_SGST, '0' LEVIES_IGST, '0' LEVIES_UTGST, '0' LEVIES_SGST, '0' LEVIES_OTH_STATE, ";
-                    lcQuery = lcQuery + "        0 NETTINGRATE, BUY_QTY BUY_QTY, SALE_QTY SALE_QTY,  0 OPEN_TO_SETT, 0 OPEN_TO_SETT_FOR_DP, 0 SALE_TO_OTH_DP, ";
+                    lcQuery = lcQuery + "        0 NETTINGRATE, to_char(BUY_QTY) BUY_QTY, to_char(SALE_QTY) SALE_QTY,  0 OPEN_TO_SETT, 0 OPEN_TO_SETT_FOR_DP, 0 SALE_TO_OTH_DP, ";
                     lcQuery = lcQuery + "   0 BUY_FOR_TRADING_DP, 0 BUY_FOR_INVESTOR_DP, 0 BUY_BY_OTH_DP, ( nvl(NET_OPEN_QTY,0)-nvl(NET_SETTLEMENT_QTY,0)) OPENBAL_BY_MEMBER, ";
                     lcQuery = lcQuery + "    0 ADD_BAL_BY_MEMBER, 0 TOTAL_BAL_BY_MEMBER, 0 PAYIN_AP_PROV, 0 PAYIN_AC_PROV,0 OTHER_EXCHANGES_CHA, '' Deposit_start_no, '' Deposit_end_no,'NA' CHEQUENO, 'NA' CHEQUE_CERTIFICATE_NO,'' CHEQUE_CERT_TYPE, 0 OPENING_BALANCE, 0 DEPOSIT, 0 WITHDRAWAL, 0 CLOSING_BALANCE,0 BOP, ";
                     lcQuery = lcQuery + "                        '0' TOTAL_DEBITS, '0' TOTAL_CREDITS, 0 MARGIN_PLEDGE_NEED, 0 MARGIN_PLEDGE_SET, 0 EOD_BAL_PLEDGED, 0 MARGIN_PLEDGE_AVAIL,0 ADD_BAL_TO_OBL, ";
@@ -440,8 +440,8 @@ namespace Shortage
                     lcQuery = lcQuery + "                          '' COVER_ORDER_FLG,'01-jan-1900' NSE_INTER_SETT_END_DATE, '' INT_PARTY_CD,  ";
 
                     lcQuery = lcQuery + "                  'NA' DPID,'NA' BILLED";
-                    lcQuery = lcQuery + "                     from vw_brkmt_delivery_nit where exchange = 'M' and firm_name = '" + loVelmera.gcFirmnumber + "' " + tcSettlementfilter;
-                    lcQuery = lcQuery + " " + lcsubBranchFilterNsdl;
+                    lcQuery = lcQuery + "                     from vw_brkmt_delivery_nit D where exchange = 'M' and firm_name = '" + loVelmera.gcFirmnumber + "' " + tcSettlementfilter;
+                    lcQuery = lcQuery + " " + lcsubBranchFilterNsdl + lcstrSettfil;
                     lcQuery = lcQuery + " " + lcMaingetscripfilter + lcMaingetclientfilter;
 
                     //Second Part

@@ -223,6 +223,26 @@ namespace Backoffice.Tests
         }
 
         [Fact]
+        public void Deliveryposition_angle_3_reads_the_commodity_positions_of_the_family()
+        {
+            foreach (var (lcBranch, lcFamily, lnQty) in new[] { ("B1", "T1", 4), ("B1", "T2", 6), ("B2", "T1", 8) })
+            {
+                Db.Exec("INSERT INTO vw_brkmt_delivery_nit (segment_name_, exchange, firm_name, participantcode, sett_mst, client_cd, insett_no, scrip_cd, buy_qty, sale_qty) VALUES ('MCX', 'M', 'F001', $1, $2, 'M' || $2, '2026003', 'S9', $3, 1)", lcBranch, lcFamily, lnQty);
+            }
+            Db.Exec("INSERT INTO vw_delivery_demat_mst (firm_name, branch_cd, party_code, scrip_cd, total_dmat_qty) VALUES ('F001', 'B1', 'RD', 'S9', 2)");
+            var loSession = Db.Login(false, "HB1");
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "B1", "" };
+            loSession.gnFamilyfilter = 1;
+            loSession.gaSubbranchcode = new[] { "T1", "" };
+            DataTable loRows = new Shortage.Shortdelivery().Deliveryposition(3, 1, "", "", "", " ", " and A.scrip_cd = 'S9'", " and A.scrip_cd = 'S9'",
+                loSession, " and D.insett_no = '2026003'", "", "", "", "", "", "", "", "", "", "");
+            Assert.True(loRows != null, loSession.gcErrormessage);
+            Assert.Equal(new[] { "MT1/Brokermate/4/1", "RD/Sutira Dematfile/D2/C2" },
+                loRows.Rows.Cast<DataRow>().Select(r => r["CLIENT_CODE"] + "/" + r["SOURCE"] + "/" + r["BUY_QTY"] + "/" + r["SALE_QTY"]).OrderBy(c => c).ToArray());
+        }
+
+        [Fact]
         public void getClientlisttable_branch_login_keeps_its_branch()
         {
             foreach (string lcBranch in new[] { "B1", "B2" })
