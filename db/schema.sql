@@ -221,16 +221,24 @@ CREATE TABLE lddilient_mst (firmnumber varchar(10), evtaria_short varchar(10), d
 CREATE TABLE ldpicklist (firmnumber varchar(10), dpid varchar(16), clientid varchar(16), orderprefix varchar(10), ordersuffix varchar(10), stckseriescode varchar(10), status varchar(4), lastinstno varchar(20),
   dealttype varchar(10), segmentcode varchar(10), settlmenttype varchar(10), emailid varchar(60), picklistprintdate date, serialnumber numeric,
   remarks varchar(100), updatedby varchar(30), dptype varchar(10), orderqty numeric, deleteqty numeric, partfillflag numeric,
-  govvalslipno varchar(20), parentpro varchar(4), canceledflag varchar(1), completed varchar(1));
+  govvalslipno varchar(20), parentpro varchar(4), canceledflag varchar(1), completed varchar(1), govvaltype varchar(10), claimsett numeric,
+  draftno varchar(20), dematprefix varchar(10), dematsuffix varchar(10), scripcode varchar(20), entitynumber varchar(20), booktype varchar(10), exchangecode varchar(10));
+CREATE TABLE vw_ldexgbillbo_global (LIKE ldpicklist);
 CREATE TABLE ldexgbillbo (firmnumber varchar(10), dpid varchar(16), clientid varchar(16), orderprefix varchar(10), ordersuffix varchar(10), stckseriescode varchar(10), status varchar(4), branchcode varchar(10));
 CREATE TABLE ldexgbill (LIKE ldexgbillbo);
 CREATE TABLE ldinv (firmnumber varchar(10), dpid varchar(16), clientid varchar(16), orderprefix varchar(10), ordersuffix varchar(10), stckseriescode varchar(10), sorderqty numeric, orderqty numeric, qty numeric,
-  duration varchar(10), conditions varchar(10), settno varchar(20), settnosource varchar(10), booktype varchar(10), transno varchar(20), canceledflag varchar(1));
+  duration numeric, conditions numeric, settno varchar(20), settnosource varchar(10), booktype varchar(10), transno varchar(20), canceledflag varchar(1));
 CREATE TABLE ldbillbo (firmnumber varchar(10), dpid varchar(16), clientid varchar(16), orderprefix varchar(10), ordersuffix varchar(10), stckseriescode varchar(10), migratfrombilled numeric);
 CREATE TABLE ldbill (LIKE ldbillbo);
 CREATE TABLE ldaccount (firmnumber varchar(10), dpid varchar(16), clientid varchar(16), fax varchar(20), entitynumber varchar(20), refcltid varchar(20), closedflag varchar(1),
   accsettfreeze varchar(1), accsettfreezeparty varchar(1), dpaccstatus varchar(1));
-CREATE TABLE ldclientb (firmnumber varchar(10), dpid varchar(16), clientid varchar(16), sebiclientid varchar(20));
+CREATE TABLE ldclientb (firmnumber varchar(10), dpid varchar(16), clientid varchar(16), sebiclientid varchar(20), boentitynumber varchar(20));
+CREATE TABLE ldentitytransacdtl (firmnumber varchar(10), entitynumber varchar(20), boentitynumber varchar(20), booktype varchar(10), exchangecode varchar(10));
+CREATE TABLE ldaccbo (firmnumber varchar(10), entitynumber varchar(20));
+CREATE TABLE ld_day_orders (firmnumber varchar(10), stckseriescode varchar(10), batchprefix varchar(10), batchno varchar(10));
+CREATE TABLE vw_ldscrip_global (sc_name varchar(60), sc_code varchar(20), row_id varchar(20), valid_booktype varchar(10));
+CREATE TABLE vw_lddraftmaster_global (draftno varchar(20), pay_type varchar(4), cpid varchar(16), clientid varchar(16));
+CREATE TABLE ld_dummy_poolaccount (cpid varchar(16), clientid varchar(16), clnttype varchar(4));
 CREATE TABLE ldentitypan (firmnumber varchar(10), entitynumber varchar(20), pan_accholdername varchar(100), pan_fathrername varchar(100));
 CREATE TABLE ldcontactdtl (firmnumber varchar(10), refcltid varchar(20), primaryno varchar(20), emailid varchar(60), branchcode varchar(10),
   subbrokercode varchar(10), terminalcode varchar(10), stcode varchar(4), fax varchar(20), mapintype varchar(4));

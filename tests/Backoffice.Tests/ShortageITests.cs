@@ -123,6 +123,17 @@ namespace Backoffice.Tests
             Assert.True(loRows != null, loSession.gcErrormessage);
             // Angle 2 takes the invoice quantity in its own parts; the parts shared with angle 1 compute it.
             Assert.Equal("40,40,40,70,70,70", string.Join(",", loRows.Rows.Cast<DataRow>().Select(r => r["QTY"]).OrderBy(q => q)));
+
+            // A demat filter adds the dummy quantity sheets of pool-account drafts, with no quantity.
+            Db.Exec("INSERT INTO vw_ldexgbillbo_global (firmnumber, dpid, clientid, parentpro, govvaltype, status, draftno) VALUES ('F001', 'IN301', 'K8', 'VA', 'XK001', '03', 'DR1')");
+            Db.Exec("INSERT INTO vw_lddraftmaster_global (draftno, pay_type, cpid, clientid) VALUES ('DR1', 'SB', 'CP', 'K8')");
+            Db.Exec("INSERT INTO ld_dummy_poolaccount (cpid, clientid, clnttype) VALUES ('CP', 'K8', 'PO')");
+            Db.Exec("INSERT INTO ldaccount (firmnumber, dpid, clientid) VALUES ('F001', 'IN301', 'K8')");
+            loSession = Db.Login();
+            loRows = new Shortage.Shortdelivery().InternalmarketShortage(1, 1, "", "", "", 0, "NSE", "N", 2026001, " AND B.DPID = 'IN300'",
+                " AND B.DPTYPE = 'P'", " AND B.DPID = 'IN301'", loSession, "2026001", new LdAddon.ldclasslibrary());
+            Assert.True(loRows != null, loSession.gcErrormessage);
+            Assert.Equal("K8/0,K9/70", string.Join(",", loRows.Rows.Cast<DataRow>().Select(r => r["CLIENTID"] + "/" + r["QTY"]).OrderBy(c => c)));
         }
     
         [Fact]
