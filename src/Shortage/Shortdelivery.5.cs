@@ -120,7 +120,7 @@ namespace Shortage
                             for (lnloop = 0; lnloop <= loVelmera.gaSubbranchho.Length - 1; lnloop++)
                             {
                                 lcFamilyfilter = lcFamilyfilter + "'" + loVelmera.gaSubbranchho[lnloop] + "',";
-                                lcBranchfilter = lcBranchfilter + "'" + loVelmera.gaSubbranchho[lnloop] + "',";
+                                lcBranchfilter = lcBranchfilter + "'" + loVelmera.gaSubbranchho[lnloop] + "'";
                                 lcExchandefilter = lcExchandefilter + "'" + loVelmera.gaSubbranchho[lnloop] + "',";
                                 if (lnloop + 1 <= loVelmera.gaSubbranchho.Length - 1)
                                 {
@@ -133,7 +133,7 @@ namespace Shortage
                                     else
                                     {
                                         lcFamilyfilter = lcFamilyfilter + " ";
-                                        lcBranchfilter = lcBranchfilter + " ";
+                                        lcBranchfilter = lcBranchfilter + ")";
                                         lcExchandefilter = lcExchandefilter + " ";
                                         break;
                                     }
@@ -149,35 +149,35 @@ namespace Shortage
                                 {
                                     if (loVelmera.gnFamilyfilter == 1)
                                     {
-                                        lcSubbranchfilter = lcSubbranchfilter + "'" + loVelmera.gaSubbranchcode[lnloop] + "',";
+                                        lcSubbranchfilter = lcSubbranchfilter + "'" + loVelmera.gaSubbranchcode[lnloop] + "'";
                                     }
                                     else if (loVelmera.gnSubFamilyfilter == 1)
                                     {
-                                        lcSubbranchfilter = lcSubbranchfilter + "'" + loVelmera.gaSubbranchcode[lnloop] + "',";
+                                        lcSubbranchfilter = lcSubbranchfilter + "'" + loVelmera.gaSubbranchcode[lnloop] + "'";
                                     }
                                     else if (loVelmera.gnDealerfilter == 1)
                                     {
-                                        lcSubbranchfilter = lcSubbranchfilter + "'" + loVelmera.gaSubbranchcode[lnloop] + "',";
+                                        lcSubbranchfilter = lcSubbranchfilter + "'" + loVelmera.gaSubbranchcode[lnloop] + "'";
                                     }
                                     else if (loVelmera.gnCurDealerfilter == 1)
                                     {
-                                        lcSubbranchfilter = lcSubbranchfilter + "'" + loVelmera.gaSubbranchcode[lnloop] + "',";
+                                        lcSubbranchfilter = lcSubbranchfilter + "'" + loVelmera.gaSubbranchcode[lnloop] + "'";
                                     }
                                     else if (loVelmera.gnCrossdealerfilter == 1)
                                     {
-                                        lcSubbranchfilter = lcSubbranchfilter + "'" + loVelmera.gaSubbranchcode[lnloop] + "','" + loVelmera.gaSubbranchcode[lnloop] + "',";
+                                        lcSubbranchfilter = lcSubbranchfilter + "'" + loVelmera.gaSubbranchcode[lnloop] + "','" + loVelmera.gaSubbranchcode[lnloop] + "'";
                                     }
                                     else if (loVelmera.gnTeamleaderfilter == 1)
                                     {
-                                        lcSubbranchfilter = lcSubbranchfilter + "'" + loVelmera.gaSubbranchcode[lnloop] + "',";
+                                        lcSubbranchfilter = lcSubbranchfilter + "'" + loVelmera.gaSubbranchcode[lnloop] + "'";
                                     }
                                     else if (loVelmera.gnIntroducerfilter == 1)
                                     {
-                                        lcSubbranchfilter = lcSubbranchfilter + "'" + loVelmera.gaSubbranchcode[lnloop] + "',";
+                                        lcSubbranchfilter = lcSubbranchfilter + "'" + loVelmera.gaSubbranchcode[lnloop] + "'";
                                     }
                                     else
                                     {
-                                        lcSubbranchfilter = lcSubbranchfilter + "'" + loVelmera.gaSubbranchcode[lnloop] + "',";
+                                        lcSubbranchfilter = lcSubbranchfilter + "'" + loVelmera.gaSubbranchcode[lnloop] + "'";
                                     }
                                     if (lnloop + 1 <= loVelmera.gaSubbranchcode.Length - 1)
                                     {
@@ -187,7 +187,7 @@ namespace Shortage
                                         }
                                         else
                                         {
-                                            lcSubbranchfilter = lcSubbranchfilter + " ";
+                                            lcSubbranchfilter = lcSubbranchfilter + ")";
                                             break;
                                         }
                                     }
@@ -247,7 +247,7 @@ namespace Shortage
                     "LEFT OUTER JOIN LDBANKMASTER ON LDBANKACS.BANKID = LDBANKMASTER.BANKID " +
                     "LEFT OUTER JOIN LDDISPATCHHISTORY ON B.FIRMNUMBER = LDDISPATCHHISTORY.FIRMNUMBER AND B.DPID = LDDISPATCHHISTORY.DPID AND B.CLIENTID = LDDISPATCHHISTORY.CLIENTID AND B.ORDERPREFIX = LDDISPATCHHISTORY.ORDERPREFIX AND B.ORDERSUFFIX = LDDISPATCHHISTORY.ORDERSUFFIX AND LDDISPATCHHISTORY.SLIPTYPE = 'PL' ";
                     lcSelectCmd = lcSelectCmd + " WHERE B.FIRMNUMBER = '" + loVelmera.gcFirmnumber + "'";
-                    lcSelectCmd = lcSelectCmd + tcNodelfilter;
+                    lcSelectCmd = lcSelectCmd + tcNodelfilter + lcBranchfilter + lcSubbranchfilter;
 
                     lcSelectCmd = lcSelectCmd + " AND LDINV.SETTNO BETWEEN :SETTLEMENTFILTER AND :SETTLEMENTFILTER ";
                     lcSelectCmd = lcSelectCmd + " AND NVL(LDACCOUNT.CLOSEDFLAG,'N') IN ('N','T') AND NVL(LDACCOUNT.ACCSETTFREEZE,'N') IN ('N','O') AND NVL(LDACCOUNT.ACCSETTFREEZEPARTY,'N') IN ('N','P')";
@@ -346,7 +346,7 @@ namespace Shortage
                     "LEFT OUTER JOIN LDBANKMASTER ON LDBANKACS.BANKID = LDBANKMASTER.BANKID " +
                     "LEFT OUTER JOIN LDDISPATCHHISTORY ON B.FIRMNUMBER = LDDISPATCHHISTORY.FIRMNUMBER AND B.DPID = LDDISPATCHHISTORY.DPID AND B.CLIENTID = LDDISPATCHHISTORY.CLIENTID AND B.ORDERPREFIX = LDDISPATCHHISTORY.ORDERPREFIX AND B.ORDERSUFFIX = LDDISPATCHHISTORY.ORDERSUFFIX AND LDDISPATCHHISTORY.SLIPTYPE = 'PL' ";
                     lcSelectCmd = lcSelectCmd + " WHERE B.FIRMNUMBER = '" + loVelmera.gcFirmnumber + "'";
-                    lcSelectCmd = lcSelectCmd + tcNodelfilter;
+                    lcSelectCmd = lcSelectCmd + tcNodelfilter + lcBranchfilter + lcSubbranchfilter;
 
                     lcSelectCmd = lcSelectCmd + " AND LDINV.SETTNO BETWEEN :SETTLEMENTFILTER AND :SETTLEMENTFILTER ";
                     lcSelectCmd = lcSelectCmd + " AND NVL(LDACCOUNT.CLOSEDFLAG,'N') IN ('N','T') AND NVL(LDACCOUNT.ACCSETTFREEZE,'N') IN ('N','O') AND NVL(LDACCOUNT.ACCSETTFREEZEPARTY,'N') IN ('N','P')";
@@ -396,7 +396,7 @@ namespace Shortage
                     "LEFT OUTER JOIN LDBANKMASTER ON LDBANKACS.BANKID = LDBANKMASTER.BANKID " +
                     "LEFT OUTER JOIN LDDISPATCHHISTORY ON B.FIRMNUMBER = LDDISPATCHHISTORY.FIRMNUMBER AND B.DPID = LDDISPATCHHISTORY.DPID AND B.CLIENTID = LDDISPATCHHISTORY.CLIENTID AND B.ORDERPREFIX = LDDISPATCHHISTORY.ORDERPREFIX AND B.ORDERSUFFIX = LDDISPATCHHISTORY.ORDERSUFFIX AND LDDISPATCHHISTORY.SLIPTYPE = 'PL' ";
                     lcSelectCmd = lcSelectCmd + " WHERE B.FIRMNUMBER = '" + loVelmera.gcFirmnumber + "'";
-                    lcSelectCmd = lcSelectCmd + tcNodelfilter;
+                    lcSelectCmd = lcSelectCmd + tcNodelfilter + lcBranchfilter + lcSubbranchfilter;
 
                     lcSelectCmd = lcSelectCmd + " AND LDINV.SETTNO BETWEEN :SETTLEMENTFILTER AND :SETTLEMENTFILTER ";
                     lcSelectCmd = lcSelectCmd + " AND NVL(LDACCOUNT.CLOSEDFLAG,'N') IN ('N','T') AND NVL(LDACCOUNT.ACCSETTFREEZE,'N') IN ('N','O') AND NVL(LDACCOUNT.ACCSETTFREEZEPARTY,'N') IN ('N','P')";
@@ -448,7 +448,7 @@ namespace Shortage
                     "LEFT OUTER JOIN LDBANKMASTER ON LDBANKACS.BANKID = LDBANKMASTER.BANKID " +
                     "LEFT OUTER JOIN LDDISPATCHHISTORY ON B.FIRMNUMBER = LDDISPATCHHISTORY.FIRMNUMBER AND B.DPID = LDDISPATCHHISTORY.DPID AND B.CLIENTID = LDDISPATCHHISTORY.CLIENTID AND B.ORDERPREFIX = LDDISPATCHHISTORY.ORDERPREFIX AND B.ORDERSUFFIX = LDDISPATCHHISTORY.ORDERSUFFIX AND LDDISPATCHHISTORY.SLIPTYPE = 'PL' ";
                     lcSelectCmd = lcSelectCmd + " WHERE B.FIRMNUMBER = '" + loVelmera.gcFirmnumber + "'";
-                    lcSelectCmd = lcSelectCmd + tcNodelfilter;
+                    lcSelectCmd = lcSelectCmd + tcNodelfilter + lcBranchfilter + lcSubbranchfilter;
 
                     lcSelectCmd = lcSelectCmd + " AND LDINV.SETTNO BETWEEN :SETTLEMENTFILTER AND :SETTLEMENTFILTER ";
                     lcSelectCmd = lcSelectCmd + " AND NVL(LDACCOUNT.CLOSEDFLAG,'N') IN ('N','T') AND NVL(LDACCOUNT.ACCSETTFREEZE,'N') IN ('N','O') AND NVL(LDACCOUNT.ACCSETTFREEZEPARTY,'N') IN ('N','P')";
@@ -497,7 +497,7 @@ namespace Shortage
                     "LEFT OUTER JOIN LDBANKMASTER ON LDBANKACS.BANKID = LDBANKMASTER.BANKID " +
                     "LEFT OUTER JOIN LDDISPATCHHISTORY ON B.FIRMNUMBER = LDDISPATCHHISTORY.FIRMNUMBER AND B.DPID = LDDISPATCHHISTORY.DPID AND B.CLIENTID = LDDISPATCHHISTORY.CLIENTID AND B.ORDERPREFIX = LDDISPATCHHISTORY.ORDERPREFIX AND B.ORDERSUFFIX = LDDISPATCHHISTORY.ORDERSUFFIX AND LDDISPATCHHISTORY.SLIPTYPE = 'PL' ";
                     lcSelectCmd = lcSelectCmd + " WHERE B.FIRMNUMBER = '" + loVelmera.gcFirmnumber + "'";
-                    lcSelectCmd = lcSelectCmd + tcNodelfilter;
+                    lcSelectCmd = lcSelectCmd + tcNodelfilter + lcBranchfilter + lcSubbranchfilter;
 
                     lcSelectCmd = lcSelectCmd + " AND LDINV.SETTNO BETWEEN :SETTLEMENTFILTER AND :SETTLEMENTFILTER ";
                     lcSelectCmd = lcSelectCmd + " AND NVL(LDACCOUNT.CLOSEDFLAG,'N') IN ('N','T') AND NVL(LDACCOUNT.ACCSETTFREEZE,'N') IN ('N','O') AND NVL(LDACCOUNT.ACCSETTFREEZEPARTY,'N') IN ('N','P')";
@@ -598,7 +598,7 @@ namespace Shortage
                 "LEFT OUTER JOIN LDBANKMASTER ON LDBANKACS.BANKID = LDBANKMASTER.BANKID " +
                 "LEFT OUTER JOIN LDDISPATCHHISTORY ON B.FIRMNUMBER = LDDISPATCHHISTORY.FIRMNUMBER AND B.DPID = LDDISPATCHHISTORY.DPID AND B.CLIENTID = LDDISPATCHHISTORY.CLIENTID AND B.ORDERPREFIX = LDDISPATCHHISTORY.ORDERPREFIX AND B.ORDERSUFFIX = LDDISPATCHHISTORY.ORDERSUFFIX AND LDDISPATCHHISTORY.SLIPTYPE = 'PL' ";
                 lcSelectCmd = lcSelectCmd + " WHERE B.FIRMNUMBER = '" + loVelmera.gcFirmnumber + "'";
-                lcSelectCmd = lcSelectCmd + tcNodelfilter;
+                lcSelectCmd = lcSelectCmd + tcNodelfilter + lcBranchfilter + lcSubbranchfilter;
 
                 lcSelectCmd = lcSelectCmd + " AND LDINV.SETTNO BETWEEN :SETTLEMENTFILTER AND :SETTLEMENTFILTER ";
                 lcSelectCmd = lcSelectCmd + " AND NVL(LDACCOUNT.CLOSEDFLAG,'N') IN ('N','T') AND NVL(LDACCOUNT.ACCSETTFREEZE,'N') IN ('N','O') AND NVL(LDACCOUNT.ACCSETTFREEZEPARTY,'N') IN ('N','P')";
@@ -699,7 +699,7 @@ namespace Shortage
                 "LEFT OUTER JOIN LDBANKMASTER ON LDBANKACS.BANKID = LDBANKMASTER.BANKID " +
                 "LEFT OUTER JOIN LDDISPATCHHISTORY ON B.FIRMNUMBER = LDDISPATCHHISTORY.FIRMNUMBER AND B.DPID = LDDISPATCHHISTORY.DPID AND B.CLIENTID = LDDISPATCHHISTORY.CLIENTID AND B.ORDERPREFIX = LDDISPATCHHISTORY.ORDERPREFIX AND B.ORDERSUFFIX = LDDISPATCHHISTORY.ORDERSUFFIX AND LDDISPATCHHISTORY.SLIPTYPE = 'PL' ";
                 lcSelectCmd = lcSelectCmd + " WHERE B.FIRMNUMBER = '" + loVelmera.gcFirmnumber + "'";
-                lcSelectCmd = lcSelectCmd + tcNodelfilter;
+                lcSelectCmd = lcSelectCmd + tcNodelfilter + lcBranchfilter + lcSubbranchfilter;
 
                 lcSelectCmd = lcSelectCmd + " AND LDINV.SETTNO BETWEEN :SETTLEMENTFILTER AND :SETTLEMENTFILTER ";
                 lcSelectCmd = lcSelectCmd + " AND NVL(LDACCOUNT.CLOSEDFLAG,'N') IN ('N','T') AND NVL(LDACCOUNT.ACCSETTFREEZE,'N') IN ('N','O') AND NVL(LDACCOUNT.ACCSETTFREEZEPARTY,'N') IN ('N','P')";

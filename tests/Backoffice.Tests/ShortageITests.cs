@@ -267,6 +267,25 @@ namespace Backoffice.Tests
         }
 
         [Fact]
+        public void InternalmarketShortage_branch_logins_see_their_branches_bills()
+        {
+            foreach (var (lcClient, lcBranch) in new[] { ("K6", "B1"), ("K7", "B2") })
+            {
+                Db.Exec("INSERT INTO ldpicklist (firmnumber, dpid, clientid, orderprefix, ordersuffix, stckseriescode, status, dptype, parentpro) VALUES ('F001', 'IN302', $1, '2026', '8', 'EQ', '30', 'N', 'LD')", lcClient);
+                Db.Exec("INSERT INTO ldexgbillbo (firmnumber, dpid, clientid, orderprefix, ordersuffix, stckseriescode, status, branchcode) VALUES ('F001', 'IN302', $1, '2026', '8', 'EQ', '03', $2)", lcClient, lcBranch);
+                Db.Exec("INSERT INTO ldinv (firmnumber, dpid, clientid, orderprefix, ordersuffix, stckseriescode, sorderqty, settno, transno) VALUES ('F001', 'IN302', $1, '2026', '8', 'EQ', 9, '2026004', 'T2')", lcClient);
+                Db.Exec("INSERT INTO ldaccount (firmnumber, dpid, clientid) VALUES ('F001', 'IN302', $1)", lcClient);
+            }
+            string Clients(Velmera.ldclasslibrary toSession) => string.Join(",", new Shortage.Shortdelivery().InternalmarketShortage(1, 1, "", "", "", 0, "NSE", "N", 2026001,
+                " AND B.DPID = 'IN302'", " AND B.DPTYPE = 'P'", " ", toSession, "2026004", new LdAddon.ldclasslibrary()).Rows.Cast<DataRow>().Select(r => r["CLIENTID"]));
+            Assert.Equal("K6", Clients(Db.Login(false, "XB1")));
+            var loSession = Db.Login(false, "XB1");
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "B2", "" };
+            Assert.Equal("K7", Clients(loSession));
+        }
+
+        [Fact]
         public void InternalmarketShortage_says_so_when_no_picklist_is_open()
         {
             var loSession = Db.Login();
