@@ -123,6 +123,17 @@ namespace Backoffice.Tests
             Assert.True(loRows != null, loSession.gcErrormessage);
             // Angle 2 takes the invoice quantity in its own parts; the parts shared with angle 1 compute it.
             Assert.Equal("40,40,40,70,70,70", string.Join(",", loRows.Rows.Cast<DataRow>().Select(r => r["QTY"]).OrderBy(q => q)));
+
+            // A demat filter adds the dummy quantity sheets of pool-account drafts, with no quantity.
+            Db.Exec("INSERT INTO vw_ldexgbillbo_global (firmnumber, dpid, clientid, parentpro, govvaltype, status, draftno) VALUES ('F001', 'IN301', 'K8', 'VA', 'XK001', '03', 'DR1')");
+            Db.Exec("INSERT INTO vw_lddraftmaster_global (draftno, pay_type, cpid, clientid) VALUES ('DR1', 'SB', 'CP', 'K8')");
+            Db.Exec("INSERT INTO ld_dummy_poolaccount (cpid, clientid, clnttype) VALUES ('CP', 'K8', 'PO')");
+            Db.Exec("INSERT INTO ldaccount (firmnumber, dpid, clientid) VALUES ('F001', 'IN301', 'K8')");
+            loSession = Db.Login();
+            loRows = new Shortage.Shortdelivery().InternalmarketShortage(1, 1, "", "", "", 0, "NSE", "N", 2026001, " AND B.DPID = 'IN300'",
+                " AND B.DPTYPE = 'P'", " AND B.DPID = 'IN301'", loSession, "2026001", new LdAddon.ldclasslibrary());
+            Assert.True(loRows != null, loSession.gcErrormessage);
+            Assert.Equal("K8/0,K9/70", string.Join(",", loRows.Rows.Cast<DataRow>().Select(r => r["CLIENTID"] + "/" + r["QTY"]).OrderBy(c => c)));
         }
     
         [Fact]
@@ -170,6 +181,20 @@ namespace Backoffice.Tests
             Assert.Equal(30m, loRow["SHORT_SET_QTY"]);
             Assert.Equal("M9", loRow["MARGIN_PAY"]);
 
+            // 8: scrips without an IN ISIN; currency (NSECD) rows get the settlement's pay-in text in MERGEDCLIENTID.
+            Db.Exec("INSERT INTO bo_client_mstr (client_id, client_code, client_name, client_type, ba_number, phy_client_id, deleted_ind, branch_id, branch_code) VALUES ('C4', 'C4', 'Client C4', 'I', 'F001', 7, 1, 'BR', 'B4')");
+            Db.Exec("INSERT INTO mt_settlement_mapping (settlement_no, series, exchange) VALUES ('2026002', 'CD', 'NSECD')");
+            Db.Exec("INSERT INTO mt_settlement_shortf (client_id, firm_id, financial_year, compensate, settlement_no, series, branch_cd, shortage_type, isin, deleted_ind, exchange, exchange_code, pay_in, shortage_qty) VALUES ('C4', 'F001', '2026-2027', 5, '2026002', 'CD', 'B4', 0, 'EURUSD01', 1, 'NSECD', 'NSECD', '2026-12-07', 50)");
+            Db.Exec("INSERT INTO mt_settlement_trade (client_id, firm_id, settlement_no, series, scrip_cd, exchange_code, debit_qty, client_had_qty, shortage_type, deleted_ind) VALUES ('C4', 'F001', '2026002', 'CD', 'EURUSD01', 'NSECD', 20, 45, 0, 1)");
+            Db.Exec("INSERT INTO cmn_scrip_master (scrip_cd, isin, exchange_code) VALUES ('EUR', 'EURUSD01', 'NSECD')");
+            Db.Exec("INSERT INTO mt_exchange_master (ba_number, remarks, pay_in2) VALUES ('F001', 'NSECD', '</Table>')");
+            loSession = Db.Login();
+            loRows = Shortage(loSession, 8, tcSettlementfilter: "'2026002'");
+            Assert.True(loRows != null, loSession.gcErrormessage);
+            loRow = loRows.Rows.Cast<DataRow>().Single();
+            Assert.Equal(new object[] { "C4", 20m, 30m, 25m, 25m }, new[] { "CLIENT_CODE", "DELIVERY_QTY", "NOT_DELIVERY_QTY", "SHORT_SET_QTY", "SHORT_SET_NQTY" }.Select(c => loRow[c]));
+            Assert.Equal("<Table><pay_in>2026002-CD<exchangename>MATCHED_QUANTITY<short_del_nqty>EURUSD01C446363<short_del_nqty>EURUSD01<client_code>C4<enddate>46363</Table>", loRow["MERGEDCLIENTID"]);
+
             // 31: the client list is a plain comma list that Inputstringsplitter quotes.
             loSession = Db.Login();
             Assert.Equal(new[] { "C2/2026001-N" }, Clients(Shortage(loSession, 31, tcClientfilter: "C2, C9")));
@@ -209,6 +234,26 @@ namespace Backoffice.Tests
         }
 
         [Fact]
+        public void Deliveryposition_angle_3_reads_the_commodity_positions_of_the_family()
+        {
+            foreach (var (lcBranch, lcFamily, lnQty) in new[] { ("B1", "T1", 4), ("B1", "T2", 6), ("B2", "T1", 8) })
+            {
+                Db.Exec("INSERT INTO vw_brkmt_delivery_nit (segment_name_, exchange, firm_name, participantcode, sett_mst, client_cd, insett_no, scrip_cd, buy_qty, sale_qty) VALUES ('MCX', 'M', 'F001', $1, $2, 'M' || $2, '2026003', 'S9', $3, 1)", lcBranch, lcFamily, lnQty);
+            }
+            Db.Exec("INSERT INTO vw_delivery_demat_mst (firm_name, branch_cd, party_code, scrip_cd, total_dmat_qty) VALUES ('F001', 'B1', 'RD', 'S9', 2)");
+            var loSession = Db.Login(false, "HB1");
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "B1", "" };
+            loSession.gnFamilyfilter = 1;
+            loSession.gaSubbranchcode = new[] { "T1", "" };
+            DataTable loRows = new Shortage.Shortdelivery().Deliveryposition(3, 1, "", "", "", " ", " and A.scrip_cd = 'S9'", " and A.scrip_cd = 'S9'",
+                loSession, " and D.insett_no = '2026003'", "", "", "", "", "", "", "", "", "", "");
+            Assert.True(loRows != null, loSession.gcErrormessage);
+            Assert.Equal(new[] { "MT1/Brokermate/4/1", "RD/Sutira Dematfile/D2/C2" },
+                loRows.Rows.Cast<DataRow>().Select(r => r["CLIENT_CODE"] + "/" + r["SOURCE"] + "/" + r["BUY_QTY"] + "/" + r["SALE_QTY"]).OrderBy(c => c).ToArray());
+        }
+
+        [Fact]
         public void getClientlisttable_branch_login_keeps_its_branch()
         {
             foreach (string lcBranch in new[] { "B1", "B2" })
@@ -219,6 +264,25 @@ namespace Backoffice.Tests
             DataTable loRows = new Shortage.Shortdelivery().getClientlisttable(16, 1, "", "", "", " and a.ponumber = 'N2'", "", loSession, DateTime.Today);
             Assert.True(loRows != null, loSession.gcErrormessage);
             Assert.Equal(new object[] { "PBB2" }, loRows.Rows.Cast<DataRow>().Select(r => r["POANUMBER"]).ToArray());
+        }
+
+        [Fact]
+        public void InternalmarketShortage_branch_logins_see_their_branches_bills()
+        {
+            foreach (var (lcClient, lcBranch) in new[] { ("K6", "B1"), ("K7", "B2") })
+            {
+                Db.Exec("INSERT INTO ldpicklist (firmnumber, dpid, clientid, orderprefix, ordersuffix, stckseriescode, status, dptype, parentpro) VALUES ('F001', 'IN302', $1, '2026', '8', 'EQ', '30', 'N', 'LD')", lcClient);
+                Db.Exec("INSERT INTO ldexgbillbo (firmnumber, dpid, clientid, orderprefix, ordersuffix, stckseriescode, status, branchcode) VALUES ('F001', 'IN302', $1, '2026', '8', 'EQ', '03', $2)", lcClient, lcBranch);
+                Db.Exec("INSERT INTO ldinv (firmnumber, dpid, clientid, orderprefix, ordersuffix, stckseriescode, sorderqty, settno, transno) VALUES ('F001', 'IN302', $1, '2026', '8', 'EQ', 9, '2026004', 'T2')", lcClient);
+                Db.Exec("INSERT INTO ldaccount (firmnumber, dpid, clientid) VALUES ('F001', 'IN302', $1)", lcClient);
+            }
+            string Clients(Velmera.ldclasslibrary toSession) => string.Join(",", new Shortage.Shortdelivery().InternalmarketShortage(1, 1, "", "", "", 0, "NSE", "N", 2026001,
+                " AND B.DPID = 'IN302'", " AND B.DPTYPE = 'P'", " ", toSession, "2026004", new LdAddon.ldclasslibrary()).Rows.Cast<DataRow>().Select(r => r["CLIENTID"]));
+            Assert.Equal("K6", Clients(Db.Login(false, "XB1")));
+            var loSession = Db.Login(false, "XB1");
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "B2", "" };
+            Assert.Equal("K7", Clients(loSession));
         }
 
         [Fact]
