@@ -219,7 +219,6 @@ namespace Shortage
                 OracleParameter oMldocitem = new OracleParameter("p_docitem", OracleDbType.NChar);
                 OracleParameter oMldocnumber = new OracleParameter("p_docnumber", OracleDbType.Char);
                 OracleParameter oMldefectiveqty = new OracleParameter("p_defectiveqty", OracleDbType.Double);
-                OracleParameter oMldefectiveqty2 = new OracleParameter("p_defectiveqty", OracleDbType.Double);
                 OracleParameter oMltrackingno = new OracleParameter("p_trackingno", OracleDbType.Char);
                 OracleParameter oMluniqueno = new OracleParameter("p_uniqueno", OracleDbType.Char);
                 OracleParameter oMltstkb1 = new OracleParameter("p_tstkb1", OracleDbType.Char);
@@ -273,7 +272,6 @@ namespace Shortage
                     oMlsetupby.Value = lcSetupby.ToArray();
                     oMltransqty.Value = lnTransqty.ToArray();
                     oMldefectiveqty.Value = lnDefectiveqty.ToArray();
-                    oMldefectiveqty2.Value = lnDefectiveqty.ToArray();
                     oMldocnumber.Value = lcDocnumber.ToArray();
                     oMldocitem.Value = lnDocitem.ToArray();
                     oMlu.Value = lcU.ToArray();
@@ -288,7 +286,6 @@ namespace Shortage
                     cmd.Parameters.Add(oMlsetupby);
                     cmd.Parameters.Add(oMltransqty);
                     cmd.Parameters.Add(oMldefectiveqty);
-                    cmd.Parameters.Add(oMldefectiveqty2);
                     cmd.Parameters.Add(oMldocnumber);
                     cmd.Parameters.Add(oMldocitem);
                     cmd.Parameters.Add(oMlu);
@@ -323,8 +320,6 @@ namespace Shortage
                             cmd.CommandText = lcQ;
                             cmd.ArrayBindCount = 1;
                             cmd.Parameters.Clear();
-                            oMlstockstatus.Value = lcTStkBStatus.ToArray();
-                            cmd.Parameters.Add(oMlstockstatus);
                             AddRepeated(cmd, oMlfirmnumber, loVelmera.gcFirmnumber);
                             AddRepeated(cmd, oMlstockexchange, lcStockexchange);
                             cmd.ExecuteNonQuery();
@@ -376,7 +371,6 @@ namespace Shortage
                     oMldocrev.Value = lcDocrev.ToArray();
                     oMltransqty.Value = lnTransqty.ToArray();
                     oMldefectiveqty.Value = lnDefectiveqty.ToArray();
-                    oMldefectiveqty2.Value = lnDefectiveqty.ToArray();
                     oMldocnumber.Value = lcDocnumber.ToArray();
                     oMldocitem.Value = lnDocitem.ToArray();
                     oMlu.Value = lcU.ToArray();
@@ -391,7 +385,6 @@ namespace Shortage
                     cmd.Parameters.Add(oMldocrev);
                     cmd.Parameters.Add(oMltransqty);
                     cmd.Parameters.Add(oMldefectiveqty);
-                    cmd.Parameters.Add(oMldefectiveqty2);
                     cmd.Parameters.Add(oMldocnumber);
                     cmd.Parameters.Add(oMldocitem);
                     cmd.Parameters.Add(oMlu);
@@ -743,7 +736,6 @@ namespace Shortage
                     oMlsetupby.Value = lcSetupby.ToArray();
                     oMltransqty.Value = lnTransqty.ToArray();
                     oMldefectiveqty.Value = lnDefectiveqty.ToArray();
-                    oMldefectiveqty2.Value = lnDefectiveqty.ToArray();
                     oMldocnumber.Value = lcDocnumber.ToArray();
                     oMldocitem.Value = lnDocitem.ToArray();
                     oMldocdate.Value = lcTransdate.ToArray();
@@ -760,7 +752,6 @@ namespace Shortage
                     cmd.Parameters.Add(oMlsetupby);
                     cmd.Parameters.Add(oMltransqty);
                     cmd.Parameters.Add(oMldefectiveqty);
-                    cmd.Parameters.Add(oMldefectiveqty2);
                     cmd.Parameters.Add(oMldocnumber);
                     cmd.Parameters.Add(oMldocitem);
                     cmd.Parameters.Add(oMlu);
@@ -845,7 +836,6 @@ namespace Shortage
                     oMldocrev.Value = lcDocrev.ToArray();
                     oMltransqty.Value = lnTransqty.ToArray();
                     oMldefectiveqty.Value = lnDefectiveqty.ToArray();
-                    oMldefectiveqty2.Value = lnDefectiveqty.ToArray();
                     oMldocnumber.Value = lcDocnumber.ToArray();
                     oMldocitem.Value = lnDocitem.ToArray();
                     oMldocdate.Value = lcTransdate.ToArray();
@@ -862,7 +852,6 @@ namespace Shortage
                     cmd.Parameters.Add(oMldocrev);
                     cmd.Parameters.Add(oMltransqty);
                     cmd.Parameters.Add(oMldefectiveqty);
-                    cmd.Parameters.Add(oMldefectiveqty2);
                     cmd.Parameters.Add(oMldocnumber);
                     cmd.Parameters.Add(oMldocitem);
                     cmd.Parameters.Add(oMlu);
