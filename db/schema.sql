@@ -251,7 +251,7 @@ CREATE TABLE ld.dodomainlist (firmnumber varchar(10), branchcode varchar(10), de
   doitemnumber varchar(10), dodate date, dotypecode varchar(4), itemnumber varchar(20), sizecode varchar(10), booktypekey varchar(10),
   doqtyinpc numeric, canceledqty numeric, fulfilledqty numeric, orderqtyinpc numeric, quantityinpc numeric, donetqtyinpc numeric,
   domarkuppercentage numeric, dorate numeric, doratewithmarkup numeric, orderinputtax numeric, orderinputsurcharge numeric,
-  orderinputadditionaltax numeric, orderinputextendedprice numeric);
+  orderinputadditionaltax numeric, orderinputextendedprice numeric, primecuruastcode varchar(10), crossdealercode varchar(10));
 CREATE TABLE ld.dotransactions (firmnumber varchar(10), financialyear varchar(10), branchcode varchar(10), dealercode varchar(10),
   donumber varchar(20), doitemnumber varchar(10), dosubtnnumber varchar(4), transactiontypecode varchar(4), booktypecode varchar(10),
   transactiondate date, itemnumber varchar(20), sizecode varchar(10), quantityinpc numeric, closeoutonmarketdiff numeric,
@@ -262,7 +262,8 @@ CREATE TABLE ld.powertransactionsnormal (firmnumber varchar(10), donumber varcha
 CREATE TABLE ld.cliostockdetailhistory (firmnumber varchar(10), clientcode varchar(10), itemnumber varchar(20), sizecode varchar(10),
   stocktransdate date, dronhandpc numeric);
 CREATE TABLE ld.itemmaster (firmnumber varchar(10), itemnumber varchar(20), active varchar(1));
-CREATE TABLE ld.dealermaster (firmnumber varchar(10), dealercode varchar(10), blocked varchar(1));
+CREATE TABLE ld.dealermaster (firmnumber varchar(10), dealercode varchar(10), blocked varchar(1), familycode varchar(10),
+  subfamilycode varchar(10), teamleadercode varchar(10), introducercode varchar(10), relationshipcode varchar(10));
 CREATE TABLE ld.booktypemaster (firmnumber varchar(10), booktypekey varchar(10));
 CREATE TABLE ah_primarydtl (pr_co_code varchar(10), pr_br_code varchar(10), pr_br_accsrno numeric, pr_br_srno numeric,
   pr_br_branch varchar(10), pr_br_fullinst varchar(40), pr_deliveryorder varchar(20), br_type varchar(10), pr_br_nobtimes numeric,

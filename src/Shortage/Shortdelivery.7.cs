@@ -77,8 +77,8 @@ namespace Shortage
 
                             for (lnI = 0; lnI <= loVelmera.gaSubbranchho.Length - 1; lnI++)
                             {
-                                strCurrentfilter = strCurrentfilter + "'" + loVelmera.gaSubbranchho[lnI] + "',";
-                                strfilter = strfilter + "'" + loVelmera.gaSubbranchho[lnI] + "',";
+                                strCurrentfilter = strCurrentfilter + "'" + loVelmera.gaSubbranchho[lnI] + "'";
+                                strfilter = strfilter + "'" + loVelmera.gaSubbranchho[lnI] + "'";
 
                                 if (lnI + 1 <= loVelmera.gaSubbranchho.Length - 1)
                                 {
@@ -89,7 +89,7 @@ namespace Shortage
                                     }
                                     else
                                     {
-                                            strCurrentfilter += "),";
+                                            strCurrentfilter += "))";
                                             strfilter = strfilter + "))";
                                         break;
                                     }
@@ -98,7 +98,7 @@ namespace Shortage
                             if ((loVelmera.gnFamilyfilter == 1) || (loVelmera.gnSubFamilyfilter == 1) || (loVelmera.gnDealerfilter == 1) || (loVelmera.gnTeamleaderfilter == 1) || (loVelmera.gnIntroducerfilter == 1) || (loVelmera.gnRelationshipfilter == 1) || (loVelmera.gnCurDealerfilter == 1) || (loVelmera.gnCrossdealerfilter == 1))
                             {
                                 lnI = 0;
-                                    strDealerfilter += "AND (DODOMAINLIST.BRANCHCODE IN (";
+                                    strDealerfilter += "AND (";
 
                                 for (lnI = 0; lnI <= loVelmera.gaSubbranchcode.Length - 1; lnI++)
                                 {
@@ -139,11 +139,11 @@ namespace Shortage
                                     {
                                         if (loVelmera.gaSubbranchcode[lnI + 1].Trim() != string.Empty)
                                         {
-                                            strDealerfilter = strDealerfilter + ",";
+                                            strDealerfilter = strDealerfilter + "";
                                         }
                                         else
                                         {
-                                            strDealerfilter += "))";
+                                            strDealerfilter += "1=0)";
                                             break;
                                         }
                                     }
@@ -178,7 +178,7 @@ namespace Shortage
                 strCmdTxt = strCmdTxt + "       SUM(NVL(TRANSNORMALQTY, 0)) AS TRANSNORMALQTY ";
                 strCmdTxt = strCmdTxt + "  FROM (SELECT * FROM LD.DODOMAINLIST ";
                 strCmdTxt = strCmdTxt + "         WHERE FIRMNUMBER = :FIRMNUMBER ";
-                strCmdTxt = strCmdTxt + "           AND DOTYPECODE <> 'BC' AND DOTYPECODE <> 'OT' " + tcInternalfilter;
+                strCmdTxt = strCmdTxt + "           AND DOTYPECODE <> 'BC' AND DOTYPECODE <> 'OT' " + tcInternalfilter + " " + strfilter;
                 strCmdTxt = strCmdTxt + "           AND DOQTYINPC - NVL(CANCELEDQTY, 0) - NVL(FULFILLEDQTY, 0) > 0 ";
                 strCmdTxt = strCmdTxt + "           AND ORDERQTYINPC <> 0 ";
                 strCmdTxt = strCmdTxt + "           AND DONUMBER IS NOT NULL ";
@@ -363,7 +363,7 @@ namespace Shortage
                 strCmdTxt = strCmdTxt + "   AND EXISTS (SELECT 1 FROM LD.DEALERMASTER DEALER ";
                 strCmdTxt = strCmdTxt + "                WHERE DEALER.DEALERCODE = DODOMAINLIST.DEALERCODE ";
                 strCmdTxt = strCmdTxt + "                  AND DEALER.BLOCKED = '0' ";
-                strCmdTxt = strCmdTxt + "                  AND DEALER.FIRMNUMBER = :FIRMNUMBER) ";
+                strCmdTxt = strCmdTxt + "                  AND DEALER.FIRMNUMBER = :FIRMNUMBER " + strCurrentfilter + strDealerfilter + ") ";
                 strCmdTxt = strCmdTxt + "   AND EXISTS (SELECT 1 FROM LD.BOOKTYPEMASTER BOOKTYPE ";
                 strCmdTxt = strCmdTxt + "                WHERE BOOKTYPE.BOOKTYPEKEY = DODOMAINLIST.BOOKTYPEKEY ";
                 strCmdTxt = strCmdTxt + "                  AND BOOKTYPE.FIRMNUMBER = :FIRMNUMBER) ";
@@ -383,7 +383,7 @@ namespace Shortage
                 strCmdTxt = strCmdTxt + "   AND DODOMAINLIST.ITEMNUMBER IS NOT NULL ";
                 strCmdTxt = strCmdTxt + "   AND DODOMAINLIST.SIZECODE IS NOT NULL ";
                 strCmdTxt = strCmdTxt + "   AND DODOMAINLIST.DEALERCODE <> 'DXXX2' ";
-                strCmdTxt = strCmdTxt + "   AND DODOMAINLIST.DEALERCODE <> 'DXXX4' ";
+                strCmdTxt = strCmdTxt + "   AND DODOMAINLIST.DEALERCODE <> 'DXXX4' " + strfilter;
                 strCmdTxt = strCmdTxt + " ORDER BY BRANCHCODE, ";
                 strCmdTxt = strCmdTxt + "          DONUMBER, ";
                 strCmdTxt = strCmdTxt + "          DONITEMNUMBER, ";

@@ -157,7 +157,7 @@ namespace Backoffice.Tests
             DataTable loResult = Positioncloseout(loSession, " AND BRANCHCODE LIKE 'B%'", " AND DOT.ACTIVE = '1'");
 
             Assert.True(loResult != null, loSession.gcErrormessage);
-            Assert.Equal(new[] { "DO1", "DO2" }, loResult.Rows.Cast<DataRow>().Select(r => (string)r["DONUMBER"]));
+            Assert.Equal(new[] { "DO1", "DO2" }, Numbers(loResult));
             DataRow loTraded = loResult.Rows[0];
             Assert.Equal(new object[] { "B1", "1", "IT1", "DL1", 5m, 5m, 2m, 2m, 10m },
                 new[] { "BRANCHCODE", "DONITEMNUMBER", "ITEMNUMBER", "DEALERCODE", "QUANTITYINPC", "TRANSQUANTITYINPC", "TRANSNORMALQTY", "ORDERINPUTTAX", "DONETQTYINPC" }
@@ -165,7 +165,23 @@ namespace Backoffice.Tests
             Assert.Equal(0m, Convert.ToDecimal(loResult.Rows[1]["QUANTITYINPC"]));
             Assert.Equal(4m, loResult.Rows[1]["DONETQTYINPC"]);
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+
+            // A branch login: its own DOs, and of the untraded ones those whose dealer is the branch.
+            Assert.Null(Positioncloseout(Db.Login(false, "ZB2"), " AND 1=1", " AND 1=1"));
+            Assert.Equal(new[] { "DO1" }, Numbers(Positioncloseout(Db.Login(false, "ZB1"), " AND 1=1", " AND 1=1")));
+            // A sub-HO login with a family filter: the branch and dealer lists, and the dealers of the family.
+            Db.Exec("UPDATE ld.dealermaster SET familycode = 'FAM1' WHERE dealercode = 'DL1'");
+            foreach (var loCase in new[] { ("FAM1", new[] { "DO1", "DO2" }), ("FAM2", new[] { "DO1" }) })
+            {
+                loSession = Db.Login(false, "ZB1");
+                loSession.gnSubho = loSession.gnFamilyfilter = 1;
+                loSession.gaSubbranchho = new[] { "B1", "DL1", "" };
+                loSession.gaSubbranchcode = new[] { loCase.Item1, "" };
+                Assert.Equal(loCase.Item2, Numbers(Positioncloseout(loSession, " AND 1=1", " AND 1=1")));
+            }
         }
+
+        private static string[] Numbers(DataTable toTable) => toTable.Rows.Cast<DataRow>().Select(r => (string)r["DONUMBER"]).ToArray();
 
         [Fact]
         public void Positioncloseout_refuses_missing_filters_a_closed_connection_and_no_rows()
