@@ -14,7 +14,7 @@ using NpgsqlTypes;
 
 namespace Oracle.ManagedDataAccess.Client
 {
-    public enum OracleDbType { Char, NChar, Varchar2, NVarchar2, Long, Int16, Int32, Int64, Int, Double, Decimal, Date, TimeStamp, Clob }
+    public enum OracleDbType { Char, NChar, Varchar2, Long, Int, Double, Date }
 
     public class OracleException : DbException
     {
