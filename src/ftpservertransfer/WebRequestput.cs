@@ -330,7 +330,9 @@ namespace ftpservertransfer
 
                 }
                 else
-                loldclasslibrary.gcErrormessage = "OK";
+                {
+                    loldclasslibrary.gcErrormessage = "OK";
+                }
 
             }
             catch (Exception loe)

@@ -67,7 +67,6 @@ namespace Backoffice.Tests
         [Theory]
         [InlineData(Ftp)]   // FtpWebRequest
         [InlineData(998)]   // CopyFileusingSFTPClientDownload (SSH.NET)
-        [InlineData(999)]   // downloadftp (Chilkat stand-in; its refused unlock does not stop it)
         public void Serverfiledownload_fetches_the_remote_file(int port)
         {
             Server("F001", Host, Host, port);
@@ -79,6 +78,23 @@ namespace Backoffice.Tests
 
             Assert.Equal("OK", session.gcErrormessage);
             Assert.Equal(text, File.ReadAllText(local));
+        }
+
+        [Theory]
+        [InlineData("F001", 999)]
+        [InlineData("0051", 998)]   // firm 005 always goes through downloadftp
+        public void Serverfiledownload_through_downloadftp_stops_at_the_refused_licence_unlock(string firm, int port)
+        {
+            Server(firm, Host, Host, port);
+            var session = Login(firm);
+            string name = NewName(), local = Path.Combine(Path.GetTempPath(), name);
+            File.WriteAllText(Remote(name), "obligation file");
+
+            WebRequestput.Serverfiledownload("", "out/" + name, "", local, session);
+
+            Assert.StartsWith("ERROR:", session.gcErrormessage);
+            Assert.Contains("not unlocked", session.gcErrormessage);
+            Assert.False(File.Exists(local) && new FileInfo(local).Length > 0);
         }
 
         [Fact]
@@ -133,12 +149,6 @@ namespace Backoffice.Tests
             session = Login("F001");
             WebRequestput.Serverfileupload("/out", local, name, session);
             Assert.Equal("NETWORK ERROR:PLEASE CONTACT VALVIVIK", session.gcErrormessage);
-
-            Server("F001", Host, Host, 999, "wrong");
-            session = Login("F001");
-            WebRequestput.Serverfiledownload("", "out/" + name, "", local, session);
-            Assert.StartsWith("ERROR:", session.gcErrormessage);
-            Assert.False(File.Exists(Remote(name)));
         }
     }
 }
