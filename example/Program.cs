@@ -19,7 +19,7 @@ namespace example
             string result = session.Initconnection(Arg(args, 0, "BO_SOURCE", "127.0.0.1:5432/backoffice"), Arg(args, 1, "BO_PGUSER", "ldbo"),
                 Arg(args, 2, "BO_PGPASSWORD", "ldbo"), Arg(args, 3, "BO_FIRM", "F001"), Arg(args, 4, "BO_YEAR", "2026-2027"),
                 "", "", 1, DateTime.Today, "", false, "127.0.0.1", 0);
-            if (result != "")
+            if (result != "" || !string.IsNullOrEmpty(session.gcErrormessage))
             {
                 Console.WriteLine("Login refused: " + session.gcErrormessage);
                 return 1;

@@ -31,12 +31,16 @@ namespace Backoffice.Tests
             Assert.Equal("", session.gcErrormessage);
         }
 
-        [Fact]
-        public void WriteToSqlLog_writes_each_oracle_registry_value()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]   // a host without the Oracle client: the values are empty, the entry whole
+        public void WriteToSqlLog_writes_each_oracle_registry_value(bool oracleClient)
         {
             // The host's part: the Oracle client's keys, as a Windows host holds them.
             foreach (var (key, tag) in new[] { ("Software\\ORACLE", "A"), ("Software\\Wow6432Node\\Oracle", "B") })
             {
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(key, false);
+                if (!oracleClient) continue;
                 using (var reg = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(key))
                 {
                     reg.SetValue("ORA_CRYPTO_HASH", "hash" + tag);
@@ -46,11 +50,11 @@ namespace Backoffice.Tests
             var session = Db.Login();
             string query = "select '" + Guid.NewGuid() + "'";
             session.WriteToSqlLog("msg ", "", "title", Db.Firm, "user", query);
-            string text = Log("/ldLogErrors/Sqlerrorlog.txt", query);
-            Assert.Contains("ORA_CRYPTO_ITERATIONS from registry: iterationsA", text);
-            Assert.Contains("ORA_CRYPTO_HASH from wow6432node registry: hashB", text);
-            Assert.Contains("ORA_CRYPTO_ITERATIONS from wow6432node registry: iterationsB", text);
-            Assert.EndsWith("-----" + Environment.NewLine, text);
+            string text = Log("/ldLogErrors/Sqlerrorlog.txt", query), nl = Environment.NewLine;
+            Assert.Contains("ORA_CRYPTO_ITERATIONS from registry: " + (oracleClient ? "iterationsA" : "") + nl, text);
+            Assert.Contains("ORA_CRYPTO_HASH from wow6432node registry: " + (oracleClient ? "hashB" : "") + nl, text);
+            Assert.Contains("ORA_CRYPTO_ITERATIONS from wow6432node registry: " + (oracleClient ? "iterationsB" : "") + nl, text);
+            Assert.EndsWith("-----" + nl, text);
             Assert.Equal("", session.gcErrormessage);
         }
 
