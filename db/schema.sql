@@ -208,7 +208,8 @@ CREATE TABLE vw_position (segment varchar(40), source varchar(40), statement_typ
   billed varchar(40), firm_name varchar(40), participantcode varchar(40), sett_mst varchar(40));
 CREATE TABLE vw_delivery_demat_mst (firm_name varchar(10), branch_cd varchar(10), party_code varchar(20), long_name varchar(100),
   family_name varchar(60), subfamily_name varchar(60), scrip_cd varchar(20), scrip_name varchar(60), member_code varchar(20), sub_broker varchar(20),
-  sole_deal_cd varchar(20), service_tax_2 numeric, insurance_charges_2 numeric, service_tax_cess_2 numeric, total_dmat_qty numeric);
+  sole_deal_cd varchar(20), service_tax_2 numeric, insurance_charges_2 numeric, service_tax_cess_2 numeric, total_dmat_qty numeric,
+  party_broker_id varchar(20), isin_code varchar(20), cltdpid varchar(20));
 CREATE TABLE vw_delivery_physical_mst (LIKE vw_delivery_demat_mst);
 CREATE TABLE vw_delivery_nsdl_mst (LIKE vw_delivery_demat_mst);
 CREATE TABLE vw_brkmt_delivery_nit (segment_name_ varchar(20), exchange varchar(4), firm_name varchar(10), branch_cd varchar(10),

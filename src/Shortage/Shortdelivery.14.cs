@@ -135,7 +135,7 @@ namespace Shortage
                 int lnRows = 0;
                 if ((tcExchangeoperation.Trim() == ("DST")))
                 {
-                    lcFilename = lcExportFileName + "/DDPI" + tcExchangeoperation.Trim() + System.Convert.ToString(loDatatableparam.Rows[0]["DPIDNO"]).Trim().PadLeft(4, '0') + tdTransactiondate.ToString("ddMMyyyy") + ".TXT";
+                    lcFilename = lcExportFileName + @"\DDPI" + tcExchangeoperation.Trim() + System.Convert.ToString(loDatatableparam.Rows[0]["DPIDNO"]).Trim().PadLeft(4, '0') + tdTransactiondate.ToString("ddMMyyyy") + ".TXT";
                     DataRow insertRow = _DataTable_Export.NewRow();
                     insertRow["path"] = lcFilename;
                     _DataTable_Export.Rows.Add(insertRow);
@@ -157,7 +157,7 @@ namespace Shortage
                 }
                 else
                 {
-                    lcFilename = lcExportFileName + "/DDPI" + tcExchangeoperation.Trim() + System.Convert.ToString(loDatatableparam.Rows[0]["DPIDNO"]).Trim().PadLeft(4, '0') + tdTransactiondate.ToString("ddMMyyyy") + ".TXT";
+                    lcFilename = lcExportFileName + @"\DDPI" + tcExchangeoperation.Trim() + System.Convert.ToString(loDatatableparam.Rows[0]["DPIDNO"]).Trim().PadLeft(4, '0') + tdTransactiondate.ToString("ddMMyyyy") + ".TXT";
                     DataRow insertRow = _DataTable_Export.NewRow();
                     insertRow["path"] = lcFilename;
                     _DataTable_Export.Rows.Add(insertRow);

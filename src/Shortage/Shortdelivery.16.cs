@@ -292,7 +292,8 @@ namespace Shortage
                     cmd.Parameters.Add(oMlu2);
                     cmd.Parameters.Add(oMlu1);
                     AddRepeated(cmd, oMlfirmnumber, loVelmera.gcFirmnumber);
-                    oMlstockexchange.Value = lcExchange.ToArray(); cmd.Parameters.Add(oMlstockexchange);
+                    oMlstockexchange.Value = lcExchange.ToArray();
+                    cmd.Parameters.Add(oMlstockexchange);
                     AddRepeated(cmd, oMlvirtwhstatus, lcVirtwhstatus);
 
                     int rowaffected = cmd.ExecuteNonQuery();
@@ -428,7 +429,8 @@ namespace Shortage
                     cmd.Parameters.Add(oMlu2);
                     cmd.Parameters.Add(oMlu1);
                     AddRepeated(cmd, oMlfirmnumber, loVelmera.gcFirmnumber);
-                    oMlstockexchange.Value = lcExchange.ToArray(); cmd.Parameters.Add(oMlstockexchange);
+                    oMlstockexchange.Value = lcExchange.ToArray();
+                    cmd.Parameters.Add(oMlstockexchange);
                     rowaffected = cmd.ExecuteNonQuery();
 
                     if (lcTStkB.Count > 0)
@@ -758,7 +760,8 @@ namespace Shortage
                     cmd.Parameters.Add(oMlu2);
                     cmd.Parameters.Add(oMlu1);
                     AddRepeated(cmd, oMlfirmnumber, loVelmera.gcFirmnumber);
-                    oMlstockexchange.Value = lcExchange.ToArray(); cmd.Parameters.Add(oMlstockexchange);
+                    oMlstockexchange.Value = lcExchange.ToArray();
+                    cmd.Parameters.Add(oMlstockexchange);
                     AddRepeated(cmd, oMlvirtwhstatus, lcVirtwhstatus);
                     int rowaffected = cmd.ExecuteNonQuery();
 
@@ -895,7 +898,8 @@ namespace Shortage
                     cmd.Parameters.Add(oMlu2);
                     cmd.Parameters.Add(oMlu1);
                     AddRepeated(cmd, oMlfirmnumber, loVelmera.gcFirmnumber);
-                    oMlstockexchange.Value = lcExchange.ToArray(); cmd.Parameters.Add(oMlstockexchange);
+                    oMlstockexchange.Value = lcExchange.ToArray();
+                    cmd.Parameters.Add(oMlstockexchange);
                     rowaffected = cmd.ExecuteNonQuery();
 
                     if (lcTStkB.Count > 0)

@@ -108,7 +108,7 @@ namespace Shortage
                         lcMaingetclientfilter = "and d.party_code " + tcClientfilter.Replace("|", "'") + "";
 
                     lcSubgetclientfilter = "and  party_code " + tcClientfilter.Replace("|", "'") + "";
-                    lcNsdlclientfilter = "and  (nvl(b.PARTY_BROKER_ID,b.party_code)) " + tcClientfilter.Replace("|", "'") + "";
+                    lcNsdlclientfilter = "and  (nvl(a.PARTY_BROKER_ID,a.party_code)) " + tcClientfilter.Replace("|", "'") + "";
                 }
 
                 //Range
@@ -121,7 +121,7 @@ namespace Shortage
                         lcMaingetclientfilter = lcMaingetclientfilter + "and d.party_code >= '" + tcStartclientcode + "' and d.party_code <= '" + tcEndclientcode + "' ";
 
                     lcSubgetclientfilter = lcSubgetclientfilter + "and party_code >= '" + tcStartclientcode + "' and party_code <= '" + tcEndclientcode + "' ";
-                    lcNsdlclientfilter = lcNsdlclientfilter + "and d.cltdpid>= '" + tcStartclientcode + "' and d.cltdpid <= '" + tcEndclientcode + "' ";
+                    lcNsdlclientfilter = lcNsdlclientfilter + "and a.cltdpid>= '" + tcStartclientcode + "' and a.cltdpid <= '" + tcEndclientcode + "' ";
                 }
                 //name
                 if (!string.IsNullOrEmpty(tcStartclientname))
@@ -142,12 +142,12 @@ namespace Shortage
                 if (tcScripfilter != string.Empty)
                 {
                     if (tnAngleselection == 3)
-                        lcMaingetscripfilter = "and a.scripcode " + tcScripfilter.Replace("|", "'") + "";
+                        lcMaingetscripfilter = "and d.scripcode " + tcScripfilter.Replace("|", "'") + "";
                     else
-                        lcMaingetscripfilter = "and a.scrip_Cd " + tcScripfilter.Replace("|", "'") + "";
+                        lcMaingetscripfilter = "and d.scrip_Cd " + tcScripfilter.Replace("|", "'") + "";
 
                     lcSubgetscripfilter = "and Scrip_Cd " + tcScripfilter.Replace("|", "'") + "";
-                    lcNsdlscripfilter = " and b.isin_code " + tcScripfilter.Replace("|", "'") + "";
+                    lcNsdlscripfilter = " and a.isin_code " + tcScripfilter.Replace("|", "'") + "";
 
                 }
                 //Range
@@ -156,12 +156,12 @@ namespace Shortage
                     if (!string.IsNullOrEmpty(tcEndscripcode))
                     {
                         if (tnAngleselection == 3)
-                            lcMaingetscripfilter = lcMaingetscripfilter + "and a.scripcode >= '" + tcStartscripcode + "' and a.scripcode <= '" + tcEndscripcode + "' ";
+                            lcMaingetscripfilter = lcMaingetscripfilter + "and d.scripcode >= '" + tcStartscripcode + "' and d.scripcode <= '" + tcEndscripcode + "' ";
                         else
-                            lcMaingetscripfilter = lcMaingetscripfilter + "and a.scrip_Cd >= '" + tcStartscripcode + "' and a.scrip_Cd <= '" + tcEndscripcode + "' ";
+                            lcMaingetscripfilter = lcMaingetscripfilter + "and d.scrip_Cd >= '" + tcStartscripcode + "' and d.scrip_Cd <= '" + tcEndscripcode + "' ";
 
                         lcSubgetscripfilter = lcSubgetscripfilter + "and Scrip_Cd >= '" + tcStartscripcode + "' and Scrip_Cd <= '" + tcEndscripcode + "' ";
-                        lcNsdlscripfilter = lcNsdlscripfilter + "and b.isin_code >= '" + tcStartscripcode + "' and b.isin_code <= '" + tcEndscripcode + "' ";
+                        lcNsdlscripfilter = lcNsdlscripfilter + "and a.isin_code >= '" + tcStartscripcode + "' and a.isin_code <= '" + tcEndscripcode + "' ";
 
                     }
                 }

@@ -431,7 +431,7 @@ public partial class Shortdelivery
                         }
                         lcCommand = lcCommand + " NVL(l.COMPENSATE,0) AS COMPENSATE , nvl(l.SETT_ID,0) AS SETT_ID, nvl(max(l.CLIENT_ID),0) AS CLIENT_ID , mt_sett_map.SERIES as SERIES,";
                         lcCommand = lcCommand + " l.settlement_no as settno, l.MARKET_TYPE as MARKET_TYPE , l.BO_DP_ID as BO_DP_ID , l.PRO_AVG_PRICE as PRO_AVG_PRICE , mt_sett_map.EXCHANGE as EXCHANGE, l.ISIN as SCRIP_CD, c.BRANCH_CODE, c.BRANCH_NAME, max(l.remarks) as remarks";
-                        lcCommand = lcCommand + " FROM  MT_SETTLEMENT_MAPPING MT_SETT_MAP INNER JOIN MT_SETTLEMENT_SHORTF l ON (l.settlement_no=mt_sett_map.settlement_no AND l.series=mt_sett_map.series) INNER JOIN MT_SETTLEMENT_TRADE t ON (t.settlement_no=l.settlement_no AND t.series=l.series AND t.client_id=l.client_id) INNER JOIN bo_client_mstr c ON (c.client_id = l.CLIENT_ID and c.branch_code = l.branch_cd) ";
+                        lcCommand = lcCommand + " FROM  MT_SETTLEMENT_MAPPING MT_SETT_MAP INNER JOIN MT_SETTLEMENT_SHORTF l ON (l.settlement_no=mt_sett_map.settlement_no AND l.series=mt_sett_map.series) INNER JOIN MT_SETTLEMENT_TRADE t ON (t.settlement_no=l.settlement_no AND t.series=l.series AND t.client_id=l.client_id AND t.scrip_cd=l.isin) INNER JOIN bo_client_mstr c ON (c.client_id = l.CLIENT_ID and c.branch_code = l.branch_cd) ";
                         lcCommand = lcCommand + " WHERE 1=1" + lcwhsubho2;
                         lcCommand = lcCommand + " AND l.settlement_no IN (" + tcSettlementfilter;
                         lcCommand = lcCommand + ")" + lcequitywhsubho;
@@ -534,7 +534,7 @@ public partial class Shortdelivery
                         }
                         lcCommand = lcCommand + " NVL(l.COMPENSATE,0) AS COMPENSATE , nvl(l.SETT_ID,0) AS SETT_ID, nvl(max(l.CLIENT_ID),0) AS CLIENT_ID , mt_sett_map.SERIES as SERIES,";
                         lcCommand = lcCommand + " l.settlement_no as settno, l.MARKET_TYPE as MARKET_TYPE , l.BO_DP_ID as BO_DP_ID , 0 as PRO_AVG_PRICE , mt_sett_map.EXCHANGE as EXCHANGE, l.ISIN as SCRIP_CD, c.BRANCH_CODE, c.BRANCH_NAME, max(l.remarks) as remarks";
-                        lcCommand = lcCommand + " FROM  MT_SETTLEMENT_MAPPING MT_SETT_MAP INNER JOIN MT_SETTLEMENT_SHORTF l ON (l.settlement_no=mt_sett_map.settlement_no AND l.series=mt_sett_map.series and l.ibt_margin!=0) INNER JOIN MT_SETTLEMENT_TRADE t ON (t.settlement_no=l.settlement_no AND t.series=l.series AND t.client_id=l.client_id) INNER JOIN bo_client_mstr c ON (c.client_id = l.CLIENT_ID and c.branch_code = l.branch_cd) ";
+                        lcCommand = lcCommand + " FROM  MT_SETTLEMENT_MAPPING MT_SETT_MAP INNER JOIN MT_SETTLEMENT_SHORTF l ON (l.settlement_no=mt_sett_map.settlement_no AND l.series=mt_sett_map.series and l.ibt_margin!=0) INNER JOIN MT_SETTLEMENT_TRADE t ON (t.settlement_no=l.settlement_no AND t.series=l.series AND t.client_id=l.client_id AND t.scrip_cd=l.isin) INNER JOIN bo_client_mstr c ON (c.client_id = l.CLIENT_ID and c.branch_code = l.branch_cd) ";
                         lcCommand = lcCommand + " AND l.settlement_no IN (" + tcSettlementfilter;
                         lcCommand = lcCommand + ") and l.ibt_margin!=0  and l.shortage_type=2 " + lcFilter;
                         lcCommand = lcCommand + " and nvl(l.isin,'0') like '%IN%'";
@@ -626,7 +626,7 @@ public partial class Shortdelivery
                         lcCommand = lcCommand + " nvl(max(l.CLIENT_ID),0) AS CLIENT_ID  , mt_sett_map.SERIES as SERIES, max(l.settlement_no) as settno,";
                         lcCommand = lcCommand + " l.MARKET_TYPE as MARKET_TYPE , l.BO_DP_ID as BO_DP_ID , l.PRO_AVG_PRICE as PRO_AVG_PRICE , mt_sett_map.EXCHANGE as EXCHANGE, l.ISIN as SCRIP_CD, c.BRANCH_CODE, c.BRANCH_NAME, max(l.remarks) as remarks";
                         lcCommand = lcCommand + " FROM  MT_SETTLEMENT_MAPPING MT_SETT_MAP INNER JOIN MT_SETTLEMENT_SHORTF l ON (l.settlement_no=mt_sett_map.settlement_no AND l.series=mt_sett_map.series) ";
-                        lcCommand = lcCommand + " INNER JOIN MT_SETTLEMENT_TRADE t ON (t.settlement_no=l.settlement_no AND t.series=l.series AND t.client_id=l.client_id and t.client_id not in (select client_id from bo_client_mstr where branch_id='FOS'))";
+                        lcCommand = lcCommand + " INNER JOIN MT_SETTLEMENT_TRADE t ON (t.settlement_no=l.settlement_no AND t.series=l.series AND t.client_id=l.client_id AND t.scrip_cd=l.isin and t.client_id not in (select client_id from bo_client_mstr where branch_id='FOS'))";
                         lcCommand = lcCommand + " INNER JOIN bo_client_mstr c ON ( c.client_id = l.CLIENT_ID  and c.branch_code = l.branch_cd) ";
                         lcCommand = lcCommand + "      WHERE 1=1" + lcwhsubho;
                         lcCommand = lcCommand + " AND (l.shortage_type=0 or l.shortage_type is null)";
@@ -719,7 +719,7 @@ public partial class Shortdelivery
                         lcCommand = lcCommand + " nvl(max(l.CLIENT_ID),0) AS CLIENT_ID , mt_sett_map.SERIES as SERIES, l.settlement_no as settno,";
                         lcCommand = lcCommand + " l.MARKET_TYPE as MARKET_TYPE , l.BO_DP_ID as BO_DP_ID , l.PRO_AVG_PRICE as PRO_AVG_PRICE , mt_sett_map.EXCHANGE as EXCHANGE, l.ISIN as SCRIP_CD, c.BRANCH_CODE, c.BRANCH_NAME, max(l.remarks) as remarks";
                         lcCommand = lcCommand + " FROM  MT_SETTLEMENT_MAPPING MT_SETT_MAP INNER JOIN MT_SETTLEMENT_SHORTF l ON (l.settlement_no=mt_sett_map.settlement_no AND l.series=mt_sett_map.series) ";
-                        lcCommand = lcCommand + " INNER JOIN MT_SETTLEMENT_TRADE t ON (t.settlement_no=l.settlement_no AND t.series=l.series AND t.client_id=l.client_id and t.client_id not in (select client_id from bo_client_mstr where branch_id='FOS'))";
+                        lcCommand = lcCommand + " INNER JOIN MT_SETTLEMENT_TRADE t ON (t.settlement_no=l.settlement_no AND t.series=l.series AND t.client_id=l.client_id AND t.scrip_cd=l.isin and t.client_id not in (select client_id from bo_client_mstr where branch_id='FOS'))";
                         lcCommand = lcCommand + " INNER JOIN bo_client_mstr c ON ( c.client_id = l.CLIENT_ID  and c.branch_code = l.branch_cd)";
                         lcCommand = lcCommand + " AND l.settlement_no IN (" + tcSettlementfilter;
                         lcCommand = lcCommand + ") AND (l.shortage_type=0 or l.shortage_type is null)";
@@ -1354,7 +1354,7 @@ public partial class Shortdelivery
             lcCommand = lcCommand + " max(l.COMPENSATE) as COMPENSATE, 0 as SETT_ID, l.client_id as CLIENT_ID, l.series as SERIES, l.settlement_no as settno,";
             lcCommand = lcCommand + " '' as MARKET_TYPE, '' as BO_DP_ID, 0 as PRO_AVG_PRICE, l.exchange as EXCHANGE, l.ISIN as SCRIP_CD, o.BRANCH_CODE, o.BRANCH_NAME, max(l.remarks) as remarks";
             lcCommand = lcCommand + " FROM MT_SETTLEMENT_MAPPING MT_SETT_MAP INNER JOIN MT_SETTLEMENT_SHORTF l ON (l.settlement_no=mt_sett_map.settlement_no AND l.series=mt_sett_map.series)";
-            lcCommand = lcCommand + " INNER JOIN MT_SETTLEMENT_TRADE t ON (t.settlement_no=l.settlement_no AND t.series=l.series AND t.client_id=l.client_id)";
+            lcCommand = lcCommand + " INNER JOIN MT_SETTLEMENT_TRADE t ON (t.settlement_no=l.settlement_no AND t.series=l.series AND t.client_id=l.client_id AND t.scrip_cd=l.isin)";
             lcCommand = lcCommand + " INNER JOIN bo_client_mstr o ON (o.client_id = l.CLIENT_ID and o.branch_code = l.branch_cd)";
             lcCommand = lcCommand + " INNER JOIN dp_acct_mstr dp ON (dp.branch_cd = o.branch_code AND dp.dp_id = l.bo_dp_id AND dp.dptype in (";
             lcCommand = lcCommand + tcDematfilter;

@@ -801,11 +801,12 @@ namespace Velmera
                                 }
                                 if (lotbl4.Rows.Count == 0 && (gcFirmnumber == "VSLVSM" || gcFirmnumber == "VSLNUT"))
                                 {
-                                    // For those two firms the list is the two fixed codes with no
-                                    // trailing "". It is the only list here without the sentinel.
-                                    gaSubbranchho = new string[lotbl4.Rows.Count + 2];
+                                    // For those two firms the list is the two fixed codes, ended by ""
+                                    // as every other list here is.
+                                    gaSubbranchho = new string[lotbl4.Rows.Count + 3];
                                     gaSubbranchho[0] = "VS";
                                     gaSubbranchho[1] = "VSLH";
+                                    gaSubbranchho[2] = "";
                                 }
                                 else
                                 {
@@ -945,9 +946,10 @@ namespace Velmera
                                 }
                                 if (lotbl4.Rows.Count == 0 && (gcFirmnumber == "VSLVSM" || gcFirmnumber == "VSLNUT"))
                                 {
-                                    gaSubbranchho = new string[lotbl4.Rows.Count + 2];
+                                    gaSubbranchho = new string[lotbl4.Rows.Count + 3];
                                     gaSubbranchho[0] = "VS";
                                     gaSubbranchho[1] = "VSLH";
+                                    gaSubbranchho[2] = "";
                                 }
                                 else
                                 {

@@ -60,6 +60,26 @@ namespace Backoffice.Tests
             }
         }
 
+        [Theory]
+        [InlineData(1, 0)]   // dispatch role
+        [InlineData(0, 1)]   // finance role
+        public void Initconnection_gives_VSLVSM_without_branch_rows_the_two_fixed_branches(int dispatch, int finance)
+        {
+            Db.Exec("INSERT INTO fmparameter VALUES ('VSLVSM', $1, 1, 0, $2, $3, 0, 0, 0, 0, 0, 0)", Db.User, dispatch, finance);
+            try
+            {
+                var session = new Velmera.ldclasslibrary();
+                session.Initconnection(Db.Source, Db.User, Db.Password, "VSLVSM", Db.Year, "", "", 1, DateTime.Today, "H1", true, "127.0.0.1", 0);
+                Assert.Equal(new[] { "VS", "VSLH", "" }, session.gaSubbranchho);
+                string filter = session.Loginoperatorfilter("t", "subho", 0, true);
+                Assert.Equal(2L, Db.Scalar("SELECT count(*) FROM (VALUES ('VS'), ('VSLH'), ('V1')) t (subho) WHERE 1=1" + filter));
+            }
+            finally
+            {
+                Db.Exec("DELETE FROM fmparameter");
+            }
+        }
+
         [Fact]
         public void Initconnection_refuses_bad_password_missing_rights_session_and_directory()
         {

@@ -174,7 +174,7 @@ namespace Backoffice.Tests
             var loVelmera = Db.Login();
             DataTable loPath = Notional(loVelmera, lcXml, lcFolder, "DST");
             Assert.Equal("T:File Generated Successfully ", loVelmera.gcErrormessage);
-            string lcFile = lcFolder + "/DDPIDST0012" + Trade.AddDays(1).ToString("ddMMyyyy") + ".TXT";
+            string lcFile = lcFolder + @"\DDPIDST0012" + Trade.AddDays(1).ToString("ddMMyyyy") + ".TXT";
             Assert.Equal(lcFile, loPath.Rows[1]["path"]);
             Assert.Equal(new[] { "RECORD_COUNT_START_12/15/2026_3",
                 "RECORD_DATA_1234_INE009A01021_Infosys_2026101_60_60",

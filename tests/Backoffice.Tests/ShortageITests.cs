@@ -25,11 +25,11 @@ namespace Backoffice.Tests
                 {
                     Db.Exec("INSERT INTO bo_client_mstr (client_id, client_code, client_name, client_type, ba_number, phy_client_id, deleted_ind, branch_id, branch_code, branch_name, client_category, person_kyc_code, subbroker_code) VALUES ($1, $1, 'Client ' || $1, 'I', 'F001', 5, 1, 'BR', $2, 'Branch ' || $2, 'RET', 'PAN' || $1, 1)", lcId, lcBranch);
                     Db.Exec("INSERT INTO mt_settlement_shortf (client_id, firm_id, financial_year, compensate, settlement_no, series, branch_cd, shortage_type, isin, deleted_ind, pro_scrip_cd, exchange, exchange_code, pay_in, shortage_qty, short_qty, bo_dp_id, remarks, margin_pay) VALUES ($1, 'F001', '2026-2027', 5, '2026001', 'N', $2, 0, 'INE001A01', 1, 'S1', 'NSE', 'NSE', '2026-12-05', 100, 10, 'IN300', 'late', 'M9')", lcId, lcBranch);
-                    Db.Exec("INSERT INTO mt_settlement_trade (client_id, firm_id, settlement_no, series, debit_qty, credit_qty, client_had_qty) VALUES ($1, 'F001', '2026001', 'N', 60, 0, 90)", lcId);
+                    Db.Exec("INSERT INTO mt_settlement_trade (client_id, firm_id, settlement_no, series, scrip_cd, debit_qty, credit_qty, client_had_qty) VALUES ($1, 'F001', '2026001', 'N', 'INE001A01', 60, 0, 90)", lcId);
                 }
                 Db.Exec("INSERT INTO bo_client_mstr (client_id, client_code, client_name, client_type, ba_number, phy_client_id, deleted_ind, branch_id, branch_code, branch_name, subbroker_code) VALUES ('C3', 'C3', 'Client C3', 'I', 'F001', 6, 1, 'BR', 'B3', 'Branch B3', 1)");
                 Db.Exec("INSERT INTO mt_settlement_shortf (client_id, firm_id, financial_year, compensate, settlement_no, series, branch_cd, shortage_type, ibt_margin, isin, deleted_ind, exchange, exchange_code, pay_in, short_qty) VALUES ('C3', 'F001', '2026-2027', 5, '2026001', 'N', 'B3', 2, 1, 'INE003A01', 1, 'NSE', 'NSE', '2026-12-05', 25)");
-                Db.Exec("INSERT INTO mt_settlement_trade (client_id, firm_id, settlement_no, series, debit_qty, buy_qty) VALUES ('C3', 'F001', '2026001', 'N', 5, 30)");
+                Db.Exec("INSERT INTO mt_settlement_trade (client_id, firm_id, settlement_no, series, scrip_cd, debit_qty, buy_qty) VALUES ('C3', 'F001', '2026001', 'N', 'INE003A01', 5, 30)");
                 Db.Exec("INSERT INTO mt_settlement_mapping (settlement_no, series, exchange) VALUES ('2026001', 'N', 'NSE')");
                 Db.Exec("INSERT INTO dp_acct_mstr (branch_cd, dp_id, dp_cltno, dptype, default_dp, deleted_ind, sb_number) VALUES ('B1', 'IN300', '111', 'POOL', 1, 1, 1)");
                 mlReady = true;
@@ -68,6 +68,27 @@ namespace Backoffice.Tests
         }
     
         [Fact]
+        public void Shortagedeliveries_gives_each_scrip_its_own_trades()
+        {
+            // Client AX3 short in two scrips of one settlement, on IN ISINs (2026005) and others (2026007).
+            Db.Exec("INSERT INTO bo_client_mstr (client_id, client_code, client_name, client_type, ba_number, phy_client_id, deleted_ind, branch_id, branch_code, branch_name) VALUES ('AX3', 'AX3', 'Client AX3', 'I', 'F001', 8, 1, 'BR', 'B5', 'Branch B5')");
+            Db.Exec("INSERT INTO mt_settlement_mapping (settlement_no, series, exchange) VALUES ('2026005', 'N', 'NSE'), ('2026007', 'N', 'NSE')");
+            foreach (var (lcSettlement, lcIsin, lnShort, lnDelivered) in new[] { ("2026005", "INE777X01", 40, 25), ("2026005", "INE999Z01", 10, 4), ("2026007", "GBP777X01", 40, 25), ("2026007", "JPY999Z01", 10, 4) })
+            {
+                Db.Exec("INSERT INTO mt_settlement_shortf (client_id, firm_id, financial_year, compensate, settlement_no, series, branch_cd, shortage_type, isin, deleted_ind, exchange, exchange_code, pay_in, shortage_qty) VALUES ('AX3', 'F001', '2026-2027', 5, $1, 'N', 'B5', 0, $2, 1, 'NSE', 'NSE', '2026-12-05', $3)", lcSettlement, lcIsin, lnShort);
+                Db.Exec("INSERT INTO mt_settlement_trade (client_id, firm_id, settlement_no, series, scrip_cd, exchange_code, debit_qty) VALUES ('AX3', 'F001', $1, 'N', $2, 'NSE', $3)", lcSettlement, lcIsin, lnDelivered);
+            }
+            foreach (var (lnAngle, lcSettlement, lcFirst, lcSecond) in new[] { (1, "'2026005'", "INE777X01", "INE999Z01"), (5, "'2026005'", "INE777X01", "INE999Z01"), (7, "'2026007'", "GBP777X01", "JPY999Z01") })
+            {
+                var loSession = Db.Login();
+                DataTable loRows = Shortage(loSession, lnAngle, tcSettlementfilter: lcSettlement);
+                Assert.True(loRows != null, loSession.gcErrormessage);
+                Assert.Equal(new[] { lcFirst + "/25/15", lcSecond + "/4/6" },
+                    loRows.Select("CLIENT_CODE = 'AX3'").Select(r => r["SCRIP_CD"] + "/" + r["DELIVERY_QTY"] + "/" + r["NOT_DELIVERY_QTY"]).OrderBy(c => c));
+            }
+        }
+
+        [Fact]
         public void getClientlisttable_lists_open_orders_with_pending_quantity()
         {
             Db.Exec("INSERT INTO tbat_customer (subbranchcode, depot_code) VALUES ('K1', 'D1')");
@@ -102,6 +123,34 @@ namespace Backoffice.Tests
             Assert.Equal("M1/SB", loRows.Rows[0]["CMBPID"]);
         }
     
+        [Fact]
+        public void Deliveryposition_client_and_scrip_filters_reach_every_part()
+        {
+            foreach (var (lcClient, lcScrip) in new[] { ("P5", "S5"), ("P5", "S6"), ("P6", "S5") })
+            {
+                Db.Exec("INSERT INTO vw_position (firm_name, client_code, party_code, scrip_cd, settlement_number) VALUES ('F001', $1, $1, $2, '2026006')", lcClient, lcScrip);
+                foreach (string lcView in new[] { "vw_delivery_demat_mst", "vw_delivery_physical_mst", "vw_delivery_nsdl_mst" })
+                {
+                    Db.Exec("INSERT INTO " + lcView + " (firm_name, party_code, scrip_cd, isin_code) VALUES ('F001', $1, $2, $2)", lcClient, lcScrip);
+                }
+            }
+            DataRow[] Rows(string tcClientfilter, string tcScripfilter)
+            {
+                var loSession = Db.Login();
+                DataTable loRows = new Shortage.Shortdelivery().Deliveryposition(1, 1, "", "", "", " ", " and A.scrip_cd in ('S5', 'S6')", " and A.scrip_cd in ('S5', 'S6')",
+                    loSession, " and D.SETTLEMENT_NUMBER = '2026006'", tcClientfilter, tcScripfilter, "", "", "", "", "", "", "", "");
+                Assert.True(loRows != null, loSession.gcErrormessage);
+                return loRows.Rows.Cast<DataRow>().ToArray();
+            }
+            // Each of the four parts keeps two of its three rows.
+            DataRow[] loScrip = Rows("", "= |S5|");
+            Assert.Equal(8, loScrip.Length);
+            Assert.All(loScrip, r => Assert.Equal("S5", r["SCRIP_CD"]));
+            DataRow[] loClient = Rows("= |P5|", "");
+            Assert.Equal(8, loClient.Length);
+            Assert.All(loClient, r => Assert.Equal("P5", r["CLIENT_CODE"]));
+        }
+
         [Fact]
         public void InternalmarketShortage_lists_open_picklists_of_the_settlement()
         {
