@@ -77,6 +77,8 @@ CREATE TABLE transettings (tran_code varchar(10), transaction_date oracle.date, 
 CREATE TABLE filvw (insurer_code varchar(10), userid varchar(30), cheqino varchar(20), partycode varchar(10));
 CREATE TABLE indtvw (LIKE filvw);
 CREATE TABLE ppindvw (LIKE filvw);
+-- The login hierarchy Loginoperatorfilter reads for a login of more than 75 branches.
+CREATE TABLE insurer_corp (insccode varchar(30), supinscco varchar(30), rateline varchar(10), ratecode varchar(10), firm_number varchar(10));
 
 
 -- LdAddon (account lists, settlement master, exchange parameters)

@@ -74,7 +74,7 @@ namespace Oracle.ManagedDataAccess.Client
                 i = lnEnd;
             }
             loOut.Append(RewriteCode(loCode.ToString(), loStatement));
-            loStatement.Sql = OracleCalls(AliasDerivedTables(PlaceLimits(OuterJoins(moRegexpNull.Replace(loOut.ToString(), "$1 '')")))));
+            loStatement.Sql = OracleCalls(AliasDerivedTables(PlaceLimits(OuterJoins(Hierarchies(moRegexpNull.Replace(loOut.ToString(), "$1 '')"))))));
             return loStatement;
         }
 
@@ -255,6 +255,37 @@ namespace Oracle.ManagedDataAccess.Client
             return laQuoted;
         }
 
+        // Oracle's hierarchical query SELECT … FROM t [a] [WHERE w] START WITH s CONNECT BY c, where c
+        // names the parent row's columns with PRIOR, reads t as a recursive WITH of whole rows: the
+        // rows meeting s, then the rows of t that c joins to a row found, repeated. WHERE w filters
+        // the result, as Oracle applies it after the hierarchy is built.
+        private static readonly Regex moStartWith = new Regex(@"\bstart\s+with\b", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+        private static readonly Regex moConnectBy = new Regex(@"\bconnect\s+by\b", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+        private static readonly Regex moPrior = new Regex(@"\bprior\s+(?:" + mcName + @"\s*\.\s*)?(" + mcName + ")", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+        private static readonly Regex moHierarchyFrom = new Regex(@"^\s*(?<t>" + mcName + @"(?:\s*\.\s*" + mcName + @")?)(?:\s+(?!where\b)(?<a>" + mcName + @"))?\s*(?:\bwhere\b(?<w>.*))?$", RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.Singleline);
+
+        private static string Hierarchies(string tcSql)
+        {
+            while (true)
+            {
+                bool[] laQuoted = Quoted(tcSql);
+                Match loStart = moStartWith.Matches(tcSql).Cast<Match>().FirstOrDefault(m => !laQuoted[m.Index]);
+                if (loStart == null) return tcSql;
+                int lnFrom = FromOf(tcSql, laQuoted, loStart.Index), lnEnd = LevelEnd(tcSql, loStart.Index, null);
+                Match loConnect = moConnectBy.Matches(tcSql.Substring(0, lnEnd), loStart.Index).Cast<Match>().FirstOrDefault(m => !laQuoted[m.Index]);
+                Match loTable = lnFrom < 0 ? Match.Empty : moHierarchyFrom.Match(tcSql.Substring(lnFrom + 4, loStart.Index - lnFrom - 4));
+                if (loConnect == null || !loTable.Success) return tcSql;
+                string lcAlias = loTable.Groups["a"].Success ? loTable.Groups["a"].Value : Regex.Match(loTable.Groups["t"].Value, mcName + @"$").Value;
+                string lcStart = tcSql.Substring(loStart.Index + loStart.Length, loConnect.Index - loStart.Index - loStart.Length);
+                string lcConnect = moPrior.Replace(tcSql.Substring(loConnect.Index + loConnect.Length, lnEnd - loConnect.Index - loConnect.Length),
+                    m => laQuoted[loConnect.Index + loConnect.Length + m.Index] ? m.Value : "(ora_h.ora_p)." + m.Groups[1].Value);
+                string lcTable = loTable.Groups["t"].Value + " " + lcAlias;
+                tcSql = tcSql.Substring(0, lnFrom + 4) + " (WITH RECURSIVE ora_h(ora_p) AS (SELECT " + lcAlias + " FROM " + lcTable + " WHERE " + lcStart
+                    + " UNION ALL SELECT " + lcAlias + " FROM ora_h, " + lcTable + " WHERE " + lcConnect + ") SELECT (ora_p).* FROM ora_h) " + lcAlias
+                    + (loTable.Groups["w"].Success ? " WHERE" + loTable.Groups["w"].Value : "") + " " + tcSql.Substring(lnEnd);
+            }
+        }
+
         // Oracle's (+) outer join: each "x = t.c(+)" (or "t.c(+) = x") becomes 1=1 where it stood, and
         // the table t leaves its query level's FROM list for a LEFT JOIN t ON (x = t.c) at the list's
         // end; the other entries are joined by CROSS JOIN, so that ON may name any of them.
@@ -327,17 +358,24 @@ namespace Oracle.ManagedDataAccess.Client
             return -1;
         }
 
-        // ODP.NET binds by position unless BindByName is set; where the count of parameters and
-        // of placeholders differ, the names decide, as one name may stand several times.
+        // ODP.NET binds by position unless BindByName is set: a positional statement with more
+        // parameters than placeholders fails with ORA-01036, one with fewer with ORA-01008.
         internal static List<OracleParameter> Bind(Statement toStatement, List<OracleParameter> toParameters, bool tlBindByName)
         {
             var loBound = new List<OracleParameter>();
             var loNumbers = new string[toStatement.Placeholders.Count];
-            bool llByName = tlBindByName || toParameters.Count != toStatement.Placeholders.Count;
+            if (!tlBindByName && toParameters.Count > loNumbers.Length)
+            {
+                throw new OracleException(1036, "ORA-01036: illegal variable name/number", null);
+            }
+            if (!tlBindByName && toParameters.Count < loNumbers.Length)
+            {
+                throw new OracleException(1008, "ORA-01008: not all variables bound", null);
+            }
             for (int i = 0; i < loNumbers.Length; i++)
             {
                 OracleParameter loParameter;
-                if (llByName)
+                if (tlBindByName)
                 {
                     loParameter = toParameters.FirstOrDefault(p => SameName(p.ParameterName, toStatement.Placeholders[i]));
                     if (loParameter == null)

@@ -210,10 +210,14 @@ namespace Backoffice.Tests
             session.gaSubbranchho = new[] { "B1", "B'2", "" };
             Assert.Equal(1, Rows(session.Loginoperatorfilter("t", "branch", 0, false)));
 
+            // Over 75 branches: the ratecode of the login's hierarchy (CONNECT BY), as the front end runs it.
+            Db.Exec("INSERT INTO insurer_corp VALUES ($1, 'TOP', 'ho', 'R1', $2), ('K1', $1, 'a', 'R1 ', $2), ('K2', 'K1', 'a', 'R1', $2), ('Z', 'Q', 'ho', 'R2', $2), ('K3', $1, 'a', 'R3', 'F009')", Db.User, Db.Firm);
+            Db.Exec("INSERT INTO ppindvw (insurer_code, partycode) VALUES ('R1', 'P1'), ('R2', 'P2'), ('R3', 'P3')");
             session.gaSubbranchho = Enumerable.Range(0, 80).Select(i => "B" + i).Concat(new[] { "" }).ToArray();
-            string tree = session.Loginoperatorfilter("t", "branch", 0, true);
-            Assert.Contains("CONNECT BY", tree);
-            Assert.Equal(tree.Count(c => c == '('), tree.Count(c => c == ')'));
+            var reader = Db.Login();
+            DataTable tree = reader.Ld_Datatable("select partycode from ppindvw t" + session.Loginoperatorfilter("t", "insurer_code", 0, false));
+            Assert.True(tree != null, reader.gcErrormessage);
+            Assert.Equal("P1", Assert.Single(tree.Rows.Cast<DataRow>())["PARTYCODE"]);
 
             session.gaSubbranchho = new[] { "B1", "" };
             session.gnIndividuallogin = 1;
