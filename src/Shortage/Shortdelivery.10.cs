@@ -171,6 +171,7 @@ namespace Shortage
                 {
                     if (Convert.ToInt64(lDtXml.Rows[row1]["val1"]) > 0)
                     {
+                        index = -1;
                         for (int i = 0; i < laRevExchange.Length; i++)
                         {
                             if (laRevExchange[i] == Convert.ToString(lDtXml.Rows[row1]["MKTFLAG"]))
@@ -178,6 +179,10 @@ namespace Shortage
                                 index = i;
                                 break;
                             }
+                        }
+                        if (index < 0)
+                        {
+                            continue;
                         }
                         //debit
                         Mktflag.Add(laRevExchange[index]);
@@ -194,9 +199,9 @@ namespace Shortage
                         drcr.Add("DR");
                         argu4.Add(12);
                         transferFlag.Add(tcInternalcode);
-                        laargu1.Add(Convert.ToString(lDtXml.Rows[row1]["TF_DT"]).Substring(0, 2).Equals("BR") ? "BROKERAGE" : "PAYMENT");
-                        argu2.Add(Convert.ToString(lDtXml.Rows[row1]["TF_DT"]).Substring(0, 2).Equals("BR") ? "BROKERAGE" : "PAYMENT");
-                        argu3.Add(Convert.ToInt16(lDtXml.Rows[row1]["tran_no"]));
+                        laargu1.Add(Convert.ToString(lDtXml.Rows[row1]["TF_DT"]).StartsWith("BR", StringComparison.Ordinal) ? "BROKERAGE" : "PAYMENT");
+                        argu2.Add(Convert.ToString(lDtXml.Rows[row1]["TF_DT"]).StartsWith("BR", StringComparison.Ordinal) ? "BROKERAGE" : "PAYMENT");
+                        argu3.Add(Convert.ToInt32(lDtXml.Rows[row1]["tran_no"]));
                         DataTable ldtincr1 = new DataTable();
                         lcSql = gfCheckError(271714);
                         loVelmera.moDataadapter = new OracleDataAdapter(lcSql, loVelmera.gcConn);
@@ -220,9 +225,9 @@ namespace Shortage
                         drcr.Add(string.IsNullOrWhiteSpace(Convert.ToString(lDtXml.Rows[row1]["FF_DT"])) && string.IsNullOrWhiteSpace(Convert.ToString(lDtXml.Rows[row1]["TF_DT"])) ? gfCheckError(226674) : "DR");
                         argu4.Add(12);
                         transferFlag.Add(tcInternalcode);
-                        laargu1.Add(Convert.ToString(lDtXml.Rows[row1]["TF_DT"]).Substring(0, 2).Equals("BR") ? "BROKERAGE" : "PAYMENT");
-                        argu2.Add(Convert.ToString(lDtXml.Rows[row1]["TF_DT"]).Substring(0, 2).Equals("BR") ? "BROKERAGE" : "PAYMENT");
-                        argu3.Add(Convert.ToInt16(lDtXml.Rows[row1]["tran_no"]));
+                        laargu1.Add(Convert.ToString(lDtXml.Rows[row1]["TF_DT"]).StartsWith("BR", StringComparison.Ordinal) ? "BROKERAGE" : "PAYMENT");
+                        argu2.Add(Convert.ToString(lDtXml.Rows[row1]["TF_DT"]).StartsWith("BR", StringComparison.Ordinal) ? "BROKERAGE" : "PAYMENT");
+                        argu3.Add(Convert.ToInt32(lDtXml.Rows[row1]["tran_no"]));
                         DataTable ldtincr2 = new DataTable();
                         lcSql = gfCheckError(271982);
                         loVelmera.moDataadapter = new OracleDataAdapter(lcSql, loVelmera.gcConn);
@@ -247,9 +252,9 @@ namespace Shortage
                             transferFlag.Add("");
                             Creditvalue.Add(Convert.ToDouble(lDtXml.Rows[row1]["val1"]));
                             Debitvalue.Add(0.00);
-                            laargu1.Add(Convert.ToString(lDtXml.Rows[row1]["TF_DT"]).Substring(0, 2).Equals("BR") ? "BROKERAGE" : "PAYMENT");
-                            argu2.Add(Convert.ToString(lDtXml.Rows[row1]["TF_DT"]).Substring(0, 2).Equals("BR") ? "BROKERAGE" : "PAYMENT");
-                            argu3.Add(Convert.ToInt16(lDtXml.Rows[row1]["tran_no"]));
+                            laargu1.Add(Convert.ToString(lDtXml.Rows[row1]["TF_DT"]).StartsWith("BR", StringComparison.Ordinal) ? "BROKERAGE" : "PAYMENT");
+                            argu2.Add(Convert.ToString(lDtXml.Rows[row1]["TF_DT"]).StartsWith("BR", StringComparison.Ordinal) ? "BROKERAGE" : "PAYMENT");
+                            argu3.Add(Convert.ToInt32(lDtXml.Rows[row1]["tran_no"]));
                             DataTable ldtincr3 = new DataTable();
                             lcSql = gfCheckError(271714);
                             loVelmera.moDataadapter = new OracleDataAdapter(lcSql, loVelmera.gcConn);
@@ -272,9 +277,9 @@ namespace Shortage
                             transferFlag.Add(Convert.ToString(lDtXml.Rows[row1]["CONCLIENT_CD"]));
                             Creditvalue.Add(0.00);
                             Debitvalue.Add(Convert.ToDouble(lDtXml.Rows[row1]["val1"]));
-                            laargu1.Add(Convert.ToString(lDtXml.Rows[row1]["TF_DT"]).Substring(0, 2).Equals("BR") ? "BROKERAGE" : "PAYMENT");
-                            argu2.Add(Convert.ToString(lDtXml.Rows[row1]["TF_DT"]).Substring(0, 2).Equals("BR") ? "BROKERAGE" : "PAYMENT");
-                            argu3.Add(Convert.ToInt16(lDtXml.Rows[row1]["tran_no"]));
+                            laargu1.Add(Convert.ToString(lDtXml.Rows[row1]["TF_DT"]).StartsWith("BR", StringComparison.Ordinal) ? "BROKERAGE" : "PAYMENT");
+                            argu2.Add(Convert.ToString(lDtXml.Rows[row1]["TF_DT"]).StartsWith("BR", StringComparison.Ordinal) ? "BROKERAGE" : "PAYMENT");
+                            argu3.Add(Convert.ToInt32(lDtXml.Rows[row1]["tran_no"]));
                             DataTable ldtincr4 = new DataTable();
                             lcSql = gfCheckError(271982);
                             loVelmera.moDataadapter = new OracleDataAdapter(lcSql, loVelmera.gcConn);
@@ -372,12 +377,30 @@ namespace Shortage
                     }
                 }
                 loVelmera.gcErrormessage = "10#Error in EODGeneration->" + loError.Message + Environment.NewLine + "Error when insert " + MethodBase.GetCurrentMethod().Name + "at line no: " + tnline.ToString();
+                if (txnMrktBalInsert != null)
+                {
+                    try
+                    {
+                        txnMrktBalInsert.Rollback();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
                 if (loVelmera.gcConn.State == ConnectionState.Open)
                 {
                     loVelmera.gcConn.Close();
                 }
                 loVelmera.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, loError.StackTrace, loVelmera.gcErrormessage, loVelmera.gcFirmnumber, loVelmera.gcUserid + loVelmera.gcLoginipaddress,"");
                 return null;
+            }
+            finally
+            {
+                if (txnMrktBalInsert != null)
+                {
+                    txnMrktBalInsert.Dispose();
+                }
+                cmdMrktBalInsert.Dispose();
             }
         }
     }
