@@ -214,7 +214,7 @@ namespace Shortage
                 int lcLine = 0;
                 if (Regex.IsMatch(loException.StackTrace, "line (\\d+)"))
                     if (Regex.Match(loException.StackTrace, "line (\\d+)").Index > 0)
-                        lcLine = Convert.ToInt32(loException.StackTrace.Substring(loException.StackTrace.IndexOf("line", 0) + 6));
+                        lcLine = Convert.ToInt32(Regex.Match(loException.StackTrace, "line (\\d+)").Groups[1].Value);
                 loVelmera.gcErrormessage = "E:093" + loException.Message + Environment.NewLine + "Error In Module :" + MethodBase.GetCurrentMethod().Name + "at line " + lcLine.ToString();
                 loVelmera.WriteToErrorLog("Notional ISS REC EPI PayIN DETAILS", loException.StackTrace, loVelmera.gcErrormessage, loVelmera.gcFirmnumber, loVelmera.gcUserid, sqlsc);
                 if ((loVelmera.gcConn.State == ConnectionState.Open))
