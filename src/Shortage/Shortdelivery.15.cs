@@ -8,6 +8,7 @@ using Velmera;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 using System.Text.RegularExpressions;
+using System.Globalization;
 
 namespace Shortage
 {
@@ -304,7 +305,7 @@ namespace Shortage
                 lcSql += Resources.Provisionaldr_Sql_101;
                 lcSql += Resources.Provisionaldr_Sql_102;
                 lcSql += Resources.Provisionaldr_Sql_103;
-                lcSql = lcSql + Resources.Provisionaldr_Sql_104 + tnMarkuppercentage.ToString() + Resources.Provisionaldr_Sql_105;
+                lcSql = lcSql + Resources.Provisionaldr_Sql_104 + tnMarkuppercentage.ToString(CultureInfo.InvariantCulture) + Resources.Provisionaldr_Sql_105;
                 lcSql += Resources.Provisionaldr_Sql_106;
                 lcSql = lcSql + Resources.Provisionaldr_Sql_100 + tnApplystdrate.ToString() + Resources.Provisionaldr_Sql_064;
                 lcSql += Resources.Provisionaldr_Sql_101;
@@ -319,7 +320,7 @@ namespace Shortage
                 lcSql += Resources.Provisionaldr_Sql_113;
                 lcSql += Resources.Provisionaldr_Sql_114;
                 lcSql += Resources.Provisionaldr_Sql_115;
-                lcSql = lcSql + Resources.Provisionaldr_Sql_116 + tnMarkuppercentage.ToString() + Resources.Provisionaldr_Sql_105;
+                lcSql = lcSql + Resources.Provisionaldr_Sql_116 + tnMarkuppercentage.ToString(CultureInfo.InvariantCulture) + Resources.Provisionaldr_Sql_105;
                 lcSql += Resources.Provisionaldr_Sql_117;
                 lcSql = lcSql + Resources.Provisionaldr_Sql_118 + tnApplystdrate.ToString() + Resources.Provisionaldr_Sql_064;
                 lcSql += Resources.Provisionaldr_Sql_119;
@@ -333,7 +334,7 @@ namespace Shortage
                 lcSql += Resources.Provisionaldr_Sql_127;
                 lcSql += Resources.Provisionaldr_Sql_128;
                 lcSql += Resources.Provisionaldr_Sql_129;
-                lcSql = lcSql + Resources.Provisionaldr_Sql_130 + tnMarkuppercentage.ToString() + Resources.Provisionaldr_Sql_131;
+                lcSql = lcSql + Resources.Provisionaldr_Sql_130 + tnMarkuppercentage.ToString(CultureInfo.InvariantCulture) + Resources.Provisionaldr_Sql_131;
                 lcSql += Resources.Provisionaldr_Sql_132;
                 lcSql = lcSql + Resources.Provisionaldr_Sql_133 + tnApplystdrate.ToString() + Resources.Provisionaldr_Sql_064;
                 lcSql += Resources.Provisionaldr_Sql_134;
@@ -347,7 +348,7 @@ namespace Shortage
                 lcSql += Resources.Provisionaldr_Sql_142;
                 lcSql += Resources.Provisionaldr_Sql_143;
                 lcSql += Resources.Provisionaldr_Sql_144;
-                lcSql = lcSql + Resources.Provisionaldr_Sql_145 + tnMarkuppercentage.ToString() + Resources.Provisionaldr_Sql_131;
+                lcSql = lcSql + Resources.Provisionaldr_Sql_145 + tnMarkuppercentage.ToString(CultureInfo.InvariantCulture) + Resources.Provisionaldr_Sql_131;
                 lcSql += Resources.Provisionaldr_Sql_146;
                 lcSql = lcSql + Resources.Provisionaldr_Sql_141 + tnApplystdrate.ToString() + Resources.Provisionaldr_Sql_064;
                 lcSql += Resources.Provisionaldr_Sql_142;
