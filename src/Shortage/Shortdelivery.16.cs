@@ -139,8 +139,11 @@ namespace Shortage
                     //Get the official entry and trackid numbers
                     ldt = new DataTable();
                     lcQ = "select logicnext_official_entryno() as ENTRYID,logicnext_official_trackno() as TRACKID FROM DUAL";
-                    loVelmera.moDataadapter = new OracleDataAdapter(lcQ, loVelmera.gcConn);
-                    loVelmera.moDataadapter.Fill(ldt);
+                    using (OracleDataAdapter loEntryadapter = new OracleDataAdapter(lcQ, loVelmera.gcConn))
+                    {
+                        loVelmera.moDataadapter = loEntryadapter;
+                        loVelmera.moDataadapter.Fill(ldt);
+                    }
                     lnEntryid.Add(Convert.ToInt64(ldt.Rows[0]["ENTRYID"]));
                     lnTrackid.Add(Convert.ToInt64(ldt.Rows[0]["TRACKID"]));
 
@@ -607,6 +610,7 @@ namespace Shortage
                         loTransdateadapter.SelectCommand.Parameters.Add("p_lookupstockid", OracleDbType.Varchar2).Value = Convert.ToString(loDatatable.Rows[i]["UNIQUENO"]);
                         loVelmera.moDataadapter = loTransdateadapter;
                         loVelmera.moDataadapter.Fill(loTransdatetable);
+                        loTransdateadapter.Dispose();
 
                         if (loTransdatetable.Rows.Count > 0)
                         {
@@ -631,8 +635,11 @@ namespace Shortage
                     //Get the official entry and trackid numbers
                     ldt = new DataTable();
                     lcQ = "select logicnext_official_entryno() as ENTRYID,logicnext_official_trackno() as TRACKID FROM DUAL";
-                    loVelmera.moDataadapter = new OracleDataAdapter(lcQ, loVelmera.gcConn);
-                    int lni2 = loVelmera.moDataadapter.Fill(ldt);
+                    using (OracleDataAdapter loEntryadapter = new OracleDataAdapter(lcQ, loVelmera.gcConn))
+                    {
+                        loVelmera.moDataadapter = loEntryadapter;
+                        int lni2 = loVelmera.moDataadapter.Fill(ldt);
+                    }
                     lnEntryid.Add(Convert.ToInt64(ldt.Rows[0]["ENTRYID"]));
                     lnTrackid.Add(Convert.ToInt64(ldt.Rows[0]["TRACKID"]));
 
@@ -1034,6 +1041,10 @@ namespace Shortage
                 loVelmera.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, loVelmera.gcFirmnumber, loVelmera.gcUserid + loVelmera.gcLoginipaddress, "");
 
                 return null;
+            }
+            finally
+            {
+                cmd.Dispose();
             }
         }
 
