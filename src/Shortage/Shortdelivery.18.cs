@@ -167,7 +167,7 @@ namespace Shortage
                         {
                             loVelmera.gcErrormessage = "VL013: Royalty books '" + Convert.ToString(ldsourcetab.Rows[i]["SeriesCode"]) + "-"
                                 + Convert.ToInt32(ldsourcetab.Rows[i]["SerialNum"]).ToString() + "' " + Convert.ToString(tcBuyBooktypecode) + "is not belongs to settlement period '" + Convert.ToString(sldbSettle.Rows[0]["SETTLED_FROM"])
-                                + "' to '" + tdReversalDate.ToString("dd/MM/yyyy");
+                                + "' to '" + Convert.ToString(sldbSettle.Rows[0]["SETTLED_TODATE"]);
                             if (loVelmera.gcConn.State == ConnectionState.Open)
                             {
                                 loVelmera.gcConn.Close();
@@ -202,8 +202,8 @@ namespace Shortage
                         lcSelcommand = "SELECT nvl(MAX(royaltyrequest_key),0)+1 as royaltyrequest_key,nvl(MIN(royaltyrequest_key),0)-1 as REVROYALTYREQUEST_KEY FROM  royaltyrequest ";
                         loVelmera.moDataadapter = new OracleDataAdapter(lcSelcommand, loVelmera.gcConn);
                         loVelmera.moDataadapter.Fill(ldbuyin);
-                        laupdtrequestnum.Add(Convert.ToInt64(ldbuyin.Rows[0]["royaltyrequest_key"]));
-                        laupdtrevrequestnum.Add(Convert.ToInt64(ldbuyin.Rows[0]["REVROYALTYREQUEST_KEY"]));
+                        laupdtrequestnum.Add(Convert.ToInt64(ldbuyin.Rows[0]["royaltyrequest_key"]) + i);
+                        laupdtrevrequestnum.Add(Convert.ToInt64(ldbuyin.Rows[0]["REVROYALTYREQUEST_KEY"]) - i);
                         if (labookdup.IndexOf(Convert.ToString(ldsourcetab.Rows[i]["SeriesCode"]) + "-" + tcBuyBooktypecode + "-" + Convert.ToString(ldsourcetab.Rows[i]["InSeries"]) + "-" + Convert.ToInt32(ldsourcetab.Rows[i]["SerialNum"]).ToString()) < 0)
                         {
                             labookdup.Add(Convert.ToString(ldsourcetab.Rows[i]["SeriesCode"]) + "-" + tcBuyBooktypecode + "-" + Convert.ToString(ldsourcetab.Rows[i]["InSeries"]) + "-" + Convert.ToInt32(ldsourcetab.Rows[i]["SerialNum"]).ToString());
@@ -247,13 +247,13 @@ namespace Shortage
                         laestarr.Add(Convert.ToDouble(ldsourcetab.Rows[i]["EstQty"]));
                         larequestqty.Add(Convert.ToDouble(ldsourcetab.Rows[i]["EstQty"]));
                         lanoofinst.Add(Convert.ToInt32(ldsourcetab.Rows[i]["NoOfInst"]));
-                        laupdtrequestnum.Add(Convert.ToInt64(ldbuyin.Rows[0]["royaltyrequest_key"]));
-                        larevrequestnum.Add(Convert.ToInt64(ldbuyin.Rows[0]["royaltyrequest_key"]));
+                        laupdtrequestnum.Add(Convert.ToInt64(ldbuyin.Rows[0]["royaltyrequest_key"]) + i);
+                        larevrequestnum.Add(Convert.ToInt64(ldbuyin.Rows[0]["royaltyrequest_key"]) + i);
                         ldbuyin = new DataTable();
                         lcSelcommand = "SELECT nvl(MAX(royaltyrequest_key),0)+1 as royaltyrequest_key,nvl(MIN(royaltyrequest_key),0)-1 as REVROYALTYREQUEST_KEY FROM  royaltyrequest ";
                         loVelmera.moDataadapter = new OracleDataAdapter(lcSelcommand, loVelmera.gcConn);
                         loVelmera.moDataadapter.Fill(ldbuyin);
-                        laupdtrevrequestnum.Add(Convert.ToInt64(ldbuyin.Rows[0]["REVROYALTYREQUEST_KEY"]));
+                        laupdtrevrequestnum.Add(Convert.ToInt64(ldbuyin.Rows[0]["REVROYALTYREQUEST_KEY"]) - i);
 
                         // -- Revlog
                         if (laMS.IndexOf(Convert.ToString(ldsourcetab.Rows[i]["RequestedId"]) + "-" + lcTransactionhistory) < 0)
@@ -330,14 +330,14 @@ namespace Shortage
                         ldinsertcomm.ArrayBindCount = laRH1L.Count();
                         ldinsertcomm.Parameters.Clear();
                         pMAINROYALTYREQUESTKEY.Value = larevrequestnum.ToArray();
-                        pRRQ_REQID.Value = larequestid.ToArray();
-                        pRRQ_REQNUM.Value = larequestnum.ToArray();
+                        pRRQ_REQID.Value = larequestid.Where((x, k) => k % 2 == 0).ToArray();
+                        pRRQ_REQNUM.Value = larequestnum.Where((x, k) => k % 2 == 0).ToArray();
                         pRRQ_OYEAR.Value = laRH1L.ToArray();
                         pRRQ_SEQUENCE.Value = lainserieslist.ToArray();
                         pTRANSTRACKINGID1.Value = laserbroadlist.ToArray();
                         pRRQ_MDSTITLE.Value = laserexplist.ToArray();
-                        pTRANSTRACKINGID2a.Value = latrans.ToArray();
-                        pMDSTITLE1.Value = lareversalnumber.ToArray();
+                        pTRANSTRACKINGID2a.Value = latrans.Where((x, k) => k % 2 == 0).ToArray();
+                        pMDSTITLE1.Value = lareversalnumber.Where((x, k) => k % 2 == 0).ToArray();
                         ldinsertcomm.Parameters.Add(pMAINROYALTYREQUESTKEY);
                         ldinsertcomm.Parameters.Add(pRRQ_REQID);
                         ldinsertcomm.Parameters.Add(pRRQ_REQNUM);
