@@ -40,7 +40,7 @@ namespace Shortage
                     loVelmera.gcErrormessage = "Process is running on a platform that requires 64-bit extension and this user process is using 32- bit" + Environment.NewLine + "Please set Build Platform target =>Current User=>Properties=>Build Platform Target=x64 and run";
                     if (loVelmera.gcConn.State == ConnectionState.Open)
                     { loVelmera.gcConn.Close(); }
-                    return true;
+                    return false;
                 }
 
 
@@ -104,10 +104,10 @@ namespace Shortage
                     var lcItem = new OracleParameter("LCITEM", OracleDbType.Char, 10, System.Data.ParameterDirection.Input);
                     var lcVrdatel = new OracleParameter("LDVRDATE", OracleDbType.Char, 10, System.Data.ParameterDirection.Input);
                     var lcCommrate = new OracleParameter("LNCOMMRATE", OracleDbType.NChar, 2, System.Data.ParameterDirection.Input);
-                    var lcExtprice = new OracleParameter("LNEXTPRICE", OracleDbType.Long, 9, System.Data.ParameterDirection.Input);
-                    var lcLine = new OracleParameter("LNLINE", OracleDbType.Long, 9, System.Data.ParameterDirection.Input);
-                    var lcQty = new OracleParameter("LNQTY", OracleDbType.Long, 9, System.Data.ParameterDirection.Input);
-                    var lcUnitprice = new OracleParameter("LNUNITPRICE", OracleDbType.Long, 9, System.Data.ParameterDirection.Input);
+                    var lcExtprice = new OracleParameter("LNEXTPRICE", OracleDbType.Int64, 9, System.Data.ParameterDirection.Input);
+                    var lcLine = new OracleParameter("LNLINE", OracleDbType.Int64, 9, System.Data.ParameterDirection.Input);
+                    var lcQty = new OracleParameter("LNQTY", OracleDbType.Int64, 9, System.Data.ParameterDirection.Input);
+                    var lcUnitprice = new OracleParameter("LNUNITPRICE", OracleDbType.Int64, 9, System.Data.ParameterDirection.Input);
                     var lcCoid = new OracleParameter("LCCOID", OracleDbType.Varchar2, System.Data.ParameterDirection.Input);
 
                     //PL SQL Transaction *****************
@@ -205,6 +205,11 @@ namespace Shortage
                 loVelmera.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace,
                                             loVelmera.gcErrormessage, loVelmera.gcFirmnumber, loVelmera.gcUserid + loVelmera.gcLoginipaddress, lcSql);
                 return false;
+            }
+            finally
+            {
+                if (oraTran != null) { oraTran.Dispose(); }
+                oraCmd.Dispose();
             }
         }
 
@@ -356,6 +361,10 @@ namespace Shortage
 
                 loVelmera.gcErrormessage = "Class File : shortdelivery\r\n" + ex.Message
                             + Environment.NewLine + "Error in Function : " + MethodBase.GetCurrentMethod().Name + @" at line no " + intLine.ToString();
+
+                //Close Writer
+                if (sw != null)
+                { sw.Close(); }
 
                 //Close the Connection
                 if (loVelmera.gcConn.State == ConnectionState.Open)

@@ -14,7 +14,7 @@ using NpgsqlTypes;
 
 namespace Oracle.ManagedDataAccess.Client
 {
-    public enum OracleDbType { Char, NChar, Varchar2, Long, Int, Double, Date }
+    public enum OracleDbType { Char, NChar, Varchar2, Int64, Int, Double, Date }
 
     public class OracleException : DbException
     {
