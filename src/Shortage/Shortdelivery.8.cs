@@ -422,6 +422,7 @@ namespace Shortage
             oCookcmdtemp.Parameters.Add(loContractparam);
             oCookcmdtemp.Parameters.Add(loClosebooktypeparam);
             oCookcmdtemp.Parameters.Add(loOrirefnumberparam);
+            oMastertrans = loVelmera.gcConn.BeginTransaction();
             int iExcfetcount = oCookcmdtemp.ExecuteNonQuery();
 
             //Now handling the Double Spot and Double Forward
@@ -631,7 +632,7 @@ namespace Shortage
             {
                if (Regex.Match(e.StackTrace, @"(line [0-9]+)").Index > 0)
                {
-                  stackLineColumn = Convert.ToString(e.StackTrace.Substring(e.StackTrace.IndexOf(("line"), 0) + 6));
+                  stackLineColumn = Convert.ToString(e.StackTrace.Substring(e.StackTrace.IndexOf(("line"), 0) + 5));
                }
             }
 
