@@ -28,7 +28,11 @@ namespace Velmera
                 // Opening the connection is what checks the user name and password. A rejected
                 // login raises an OracleException, and the first catch turns it into a message by
                 // its ORA number.
-                lcoraconnstr = "Data Source=" + tcSqlsource + ";User Id=" + tcSqluser + ";Password=" + tcSQlpassword + ";";
+                OracleConnectionStringBuilder loConnbuilder = new OracleConnectionStringBuilder();
+                loConnbuilder.DataSource = tcSqlsource;
+                loConnbuilder.UserID = tcSqluser;
+                loConnbuilder.Password = tcSQlpassword;
+                lcoraconnstr = loConnbuilder.ConnectionString;
                 gcConn = new OracleConnection(lcoraconnstr);
                 gcConn.Open();
 
@@ -59,9 +63,13 @@ namespace Velmera
                 {
                     if (string.IsNullOrEmpty(tcBranchid.Trim()))
                     {
-                        // This return and the "Broken" one leave gcConn open. The null returns
-                        // further down close it first.
+                        // This return and the "Broken" one close gcConn first, like the null
+                        // returns further down.
                         gcErrormessage = "Please select a valid Branch !!";
+                        if (gcConn.State == System.Data.ConnectionState.Open)
+                        {
+                            gcConn.Close();
+                        }
                         return "Error";
                     }
                 }
@@ -70,6 +78,10 @@ namespace Velmera
                 if (tcFirmnumber.Length > 10)
                 {
                     gcErrormessage = "Invalid Firm Stucture  " + tcFirmnumber;
+                    if (gcConn.State == System.Data.ConnectionState.Open)
+                    {
+                        gcConn.Close();
+                    }
                     return "Error";
                 }
                 if (!string.IsNullOrEmpty(tcBranchid.Trim()))
@@ -99,6 +111,7 @@ namespace Velmera
                 if (gcConn.State == System.Data.ConnectionState.Broken)
                 {
                     gcErrormessage = "Connection to the database is broken";
+                    gcConn.Close();
                     return "Broken";
                 }
 
@@ -1524,7 +1537,7 @@ namespace Velmera
                 {
                     gcErrormessage += "Null Password Identified";
                 }
-                else if ((oex.Number == 1014) || (oex.ErrorCode == 1090))
+                else if ((oex.Number == 1014) || (oex.Number == 1090))
                 {
                     gcErrormessage += "Cannot Shut Down Oracle Instance";
                 }
@@ -1571,6 +1584,10 @@ namespace Velmera
                 }
                 // Same return value as success; only the non-empty gcErrormessage marks the
                 // failure.
+                if (gcConn != null && gcConn.State == System.Data.ConnectionState.Open)
+                {
+                    gcConn.Close();
+                }
                 return "";
             }
             catch (System.Exception ex)
@@ -1597,6 +1614,10 @@ namespace Velmera
                 // The user id and login IP are joined with no separator. lcString holds the last
                 // SQL text built, which is not necessarily the statement that failed.
                 WriteToErrorLog("Msg 502", ex.StackTrace, gcErrormessage, gcFirmnumber, gcUserid + gcLoginipaddress, lcString);
+                if (gcConn != null && gcConn.State == System.Data.ConnectionState.Open)
+                {
+                    gcConn.Close();
+                }
                 return null;
             }
         }

@@ -50,6 +50,13 @@ namespace Oracle.ManagedDataAccess.Client
         }
     }
 
+    public sealed class OracleConnectionStringBuilder : DbConnectionStringBuilder
+    {
+        public string DataSource { get => Convert.ToString(this["Data Source"]); set => this["Data Source"] = value; }
+        public string UserID { get => Convert.ToString(this["User Id"]); set => this["User Id"] = value; }
+        public string Password { get => Convert.ToString(this["Password"]); set => this["Password"] = value; }
+    }
+
     public sealed class OracleConnection : DbConnection
     {
         internal readonly NpgsqlConnection Inner = new NpgsqlConnection();
@@ -71,12 +78,11 @@ namespace Oracle.ManagedDataAccess.Client
                 mcConnectionString = value ?? string.Empty;
                 // Dates given as text read day first, as the session's NLS date format (DD/MM/YYYY).
                 var loBuilder = new NpgsqlConnectionStringBuilder { Pooling = false, Timezone = "UTC", Options = "-c DateStyle=ISO,DMY" };
-                foreach (string lcPart in mcConnectionString.Split(';'))
+                var loParts = new DbConnectionStringBuilder { ConnectionString = mcConnectionString };
+                foreach (string lcPart in loParts.Keys)
                 {
-                    int lnEq = lcPart.IndexOf('=');
-                    if (lnEq < 0) continue;
-                    string lcKey = lcPart.Substring(0, lnEq).Trim().ToLowerInvariant().Replace(" ", "");
-                    string lcValue = lcPart.Substring(lnEq + 1).Trim();
+                    string lcKey = lcPart.ToLowerInvariant().Replace(" ", "");
+                    string lcValue = Convert.ToString(loParts[lcPart]);
                     if (lcKey == "datasource")
                     {
                         string lcHost = lcValue;
