@@ -126,6 +126,7 @@ namespace Velmera
             }
             catch (Oracle.ManagedDataAccess.Client.OracleException ex)
             {
+                gcErrormessage = string.Empty;
                 if (ex.Number == 19)
                 {
                     gcErrormessage = gcErrormessage + " Maximum number of connections reached, please try again later.";
@@ -134,7 +135,7 @@ namespace Velmera
                 {
                     gcErrormessage = gcErrormessage + " Unable to open connection, please try again later.";
                 }
-                else if (ex.Number == 1014 || ex.ErrorCode == 1090)
+                else if (ex.Number == 1014 || ex.Number == 1090)
                 {
                     gcErrormessage = gcErrormessage + " Not logged on connection error, " +
                                                  "ORA-01014 Oracle shutdown in progress or running in another OS context.";
@@ -193,8 +194,7 @@ namespace Velmera
                 {
                     if (Regex.Match(ex.StackTrace, @"line (\d)+$").Index > 0)
                     {
-                        lnErrorno = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(@" ",
-                            0) + 6));
+                        lnErrorno = Convert.ToInt32(Regex.Match(ex.StackTrace, @"line (\d+)$").Groups[1].Value);
                     }
                 }
 

@@ -25,8 +25,6 @@ namespace Oracle.ManagedDataAccess.Client
 
         public int Number { get; }
 
-        public override int ErrorCode => Number;
-
         // Maps PostgreSQL's SQLSTATE to the ORA number the code tests.
         internal static Exception From(Exception ex)
         {
