@@ -1683,7 +1683,7 @@ tcDematfilter + "  GROUP BY stktrnd.settlementno,scrip.scripcode,benmst.bpid,ben
                 {
                     if (Regex.Match(ex.StackTrace, @"\blin[e]\s").Index > 0)
                     {
-                        lcMethodname = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6));
+                        lcMethodname = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5));
 
                     }
 

@@ -58,7 +58,7 @@ namespace Shortage
                     string VBsChk = string.Empty;
                     if (Regex.IsMatch(loException.StackTrace, "line (\\d+)"))
                         if (Regex.Match(loException.StackTrace, "line (\\d+)").Index > 0)
-                            VBsChk = Convert.ToString(loException.StackTrace.Substring(loException.StackTrace.IndexOf("line", 0) + 6));
+                            VBsChk = Convert.ToString(loException.StackTrace.Substring(loException.StackTrace.IndexOf("line", 0) + 5));
                     loVelmera.gcErrormessage = "E:NSE importpath " + lcExportFileName + " Message ";
                     loVelmera.WriteToErrorLog("Export/Import Path", loException.StackTrace, loVelmera.gcErrormessage, "", "", sqlsc);
                     if ((loVelmera.gcConn.State == ConnectionState.Open))

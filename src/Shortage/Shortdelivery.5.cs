@@ -777,7 +777,7 @@ namespace Shortage
                 if (Regex.IsMatch(ex.StackTrace, "line [0-9]+"))
                 {
                     if (Regex.Match(ex.StackTrace, "line [0-9]+").Index > 0)
-                        lcLinenum = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6));
+                        lcLinenum = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5));
                 }
                 loVelmera.gcErrormessage = "Error: " + ex.Message + Environment.NewLine + "Error Procedure: " + MethodBase.GetCurrentMethod().Name + " Line number: " + lcLinenum;
                 loVelmera.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "3owtr", lcSelectCmd);

@@ -258,7 +258,7 @@ namespace ftpservertransfer
                     if (Conversion.Val(Regex.Match(loe.StackTrace, "\\b" + "(" + "line" + ")" + "\\b").Index) > 0)
                     {
 
-                          lnRetVal = Convert.ToInt32(loe.StackTrace.Substring(loe.StackTrace.IndexOf("line", 0) + 6));
+                          lnRetVal = Convert.ToInt32(Regex.Match(loe.StackTrace, "line (\\d+)").Groups[1].Value);
                     }
                 }
 
@@ -347,7 +347,7 @@ namespace ftpservertransfer
                     if (Conversion.Val(Regex.Match(loe.StackTrace, "\\b" + "(" + "line" + ")" + "\\b").Index) > 0)
                     {
 
-                          lnRetVal = Convert.ToInt32(loe.StackTrace.Substring(loe.StackTrace.IndexOf("line", 0) + 6));
+                          lnRetVal = Convert.ToInt32(Regex.Match(loe.StackTrace, "line (\\d+)").Groups[1].Value);
 
                     }
                 }
@@ -499,7 +499,7 @@ namespace ftpservertransfer
                     if (Conversion.Val(Regex.Match(loe.StackTrace, "\\b" + "(" + "line" + ")" + "\\b").Index) > 0)
                     {
 
-                          lnRetVal = Convert.ToInt32(loe.StackTrace.Substring(loe.StackTrace.IndexOf("line", 0) + 6));
+                          lnRetVal = Convert.ToInt32(Regex.Match(loe.StackTrace, "line (\\d+)").Groups[1].Value);
                     }
                 }
 
@@ -619,7 +619,7 @@ namespace ftpservertransfer
                     if (Conversion.Val(Regex.Match(loe.StackTrace, "\\b" + "(" + "line" + ")" + "\\b").Index) > 0)
                     {
 
-                          lnRetVal = Convert.ToInt32(loe.StackTrace.Substring(loe.StackTrace.IndexOf("line", 0) + 6));
+                          lnRetVal = Convert.ToInt32(Regex.Match(loe.StackTrace, "line (\\d+)").Groups[1].Value);
                     }
                 }
 
@@ -692,7 +692,7 @@ namespace ftpservertransfer
                     if (Conversion.Val(Regex.Match(loe.StackTrace, "\\b" + "(" + "line" + ")" + "\\b").Index) > 0)
                     {
 
-                        lnRetVal = Convert.ToInt32(loe.StackTrace.Substring(loe.StackTrace.IndexOf("line", 0) + 6));
+                        lnRetVal = Convert.ToInt32(Regex.Match(loe.StackTrace, "line (\\d+)").Groups[1].Value);
                     }
                 }
 
@@ -759,7 +759,7 @@ namespace ftpservertransfer
                     if (Conversion.Val(Regex.Match(loe.StackTrace, "\\b" + "(" + "line" + ")" + "\\b").Index) > 0)
                     {
 
-                        lnRetVal = Convert.ToInt32(loe.StackTrace.Substring(loe.StackTrace.IndexOf("line", 0) + 6));
+                        lnRetVal = Convert.ToInt32(Regex.Match(loe.StackTrace, "line (\\d+)").Groups[1].Value);
                     }
                 }
 

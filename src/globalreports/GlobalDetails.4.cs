@@ -287,7 +287,7 @@ namespace globalreports
                 {
                     if (Regex.Match(loException.StackTrace, @"[^\s*\\\w*]+\.(vb):line \d*").Index > 0)
                     {
-                        lcStackTrace = Convert.ToString(loException.StackTrace.Substring(loException.StackTrace.IndexOf("line", 0) + 6));
+                        lcStackTrace = Convert.ToString(loException.StackTrace.Substring(loException.StackTrace.IndexOf("line", 0) + 5));
                     }
                 }
                 loVelmera.gcErrormessage = "Error: " + loException.Message + Environment.NewLine + "Function Name : " + MethodBase.GetCurrentMethod().Name + "\n" + "Line No" + lcStackTrace;
