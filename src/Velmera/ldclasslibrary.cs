@@ -77,10 +77,11 @@ namespace Velmera
         {
             try
             {
-                string lcConntext = string.Empty;
-                lcConntext = "Data Source=" + tcSqlsource + ";" +
-                             "User ID=" + tcSqluser + ";" +
-                              "Password=" + tcSQlpassword + ";";
+                OracleConnectionStringBuilder loConnbuilder = new OracleConnectionStringBuilder();
+                loConnbuilder.DataSource = tcSqlsource;
+                loConnbuilder.UserID = tcSqluser;
+                loConnbuilder.Password = tcSQlpassword;
+                string lcConntext = loConnbuilder.ConnectionString;
                 gcConn = new OracleConnection(lcConntext);
                 gcConn.Open();
                 gcSqlsource = tcSqlsource;
@@ -96,6 +97,7 @@ namespace Velmera
                     if (string.IsNullOrWhiteSpace(tcBranchid))
                     {
                         gcErrormessage = "Invalid setup StartUpPath, package attachment not permissible from temp location.";
+                        gcConn.Close();
                         return "CCME085";
                     }
                 }
@@ -118,6 +120,7 @@ namespace Velmera
                 if (gcConn.State == ConnectionState.Broken)
                 {
                     gcErrormessage = "Connection state is broken. Unable to connect with the server";
+                    gcConn.Close();
                     return "CCME086";
                 }
                 gcErrormessage = "OK";
