@@ -94,6 +94,7 @@ namespace Backoffice.Tests
             session = Session(out result, oleclass: true, branch: " ");
             Assert.Equal("Error", result);
             Assert.Equal("Please select a valid Branch !!", session.gcErrormessage);
+            Assert.Equal(System.Data.ConnectionState.Closed, session.gcConn.State);
 
             Db.Exec("UPDATE vparameter SET oracledmpdir = NULL");
             try
@@ -128,11 +129,21 @@ namespace Backoffice.Tests
             Assert.Equal("12", session.gcBranchcode);
             Assert.Equal(System.Data.ConnectionState.Open, session.gcConn.State);
 
-            Assert.Equal("CCME085", new Velmera.ldclasslibrary().CCMInitconnection(Db.Source, Db.User, Db.Password, Db.Firm, Db.Year, "", "", 1, DateTime.Today, "", true, "127.0.0.1", 0));
+            var oleclass = new Velmera.ldclasslibrary();
+            Assert.Equal("CCME085", oleclass.CCMInitconnection(Db.Source, Db.User, Db.Password, Db.Firm, Db.Year, "", "", 1, DateTime.Today, "", true, "127.0.0.1", 0));
+            Assert.Equal(System.Data.ConnectionState.Closed, oleclass.gcConn.State);
 
             var refused = new Velmera.ldclasslibrary();
             Assert.Equal("CCME084", refused.CCMInitconnection(Db.Source, Db.User, "wrong", Db.Firm, Db.Year, "", "", 1, DateTime.Today, "", false, "127.0.0.1", 0));
             Assert.Contains("Oracle User ID error", refused.gcErrormessage);
+
+            // A refusal after a login on the same session gives only its own message.
+            Assert.Equal("CCME084", session.CCMInitconnection(Db.Source, Db.User, "wrong", Db.Firm, Db.Year, "", "", 1, DateTime.Today, "", false, "127.0.0.1", 0));
+            Assert.Equal(" Oracle User ID error, please try again.", session.gcErrormessage);
+
+            // A password holding the separator ';' is passed whole.
+            Db.Exec("DO $$ BEGIN IF NOT EXISTS (SELECT 1 FROM pg_roles WHERE rolname = 'ldbo_semicolon') THEN CREATE ROLE ldbo_semicolon LOGIN PASSWORD 'pass;word'; END IF; END $$");
+            Assert.Equal("OK", new Velmera.ldclasslibrary().CCMInitconnection(Db.Source, "ldbo_semicolon", "pass;word", Db.Firm, Db.Year, "", "", 1, DateTime.Today, "S12", false, "127.0.0.1", 0));
         }
     }
 }
