@@ -1595,13 +1595,12 @@ namespace Velmera
                 int startpos = 0;
                 // Takes the line number from the end of the stack trace, which is there only when
                 // line information is available. For example, a trace ending ":line 240" gives
-                // 240, because the +6 skips ":line " including its space. Without line
-                // information, startpos stays 0.
+                // 240. Without line information, startpos stays 0.
                 if (Regex.IsMatch(ex.StackTrace, @"\d+$"))
                 {
                     if (Regex.Match(ex.StackTrace, @"\d+$").Index > 0)
                     {
-                        startpos = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        startpos = Convert.ToInt32(Regex.Match(ex.StackTrace, @"\d+$").Value);
                     }
                 }
 

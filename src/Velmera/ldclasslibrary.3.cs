@@ -224,7 +224,7 @@ namespace Velmera
 				{
 					if(Regex.Match(e.StackTrace, @":line (\d+)$").Index > 0)
 					{
-						lcLinenumber =  Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(":line") + 6));
+						lcLinenumber =  Convert.ToInt32(Regex.Match(e.StackTrace, @":line (\d+)$").Groups[1].Value);
 					}
 				}
 				gcErrormessage = "Message ---" + e.Message + Environment.NewLine + "From ---" + MethodInfo.GetCurrentMethod().Name + "Error occured at line no" + lcLinenumber.ToString();

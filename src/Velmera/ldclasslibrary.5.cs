@@ -108,7 +108,7 @@ namespace Velmera {
                 var tnline = 0;
                 if (Regex.IsMatch(ex.StackTrace, @":line\s\d+$")) {
                     if (Regex.Match(ex.StackTrace, @":line\s\d+$").Index > 0) {
-                        tnline = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        tnline = Convert.ToInt32(Regex.Match(ex.StackTrace, @":line\s(\d+)$").Groups[1].Value);
                     }
                 }
                 this.gcErrormessage = "error := " + ex.Message + Environment.NewLine + "Function := " + MethodBase.GetCurrentMethod().Name + " @ Line No := " + tnline;

@@ -243,7 +243,7 @@ namespace globalreports
 						{
 							if (Regex.Match(Excep.StackTrace, "\\:line\\s[0-9]+$").Index > 0)
 							{
-								lnErrorPos = Convert.ToInt32(Excep.StackTrace.Substring(Excep.StackTrace.IndexOf(":line", 0) + 6));
+								lnErrorPos = Convert.ToInt32(Regex.Match(Excep.StackTrace, "\\:line\\s([0-9]+)$").Groups[1].Value);
 							}
 						}
 						loVelmera.gcErrormessage = "Error : " + Excep.Message + Environment.NewLine + "Found in method : " + MethodBase.GetCurrentMethod().Name + " on Line Nuber : " + lnErrorPos.ToString();
