@@ -1527,8 +1527,9 @@ namespace Velmera
             }
             catch (OracleException oex)
             {
-                // Number is the ORA error code. Each message is appended to gcErrormessage, so any
-                // text left from an earlier call stays in front of it.
+                // Number is the ORA error code. Each message is appended to gcErrormessage, cleared
+                // first so that no text left from an earlier call stays in front of it.
+                gcErrormessage = string.Empty;
                 if (oex.Number == 19)
                 {
                     gcErrormessage += "Maximum number of sessions exceeded";

@@ -95,6 +95,8 @@ namespace Backoffice.Tests
             Assert.Equal("Error", result);
             Assert.Equal("Please select a valid Branch !!", session.gcErrormessage);
             Assert.Equal(System.Data.ConnectionState.Closed, session.gcConn.State);
+            Assert.Equal("", session.Initconnection(Db.Source, Db.User, "wrong", Db.Firm, Db.Year, "", "", 1, DateTime.Today, "", false, "127.0.0.1", 0));
+            Assert.Equal("Invalid UserName or Password", session.gcErrormessage);
 
             Db.Exec("UPDATE vparameter SET oracledmpdir = NULL");
             try
