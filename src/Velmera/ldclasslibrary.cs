@@ -77,10 +77,11 @@ namespace Velmera
         {
             try
             {
-                string lcConntext = string.Empty;
-                lcConntext = "Data Source=" + tcSqlsource + ";" +
-                             "User ID=" + tcSqluser + ";" +
-                              "Password=" + tcSQlpassword + ";";
+                OracleConnectionStringBuilder loConnbuilder = new OracleConnectionStringBuilder();
+                loConnbuilder.DataSource = tcSqlsource;
+                loConnbuilder.UserID = tcSqluser;
+                loConnbuilder.Password = tcSQlpassword;
+                string lcConntext = loConnbuilder.ConnectionString;
                 gcConn = new OracleConnection(lcConntext);
                 gcConn.Open();
                 gcSqlsource = tcSqlsource;
@@ -96,6 +97,7 @@ namespace Velmera
                     if (string.IsNullOrWhiteSpace(tcBranchid))
                     {
                         gcErrormessage = "Invalid setup StartUpPath, package attachment not permissible from temp location.";
+                        gcConn.Close();
                         return "CCME085";
                     }
                 }
@@ -118,6 +120,7 @@ namespace Velmera
                 if (gcConn.State == ConnectionState.Broken)
                 {
                     gcErrormessage = "Connection state is broken. Unable to connect with the server";
+                    gcConn.Close();
                     return "CCME086";
                 }
                 gcErrormessage = "OK";
@@ -126,6 +129,7 @@ namespace Velmera
             }
             catch (Oracle.ManagedDataAccess.Client.OracleException ex)
             {
+                gcErrormessage = string.Empty;
                 if (ex.Number == 19)
                 {
                     gcErrormessage = gcErrormessage + " Maximum number of connections reached, please try again later.";
@@ -134,7 +138,7 @@ namespace Velmera
                 {
                     gcErrormessage = gcErrormessage + " Unable to open connection, please try again later.";
                 }
-                else if (ex.Number == 1014 || ex.ErrorCode == 1090)
+                else if (ex.Number == 1014 || ex.Number == 1090)
                 {
                     gcErrormessage = gcErrormessage + " Not logged on connection error, " +
                                                  "ORA-01014 Oracle shutdown in progress or running in another OS context.";
@@ -193,8 +197,7 @@ namespace Velmera
                 {
                     if (Regex.Match(ex.StackTrace, @"line (\d)+$").Index > 0)
                     {
-                        lnErrorno = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(@" ",
-                            0) + 6));
+                        lnErrorno = Convert.ToInt32(Regex.Match(ex.StackTrace, @"line (\d+)$").Groups[1].Value);
                     }
                 }
 

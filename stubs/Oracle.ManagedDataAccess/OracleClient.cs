@@ -14,7 +14,7 @@ using NpgsqlTypes;
 
 namespace Oracle.ManagedDataAccess.Client
 {
-    public enum OracleDbType { Char, NChar, Varchar2, Long, Int, Double, Date }
+    public enum OracleDbType { Char, NChar, Varchar2, Int64, Int, Double, Date }
 
     public class OracleException : DbException
     {
@@ -24,8 +24,6 @@ namespace Oracle.ManagedDataAccess.Client
         }
 
         public int Number { get; }
-
-        public override int ErrorCode => Number;
 
         // Maps PostgreSQL's SQLSTATE to the ORA number the code tests.
         internal static Exception From(Exception ex)
@@ -50,6 +48,13 @@ namespace Oracle.ManagedDataAccess.Client
         }
     }
 
+    public sealed class OracleConnectionStringBuilder : DbConnectionStringBuilder
+    {
+        public string DataSource { get => Convert.ToString(this["Data Source"]); set => this["Data Source"] = value; }
+        public string UserID { get => Convert.ToString(this["User Id"]); set => this["User Id"] = value; }
+        public string Password { get => Convert.ToString(this["Password"]); set => this["Password"] = value; }
+    }
+
     public sealed class OracleConnection : DbConnection
     {
         internal readonly NpgsqlConnection Inner = new NpgsqlConnection();
@@ -71,12 +76,11 @@ namespace Oracle.ManagedDataAccess.Client
                 mcConnectionString = value ?? string.Empty;
                 // Dates given as text read day first, as the session's NLS date format (DD/MM/YYYY).
                 var loBuilder = new NpgsqlConnectionStringBuilder { Pooling = false, Timezone = "UTC", Options = "-c DateStyle=ISO,DMY" };
-                foreach (string lcPart in mcConnectionString.Split(';'))
+                var loParts = new DbConnectionStringBuilder { ConnectionString = mcConnectionString };
+                foreach (string lcPart in loParts.Keys)
                 {
-                    int lnEq = lcPart.IndexOf('=');
-                    if (lnEq < 0) continue;
-                    string lcKey = lcPart.Substring(0, lnEq).Trim().ToLowerInvariant().Replace(" ", "");
-                    string lcValue = lcPart.Substring(lnEq + 1).Trim();
+                    string lcKey = lcPart.ToLowerInvariant().Replace(" ", "");
+                    string lcValue = Convert.ToString(loParts[lcPart]);
                     if (lcKey == "datasource")
                     {
                         string lcHost = lcValue;
