@@ -55,10 +55,10 @@ namespace Shortage
                 }
                 catch (Exception loException)
                 {
-                    string VBsChk = string.Empty;
+                    string lcLinenumber = string.Empty;
                     if (Regex.IsMatch(loException.StackTrace, "line (\\d+)"))
                         if (Regex.Match(loException.StackTrace, "line (\\d+)").Index > 0)
-                            VBsChk = Convert.ToString(loException.StackTrace.Substring(loException.StackTrace.IndexOf("line", 0) + 5));
+                            lcLinenumber = Convert.ToString(loException.StackTrace.Substring(loException.StackTrace.IndexOf("line", 0) + 5));
                     loVelmera.gcErrormessage = "E:NSE importpath " + lcExportFileName + " Message ";
                     loVelmera.WriteToErrorLog("Export/Import Path", loException.StackTrace, loVelmera.gcErrormessage, "", "", sqlsc);
                     if ((loVelmera.gcConn.State == ConnectionState.Open))

@@ -1678,17 +1678,17 @@ tcDematfilter + "  GROUP BY stktrnd.settlementno,scrip.scripcode,benmst.bpid,ben
 
             catch (Exception ex)
             {
-                string lcMethodname = string.Empty;
+                string lcLinenumber = string.Empty;
                 if (Regex.IsMatch(ex.StackTrace, @"\blin[e]\s"))
                 {
                     if (Regex.Match(ex.StackTrace, @"\blin[e]\s").Index > 0)
                     {
-                        lcMethodname = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5));
+                        lcLinenumber = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5));
 
                     }
 
                 }
-                loVelmera.gcErrormessage = "NOK:Error in reading data.Message:" + ex.Message + System.Environment.NewLine + "Method:" + System.Reflection.MethodBase.GetCurrentMethod().Name + "...." + lcMethodname;
+                loVelmera.gcErrormessage = "NOK:Error in reading data.Message:" + ex.Message + System.Environment.NewLine + "Method:" + System.Reflection.MethodBase.GetCurrentMethod().Name + "...." + lcLinenumber;
 
                 loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", Velmera.constants.logtypefinancialyear, lcSqlstring);
                 if (loVelmera.gcConn.State == ConnectionState.Open)

@@ -162,12 +162,12 @@ namespace Shortage
                     }
                     catch (Exception ex)
                     {
-                        string Lcstatementofaccount = string.Empty;
+                        string lcErrorlocation = string.Empty;
                         if (Regex.IsMatch(ex.StackTrace.ToString(), @"\\(\w+)\\(\w+)\\(.+)"))
                         {
                             if (Regex.Match(ex.StackTrace.ToString(), @"\\(\w+)\\(\w+)\\(.+)").Index > 0)
                             {
-                                Lcstatementofaccount = Convert.ToString(ex.StackTrace.ToString().Substring(ex.StackTrace.IndexOf(" in ", 0) + 6));
+                                lcErrorlocation = Convert.ToString(ex.StackTrace.ToString().Substring(ex.StackTrace.IndexOf(" in ", 0) + 6));
                             }
                         }
 
@@ -364,15 +364,15 @@ namespace Shortage
             }
             catch (Exception ex)
             {
-                string Lcstatementofaccount = string.Empty;
+                string lcErrorlocation = string.Empty;
                 if (Regex.IsMatch(ex.StackTrace.ToString(), @"\\(\w+)\\(\w+)\\(.+)"))
                 {
                     if (Regex.Match(ex.StackTrace.ToString(), @"\\(\w+)\\(\w+)\\(.+)").Index > 0)
                     {
-                        Lcstatementofaccount = Convert.ToString(ex.StackTrace.ToString().Substring(ex.StackTrace.IndexOf(" in ", 0) + 6));
+                        lcErrorlocation = Convert.ToString(ex.StackTrace.ToString().Substring(ex.StackTrace.IndexOf(" in ", 0) + 6));
                     }
                 }
-                loVelmera.gcErrormessage = "Error-" + ex.Message + Environment.NewLine + "Error in " + System.Reflection.MethodInfo.GetCurrentMethod().Name + "," + Lcstatementofaccount;
+                loVelmera.gcErrormessage = "Error-" + ex.Message + Environment.NewLine + "Error in " + System.Reflection.MethodInfo.GetCurrentMethod().Name + "," + lcErrorlocation;
                 loVelmera.WriteToErrorLog(System.Reflection.MethodInfo.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, string.Empty,"Request Exchange",StrSql);
                 if (sw != null)
                 {

@@ -26,7 +26,7 @@ namespace ftpservertransfer
         {
             string lcServeripaddress = string.Empty;
             string lcxferusername = string.Empty;
-            string lcjusername = string.Empty;
+            string lcxferpassword = string.Empty;
             int lnxferportnumber = 0;
             try
             {
@@ -70,7 +70,7 @@ namespace ftpservertransfer
 
                 lcServeripaddress = Convert.ToString(loerrdt.Rows[0]["customer_server_ip_addr"]);
                 lcxferusername = Convert.ToString(loerrdt.Rows[0]["transfer_uname"]).Trim();
-                lcjusername = Convert.ToString(loerrdt.Rows[0]["transfer_pswd"]).Trim();
+                lcxferpassword = Convert.ToString(loerrdt.Rows[0]["transfer_pswd"]).Trim();
                 lnxferportnumber = Convert.ToInt32(loerrdt.Rows[0]["transfer_port"]);
 
 
@@ -98,7 +98,7 @@ namespace ftpservertransfer
                 if (lnxferportnumber == 22 | lnxferportnumber == 999)
                 {
 
-                    CopyFileusingSFTPClient(tcOutputlocation, tcSourcefile, tcFilename, lnxferportnumber, lcServeripaddress, lcxferusername, lcjusername, loldclasslibrary);
+                    CopyFileusingSFTPClient(tcOutputlocation, tcSourcefile, tcFilename, lnxferportnumber, lcServeripaddress, lcxferusername, lcxferpassword, loldclasslibrary);
                     if (loldclasslibrary.gcErrormessage.Substring(0, 2) != "OK")
                     {
 
@@ -108,7 +108,7 @@ namespace ftpservertransfer
                 }
                 else if (lnxferportnumber == 23 | lnxferportnumber == 998)
                 {
-                      CopyFileusingSFTPClient(tcOutputlocation, tcSourcefile, tcFilename, lnxferportnumber, lcServeripaddress, lcxferusername, lcjusername, loldclasslibrary);
+                      CopyFileusingSFTPClient(tcOutputlocation, tcSourcefile, tcFilename, lnxferportnumber, lcServeripaddress, lcxferusername, lcxferpassword, loldclasslibrary);
                     if (loldclasslibrary.gcErrormessage.Substring(0, 2) != "OK")
                     {
 
@@ -127,7 +127,7 @@ namespace ftpservertransfer
 
 
                     // Login Info ===========================================
-                    lftp.Credentials = new NetworkCredential(lcxferusername, lcjusername);
+                    lftp.Credentials = new NetworkCredential(lcxferusername, lcxferpassword);
                     // Login Info ===========================================
 
                     // File Information =====================================
@@ -161,7 +161,7 @@ namespace ftpservertransfer
                     {
                         lcServeripaddress = Convert.ToString(loerrdt.Rows[0]["server_ip_addr"]);
                         lcxferusername = Convert.ToString(loerrdt.Rows[0]["transfer_uname"]).Trim();
-                        lcjusername = Convert.ToString(loerrdt.Rows[0]["transfer_pswd"]).Trim();
+                        lcxferpassword = Convert.ToString(loerrdt.Rows[0]["transfer_pswd"]).Trim();
                         lnxferportnumber = Convert.ToInt32(loerrdt.Rows[0]["transfer_port"]);
                         if (loldclasslibrary.gcFirmnumber.Substring(0, 3) == "018" | loldclasslibrary.gcFirmnumber.Substring(0, 3) == "005" | loldclasslibrary.gcFirmnumber.Substring(0, 3) == "012")
                         {
@@ -185,7 +185,7 @@ namespace ftpservertransfer
                         }
                         if (lnxferportnumber == 22 | lnxferportnumber == 999)
                         {
-                            CopyFileusingSFTPClient(tcOutputlocation, tcSourcefile, tcFilename, lnxferportnumber, lcServeripaddress, lcxferusername, lcjusername, loldclasslibrary);
+                            CopyFileusingSFTPClient(tcOutputlocation, tcSourcefile, tcFilename, lnxferportnumber, lcServeripaddress, lcxferusername, lcxferpassword, loldclasslibrary);
                             if (loldclasslibrary.gcErrormessage.Substring(0, 2) != "OK")
                             {
 
@@ -195,7 +195,7 @@ namespace ftpservertransfer
                         }
                         else if (lnxferportnumber == 23 | lnxferportnumber == 998)
                         {
-                                CopyFileusingSFTPClient(tcOutputlocation, tcSourcefile, tcFilename, lnxferportnumber, lcServeripaddress, lcxferusername, lcjusername, loldclasslibrary);
+                                CopyFileusingSFTPClient(tcOutputlocation, tcSourcefile, tcFilename, lnxferportnumber, lcServeripaddress, lcxferusername, lcxferpassword, loldclasslibrary);
                                 if (loldclasslibrary.gcErrormessage.Substring(0, 2) != "OK")
                                 {
 
@@ -214,7 +214,7 @@ namespace ftpservertransfer
 
 
                             // Login Info ===========================================
-                            lftp.Credentials = new NetworkCredential(lcxferusername, lcjusername);
+                            lftp.Credentials = new NetworkCredential(lcxferusername, lcxferpassword);
                             // Login Info ===========================================
 
                             // File Information =====================================
@@ -372,7 +372,7 @@ namespace ftpservertransfer
 
             string lcServeripaddress = string.Empty;
             string lcxferusername = string.Empty;
-            string lcjusername = string.Empty;
+            string lcxferpassword = string.Empty;
             int lnxferportnumber = 0;
             try
             {
@@ -413,7 +413,7 @@ namespace ftpservertransfer
                 } 
                 lcServeripaddress = Convert.ToString(loerrdt.Rows[0]["customer_server_ip_addr"]);
                 lcxferusername = Convert.ToString(loerrdt.Rows[0]["transfer_uname"]).Trim();
-                lcjusername = Convert.ToString(loerrdt.Rows[0]["transfer_pswd"]).Trim();
+                lcxferpassword = Convert.ToString(loerrdt.Rows[0]["transfer_pswd"]).Trim();
                 lnxferportnumber = Convert.ToInt32(loerrdt.Rows[0]["transfer_port"]);
 
 
@@ -437,13 +437,13 @@ namespace ftpservertransfer
                         }
                     }
 
-                    downloadftp(tcFilename, tcWritefilename, lcServeripaddress, lnxferportnumber, lcxferusername, lcjusername, loldclasslibrary);
+                    downloadftp(tcFilename, tcWritefilename, lcServeripaddress, lnxferportnumber, lcxferusername, lcxferpassword, loldclasslibrary);
 
                 }
 
                 else if (lnxferportnumber == 22 | lnxferportnumber == 999 | lnxferportnumber == 23 | lnxferportnumber == 998)
                 {
-                    CopyFileusingSFTPClientDownload(tcFilename, tcWritefilename, lcServeripaddress, lnxferportnumber, lcxferusername, lcjusername, loldclasslibrary);
+                    CopyFileusingSFTPClientDownload(tcFilename, tcWritefilename, lcServeripaddress, lnxferportnumber, lcxferusername, lcxferpassword, loldclasslibrary);
                     if (loldclasslibrary.gcErrormessage.Substring(0, 2) != "OK")
                     {
 
@@ -461,7 +461,7 @@ namespace ftpservertransfer
                     StreamWriter ltwr = null;
 
                     // Login Info ===========================================
-                    lftp.Credentials = new NetworkCredential(lcxferusername, lcjusername);
+                    lftp.Credentials = new NetworkCredential(lcxferusername, lcxferpassword);
                     lftp.UseBinary = true;
 
                     // File Information =====================================
