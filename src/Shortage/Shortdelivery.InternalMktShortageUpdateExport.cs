@@ -289,7 +289,7 @@ namespace Shortage
                     tbls.ReadXml(loXmlreader);
                 }
 
-                string xxvrtype = string.Empty;
+                string lcPrevcstcode = string.Empty;
                 string lcFilename = string.Empty;
 
                 DataTable mTabl = new DataTable();
@@ -301,7 +301,7 @@ namespace Shortage
                 int intReckon = 1;
                 for (int i = 0; i <= tbls.Rows.Count - 1; i++)
                 {
-                    if (xxvrtype != Convert.ToString(tbls.Rows[i]["CSTCODE"]))
+                    if (lcPrevcstcode != Convert.ToString(tbls.Rows[i]["CSTCODE"]))
                     {
 
                         if (i > 0)
@@ -315,7 +315,7 @@ namespace Shortage
                         lcFilename = lcfilepath + "Shortage_" + Convert.ToString(tbls.Rows[i]["CSTCODE"]).Trim() + Convert.ToString(tbls.Rows[i]["CSTNAME"]).Trim() +
                                     Convert.ToInt64(tbls.Rows[i]["VRNO"]).ToString().Trim() + loVelmera.gcUserid.Trim() + ".txt";
                         sw = new System.IO.StreamWriter(lcFilename);
-                        xxvrtype = Convert.ToString(tbls.Rows[i]["CSTCODE"]);
+                        lcPrevcstcode = Convert.ToString(tbls.Rows[i]["CSTCODE"]);
                     }
                     if (Convert.ToInt64(tbls.Rows[i]["EXTPRICE"]) > 0)
                     {

@@ -23,7 +23,7 @@ namespace Shortage
          //Purpose : Process the bulk closing out xml file. This 'll update the positions with the 
          //          closing price and also generate the inverse entries (if any).
          string lcQuery = null;
-         OracleCommand oCookcmdtemp = loVelmera.gcConn.CreateCommand();
+         OracleCommand oCommandtemp = loVelmera.gcConn.CreateCommand();
          OracleTransaction oMastertrans = null;
          DataTable loclosedata;
 
@@ -369,10 +369,10 @@ namespace Shortage
             lcQuery = lcQuery + loVelmera.Getmessage(249936);
             lcQuery = lcQuery + loVelmera.Getmessage(250130);
             lcQuery = lcQuery + loVelmera.Getmessage(250300);
-            oCookcmdtemp.CommandText = lcQuery;
-            oCookcmdtemp.CommandType = CommandType.Text;
-            oCookcmdtemp.BindByName = true;
-            oCookcmdtemp.ArrayBindCount = Convert.ToInt16(loListofFirmNumber.Count());
+            oCommandtemp.CommandText = lcQuery;
+            oCommandtemp.CommandType = CommandType.Text;
+            oCommandtemp.BindByName = true;
+            oCommandtemp.ArrayBindCount = Convert.ToInt16(loListofFirmNumber.Count());
             loFirmnumberparam.Value = loListofFirmNumber.ToArray();
             loTransactionnumberparam.Value = loListoftransactionnumber.ToArray();
             loMovementnumberparam.Value = loListofmovementnumber.ToArray();
@@ -397,33 +397,33 @@ namespace Shortage
             loContractparam.Value = loListofcontract.ToArray();
             loOrirefnumberparam.Value = loListoforirefnumber.ToArray();
             loClosebooktypeparam.Value = loListofclosebooktype.ToArray();
-            oCookcmdtemp.Parameters.Clear();
-            oCookcmdtemp.Parameters.Add(loFirmnumberparam);
-            oCookcmdtemp.Parameters.Add(loTransactionnumberparam);
-            oCookcmdtemp.Parameters.Add(loMovementnumberparam);
-            oCookcmdtemp.Parameters.Add(loPositioncontractparam);
-            oCookcmdtemp.Parameters.Add(loPositionnumberparam);
-            oCookcmdtemp.Parameters.Add(loBooktypeparam);
-            oCookcmdtemp.Parameters.Add(loTransactiondateparam);
-            oCookcmdtemp.Parameters.Add(loBscdparam);
-            oCookcmdtemp.Parameters.Add(loTradeidparam);
-            oCookcmdtemp.Parameters.Add(loUnitpriceparam);
-            oCookcmdtemp.Parameters.Add(loPricecodeparam);
-            oCookcmdtemp.Parameters.Add(loTotamtparam);
-            oCookcmdtemp.Parameters.Add(loGrossamtparam);
-            oCookcmdtemp.Parameters.Add(loQuotecodeparam);
-            oCookcmdtemp.Parameters.Add(loStatuscodeparam);
-            oCookcmdtemp.Parameters.Add(loMargeanceparam);
-            oCookcmdtemp.Parameters.Add(loColateraltypeparam);
-            oCookcmdtemp.Parameters.Add(loTottaxamtparam);
-            oCookcmdtemp.Parameters.Add(loTotamttypeparam);
-            oCookcmdtemp.Parameters.Add(loOperationtypeparam);
-            oCookcmdtemp.Parameters.Add(loOsirefseqparam);
-            oCookcmdtemp.Parameters.Add(loContractparam);
-            oCookcmdtemp.Parameters.Add(loClosebooktypeparam);
-            oCookcmdtemp.Parameters.Add(loOrirefnumberparam);
+            oCommandtemp.Parameters.Clear();
+            oCommandtemp.Parameters.Add(loFirmnumberparam);
+            oCommandtemp.Parameters.Add(loTransactionnumberparam);
+            oCommandtemp.Parameters.Add(loMovementnumberparam);
+            oCommandtemp.Parameters.Add(loPositioncontractparam);
+            oCommandtemp.Parameters.Add(loPositionnumberparam);
+            oCommandtemp.Parameters.Add(loBooktypeparam);
+            oCommandtemp.Parameters.Add(loTransactiondateparam);
+            oCommandtemp.Parameters.Add(loBscdparam);
+            oCommandtemp.Parameters.Add(loTradeidparam);
+            oCommandtemp.Parameters.Add(loUnitpriceparam);
+            oCommandtemp.Parameters.Add(loPricecodeparam);
+            oCommandtemp.Parameters.Add(loTotamtparam);
+            oCommandtemp.Parameters.Add(loGrossamtparam);
+            oCommandtemp.Parameters.Add(loQuotecodeparam);
+            oCommandtemp.Parameters.Add(loStatuscodeparam);
+            oCommandtemp.Parameters.Add(loMargeanceparam);
+            oCommandtemp.Parameters.Add(loColateraltypeparam);
+            oCommandtemp.Parameters.Add(loTottaxamtparam);
+            oCommandtemp.Parameters.Add(loTotamttypeparam);
+            oCommandtemp.Parameters.Add(loOperationtypeparam);
+            oCommandtemp.Parameters.Add(loOsirefseqparam);
+            oCommandtemp.Parameters.Add(loContractparam);
+            oCommandtemp.Parameters.Add(loClosebooktypeparam);
+            oCommandtemp.Parameters.Add(loOrirefnumberparam);
             oMastertrans = loVelmera.gcConn.BeginTransaction();
-            int iExcfetcount = oCookcmdtemp.ExecuteNonQuery();
+            int iExcfetcount = oCommandtemp.ExecuteNonQuery();
 
             //Now handling the Double Spot and Double Forward
             lcQuery = string.Empty;
@@ -435,10 +435,10 @@ namespace Shortage
             lcQuery = lcQuery + loVelmera.Getmessage(249936);
             lcQuery = lcQuery + loVelmera.Getmessage(250130);
             lcQuery = lcQuery + loVelmera.Getmessage(250810);
-            oCookcmdtemp.CommandText = lcQuery;
-            oCookcmdtemp.CommandType = CommandType.Text;
-            oCookcmdtemp.BindByName = true;
-            oCookcmdtemp.ArrayBindCount = Convert.ToInt16(loListofFirmNumber.Count());
+            oCommandtemp.CommandText = lcQuery;
+            oCommandtemp.CommandType = CommandType.Text;
+            oCommandtemp.BindByName = true;
+            oCommandtemp.ArrayBindCount = Convert.ToInt16(loListofFirmNumber.Count());
             loFirmnumberparam.Value = loListofFirmNumber.ToArray();
             loTransactionnumberparam.Value = loListoftransactionnumber.ToArray();
             loMovementnumberparam.Value = loListofmvmtdseq.ToArray();
@@ -463,32 +463,32 @@ namespace Shortage
             loContractparam.Value = loListofcontract.ToArray();
             loOrirefnumberparam.Value = loListoforirefnumber.ToArray();
             loClosebooktypeparam.Value = loListofclosebooktype.ToArray();
-            oCookcmdtemp.Parameters.Clear();
-            oCookcmdtemp.Parameters.Add(loFirmnumberparam);
-            oCookcmdtemp.Parameters.Add(loTransactionnumberparam);
-            oCookcmdtemp.Parameters.Add(loMovementnumberparam);
-            oCookcmdtemp.Parameters.Add(loPositioncontractparam);
-            oCookcmdtemp.Parameters.Add(loPositionnumberparam);
-            oCookcmdtemp.Parameters.Add(loBooktypeparam);
-            oCookcmdtemp.Parameters.Add(loTransactiondateparam);
-            oCookcmdtemp.Parameters.Add(loBscdparam);
-            oCookcmdtemp.Parameters.Add(loTradeidparam);
-            oCookcmdtemp.Parameters.Add(loUnitpriceparam);
-            oCookcmdtemp.Parameters.Add(loPricecodeparam);
-            oCookcmdtemp.Parameters.Add(loTotamtparam);
-            oCookcmdtemp.Parameters.Add(loGrossamtparam);
-            oCookcmdtemp.Parameters.Add(loQuotecodeparam);
-            oCookcmdtemp.Parameters.Add(loStatuscodeparam);
-            oCookcmdtemp.Parameters.Add(loMargeanceparam);
-            oCookcmdtemp.Parameters.Add(loColateraltypeparam);
-            oCookcmdtemp.Parameters.Add(loTottaxamtparam);
-            oCookcmdtemp.Parameters.Add(loTotamttypeparam);
-            oCookcmdtemp.Parameters.Add(loOperationtypeparam);
-            oCookcmdtemp.Parameters.Add(loOsirefseqparam);
-            oCookcmdtemp.Parameters.Add(loContractparam);
-            oCookcmdtemp.Parameters.Add(loClosebooktypeparam);
-            oCookcmdtemp.Parameters.Add(loOrirefnumberparam);
-            iExcfetcount = oCookcmdtemp.ExecuteNonQuery();
+            oCommandtemp.Parameters.Clear();
+            oCommandtemp.Parameters.Add(loFirmnumberparam);
+            oCommandtemp.Parameters.Add(loTransactionnumberparam);
+            oCommandtemp.Parameters.Add(loMovementnumberparam);
+            oCommandtemp.Parameters.Add(loPositioncontractparam);
+            oCommandtemp.Parameters.Add(loPositionnumberparam);
+            oCommandtemp.Parameters.Add(loBooktypeparam);
+            oCommandtemp.Parameters.Add(loTransactiondateparam);
+            oCommandtemp.Parameters.Add(loBscdparam);
+            oCommandtemp.Parameters.Add(loTradeidparam);
+            oCommandtemp.Parameters.Add(loUnitpriceparam);
+            oCommandtemp.Parameters.Add(loPricecodeparam);
+            oCommandtemp.Parameters.Add(loTotamtparam);
+            oCommandtemp.Parameters.Add(loGrossamtparam);
+            oCommandtemp.Parameters.Add(loQuotecodeparam);
+            oCommandtemp.Parameters.Add(loStatuscodeparam);
+            oCommandtemp.Parameters.Add(loMargeanceparam);
+            oCommandtemp.Parameters.Add(loColateraltypeparam);
+            oCommandtemp.Parameters.Add(loTottaxamtparam);
+            oCommandtemp.Parameters.Add(loTotamttypeparam);
+            oCommandtemp.Parameters.Add(loOperationtypeparam);
+            oCommandtemp.Parameters.Add(loOsirefseqparam);
+            oCommandtemp.Parameters.Add(loContractparam);
+            oCommandtemp.Parameters.Add(loClosebooktypeparam);
+            oCommandtemp.Parameters.Add(loOrirefnumberparam);
+            iExcfetcount = oCommandtemp.ExecuteNonQuery();
 
             //********* Handling Double Spot and Double Forward Reversal ***********
             lcQuery = string.Empty;
@@ -496,10 +496,10 @@ namespace Shortage
             lcQuery = lcQuery + loVelmera.Getmessage(251188);
             lcQuery = lcQuery + loVelmera.Getmessage(251480);
             lcQuery = lcQuery + loVelmera.Getmessage(251636);
-            oCookcmdtemp.CommandText = lcQuery;
-            oCookcmdtemp.CommandType = CommandType.Text;
-            oCookcmdtemp.BindByName = true;
-            oCookcmdtemp.ArrayBindCount = Convert.ToInt16(loListofFirmNumber.Count());
+            oCommandtemp.CommandText = lcQuery;
+            oCommandtemp.CommandType = CommandType.Text;
+            oCommandtemp.BindByName = true;
+            oCommandtemp.ArrayBindCount = Convert.ToInt16(loListofFirmNumber.Count());
 
             loDrgrreferenceparam = new OracleParameter(loVelmera.Getmessage(251904), OracleDbType.Char, 20, ParameterDirection.Input);
             loMargeancereferenceparam = new OracleParameter(loVelmera.Getmessage(251933), OracleDbType.Char, 16, ParameterDirection.Input);
@@ -509,21 +509,21 @@ namespace Shortage
             loDrgrreferencetypeparam.Value = loListofdrgrreferencetype.ToArray();
             loMargeancereferenceparam.Value = loListofmargeancereference.ToArray();
             loMargeancereferencetypeparam.Value = loListofmargeancereferencetype.ToArray();
-            oCookcmdtemp.Parameters.Clear();
-            oCookcmdtemp.Parameters.Add(loFirmnumberparam);
-            oCookcmdtemp.Parameters.Add(loTransactionnumberparam);
-            oCookcmdtemp.Parameters.Add(loPositioncontractparam);
-            oCookcmdtemp.Parameters.Add(loBooktypeparam);
-            oCookcmdtemp.Parameters.Add(loPositionnumberparam);
-            oCookcmdtemp.Parameters.Add(loDrgrreferenceparam);
-            oCookcmdtemp.Parameters.Add(loMargeancereferenceparam);
-            oCookcmdtemp.Parameters.Add(loDrgrreferencetypeparam);
-            oCookcmdtemp.Parameters.Add(loMargeancereferencetypeparam);
-            oCookcmdtemp.Parameters.Add(loTradeidparam);
-            oCookcmdtemp.Parameters.Add(loContractparam);
-            oCookcmdtemp.Parameters.Add(loClosebooktypeparam);
-            oCookcmdtemp.Parameters.Add(loOrirefnumberparam);
-            oCookcmdtemp.ExecuteNonQuery();
+            oCommandtemp.Parameters.Clear();
+            oCommandtemp.Parameters.Add(loFirmnumberparam);
+            oCommandtemp.Parameters.Add(loTransactionnumberparam);
+            oCommandtemp.Parameters.Add(loPositioncontractparam);
+            oCommandtemp.Parameters.Add(loBooktypeparam);
+            oCommandtemp.Parameters.Add(loPositionnumberparam);
+            oCommandtemp.Parameters.Add(loDrgrreferenceparam);
+            oCommandtemp.Parameters.Add(loMargeancereferenceparam);
+            oCommandtemp.Parameters.Add(loDrgrreferencetypeparam);
+            oCommandtemp.Parameters.Add(loMargeancereferencetypeparam);
+            oCommandtemp.Parameters.Add(loTradeidparam);
+            oCommandtemp.Parameters.Add(loContractparam);
+            oCommandtemp.Parameters.Add(loClosebooktypeparam);
+            oCommandtemp.Parameters.Add(loOrirefnumberparam);
+            oCommandtemp.ExecuteNonQuery();
 
             if (loListofInvdTradeid.Count > 0)
             {
@@ -535,14 +535,14 @@ namespace Shortage
                 lcQuery = lcQuery + loVelmera.Getmessage(252546);
                 lcQuery = lcQuery + loVelmera.Getmessage(252659);
                 lcQuery = lcQuery + loVelmera.Getmessage(252682);
-                oCookcmdtemp.CommandText = lcQuery;
-                oCookcmdtemp.ArrayBindCount = loListofInvdTradeid.Count();
-                oCookcmdtemp.Parameters.Clear();
+                oCommandtemp.CommandText = lcQuery;
+                oCommandtemp.ArrayBindCount = loListofInvdTradeid.Count();
+                oCommandtemp.Parameters.Clear();
                 loTradeidparam.Value = loListofInvdTradeid.ToArray();
                 loInverseindicatorparam.Value = loListofInvdIf.ToArray();
-                oCookcmdtemp.Parameters.Add(loTradeidparam);
-                oCookcmdtemp.Parameters.Add(loInverseindicatorparam);
-                iExcfetcount = oCookcmdtemp.ExecuteNonQuery();
+                oCommandtemp.Parameters.Add(loTradeidparam);
+                oCommandtemp.Parameters.Add(loInverseindicatorparam);
+                iExcfetcount = oCommandtemp.ExecuteNonQuery();
             }
 
             if (loListofInvdBscdTradeid.Count > 0)
@@ -555,16 +555,16 @@ namespace Shortage
                 lcQuery = lcQuery + loVelmera.Getmessage(253387);
                 lcQuery = lcQuery + loVelmera.Getmessage(252659);
                 lcQuery = lcQuery + loVelmera.Getmessage(253496);
-                oCookcmdtemp.CommandText = lcQuery;
-                oCookcmdtemp.ArrayBindCount = loListofInvdBscdTradeid.Count();
-                oCookcmdtemp.Parameters.Clear();
+                oCommandtemp.CommandText = lcQuery;
+                oCommandtemp.ArrayBindCount = loListofInvdBscdTradeid.Count();
+                oCommandtemp.Parameters.Clear();
                 loTradeidparam.Value = loListofInvdBscdTradeid.ToArray();
                 loBscdparam.Value = loListofInvdBSCD.ToArray();
                 loInverseindicatorparam.Value = loListofInvdBscdIf.ToArray();
-                oCookcmdtemp.Parameters.Add(loTradeidparam);
-                oCookcmdtemp.Parameters.Add(loBscdparam);
-                oCookcmdtemp.Parameters.Add(loInverseindicatorparam);
-                iExcfetcount = oCookcmdtemp.ExecuteNonQuery();
+                oCommandtemp.Parameters.Add(loTradeidparam);
+                oCommandtemp.Parameters.Add(loBscdparam);
+                oCommandtemp.Parameters.Add(loInverseindicatorparam);
+                iExcfetcount = oCommandtemp.ExecuteNonQuery();
             }
 
             //********* Handling of IA and IB from CLOSE OUT TOOL
@@ -579,18 +579,18 @@ namespace Shortage
                 lcQuery = lcQuery + loVelmera.Getmessage(254256);
                 lcQuery = lcQuery + loVelmera.Getmessage(252659);
                 lcQuery = lcQuery + loVelmera.Getmessage(254390);
-                oCookcmdtemp.CommandText = lcQuery;
-                oCookcmdtemp.ArrayBindCount = loListofInvCont.Count();
-                oCookcmdtemp.Parameters.Clear();
+                oCommandtemp.CommandText = lcQuery;
+                oCommandtemp.ArrayBindCount = loListofInvCont.Count();
+                oCommandtemp.Parameters.Clear();
                 loPositioncontractparam.Value = loListofInvCont.ToArray();
                 loPositionnumberparam.Value = loListofInvOri.ToArray();
                 loBooktypeparam.Value = loListofInvBook.ToArray();
                 loBscdparam.Value = loListofInvBSCD.ToArray();
-                oCookcmdtemp.Parameters.Add(loPositioncontractparam);
-                oCookcmdtemp.Parameters.Add(loBooktypeparam);
-                oCookcmdtemp.Parameters.Add(loPositionnumberparam);
-                oCookcmdtemp.Parameters.Add(loBscdparam);
-                iExcfetcount = oCookcmdtemp.ExecuteNonQuery();
+                oCommandtemp.Parameters.Add(loPositioncontractparam);
+                oCommandtemp.Parameters.Add(loBooktypeparam);
+                oCommandtemp.Parameters.Add(loPositionnumberparam);
+                oCommandtemp.Parameters.Add(loBscdparam);
+                iExcfetcount = oCommandtemp.ExecuteNonQuery();
             }
 
             if (loListofInvPtidContNumber.Count > 0)
@@ -604,18 +604,18 @@ namespace Shortage
                 lcQuery = lcQuery + loVelmera.Getmessage(255093);
                 lcQuery = lcQuery + loVelmera.Getmessage(252659);
                 lcQuery = lcQuery + loVelmera.Getmessage(255204);
-                oCookcmdtemp.CommandText = lcQuery;
-                oCookcmdtemp.ArrayBindCount = loListofInvPtidtype.Count();
-                oCookcmdtemp.Parameters.Clear();
+                oCommandtemp.CommandText = lcQuery;
+                oCommandtemp.ArrayBindCount = loListofInvPtidtype.Count();
+                oCommandtemp.Parameters.Clear();
                 loPositioncontractparam.Value = loListofInvPtidContNumber.ToArray();
                 loPositionnumberparam.Value = loListofInvPtidNumber.ToArray();
                 loBooktypeparam.Value = loListofInvPtidbookTypeCode.ToArray();
                 loBscdparam.Value = loListofInvPtidtype.ToArray();
-                oCookcmdtemp.Parameters.Add(loPositioncontractparam);
-                oCookcmdtemp.Parameters.Add(loBooktypeparam);
-                oCookcmdtemp.Parameters.Add(loPositionnumberparam);
-                oCookcmdtemp.Parameters.Add(loBscdparam);
-                iExcfetcount = oCookcmdtemp.ExecuteNonQuery();
+                oCommandtemp.Parameters.Add(loPositioncontractparam);
+                oCommandtemp.Parameters.Add(loBooktypeparam);
+                oCommandtemp.Parameters.Add(loPositionnumberparam);
+                oCommandtemp.Parameters.Add(loBscdparam);
+                iExcfetcount = oCommandtemp.ExecuteNonQuery();
             }
 
             if (oMastertrans != null)

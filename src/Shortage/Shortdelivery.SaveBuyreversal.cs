@@ -17,7 +17,7 @@ namespace Shortage
         {
             public string SaveBuyreversal(Velmera.ldclasslibrary loVelmera, string tcXmlFilename, DateTime tdReversalDate, string tcBuyBooktypecode, LdAddon.ldclasslibrary loLdAddon, string tcBuyincode)
             {
-                OracleTransaction ldB1combinedTrans = null;
+                OracleTransaction loTransaction = null;
                 OracleCommand ldinsertcomm = loVelmera.gcConn.CreateCommand();
                 DataTable ldsourcetab = new DataTable();
                 string lcSelcommand = string.Empty;
@@ -273,8 +273,8 @@ namespace Shortage
 
                     if (larequestid.Count() > 0)
                     {
-                        ldB1combinedTrans = loVelmera.gcConn.BeginTransaction();
-                        ldinsertcomm.Transaction = ldB1combinedTrans;
+                        loTransaction = loVelmera.gcConn.BeginTransaction();
+                        ldinsertcomm.Transaction = loTransaction;
                         lcSelcommand = "";
                         lcSelcommand += "";
                         lcSelcommand += "";
@@ -433,7 +433,7 @@ namespace Shortage
                             ldinsertcomm.Parameters.Add(pRRQ_BROADCODE);
                             ldinsertcomm.ExecuteNonQuery();
                         }
-                        ldB1combinedTrans.Commit();
+                        loTransaction.Commit();
                     }
                     if (loVelmera.gcConn.State == ConnectionState.Open)
                     {
@@ -452,9 +452,9 @@ namespace Shortage
                         }
                     }
                     loVelmera.gcErrormessage = "" + ex.Message + Environment.NewLine + "" + MethodBase.GetCurrentMethod().Name + "" + lnLinenumber.ToString();
-                    if (ldB1combinedTrans != null)
+                    if (loTransaction != null)
                     {
-                        ldB1combinedTrans.Rollback();
+                        loTransaction.Rollback();
                     }
                     if (loVelmera.gcConn.State == ConnectionState.Open)
                     {

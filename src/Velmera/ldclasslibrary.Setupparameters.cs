@@ -23,7 +23,7 @@ namespace Velmera {
                         return null;
                     }
                 }
-                var moesochk = new DataTable();
+                var loDatatable = new DataTable();
                 lcSql += "SELECT TRIM(A.LD_INPUT_UPPER_CASE) LD_INPUT_UPPER_CASE,";
                 lcSql += "  A.LD_IMPORT_EXPORT_FILES,";
                 lcSql += "  TRIM(A.LD_CLIENT_ORDER_ID_FORMAT) LD_CLIENT_ORDER_ID_FORMAT,";
@@ -91,18 +91,18 @@ namespace Velmera {
                 this.moDataadapter = new OracleDataAdapter(lcSql, this.gcConn);
                 this.moDataadapter.SelectCommand.Parameters.Add("firmnumber", (object)gcFirmnumber ?? DBNull.Value);
                 this.moDataadapter.SelectCommand.Parameters.Add("finyear", (object)gcFinancialyear ?? DBNull.Value);
-                var intI = this.moDataadapter.Fill(moesochk);
+                var intI = this.moDataadapter.Fill(loDatatable);
 
-                if (moesochk.Rows.Count == 0) {
+                if (loDatatable.Rows.Count == 0) {
                     this.gcErrormessage = "No records found while getting Setup Parameters";
                 }
                 else {
-                    this.gcErrormessage = "Total Records := " + moesochk.Rows.Count;
+                    this.gcErrormessage = "Total Records := " + loDatatable.Rows.Count;
                 }
                 if (this.gcConn.State == ConnectionState.Open) {
                     gcConn.Close();
                 }
-                return moesochk;
+                return loDatatable;
             }
             catch (Exception ex) {
                 var tnline = 0;
@@ -128,7 +128,7 @@ namespace Velmera {
             var lcUserid = string.Empty;
             var lcIpaddress = string.Empty;
             var lcLocationname = string.Empty;
-            var moesochk = new DataTable();
+            var loDatatable = new DataTable();
             var moUser = new DataTable();
 
             OracleCommand loCommand = this.gcConn.CreateCommand();
@@ -142,11 +142,11 @@ namespace Velmera {
                 lcSql += " FROM USERMASTER";
                 lcSql += " WHERE IS_ACTIVE  =1";
                 this.moDataadapter = new OracleDataAdapter(lcSql, this.gcConn);
-                var intI = this.moDataadapter.Fill(moesochk);
-                if (moesochk.Rows.Count > 0) {
-                    lcUserid = System.Convert.ToString(moesochk.Rows[0]["USER_NAME"]);
-                    lcIpaddress = System.Convert.ToString(moesochk.Rows[0]["IP_ADDRESS"]);
-                    lcLocationname = System.Convert.ToString(moesochk.Rows[0]["LOCATION_NAME"]);
+                var intI = this.moDataadapter.Fill(loDatatable);
+                if (loDatatable.Rows.Count > 0) {
+                    lcUserid = System.Convert.ToString(loDatatable.Rows[0]["USER_NAME"]);
+                    lcIpaddress = System.Convert.ToString(loDatatable.Rows[0]["IP_ADDRESS"]);
+                    lcLocationname = System.Convert.ToString(loDatatable.Rows[0]["LOCATION_NAME"]);
                 }
 
                 lcSql = "SELECT TRIM(EXO_CUSTODIAN_CODE) EXO_CUSTODIAN_CODE";
@@ -196,7 +196,7 @@ namespace Velmera {
                 if (loTransaction != null) {
                     loTransaction.Commit();
                 }
-                moesochk.Clear();
+                loDatatable.Clear();
 
                 lcSql = "SELECT NEXT_DOCUMENT_NO";
                 lcSql += " FROM TRANSETTINGS";
@@ -212,10 +212,10 @@ namespace Velmera {
                 this.moDataadapter.SelectCommand.Parameters.Add("mainfilename", (object)tcMainFilename ?? DBNull.Value);
                 this.moDataadapter.SelectCommand.Parameters.Add("exchange", (object)tcExchange ?? DBNull.Value);
                 this.moDataadapter.SelectCommand.Parameters.Add("booktypecode", (object)tcBooktypecode ?? DBNull.Value);
-                var intJ = this.moDataadapter.Fill(moesochk);
+                var intJ = this.moDataadapter.Fill(loDatatable);
                 string tcApprovalno = string.Empty;
-                if (moesochk.Rows.Count > 0) {
-                    tcApprovalno = System.Convert.ToString(moesochk.Rows[0]["NEXT_DOCUMENT_NO"]);
+                if (loDatatable.Rows.Count > 0) {
+                    tcApprovalno = System.Convert.ToString(loDatatable.Rows[0]["NEXT_DOCUMENT_NO"]);
                 }
 
                 return "Total Records := " + tcApprovalno;
