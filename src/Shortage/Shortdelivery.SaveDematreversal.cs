@@ -69,7 +69,6 @@ namespace Shortage
             try
             {
                 lcSql = String.Empty;
-                DataTable ldtolreqcstru = new DataTable();
 
 
                 #region Input validation and connection check

@@ -128,7 +128,7 @@ namespace Velmera
                 // Any other non-null session row counts as a live logon.
                 lcString = lcString + " And DATASESSIONID <> " + lnSessionid.ToString();
                 moDataadapter = new OracleDataAdapter(lcString, gcConn);
-                var oaeEfficiency = moDataadapter.Fill(lotbl);
+                moDataadapter.Fill(lotbl);
 
 
                 #region For Checking User logon
@@ -154,7 +154,7 @@ namespace Velmera
                 lcString += "select filestorage,bankainvoicedir,filepaths,oracledmpdir from vparameter ";
 
                 moDataadapter = new OracleDataAdapter(lcString, gcConn);
-                var oaeEfficiency2 = moDataadapter.Fill(lotbl1);
+                moDataadapter.Fill(lotbl1);
 
                 DataTable lotbl5 = new DataTable();
                 lcString = "";
@@ -194,7 +194,7 @@ namespace Velmera
                 // From here on the queries go through CreateLogonCommand, which binds the firm
                 // number and tcSqluser as parameters.
                 moDataadapter = new OracleDataAdapter(CreateLogonCommand(lcString, tcSqluser));
-                var oaeEfficiency3 = moDataadapter.Fill(lotbl2);
+                moDataadapter.Fill(lotbl2);
                 // With no FMPARAMETER2 row for this firm and user, gcGlobalonMarket stays at the
                 // "F" set above. The other five settings keep whatever this instance held before.
                 // A row with a null column gives "NO" instead of "F".
@@ -244,7 +244,7 @@ namespace Velmera
                     lcString = lcString + " Where Firmname = :pcFirmname";
                     lcString = lcString + " And Username = :pcUsername ";
                     moDataadapter = new OracleDataAdapter(CreateLogonCommand(lcString, tcSqluser));
-                    var oaeEffciency4 = moDataadapter.Fill(lotbl3);
+                    moDataadapter.Fill(lotbl3);
                     // A missing FMPARAMETER row for the firm and user refuses the login outright.
                     if (lotbl3.Rows.Count == 0)
                     {
@@ -312,7 +312,7 @@ namespace Velmera
                                 lcString = lcString + "And Username = :pcUsername ";
                                 lcString += "And Subho Is Not Null";
                                 moDataadapter = new OracleDataAdapter(CreateLogonCommand(lcString, tcSqluser));
-                                var oaeEfficiency5 = moDataadapter.Fill(lotbl4);
+                                moDataadapter.Fill(lotbl4);
                                 if (lotbl4.Rows.Count == 0)
                                 {
                                     gcErrormessage = "You do not have access to individual branch, Kindly contact Administrator";
@@ -1383,7 +1383,7 @@ namespace Velmera
                                 lcString = lcString + "And Firmname = :pcFirmname ";
                                 lcString = lcString + "And Username = :pcUsername ";
                                 moDataadapter = new OracleDataAdapter(CreateLogonCommand(lcString, tcSqluser));
-                                var oaeEfficiency28 = moDataadapter.Fill(lotbl4);
+                                moDataadapter.Fill(lotbl4);
                                 if (lotbl4.Rows.Count == 0)
                                 {
                                     gcErrormessage = "You do not have access to any branch, Kindly contact Administrator";
