@@ -163,11 +163,11 @@ namespace Shortage
                     catch (Exception ex)
                     {
                         string lcErrorlocation = string.Empty;
-                        if (Regex.IsMatch(ex.StackTrace.ToString(), @"\\(\w+)\\(\w+)\\(.+)"))
+                        if (Regex.IsMatch(ex.StackTrace, @"\\(\w+)\\(\w+)\\(.+)"))
                         {
-                            if (Regex.Match(ex.StackTrace.ToString(), @"\\(\w+)\\(\w+)\\(.+)").Index > 0)
+                            if (Regex.Match(ex.StackTrace, @"\\(\w+)\\(\w+)\\(.+)").Index > 0)
                             {
-                                lcErrorlocation = Convert.ToString(ex.StackTrace.ToString().Substring(ex.StackTrace.IndexOf(" in ", 0) + 6));
+                                lcErrorlocation = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 6));
                             }
                         }
 
@@ -365,11 +365,11 @@ namespace Shortage
             catch (Exception ex)
             {
                 string lcErrorlocation = string.Empty;
-                if (Regex.IsMatch(ex.StackTrace.ToString(), @"\\(\w+)\\(\w+)\\(.+)"))
+                if (Regex.IsMatch(ex.StackTrace, @"\\(\w+)\\(\w+)\\(.+)"))
                 {
-                    if (Regex.Match(ex.StackTrace.ToString(), @"\\(\w+)\\(\w+)\\(.+)").Index > 0)
+                    if (Regex.Match(ex.StackTrace, @"\\(\w+)\\(\w+)\\(.+)").Index > 0)
                     {
-                        lcErrorlocation = Convert.ToString(ex.StackTrace.ToString().Substring(ex.StackTrace.IndexOf(" in ", 0) + 6));
+                        lcErrorlocation = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 6));
                     }
                 }
                 loVelmera.gcErrormessage = "Error-" + ex.Message + Environment.NewLine + "Error in " + System.Reflection.MethodInfo.GetCurrentMethod().Name + "," + lcErrorlocation;

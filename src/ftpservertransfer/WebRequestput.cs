@@ -268,7 +268,7 @@ namespace ftpservertransfer
                     {
                         loldclasslibrary.gcConn.Close();
                     }
-                    loldclasslibrary.WriteToErrorLog("WEBREQUSTPUT.Serverfileuplo", loe.StackTrace.ToString(), loldclasslibrary.gcErrormessage, loldclasslibrary.gcFirmnumber, loldclasslibrary.gcUserid + loldclasslibrary.gcLoginipaddress,"");
+                    loldclasslibrary.WriteToErrorLog("WEBREQUSTPUT.Serverfileuplo", loe.StackTrace, loldclasslibrary.gcErrormessage, loldclasslibrary.gcFirmnumber, loldclasslibrary.gcUserid + loldclasslibrary.gcLoginipaddress,"");
             }
         }
 
@@ -357,7 +357,7 @@ namespace ftpservertransfer
                 {
                     loldclasslibrary.gcConn.Close();
                 }
-                loldclasslibrary.WriteToErrorLog("DOWNLOADFTP", loe.StackTrace.ToString(), loldclasslibrary.gcErrormessage, loldclasslibrary.gcFirmnumber, loldclasslibrary.gcUserid + loldclasslibrary.gcLoginipaddress,"");
+                loldclasslibrary.WriteToErrorLog("DOWNLOADFTP", loe.StackTrace, loldclasslibrary.gcErrormessage, loldclasslibrary.gcFirmnumber, loldclasslibrary.gcUserid + loldclasslibrary.gcLoginipaddress,"");
 
 
 
@@ -509,7 +509,7 @@ namespace ftpservertransfer
                     {
                         loldclasslibrary.gcConn.Close();
                     }
-                    loldclasslibrary.WriteToErrorLog("WEBREQUSTPUT.Serverfiledownloa", loe.StackTrace.ToString(), loldclasslibrary.gcErrormessage, loldclasslibrary.gcFirmnumber, loldclasslibrary.gcUserid + loldclasslibrary.gcLoginipaddress,"");
+                    loldclasslibrary.WriteToErrorLog("WEBREQUSTPUT.Serverfiledownloa", loe.StackTrace, loldclasslibrary.gcErrormessage, loldclasslibrary.gcFirmnumber, loldclasslibrary.gcUserid + loldclasslibrary.gcLoginipaddress,"");
             }
         }
 
@@ -629,7 +629,7 @@ namespace ftpservertransfer
                     {
                         loldclasslibrary.gcConn.Close();
                     }
-                    loldclasslibrary.WriteToErrorLog("COPYFILEUSINGSFTP", loe.StackTrace.ToString(), loldclasslibrary.gcErrormessage, loldclasslibrary.gcFirmnumber, loldclasslibrary.gcUserid + loldclasslibrary.gcLoginipaddress,"");
+                    loldclasslibrary.WriteToErrorLog("COPYFILEUSINGSFTP", loe.StackTrace, loldclasslibrary.gcErrormessage, loldclasslibrary.gcFirmnumber, loldclasslibrary.gcUserid + loldclasslibrary.gcLoginipaddress,"");
 
             }
         }
@@ -702,7 +702,7 @@ namespace ftpservertransfer
                 {
                     loldclasslibrary.gcConn.Close();
                 }
-                loldclasslibrary.WriteToErrorLog("COPYFILEUSINGSFTP", loe.StackTrace.ToString(), loldclasslibrary.gcErrormessage, loldclasslibrary.gcFirmnumber, loldclasslibrary.gcUserid + loldclasslibrary.gcLoginipaddress,"");
+                loldclasslibrary.WriteToErrorLog("COPYFILEUSINGSFTP", loe.StackTrace, loldclasslibrary.gcErrormessage, loldclasslibrary.gcFirmnumber, loldclasslibrary.gcUserid + loldclasslibrary.gcLoginipaddress,"");
 
             }
         }
@@ -769,7 +769,7 @@ namespace ftpservertransfer
                 {
                     loldclasslibrary.gcConn.Close();
                 }
-                loldclasslibrary.WriteToErrorLog("COPYFILEUSINGSFTP", loe.StackTrace.ToString(), loldclasslibrary.gcErrormessage, loldclasslibrary.gcFirmnumber, loldclasslibrary.gcUserid + loldclasslibrary.gcLoginipaddress,"");
+                loldclasslibrary.WriteToErrorLog("COPYFILEUSINGSFTP", loe.StackTrace, loldclasslibrary.gcErrormessage, loldclasslibrary.gcFirmnumber, loldclasslibrary.gcUserid + loldclasslibrary.gcLoginipaddress,"");
 
             }
         }
