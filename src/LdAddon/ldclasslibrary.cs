@@ -614,7 +614,7 @@ namespace LdAddon
                 {
                     if (System.Text.RegularExpressions.Regex.Match(lcException.StackTrace, "line [\\d]{1,10}").Index > 0)
                     {
-                        lnLinenumber = Convert.ToInt32(lcException.StackTrace.Substring(lcException.StackTrace.IndexOf(" line ", 0) + 6));
+                        lnLinenumber = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(lcException.StackTrace, "line (\\d+)").Groups[1].Value);
                     }
                 }
                 Velmera.gcErrormessage = "111;" + lcException.Message + System.Environment.NewLine + "Method Name: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line Number: " + lnLinenumber.ToString();
