@@ -310,7 +310,7 @@ public partial class Shortdelivery
                 {
                     if (tnAngleselection == 21 || tnAngleselection == 22)
                     {
-                        lcFilter = lcFilter + " AND PRO_AVG_PRICE =0 AND C.client_code in (" + tcClientfilter.Replace("'", "''") + ")";
+                        lcFilter = lcFilter + " AND PRO_AVG_PRICE =0 AND C.client_code in (" + Sqlinlist(tcClientfilter) + ")";
                     }
                     else if (tnAngleselection == 31 || tnAngleselection == 32)
                     {
@@ -318,19 +318,19 @@ public partial class Shortdelivery
                     }
                     else if (tnAngleselection == 23 || tnAngleselection == 24)
                     {
-                        lcFilter = lcFilter + " AND PRO_AVG_PRICE !=0 AND C.client_code in (" + tcClientfilter.Replace("'", "''") + ")";
+                        lcFilter = lcFilter + " AND PRO_AVG_PRICE !=0 AND C.client_code in (" + Sqlinlist(tcClientfilter) + ")";
                     }
                 }
                 if (!string.IsNullOrEmpty(tcScripfilter))
                 {
                     if (tnAngleselection == 23 || tnAngleselection == 24)
                     {
-                        lcFilter = lcFilter + " AND PRO_AVG_PRICE !=0 AND L.PRO_SCRIP_CD in (" + tcScripfilter.Replace("'", "''") + ")";
+                        lcFilter = lcFilter + " AND PRO_AVG_PRICE !=0 AND L.PRO_SCRIP_CD in (" + Sqlinlist(tcScripfilter) + ")";
                     }
                     else
                     {
 
-                        lcFilter = lcFilter + " AND L.PRO_SCRIP_CD in (" + tcScripfilter.Replace("'", "''") + ")";
+                        lcFilter = lcFilter + " AND L.PRO_SCRIP_CD in (" + Sqlinlist(tcScripfilter) + ")";
                     }
                 }
                 var lcequitywhsubho = string.Empty;
@@ -339,10 +339,10 @@ public partial class Shortdelivery
                 var lcsllclwhsubho = string.Empty;
                 if (!string.IsNullOrEmpty(tcProductfilter))
                 {
-                    lcequitywhsubho = lcequitywhsubho + " AND CHILD_CLIENT_ID IN (SELECT CLIENT_ID FROM CMB_PRODUCT_MAPPING B WHERE B.CHILD_CLIENT_ID=C.CLIENT_ID AND PRODUCT_CODE IN (" + tcProductfilter.Replace("'", "''") + ") AND DELETED_IND=1) ";
-                    lcCurrencywhsubho = lcCurrencywhsubho + " AND CHILD_CLIENT_ID IN (SELECT CLIENT_ID FROM CMB_PRODUCT_MAPPING B WHERE B.CHILD_CLIENT_ID=C.CLIENT_ID AND PRODUCT_CODE IN (" + tcProductfilter.Replace("'", "''") + ") AND DELETED_IND=1) ";
-                    lcsliicewhsubho = lcsliicewhsubho + " AND CHILD_CLIENT_ID IN (SELECT CLIENT_ID FROM CMB_PRODUCT_MAPPING B WHERE B.CHILD_CLIENT_ID=O.CLIENT_ID AND PRODUCT_CODE IN (" + tcProductfilter.Replace("'", "''") + ") AND DELETED_IND=1) ";
-                    lcsllclwhsubho = lcsllclwhsubho + " AND CHILD_CLIENT_ID IN (SELECT CLIENT_ID FROM CMB_PRODUCT_MAPPING B WHERE B.CHILD_CLIENT_ID=O.CLIENT_ID AND PRODUCT_CODE IN (" + tcProductfilter.Replace("'", "''") + ") AND DELETED_IND=1) ";
+                    lcequitywhsubho = lcequitywhsubho + " AND CHILD_CLIENT_ID IN (SELECT CLIENT_ID FROM CMB_PRODUCT_MAPPING B WHERE B.CHILD_CLIENT_ID=C.CLIENT_ID AND PRODUCT_CODE IN (" + Sqlinlist(tcProductfilter) + ") AND DELETED_IND=1) ";
+                    lcCurrencywhsubho = lcCurrencywhsubho + " AND CHILD_CLIENT_ID IN (SELECT CLIENT_ID FROM CMB_PRODUCT_MAPPING B WHERE B.CHILD_CLIENT_ID=C.CLIENT_ID AND PRODUCT_CODE IN (" + Sqlinlist(tcProductfilter) + ") AND DELETED_IND=1) ";
+                    lcsliicewhsubho = lcsliicewhsubho + " AND CHILD_CLIENT_ID IN (SELECT CLIENT_ID FROM CMB_PRODUCT_MAPPING B WHERE B.CHILD_CLIENT_ID=O.CLIENT_ID AND PRODUCT_CODE IN (" + Sqlinlist(tcProductfilter) + ") AND DELETED_IND=1) ";
+                    lcsllclwhsubho = lcsllclwhsubho + " AND CHILD_CLIENT_ID IN (SELECT CLIENT_ID FROM CMB_PRODUCT_MAPPING B WHERE B.CHILD_CLIENT_ID=O.CLIENT_ID AND PRODUCT_CODE IN (" + Sqlinlist(tcProductfilter) + ") AND DELETED_IND=1) ";
                 }
 
                 var loShortdelrows = new DataTable();
@@ -422,7 +422,7 @@ public partial class Shortdelivery
                         }
                         else
                         {
-                            lcCommand = lcCommand + " max(l.PAY_IN) as PAY_IN,(select max(x.pay_in2) from mt_exchange_master x where x.ba_number in (" + tcFirmfilter.Replace("'", "''") + ")";
+                            lcCommand = lcCommand + " max(l.PAY_IN) as PAY_IN,(select max(x.pay_in2) from mt_exchange_master x where x.ba_number in (" + Sqlinlist(tcFirmfilter) + ")";
                         }
                         lcCommand = lcCommand + " AND UPPER(x.remarks)=UPPER(l.exchange)) as pay_in2,";
                         if (tnAngleselection != 31 && tnAngleselection != 32)
@@ -525,7 +525,7 @@ public partial class Shortdelivery
                         }
                         else
                         {
-                            lcCommand = lcCommand + " max(l.PAY_IN) as PAY_IN,(select max(x.pay_in2) from mt_exchange_master x where x.ba_number in (" + tcFirmfilter.Replace("'", "''") + ")";
+                            lcCommand = lcCommand + " max(l.PAY_IN) as PAY_IN,(select max(x.pay_in2) from mt_exchange_master x where x.ba_number in (" + Sqlinlist(tcFirmfilter) + ")";
                         }
                         lcCommand = lcCommand + " AND UPPER(x.remarks)=UPPER(l.exchange)) as pay_in2,";
                         if (tnAngleselection != 31 && tnAngleselection != 32)
@@ -619,7 +619,7 @@ public partial class Shortdelivery
                         }
                         else
                         {
-                            lcCommand = lcCommand + " max(l.PAY_IN) as PAY_IN,(select max(x.pay_in2) from mt_exchange_master x where x.ba_number in (" + tcFirmfilter.Replace("'", "''") + ")";
+                            lcCommand = lcCommand + " max(l.PAY_IN) as PAY_IN,(select max(x.pay_in2) from mt_exchange_master x where x.ba_number in (" + Sqlinlist(tcFirmfilter) + ")";
                         }
                         lcCommand = lcCommand + " AND UPPER(x.remarks)=UPPER(l.exchange)) as pay_in2,";
                         lcCommand = lcCommand + " NVL(l.PRO_SCRIP_CD,0) AS PRO_SCRIP_CD , NVL(l.COMPENSATE,0) AS COMPENSATE , nvl(l.SETT_ID,0) AS SETT_ID ,";
@@ -712,7 +712,7 @@ public partial class Shortdelivery
                         }
                         else
                         {
-                            lcCommand = lcCommand + " max(l.PAY_IN) as PAY_IN,(select max(x.pay_in2) from mt_exchange_master x where x.ba_number in (" + tcFirmfilter.Replace("'", "''") + ")";
+                            lcCommand = lcCommand + " max(l.PAY_IN) as PAY_IN,(select max(x.pay_in2) from mt_exchange_master x where x.ba_number in (" + Sqlinlist(tcFirmfilter) + ")";
                         }
                         lcCommand = lcCommand + " AND UPPER(x.remarks)=UPPER(l.exchange)) as pay_in2,";
                         lcCommand = lcCommand + " NVL(l.PRO_SCRIP_CD,0) AS PRO_SCRIP_CD , NVL(l.COMPENSATE,0) AS COMPENSATE , nvl(l.SETT_ID,0) AS SETT_ID ,";
@@ -765,12 +765,12 @@ public partial class Shortdelivery
                     }
                     else
                     {
-                        lcFilter = lcphywhsubho + " AND o.client_code in (" + tcClientfilter.Replace("'", "''") + ")";
+                        lcFilter = lcphywhsubho + " AND o.client_code in (" + Sqlinlist(tcClientfilter) + ")";
                     }
                 }
                 if (!string.IsNullOrEmpty(tcScripfilter))
                 {
-                    lcFilter = lcFilter + " AND l.PRO_SCRIP_CD in (" + tcScripfilter.Replace("'", "''") + ")";
+                    lcFilter = lcFilter + " AND l.PRO_SCRIP_CD in (" + Sqlinlist(tcScripfilter) + ")";
                 }
                 AppendPhysicalPart(ref lcCommand, tnAngleselection, tcFirmfilter, tcPhysicalfilter, lcFilter, lcphywhsubho, loVelmera.gcFirmnumber, " AND nvl(l.short_qty,0) > 0");
 
@@ -783,12 +783,12 @@ public partial class Shortdelivery
                     }
                     else
                     {
-                        lcFilter = lcphywhsubho + " AND o.client_code in (" + tcClientfilter.Replace("'", "''") + ")";
+                        lcFilter = lcphywhsubho + " AND o.client_code in (" + Sqlinlist(tcClientfilter) + ")";
                     }
                 }
                 if (!string.IsNullOrEmpty(tcScripfilter))
                 {
-                    lcFilter = lcFilter + " AND l.PRO_SCRIP_CD in (" + tcScripfilter.Replace("'", "''") + ")";
+                    lcFilter = lcFilter + " AND l.PRO_SCRIP_CD in (" + Sqlinlist(tcScripfilter) + ")";
                 }
                 AppendPhysicalPart(ref lcCommand, tnAngleselection, tcFirmfilter, tcPhysicalfilter, lcFilter, lcphywhsubho, loVelmera.gcFirmnumber, " AND nvl(l.short_qty,0) < 0");
 
@@ -802,12 +802,12 @@ public partial class Shortdelivery
                     }
                     else
                     {
-                        lcFilter = lcphywhsubho + " AND o.client_code in (" + tcClientfilter.Replace("'", "''") + ")";
+                        lcFilter = lcphywhsubho + " AND o.client_code in (" + Sqlinlist(tcClientfilter) + ")";
                     }
                 }
                 if (!string.IsNullOrEmpty(tcScripfilter))
                 {
-                    lcFilter = lcFilter + " AND l.ISIN in (" + tcScripfilter.Replace("'", "''") + ")";
+                    lcFilter = lcFilter + " AND l.ISIN in (" + Sqlinlist(tcScripfilter) + ")";
                 }
                 AppendDematPart(ref lcCommand, tnAngleselection, tcFirmfilter, tcDematfilter, lcFilter, lcdematwhsubho, lcsliicewhsubho, loVelmera.gcFirmnumber, true);
                 AppendDematPart(ref lcCommand, tnAngleselection, tcFirmfilter, tcDematfilter, lcFilter, lcdematwhsubho, lcsliicewhsubho, loVelmera.gcFirmnumber, false);
@@ -933,7 +933,7 @@ public partial class Shortdelivery
                     }
                     else
                     {
-                        lcCommand = lcCommand + " WHERE '1' in (" + tcFirmfilter.Replace("'", "''") + ")";
+                        lcCommand = lcCommand + " WHERE '1' in (" + Sqlinlist(tcFirmfilter) + ")";
                     }
                 }
                 else
@@ -955,7 +955,7 @@ public partial class Shortdelivery
                     }
                     else
                     {
-                        lcCommand = lcCommand + " AND x.ba_number in (" + tcFirmfilter.Replace("'", "''") + ")";
+                        lcCommand = lcCommand + " AND x.ba_number in (" + Sqlinlist(tcFirmfilter) + ")";
                     }
                 }
                 else
@@ -964,7 +964,7 @@ public partial class Shortdelivery
                 }
                 if (!string.IsNullOrEmpty(tcClientfilter))
                 {
-                    lcCommand = lcCommand + (tnAngleselection == 31 || tnAngleselection == 32 ? loVelmera.Inputstringsplitter(tcClientfilter, 1) : " AND c.client_code in (" + tcClientfilter.Replace("'", "''") + ")");
+                    lcCommand = lcCommand + (tnAngleselection == 31 || tnAngleselection == 32 ? loVelmera.Inputstringsplitter(tcClientfilter, 1) : " AND c.client_code in (" + Sqlinlist(tcClientfilter) + ")");
                 }
                 lcCommand = lcCommand + " WHERE c.deleted_ind=1";
                 lcCommand = lcCommand + " AND a.CLIENT_ID is not null";
@@ -1258,7 +1258,7 @@ public partial class Shortdelivery
             }
             else
             {
-                lcCommand = lcCommand + " and x.ba_number in (" + tcFirmfilter.Replace("'", "''") + ")";
+                lcCommand = lcCommand + " and x.ba_number in (" + Sqlinlist(tcFirmfilter) + ")";
             }
             lcCommand = lcCommand + " AND UPPER(x.remarks)=UPPER(l.exchange)) as pay_in2,";
             if (tnAngleselection != 31 && tnAngleselection != 32)
@@ -1344,7 +1344,7 @@ public partial class Shortdelivery
             }
             else
             {
-                lcCommand = lcCommand + " and x.ba_number in (" + tcFirmfilter.Replace("'", "''") + ")";
+                lcCommand = lcCommand + " and x.ba_number in (" + Sqlinlist(tcFirmfilter) + ")";
             }
             lcCommand = lcCommand + ") as pay_in2,";
             if (tnAngleselection != 31 && tnAngleselection != 32)
@@ -1415,6 +1415,19 @@ public partial class Shortdelivery
             lcCommand = lcCommand + " o.branch_code, o.ba_number, mt_sett_map.settlement_no, mt_sett_map.series,";
             lcCommand = lcCommand + " l.settlement_no, l.series, l.exchange, l.ISIN, l.client_id,";
             lcCommand = lcCommand + " o.BRANCH_CODE, o.BRANCH_NAME ";
+        }
+
+        /// <summary>
+        /// The caller's comma-separated list, its items quoted or not, as quoted SQL text: 'a','b'.
+        /// </summary>
+        private static string Sqlinlist(string tcList)
+        {
+            string[] laItems = tcList.Split(',');
+            for (int i = 0; i < laItems.Length; i++)
+            {
+                laItems[i] = "'" + Sqlvalue(laItems[i].Trim().Trim('\'')) + "'";
+            }
+            return string.Join(",", laItems);
         }
     }
     #endregion

@@ -247,6 +247,9 @@ namespace Backoffice.Tests
             // 31: the client list is a plain comma list that Inputstringsplitter quotes.
             loSession = Db.Login();
             Assert.Equal(new[] { "C2/2026001-N" }, Clients(Shortage(loSession, 31, tcClientfilter: "C2, C9")));
+            // 1: the physical and demat parts take the list, here with its codes quoted; the exchange part keeps every client.
+            loSession = Db.Login();
+            Assert.Equal(new[] { "C1/2026001-N", "C2/2026001", "C2/2026001-N" }, Clients(Shortage(loSession, 1, tcClientfilter: "'C2', 'C9'")));
         }
 
         [Fact]
