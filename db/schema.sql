@@ -287,7 +287,8 @@ CREATE TABLE ah_primarydtl (pr_co_code varchar(10), pr_br_code varchar(10), pr_b
   pr_br_fromdate date, pr_br_executiondate date, pr_br_ex_code varchar(10), pr_br_business varchar(10), pr_br_sb_code varchar(10),
   pr_br_partialyn varchar(1), pr_br_stlgbasis varchar(1), pr_tr_nature varchar(30), pr_internalyn varchar(1), pr_int_npsno varchar(20));
 CREATE TABLE ah_recorddtl (pr_co_code varchar(10), pr_br_branch varchar(10), pr_br_accsrno numeric, pr_roho_code varchar(10),
-  pr_rosho_code varchar(10), pr_ro_cmpl varchar(10), pr_ro_rmcode varchar(10), br_ro_hoc varchar(10));
+  pr_rosho_code varchar(10), pr_ro_cmpl varchar(10), pr_ro_rmcode varchar(10), br_ro_hoc varchar(10),
+  pr_rosd_code varchar(10), br_curdealer varchar(10), pr_rotl_code varchar(10), pr_roit_code varchar(10));
 CREATE TABLE ah_transfer_hdr (tr_code varchar(20), tr_transferorderno varchar(20), tr_name varchar(20), tr_date date,
   tr_quantity numeric, tr_status_flag varchar(1), tr_cancel_flag varchar(1));
 CREATE TABLE ah_transfer_dtl (trd_code varchar(20), trd_quantity numeric);

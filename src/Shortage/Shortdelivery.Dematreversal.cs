@@ -84,7 +84,7 @@ namespace Shortage
                             if ((((((((loVelmera.gnFamilyfilter == 1) || (loVelmera.gnSubFamilyfilter == 1)) || (loVelmera.gnDealerfilter == 1)) || (loVelmera.gnTeamleaderfilter == 1)) || (loVelmera.gnIntroducerfilter == 1)) || (loVelmera.gnRelationshipfilter == 1)) || (loVelmera.gnCurDealerfilter == 1)) || (loVelmera.gnCrossdealerfilter == 1))
                             {
                                 n = 0;
-                                lcSubBranchhofilter += "(";
+                                lcSubBranchhofilter += " and (";
                                 for (n = 0; (n <= (loVelmera.gaSubbranchcode.Length - 1)); n++)
                                 {
                                     if ((loVelmera.gnFamilyfilter == 1))
@@ -157,7 +157,7 @@ namespace Shortage
                 lcSqlstring += " and tr_transferorderno = pr_deliveryorder ";
                 lcSqlstring += " and a.pr_co_code = :firmnumber and (a.pr_br_partialyn<>'Y' or a.pr_br_partialyn is null)";
                 lcSqlstring += " and (a.pr_br_sb_code in ('DEMAT','E-DEMAT') OR pr_br_business = 'CRTRN' )";
-                lcSqlstring += " and (a.pr_br_stlgbasis='W' or a.pr_br_stlgbasis is null) " + tcInternalfilter + lcAdvisorfilter;
+                lcSqlstring += " and (a.pr_br_stlgbasis='W' or a.pr_br_stlgbasis is null) " + tcInternalfilter + lcAdvisorfilter + lcSubBranchhofilter;
                 lcSqlstring += " and (a.pr_tr_nature like 'ETI%' or a.pr_tr_nature like 'INT%' or a.pr_tr_nature like '%CLIENTCOLLATER%')";
                 lcSqlstring += " and (nvl(pr_internalyn,'N') = 'Y' or trim(a.pr_int_npsno) is not null)";
                 lcSqlstring += " and trim(nvl(tr_status_flag,'1')) = '0'";
@@ -182,7 +182,7 @@ namespace Shortage
                 lcSqlstring += " and sp_sh_rlvnce = pr_deliveryorder";
                 lcSqlstring += " and a.pr_co_code = :firmnumber and (a.pr_br_partialyn<>'Y' or a.pr_br_partialyn is null)" + tcDematsettlementfilter;
                 lcSqlstring += " and (a.pr_br_sb_code in ('DEMAT','E-DEMAT') OR pr_br_business = 'CRTRN' )";
-                lcSqlstring += " and (a.pr_br_stlgbasis='W' or a.pr_br_stlgbasis is null) " + lcAdvisorfilter;
+                lcSqlstring += " and (a.pr_br_stlgbasis='W' or a.pr_br_stlgbasis is null) " + lcAdvisorfilter + lcSubBranchhofilter;
                 if (!string.IsNullOrEmpty(tcInternalcode))
                 {
                     lcSqlstring += " and trim(a.pr_int_npsno) = :internalcode";
@@ -211,7 +211,7 @@ namespace Shortage
                 lcSqlstring += " and es_code = pr_deliveryorder";
                 lcSqlstring += " and a.pr_co_code = :firmnumber and (a.pr_br_partialyn<>'Y' or a.pr_br_partialyn is null)";
                 lcSqlstring += " and (a.pr_br_sb_code in ('DEMAT','E-DEMAT') OR pr_br_business = 'CRTRN' )";
-                lcSqlstring += " and (a.pr_br_stlgbasis='W' or a.pr_br_stlgbasis is null) ";
+                lcSqlstring += " and (a.pr_br_stlgbasis='W' or a.pr_br_stlgbasis is null) " + lcAdvisorfilter + lcSubBranchhofilter;
                 if (!string.IsNullOrEmpty(tcInternalcode))
                 {
                     lcSqlstring += " and trim(a.pr_int_npsno) = :internalcode";
@@ -241,7 +241,7 @@ namespace Shortage
                 lcSqlstring += " and (de_drfnumber = pr_deliveryorder)";
                 lcSqlstring += " and a.pr_co_code = :firmnumber and (a.pr_br_partialyn<>'Y' or a.pr_br_partialyn is null)";
                 lcSqlstring += " and (a.pr_br_sb_code in ('DEMAT','E-DEMAT') OR pr_br_business = 'CRTRN' )";
-                lcSqlstring += " and (a.pr_br_stlgbasis='W' or a.pr_br_stlgbasis is null) ";
+                lcSqlstring += " and (a.pr_br_stlgbasis='W' or a.pr_br_stlgbasis is null) " + lcAdvisorfilter + lcSubBranchhofilter;
                 if (!string.IsNullOrEmpty(tcInternalcode))
                 {
                     lcSqlstring += " and trim(a.pr_int_npsno) = :internalcode";

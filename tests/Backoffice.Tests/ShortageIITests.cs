@@ -265,6 +265,18 @@ namespace Backoffice.Tests
             loSession.gnSubho = 1;
             loSession.gaSubbranchho = new[] { "005", "009", "" };
             Assert.Equal(new[] { 101m, 102m, 103m, 104m, 106m }, Serials(Dematreversal(loSession, " and 1=1", " and 1=1")));
+
+            // A family user of head office 009: the head office and the family filters reach every part.
+            DataTable Family(string tcFamily)
+            {
+                loSession = Db.Login(false, "1005");
+                loSession.gnSubho = loSession.gnFamilyfilter = 1;
+                loSession.gaSubbranchho = new[] { "009", "" };
+                loSession.gaSubbranchcode = new[] { tcFamily, "" };
+                return Dematreversal(loSession, " and 1=1", " and 1=1");
+            }
+            Assert.Equal(new[] { 106m }, Serials(Family("RH")));
+            Assert.Null(Family("RX"));
         }
 
         [Fact]
