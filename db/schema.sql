@@ -396,7 +396,8 @@ CREATE SCHEMA isettlements;
 CREATE TABLE isettlements.order_processing_history (firm_no varchar(10), order_id varchar(20), party_code varchar(20),
   isin varchar(12), branchcode varchar(10), familycode varchar(10), user_id varchar(30), trader_id varchar(20),
   cterm_id varchar(20), client_type varchar(5), client_logintime date, settlement_date date, settlement_no varchar(10),
-  order_time date, order_date date, bs varchar(1), company_code varchar(10), exchange varchar(10), status varchar(1));
+  order_time date, order_date date, bs varchar(1), company_code varchar(10), exchange varchar(10), status varchar(1),
+  sub_broker varchar(20), subbranchho varchar(10));
 CREATE SCHEMA cdsl;
 CREATE TABLE cdsl.depmaster (firm_no varchar(10), party_code varchar(20), node_cd varchar(16), beneficairyid varchar(16),
   depository varchar(10), ee_cd varchar(10), isin_seq numeric, status varchar(10));

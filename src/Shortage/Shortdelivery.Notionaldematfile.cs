@@ -153,7 +153,7 @@ namespace Shortage
                         if (loVelmera.gnSubho == 1)
                         {
                             lnI = 1;
-                            lcBranchcodecond = "(OPM.firm_no=";
+                            lcBranchcodecond = " and (OPM.firm_no='" + loVelmera.gcFirmnumber + "'";
 
                             lcBranchcondj = "(OPM.firm_no=";
                             lcBranchcondb = "(OPM.firm_no=";
@@ -167,7 +167,7 @@ namespace Shortage
 
                                 for (lnI = 0; lnI <= loVelmera.gaSubbranchho.Length - 1; lnI++)
                                 {
-                                    lcBranchcodecond = lcBranchcodecond + " and BILM.subbranchho='" + loVelmera.gaSubbranchho[lnI] + "'";
+                                    lcBranchcodecond = lcBranchcodecond + " and OPM.branchcode='" + loVelmera.gaSubbranchho[lnI] + "'";
                                     lcBranchcondj = lcBranchcondj + " and cbm_id='" + loVelmera.gaSubbranchho[lnI] + "'";
                                     lcBranchcondb = lcBranchcondb + " and BPM.subbranchho='" + loVelmera.gaSubbranchho[lnI] + "'";
                                     lcBranchcondd = lcBranchcondd + " and BILM.subbranchho='" + loVelmera.gaSubbranchho[lnI] + "'";
@@ -176,7 +176,7 @@ namespace Shortage
                                     {
                                         if (loVelmera.gaSubbranchho[(lnI + 1)].Trim() != string.Empty)
                                         {
-                                            lcBranchcodecond = lcBranchcodecond + " or ";
+                                            lcBranchcodecond = lcBranchcodecond + " or OPM.firm_no='" + loVelmera.gcFirmnumber + "'";
                                             lcBranchcondj = lcBranchcondj + " or ";
                                             lcBranchcondb = lcBranchcondb + " or ";
                                             lcBranchcondd = lcBranchcondd + " or ";
@@ -195,8 +195,8 @@ namespace Shortage
                             }
                             else
                             {
-                                lcBranchcodecond = "(BILM.subbranchho in(select HOM.branchcode from HOM";
-                                lcBranchcodecond = lcBranchcodecond + " where HOM.firm_no=" + loVelmera.gcFirmnumber + " and HOM.user_id='" + loVelmera.gcUserid + "'";
+                                lcBranchcodecond = " and (OPM.branchcode in(select HOM.branchcode from HOM";
+                                lcBranchcodecond = lcBranchcodecond + " where HOM.firm_no='" + loVelmera.gcFirmnumber + "' and HOM.user_id='" + loVelmera.gcUserid + "'";
                                 lcBranchcodecond += "))";
 
                                 lcBranchcondj = "(cbm_id in(select HOM.branchcode from HOM";
@@ -218,7 +218,7 @@ namespace Shortage
                                 || loVelmera.gnCurDealerfilter == 1 || loVelmera.gnCrossdealerfilter == 1)
                             {
                                 lnI = 0;
-                                lcBranchcondu = lcBranchcondu + "(OPM.firm_no=";
+                                lcBranchcondu = lcBranchcondu + " and (OPM.firm_no='" + loVelmera.gcFirmnumber + "'";
                                 for (lnI = 0; lnI <= loVelmera.gaSubbranchcode.Length - 1; lnI++)
                                 {
                                     if (loVelmera.gnFamilyfilter == 1)
@@ -251,13 +251,13 @@ namespace Shortage
                                     }
                                     else
                                     {
-                                        lcBranchcondu = lcBranchcondu + " and BILM.subbranchho='" + loVelmera.gaSubbranchcode[lnI] + "'";
+                                        lcBranchcondu = lcBranchcondu + " and OPM.branchcode='" + loVelmera.gaSubbranchcode[lnI] + "'";
                                     }
                                     if (lnI + 1 <= loVelmera.gaSubbranchcode.Length - 1)
                                     {
                                         if (loVelmera.gaSubbranchcode[lnI + 1].Trim() != string.Empty)
                                         {
-                                            lcBranchcondu = lcBranchcondu + " or ";
+                                            lcBranchcondu = lcBranchcondu + " or OPM.firm_no='" + loVelmera.gcFirmnumber + "'";
 
                                         }
                                         else
@@ -271,7 +271,7 @@ namespace Shortage
                         }
                         else
                         {
-                            lcBranchcodecond = " and BILM.subbranchho='" + loVelmera.gcBranchcode + "'";
+                            lcBranchcodecond = " and OPM.branchcode='" + loVelmera.gcBranchcode + "'";
                             lcBranchcondj = " and cbm_id='" + loVelmera.gcBranchcode + "'";
                             lcBranchcondb = " and OPM.subbranchho='" + loVelmera.gcBranchcode + "'";
                             lcBranchcondd = " and BILM.subbranchho='" + loVelmera.gcBranchcode + "'";
@@ -300,7 +300,7 @@ namespace Shortage
                     "' ' || opm.bs||'-'||LTRIM(  bpm.DEPOSITORY) || '-' ||TRIM(opm.ISIN)|| '-' ||LTRIM(opm.party_code)" +
                     " <> ' '  " +
                     "and opm.status<>'D' and BPM.status='Active'" +
-                    "" + tcNodelfilter +
+                    lcBranchcodecond + lcBranchcondu + tcNodelfilter +
                     tcPhysicalfilter + tcDematfilter + tcSettlementfilter +
                        "  union all Select OPM.order_id,'', OPM.party_code random_party_code,OPM.party_code,  ''  dpid,'' beneficiaryid," +
                                    "'' DEPOSITORY, OPM.isin, OPM.branchcode,OPM.familycode, OPM.party_code, " +
@@ -319,7 +319,7 @@ namespace Shortage
                    " from  isettlements.order_processing_history OPM where opm.firm_no='" + loVelmera.gcFirmnumber + "'" +
                    " and bs||'-'|| isin||'-'||party_code  <> ' ' and not " +
                    "((bs||'-'|| isin||'-'||party_code <> ' ') and exists(select * from CDSL.DEPMASTER bpm Where opm.firm_no=bpm.FIRM_NO and BPM.STATUS='Active' and opm.party_code=bpm.party_code)) and opm.status<>'D'" +
-                   "" + tcNodelfilter +
+                   lcBranchcodecond + lcBranchcondu + tcNodelfilter +
                    tcPhysicalfilter + tcDematfilter + tcSettlementfilter + " order by depository";
 
                 loVelmera.moDataadapter = new OracleDataAdapter(lcCmdtext, loVelmera.gcConn);

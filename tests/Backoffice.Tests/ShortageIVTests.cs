@@ -161,9 +161,17 @@ namespace Backoffice.Tests
             Assert.StartsWith("Internal Filter Is Blank", error);
         }
 
-        private static DataTable Demat(string criteria, int settlement, out DataTable files, out string error)
+        private static DataTable Demat(string criteria, int settlement, out DataTable files, out string error, string[] branches = null, string family = null)
         {
             var session = Db.Login();
+            if (branches != null)
+            {
+                session.gcBranchid = "H1";
+                session.gnSubho = 1;
+                session.gaSubbranchho = branches;
+                session.gnFamilyfilter = family == null ? 0 : 1;
+                session.gaSubbranchcode = new[] { family, "" };
+            }
             string dir = Path.Combine(Path.GetTempPath(), "h7_demat_" + Guid.NewGuid().ToString("N"));
             DataTable rows = new Shortage.Shortdelivery().Notionaldematfile(0, 1, "", "", "", criteria, "NSE", "N", settlement, " and opm.exchange = 'NSE'",
                 " and opm.bs in ('B','S')", " and opm.isin like 'IN%'", session, " and opm.settlement_date is not null", new LdAddon.ldclasslibrary(), out files, dir, new DateTime(2026, 12, 4));
@@ -193,6 +201,13 @@ namespace Backoffice.Tests
                 File.ReadAllLines(Convert.ToString(files.Rows[2]["FILE_NAME"])));
             Assert.Equal(new[] { "4,CR12012026101112O1004CONSEY72026101261202000000261201101112,2026101,S,4,20261204,1004,INE1004,1004," },
                 File.ReadAllLines(Convert.ToString(files.Rows[3]["FILE_NAME"])));
+
+            // A sub-branch login exports its branches' orders only, and of those only its families'.
+            Db.Exec("INSERT INTO isettlements.order_processing_history (firm_no, order_id, party_code, isin, branchcode, client_type, settlement_date, settlement_no, order_time, bs, company_code, exchange, status) " +
+                "VALUES ('F001', 'O1005', '1005', 'INE1005', '2', 'R', '2026-12-02', '2026101', '2026-12-01 10:11:12', 'S', 'CO', 'NSE', 'N')");
+            string[] Parties(DataTable table) => table.Rows.Cast<DataRow>().Select(r => Convert.ToString(r["RANDOM_PARTY_CODE"])).ToArray();
+            Assert.Equal(new[] { "1005" }, Parties(Demat("S", 2026101, out files, out error, new[] { "2", "" })));
+            Assert.Equal(new[] { "1003" }, Parties(Demat("S", 2026101, out files, out error, new[] { "1", "2", "" }, "1003")));
 
             Assert.Null(Demat("A", 2026101, out files, out error));
             Assert.Equal("Please used Notional De Mat Handler for Auction...", error);
