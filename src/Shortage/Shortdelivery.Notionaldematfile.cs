@@ -339,7 +339,7 @@ namespace Shortage
                 loVelmera.moDataadapter = new OracleDataAdapter(lcCmdtext, loVelmera.gcConn);
                 int lnRow = loVelmera.moDataadapter.Fill(tblFilename);
 
-                string lcBrokerCode = string.Empty;
+                string lcBrokerCode = null;
 
                 for (int I = 0; I <= loShortdetail.Rows.Count - 1; I++)
                 {
