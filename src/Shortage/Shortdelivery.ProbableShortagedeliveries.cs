@@ -933,7 +933,7 @@ AND  benmst.F_CATEGORYCODE <> '0040' GROUP BY stktrnd.settlementno,scrip.scripco
                 {
                     if (loVelmera.gnSubho == 1)
                     {
-                        lcSqlstring += " and systemmaster.bpid in " + lcBranchho;
+                        lcSqlstring += lcBranchho.Replace("stktrnd.firmnumber", "systemmaster.bpid");
                     }
                     else
                     {
@@ -1269,7 +1269,7 @@ and benmst.F_CATEGORYCODE<>'0040'
                     {
                         if (loVelmera.gnSubho == 1)
                         {
-                            lcSqlstring += " and systemmaster.bpid in " + lcBranchho;
+                            lcSqlstring += lcBranchho.Replace("stktrnd.firmnumber", "systemmaster.bpid");
                         }
                         else
                         {

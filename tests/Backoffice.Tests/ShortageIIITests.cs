@@ -83,6 +83,13 @@ namespace Backoffice.Tests
             Assert.Equal(new[] { "H6BP1", "H6BP2" }, loRows.Rows.Cast<DataRow>().Select(r => r["bpid"].ToString()).OrderBy(x => x));
             loVelmera = Db.Login(false, "BH6BP3");
             Assert.Equal(new[] { "H6BP1" }, Shortages(loVelmera).Rows.Cast<DataRow>().Select(r => r["bpid"].ToString()));
+            // A sub-head-office login: the own clients of its branches.
+            loVelmera = Db.Login(false, "BH6BP3");
+            loVelmera.gnSubho = 1;
+            loVelmera.gaSubbranchho = new[] { "H6BP4", "H6BP2", "" };
+            loRows = Shortages(loVelmera);
+            Assert.True(loRows != null, loVelmera.gcErrormessage);
+            Assert.Equal(new[] { "H6BP1", "H6BP2" }, loRows.Rows.Cast<DataRow>().Select(r => r["bpid"].ToString()).OrderBy(x => x));
         }
 
         [Fact]
