@@ -200,6 +200,7 @@ namespace Shortage
                 strCmdTxt = strCmdTxt + "                 GROUP BY CLIENTCODE, ITEMNUMBER, SIZECODE, FIRMNUMBER) CLIOSTOCKDETAILHISTORY ";
                 strCmdTxt = strCmdTxt + "    ON CLIOSTOCKDETAILHISTORY.FIRMNUMBER = DODOMAINLIST.FIRMNUMBER ";
                 strCmdTxt = strCmdTxt + "   AND CLIOSTOCKDETAILHISTORY.CLIENTCODE = DODOMAINLIST.BRANCHCODE ";
+                strCmdTxt = strCmdTxt + "   AND CLIOSTOCKDETAILHISTORY.ITEMNUMBER = DODOMAINLIST.ITEMNUMBER AND CLIOSTOCKDETAILHISTORY.SIZECODE = DODOMAINLIST.SIZECODE ";
                 strCmdTxt = strCmdTxt + "  LEFT JOIN (SELECT DOT.BRANCHCODE, ";
                 strCmdTxt = strCmdTxt + "       DOT.FIRMNUMBER, ";
                 strCmdTxt = strCmdTxt + "       DOT.ITEMNUMBER AS ITEMNUMBER, ";

@@ -142,6 +142,8 @@ namespace Backoffice.Tests
             Db.Exec("INSERT INTO ld.itemmaster VALUES ('F001','IT1','1')");
             Db.Exec("INSERT INTO ld.dealermaster VALUES ('F001','DL1','0')");
             Db.Exec("INSERT INTO ld.booktypemaster VALUES ('F001','BK')");
+            // Stock of the branch in another item and in another size: neither is the DOs' stock.
+            Db.Exec("INSERT INTO ld.cliostockdetailhistory (firmnumber, clientcode, itemnumber, sizecode, dronhandpc, stocktransdate) VALUES ('F001','B1','IT2','S',3,'2026-05-05'), ('F001','B1','IT1','M',3,'2026-05-05')");
         }
 
         private static DataTable Positioncloseout(Velmera.ldclasslibrary toSession, string tcInternalfilter, string tcCashfilter)
