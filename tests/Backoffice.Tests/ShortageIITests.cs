@@ -146,8 +146,8 @@ namespace Backoffice.Tests
             Db.Exec("INSERT INTO ld.cliostockdetailhistory (firmnumber, clientcode, itemnumber, sizecode, dronhandpc, stocktransdate) VALUES ('F001','B1','IT2','S',3,'2026-05-05'), ('F001','B1','IT1','M',3,'2026-05-05')");
         }
 
-        private static DataTable Positioncloseout(Velmera.ldclasslibrary toSession, string tcInternalfilter, string tcCashfilter)
-            => moShort.Positioncloseout(0, 1, "", "", "", 10, tcInternalfilter, tcCashfilter, toSession, new LdAddon.ldclasslibrary(), 50,
+        private static DataTable Positioncloseout(Velmera.ldclasslibrary toSession, string tcInternalfilter, string tcCashfilter, double tnMarkup = 50)
+            => moShort.Positioncloseout(0, 1, "", "", "", 10, tcInternalfilter, tcCashfilter, toSession, new LdAddon.ldclasslibrary(), tnMarkup,
                                         new DateTime(2026, 5, 31), "CB", new DateTime(2026, 4, 1), 0);
 
         [Fact]
@@ -167,6 +167,12 @@ namespace Backoffice.Tests
             Assert.Equal(0m, Convert.ToDecimal(loResult.Rows[1]["QUANTITYINPC"]));
             Assert.Equal(4m, loResult.Rows[1]["DONETQTYINPC"]);
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+
+            // A fractional markup where the culture writes a decimal comma.
+            var loCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { Assert.Equal(new[] { "DO1", "DO2" }, Numbers(Positioncloseout(Db.Login(), " AND 1=1", " AND 1=1", 50.5))); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = loCulture; }
 
             // A branch login: its own DOs, and of the untraded ones those whose dealer is the branch.
             Assert.Null(Positioncloseout(Db.Login(false, "ZB2"), " AND 1=1", " AND 1=1"));
