@@ -478,7 +478,7 @@ namespace ftpservertransfer
                         ltwr = new StreamWriter(tcWritefilename + tcFilename);
                     }
 
-                    ltwr.Write(new StreamReader(ltresponse.GetResponseStream()).ReadToEnd().ToString());
+                    ltstream.CopyTo(ltwr.BaseStream);
 
                     ltwr.Close();
 

@@ -71,13 +71,14 @@ namespace Backoffice.Tests
         {
             Server("F001", Host, Host, port);
             var session = Login("F001");
-            string name = NewName(), text = "obligation file " + name, local = Path.Combine(Path.GetTempPath(), name);
-            File.WriteAllText(Remote(name), text);
+            string name = NewName(), local = Path.Combine(Path.GetTempPath(), name);
+            byte[] data = { 0x1F, 0x8B, 0x08, 0x00, 0xFF, 0xC3, 0x28, 0x0D, 0x0A, 0x80 };   // a binary file, not UTF-8 text
+            File.WriteAllBytes(Remote(name), data);
 
             WebRequestput.Serverfiledownload("", "out/" + name, "", local, session);
 
             Assert.Equal("OK", session.gcErrormessage);
-            Assert.Equal(text, File.ReadAllText(local));
+            Assert.Equal(data, File.ReadAllBytes(local));
         }
 
         [Theory]
