@@ -320,7 +320,7 @@ namespace Shortage
                    " and bs||'-'|| isin||'-'||party_code  <> ' ' and not " +
                    "((bs||'-'|| isin||'-'||party_code <> ' ') and exists(select * from CDSL.DEPMASTER bpm Where opm.firm_no=bpm.FIRM_NO and BPM.STATUS='Active' and opm.party_code=bpm.party_code)) and opm.status<>'D'" +
                    lcBranchcodecond + lcBranchcondu + tcNodelfilter +
-                   tcPhysicalfilter + tcDematfilter + tcSettlementfilter + " order by depository";
+                   tcPhysicalfilter + tcDematfilter + tcSettlementfilter + " order by depository, dpid, settlement_no";
 
                 loVelmera.moDataadapter = new OracleDataAdapter(lcCmdtext, loVelmera.gcConn);
                 loVelmera.moDataadapter.Fill(loShortdetail);
@@ -343,16 +343,16 @@ namespace Shortage
 
                 for (int I = 0; I <= loShortdetail.Rows.Count - 1; I++)
                 {
-                    if (lcBrokerCode != Convert.ToString(loShortdetail.Rows[I]["depository"]))
+                    string lcfilepath = (lcPath + "\\" + Convert.ToString(loShortdetail.Rows[I]["depository"]).Trim() +
+                        Convert.ToString(loShortdetail.Rows[I]["dpid"]).Trim() +
+                    Convert.ToInt64(loShortdetail.Rows[I]["settlement_no"]).ToString().Trim() + "_" + loVelmera.gcUserid.Trim() + ".txt");
+                    if (lcBrokerCode != lcfilepath)
                     {
                         if (loStreamWriter != null)
                             loStreamWriter.Close();
 
-                        string lcfilepath = (lcPath + "\\" + Convert.ToString(loShortdetail.Rows[I]["depository"]).Trim() +
-                            Convert.ToString(loShortdetail.Rows[I]["dpid"]).Trim() +
-                        Convert.ToInt64(loShortdetail.Rows[I]["settlement_no"]).ToString().Trim() + "_" + loVelmera.gcUserid.Trim() + ".txt");
                         loStreamWriter = new StreamWriter(lcfilepath);
-                        lcBrokerCode = Convert.ToString(loShortdetail.Rows[I]["depository"]);
+                        lcBrokerCode = lcfilepath;
                         DataRow loFilenamerow;
                         loFilenamerow = tblFilename.NewRow();
                         loFilenamerow["file_name"] = lcfilepath;

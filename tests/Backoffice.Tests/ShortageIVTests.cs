@@ -180,7 +180,7 @@ namespace Backoffice.Tests
         }
 
         [Fact]
-        public void Notionaldematfile_writes_one_file_a_depository()
+        public void Notionaldematfile_writes_one_file_a_depository_dp_and_settlement()
         {
             Db.Exec("INSERT INTO settlementmaster VALUES ('NSE', 'N', 2026101)");
             Db.Exec("INSERT INTO cdsl.depmaster VALUES ('F001', '1001', 'DPA', 'BA', 'CDSL', 'E', 7, 'Active'), ('F001', '1002', 'DPB', 'BB', 'NSDL', 'E', 9, 'Active'), ('F001', '1003', 'DPC', 'BC', 'CDSL', 'E', 8, 'Active')");
@@ -194,13 +194,14 @@ namespace Backoffice.Tests
             Assert.True(rows != null, error);
             Assert.Equal(4, rows.Rows.Count);
             // The first row is the SELECT's own empty file name.
-            Assert.Equal(new[] { "", "CDSLTA2026101_ldbo.txt", "NSDLTB2026101_ldbo.txt", "2026101_ldbo.txt" },
+            Assert.Equal(new[] { "", "CDSLTA2026101_ldbo.txt", "CDSLTC2026101_ldbo.txt", "NSDLTB2026101_ldbo.txt", "2026101_ldbo.txt" },
                 files.Rows.Cast<DataRow>().Select(r => Path.GetFileName(Convert.ToString(r["FILE_NAME"]).Replace('\\', '/'))).ToArray());
-            Assert.Equal(2, File.ReadAllLines(Convert.ToString(files.Rows[1]["FILE_NAME"])).Length);
+            // Each file holds the orders of its own DP: 1001's through DP TA, 1003's through TC.
+            Assert.Equal(new[] { "1", "2" }, new[] { 1, 2 }.Select(i => Assert.Single(File.ReadAllLines(Convert.ToString(files.Rows[i]["FILE_NAME"]))).Split(',')[0]));
             Assert.Equal(new[] { "3,CR12012026101112O1002CONSE000000000000009N72026101261202000000261201101112,2026101,S,3,20261204,1002,INE1002,1002," },
-                File.ReadAllLines(Convert.ToString(files.Rows[2]["FILE_NAME"])));
-            Assert.Equal(new[] { "4,CR12012026101112O1004CONSEY72026101261202000000261201101112,2026101,S,4,20261204,1004,INE1004,1004," },
                 File.ReadAllLines(Convert.ToString(files.Rows[3]["FILE_NAME"])));
+            Assert.Equal(new[] { "4,CR12012026101112O1004CONSEY72026101261202000000261201101112,2026101,S,4,20261204,1004,INE1004,1004," },
+                File.ReadAllLines(Convert.ToString(files.Rows[4]["FILE_NAME"])));
 
             // A sub-branch login exports its branches' orders only, and of those only its families'.
             Db.Exec("INSERT INTO isettlements.order_processing_history (firm_no, order_id, party_code, isin, branchcode, client_type, settlement_date, settlement_no, order_time, bs, company_code, exchange, status) " +
